@@ -1,0 +1,51 @@
+/*
+ * A TextBox that swallows Tab and, while EditStarted is set, lets the arrow, Home, End and page
+ * keys bypass the usual key processing.
+ */
+using System.Windows.Forms;
+
+namespace calrero
+{
+	/// <summary>
+	/// Summary description for GTextBox.
+	/// </summary>
+	public class GTextBox : System.Windows.Forms.TextBox
+	{
+
+		public GTextBox()
+		{
+		}
+
+		private	bool	_ed = false;
+ public bool EditStarted
+		{
+			get { return this._ed; }
+			set { this._ed = value; }
+		}
+
+		protected override bool ProcessKeyMessage(ref Message m)
+		{
+			switch((System.Windows.Forms.Keys)(int)m.WParam) 
+			{
+				case System.Windows.Forms.Keys.Tab:
+					return true;
+				case System.Windows.Forms.Keys.PageUp:
+				case System.Windows.Forms.Keys.PageDown:
+				case System.Windows.Forms.Keys.End:
+				case System.Windows.Forms.Keys.Home:
+				case System.Windows.Forms.Keys.Left:
+				case System.Windows.Forms.Keys.Up:
+				case System.Windows.Forms.Keys.Right:
+				case System.Windows.Forms.Keys.Down:
+					// Returning false skips the base step, so neither the parent's key preview nor
+					// this box's key events see these keys while editing; otherwise they go
+					// through the base.
+					if(this.EditStarted)
+						return false;
+					break;
+			}
+
+			return base.ProcessKeyMessage(ref m);
+		}
+	}
+}

@@ -1,0 +1,60 @@
+using System.Windows.Forms;
+using System.Drawing;
+
+namespace calrero
+{
+	public class ValidatedTextBoxColumn : DataGridTextBoxColumn
+	{
+	
+		int row = -1;
+		private Font font;
+		private DataGrid datagrid;
+		protected ValidateTextDelegate validateTextDelegate;
+
+		public ValidatedTextBoxColumn(ValidateTextDelegate vtd)
+		{
+			validateTextDelegate = vtd;
+		}
+
+		protected override void SetDataGridInColumn(DataGrid value) {
+			datagrid = value;
+			font = datagrid.Font;
+			base.SetDataGridInColumn(value);
+		}	
+		
+		protected override bool Commit(CurrencyManager source, int rownum) 
+		{
+			string currentText = "";
+			try
+			{
+				currentText = this.GetColumnValueAtRow(source, rownum).ToString();
+			}
+			catch
+			{
+			}
+
+			if(row != rownum) {  //another cell was clicked, ignore the new text revert to saved test
+				TextBox.Text = currentText;
+				return true;
+			}
+			
+			string result = TextBox.Text;
+			if(validateTextDelegate(result, currentText) ) {   // test is valid, commit
+                    base.Commit(source, row);
+			}
+			else {  // revert to original because of invalid data
+				TextBox.Text = currentText;
+			}
+			return true;
+		}
+		
+		protected override void Edit(CurrencyManager source, int rownum, Rectangle Bounds, bool ReadOnly, string InstantText, bool CellIsVisible) 
+		{
+			row = rownum;	// save the row the cell is in, because it is not reachable from OnLeave
+
+			base.Edit(source, rownum, Bounds, ReadOnly, InstantText, CellIsVisible );
+		
+		}
+
+	}
+}
