@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Data;
 using System.Windows.Forms;
@@ -37,5 +38,80 @@ namespace Channels
 		void      AnimateControl();
 		int       Value();
 		int       Sync();
+	}
+
+	/// <summary>
+	/// Видимая часть элемента HMI на панели экрана
+	/// </summary>
+	public class UControl : Label
+	{
+		private HMIPanel form;
+		private IBase owner;
+		private PickBox pickbox;
+		private bool _togrid = true;
+
+		public UControl(HMIPanel f, IBase owner)
+		{
+			form = f;
+			this.owner = owner;
+			form.Panel.Controls.Add(this);
+			Click += new EventHandler(UControl_Click);
+		}
+
+		public void SetImageList(ImageList il)
+		{
+			ImageList = il;
+		}
+
+		/// <summary>
+		/// Маркеры перемещения и изменения размеров в режиме конструирования
+		/// </summary>
+		public void Wire()
+		{
+			if(pickbox == null)
+				pickbox = new PickBox(this);
+			pickbox.WireControl(this);
+		}
+
+		public bool toGrid
+		{
+			get { return _togrid; }
+			set { _togrid = value; }
+		}
+
+		public int SnapToGridX(int x)
+		{
+			return Snap(x, form.gridX);
+		}
+
+		public int SnapToGridY(int y)
+		{
+			return Snap(y, form.gridY);
+		}
+
+		public int SnapToGridW(int w)
+		{
+			return Math.Max(Snap(w, form.gridX), form.gridX);
+		}
+
+		public int SnapToGridH(int h)
+		{
+			return Math.Max(Snap(h, form.gridY), form.gridY);
+		}
+
+		private static int Snap(int v, int grid)
+		{
+			if(grid <= 1)
+				return v;
+			return (int)Math.Round((double)v / grid) * grid;
+		}
+
+		private void UControl_Click(object sender, EventArgs e)
+		{
+			if(form.DesignMode)
+				owner.ShowProperty();
+			else
+				owner.ClickControl();
+		}
 	}
 }

@@ -13,6 +13,7 @@ namespace calrero {
   using System.Runtime.Serialization;
   using System.Runtime.Serialization.Formatters.Binary;
   using WeifenLuo.WinFormsUI;
+  using FSim;
 
   using System.Threading;
   

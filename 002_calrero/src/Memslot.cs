@@ -12,6 +12,7 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
+using FSim;
 
 namespace calrero
 {

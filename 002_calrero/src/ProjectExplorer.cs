@@ -21,7 +21,7 @@ namespace calrero
 		public Program program;
 		public SymbolTable symtable;
 		public HardwareTable hdwtable;
-		public Settings prjsettings;
+		public Properties prjsettings;
 		public Fregat iFregat;
 
 		public ProjectSettings prjprop;

@@ -5,7 +5,7 @@ using calrero;
 using Channels;
 using Trayserv;
 
-namespace PlataSim
+namespace FSim
 {
     /// <summary>
     /// Summary description for FSimulator.

@@ -26,8 +26,8 @@ namespace calrero
 		public Panel panel1;
 		Controllers ctr = new Controllers();
 		FDSimulator fds = new FDSimulator();
-		private string settingsfile = "config\\Srvsettings.config";
-		private string statefile = "config\\Srvstate.config";
+		private string settingsfile = Path.Combine("config", "Srvsettings.config");
+		private string statefile = Path.Combine("config", "Srvstate.config");
 		public ImageList imageList2;
 		private int Hour;
 		private int Day;
@@ -217,7 +217,7 @@ namespace calrero
 			date=dt;
 			Day=dt.Day;
 			Hour=dt.Hour;
-			path=Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "log\\"+file);
+			path=Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), Path.Combine("log", file));
 			Impex imp;
 			if(File.Exists(path))
 			{
@@ -425,7 +425,7 @@ namespace calrero
 					Type t=typeof(IPlc);
 					try
 					{
-						t=Type.GetType("FSimulator,FSim",true);
+						t=Type.GetType("FSim.FSimulator,FSim",true);
 						nas = (IPlc)Activator.GetObject(t,"http://"+srvsettings.HmiRemoteServer+"/FSim.rem");
 						nas.GetScanTime();
 						System.Collections.IDictionary properties = ChannelServices.GetChannelSinkProperties(nas);
@@ -452,17 +452,18 @@ namespace calrero
 					writer.WriteLine("   <service>");
 					writer.WriteLine("    <wellknown ");
 					writer.WriteLine("      mode=\"Singleton\" ");
-					writer.WriteLine("      type=\"FSimulator,FSim\"");
+					writer.WriteLine("      type=\"FSim.FSimulator,FSim\"");
 					writer.WriteLine("      objectUri=\"FSim.rem\"");
 					writer.WriteLine("   />");
 					writer.WriteLine("  </service>");
 					writer.WriteLine("  <channels>");
-					writer.WriteLine("   <channel ref=\"http\" port=\"" + srvsettings.Port + "\"/>");
+					writer.WriteLine("   <channel ref=\"http\" port=\"" + srvsettings.Port + "\">");
                     writer.WriteLine("   <serverProviders> ");
                     writer.WriteLine("     <provider ref=\"wsdl\" />");
                     writer.WriteLine("       <formatter ref=\"soap\" typeFilterLevel=\"Low\" />");
                     writer.WriteLine("       <formatter ref=\"binary\" typeFilterLevel=\"Low\" />");
                     writer.WriteLine("   </serverProviders>");
+                    writer.WriteLine("   </channel>");
 					writer.WriteLine("  </channels>");
 					writer.WriteLine(" </application>");
 					writer.WriteLine("</system.runtime.remoting>");

@@ -1,0 +1,28 @@
+namespace calrero
+{
+	/// <summary>Проверка нового текста ячейки; true - значение принимается</summary>
+	public delegate bool ValidateTextDelegate(string newValue, string oldValue);
+
+	/// <summary>Проверка нового числа ячейки; true - значение принимается</summary>
+	public delegate bool ValidateNumberDelegate(int newValue, int oldValue);
+
+	/// <summary>Сообщение о ходе длительной операции</summary>
+	public delegate void ProjectCallback(string message);
+}
+
+// Namespaces that the IDE's files import and that hold nothing of their own.
+namespace FTypes
+{
+}
+
+namespace Lzss
+{
+}
+
+namespace TcpExchange
+{
+}
+
+namespace Trayserv
+{
+}

@@ -1,0 +1,6 @@
+namespace calrero
+{
+	public class Findrep : System.Windows.Forms.Form
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace calrero
+{
+	public class FuncChoose : System.Windows.Forms.Form
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace calrero
+{
+	public class ProjectSettings
+	{
+	}
+}

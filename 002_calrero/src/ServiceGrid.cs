@@ -1,0 +1,6 @@
+namespace calrero
+{
+	public class ServiceGrid : WeifenLuo.WinFormsUI.DockContent
+	{
+	}
+}

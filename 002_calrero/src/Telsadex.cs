@@ -1,0 +1,6 @@
+namespace calrero
+{
+	public class Telsadex : System.Windows.Forms.Form
+	{
+	}
+}

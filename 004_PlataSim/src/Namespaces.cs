@@ -1,0 +1,4 @@
+// The server's namespace that FSimulator.cs imports; nothing of it is used here.
+namespace Trayserv
+{
+}
