@@ -18,7 +18,7 @@ namespace Channels
 		private int _preciz = 1;
 		private string _edizm = "ед.";
 		// границы зон шкалы в процентах: ниже нормы, норма, выше нормы
-		private double[] _scale = { 0.0, 10.0, 90.0, 100.0 };
+		private double[] _scale = { 0.0, 0.0, 100.0, 100.0 };
 		private double _lastphy;
 		private string _message = "";
 

@@ -181,8 +181,8 @@ namespace Channels
 			boolCol.HeaderText = "Сообщение";
 			boolCol.Width = 350;
 			boolCol.ReadOnly = true;
-			ts1.GridColumnStyles.Add(boolCol);
 			this.dataGrid1.TableStyles.Add(ts1);
+			ts1.GridColumnStyles.Add(boolCol);
 
 			uc.Controls.Add(this.dataGrid1);
 			uc.Resize +=new EventHandler(uc_Resize);
@@ -276,12 +276,12 @@ namespace Channels
 			dates[0] = "Сегодня";
 			for(int i = 1; i < 30; i++)
 			{
-				string date = String.Format("{0:d}", dt.Subtract(new TimeSpan(i, 0, 0, 0))).Replace(".", "_");
+				string date = String.Format("{0:dd_MM_yyyy}", dt.Subtract(new TimeSpan(i, 0, 0, 0)));
 				bool msgs = false;
 
 				try
 				{      
-					msgs = form.Interface.CheckCurrentMessages(Path.GetDirectoryName(Application.ExecutablePath) + @"\log\" + date);
+					msgs = form.Interface.CheckCurrentMessages(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), Path.Combine("log", date)));
 				}
 				catch
 				{
@@ -351,7 +351,7 @@ namespace Channels
 		
 		void BindData(string dt)
 		{
-			string path = Path.GetDirectoryName(Application.ExecutablePath) + @"\log\";
+			string path = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "log") + Path.DirectorySeparatorChar;
 
 			if(dt == "Сегодня")
 				path = "";

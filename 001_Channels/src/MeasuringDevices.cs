@@ -71,7 +71,7 @@ namespace Channels
             groups=md;
             md =new DataTable("Messages"); // объект-палитра
             dc =new DataColumn( "id",typeof(System.Int32));dc.DefaultValue=0;md.Columns.Add(dc);
-            dc =new DataColumn( "message",typeof(System.String));dc.DefaultValue="";md.Columns.Add(dc);
+            dc =new DataColumn( "name",typeof(System.String));dc.DefaultValue="";md.Columns.Add(dc);
             dc =new DataColumn( "device",typeof(System.String));dc.DefaultValue="";md.Columns.Add(dc);
             dc =new DataColumn( "bgcolor",typeof(System.String));dc.DefaultValue="";md.Columns.Add(dc);
             dc =new DataColumn( "focolor",typeof(System.String));dc.DefaultValue="";md.Columns.Add(dc);
@@ -85,7 +85,7 @@ namespace Channels
             dc =new DataColumn( "phymax",typeof(System.Double));dc.DefaultValue=100.0;md.Columns.Add(dc);
             dc =new DataColumn( "preciz",typeof(System.Int32));dc.DefaultValue=1;md.Columns.Add(dc);
             dc =new DataColumn( "edizm",typeof(System.String));dc.DefaultValue="ед.";md.Columns.Add(dc);
-            devtypes=md;
+            DeviceTypes=md;
         }
 	}
 }

@@ -58,6 +58,20 @@ namespace Channels
 			Click += new EventHandler(UControl_Click);
 		}
 
+		/// <summary>
+		/// Номер картинки; номер за концом списка картинок дает последнюю картинку, пустой список - без картинки
+		/// </summary>
+		public new int ImageIndex
+		{
+			get { return base.ImageIndex; }
+			set
+			{
+				if(ImageList != null && value >= ImageList.Images.Count)
+					value = ImageList.Images.Count - 1;
+				base.ImageIndex = value;
+			}
+		}
+
 		public void SetImageList(ImageList il)
 		{
 			ImageList = il;

@@ -213,7 +213,7 @@ namespace calrero
 
 			// load a datatable
 			DateTime dt=DateTime.Now;
-			String file=String.Format("{0:d}",dt).Replace(".","_") +".datatable";
+			String file=String.Format("{0:dd_MM_yyyy}",dt) +".datatable";
 			date=dt;
 			Day=dt.Day;
 			Hour=dt.Hour;
@@ -428,6 +428,8 @@ namespace calrero
 						t=Type.GetType("FSim.FSimulator,FSim",true);
 						nas = (IPlc)Activator.GetObject(t,"http://"+srvsettings.HmiRemoteServer+"/FSim.rem");
 						nas.GetScanTime();
+						foreach(HMIPanel p in hmiforms)
+							p.Interface=nas;
 						System.Collections.IDictionary properties = ChannelServices.GetChannelSinkProperties(nas);
 						properties["timeout"]=8000;
 						return;
@@ -651,6 +653,7 @@ namespace calrero
 			{
 				string sfile="data.bin";
 				string path=Path.Combine(Path.GetDirectoryName(Application.ExecutablePath),@"log/" + sfile);
+				Directory.CreateDirectory(Path.GetDirectoryName(path));
 				FileStream fs=new FileStream(path,FileMode.Create);
 				BinaryWriter bw=new BinaryWriter(fs);
 				byte[] buffer;
@@ -663,7 +666,7 @@ namespace calrero
 				NetPlc.datatable.AcceptChanges();
 				if(NetPlc.datatable.Rows.Count==0) return;
 				// save a datatable
-				string file=String.Format("{0:d}",dt).Replace(".","_")+".datatable";
+				string file=String.Format("{0:dd_MM_yyyy}",dt)+".datatable";
 				path=Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), @"log/" + file);
 				Impex imp=new Impex();
 				imp.ExportData(NetPlc.datatable,path);
@@ -863,6 +866,8 @@ namespace calrero
 
 		private void Trayserv_Closing(object sender, CancelEventArgs e)
 		{
+			if(!notifyIcon1.Visible)
+				return;
 			e.Cancel=true;
 			srvsettings.HmiLoad="";
 			SetHmiMode("");

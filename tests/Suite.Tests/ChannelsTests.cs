@@ -52,6 +52,7 @@ public class ChannelsTests
 		d.AppMax = 1000;
 		d.PhyMin = -50;
 		d.PhyMax = 50;
+		d.PercentScale = new double[] { 0, 10, 90, 100 };
 		Assert.Equal(0.0, d.AppToPhy(500), 6);
 		Assert.Equal(0.5, d.NormalizedValue(), 6);
 		Assert.Equal(750, d.PhyToApp(25));
