@@ -428,10 +428,10 @@ namespace calrero
 						t=Type.GetType("FSim.FSimulator,FSim",true);
 						nas = (IPlc)Activator.GetObject(t,"http://"+srvsettings.HmiRemoteServer+"/FSim.rem");
 						nas.GetScanTime();
+						System.Collections.IDictionary properties = ChannelServices.GetChannelSinkProperties(nas);
+						try { properties["timeout"]=8000; } catch(NotSupportedException) { } // read-only under Mono
 						foreach(HMIPanel p in hmiforms)
 							p.Interface=nas;
-						System.Collections.IDictionary properties = ChannelServices.GetChannelSinkProperties(nas);
-						properties["timeout"]=8000;
 						return;
 					}
 					catch

@@ -14,14 +14,14 @@ public sealed class ServerProcess : IDisposable
 	public readonly int Port;
 	public Process Process;
 
-	public ServerProcess(Action<SrvSettings> settings)
+	public ServerProcess(Action<SrvSettings> settings, int port = 0)
 	{
 		Dir = Path.Combine(Path.GetTempPath(), "fserver-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(Dir);
 		string from = Path.GetDirectoryName(new Uri(typeof(ServerProcess).Assembly.CodeBase).LocalPath);
 		foreach(string f in new string[] { "FServer.exe", "FSim.dll", "Channels.dll", "Compress.dll" })
 			File.Copy(Path.Combine(from, f), Path.Combine(Dir, f));
-		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+		TcpListener l = new TcpListener(IPAddress.Loopback, port);
 		l.Start();
 		Port = ((IPEndPoint)l.LocalEndpoint).Port;
 		l.Stop();

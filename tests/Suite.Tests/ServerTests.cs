@@ -1,16 +1,9 @@
 using System;
 using System.IO;
-using System.Runtime.Remoting.Channels;
-using System.Runtime.Remoting.Channels.Http;
 using Xunit;
 
 public class ServerTests
 {
-	static ServerTests()
-	{
-		ChannelServices.RegisterChannel(new HttpClientChannel(), false);
-	}
-
 	[Fact]
 	public void ServerStartsWritesItsConfigAndPublishesTheSimulatorOverHttpRemoting()
 	{

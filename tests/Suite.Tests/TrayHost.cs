@@ -1,0 +1,134 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Remoting.Channels;
+using System.Threading;
+using System.Windows.Forms;
+using calrero;
+using Compress;
+
+/// <summary>
+/// Runs the tray server in the test process. Its files live beside Application.ExecutablePath, which here is the
+/// test host's folder: the files a test writes there are removed by Clean.
+/// </summary>
+public static class TrayHost
+{
+	public static readonly string ExeDir = Path.GetDirectoryName(Application.ExecutablePath);
+	static readonly string[] Created = { "config/Srvsettings.config", "config/Srvstate.config", "FServer.exe.config", "log", "plc", "hmi" };
+
+	public static string PathOf(string name)
+	{
+		return Path.Combine(ExeDir, name);
+	}
+
+	public static void Settings(Action<SrvSettings> change)
+	{
+		Clean();
+		SrvSettings s = new SrvSettings();
+		change(s);
+		new Impex().ExportData(s.SerializeObject(), PathOf("config/Srvsettings.config"));
+	}
+
+	public static SrvSettings SavedSettings()
+	{
+		SrvSettings s = new SrvSettings();
+		s.DeserializeObject((object[])new Impex().ImportData(PathOf("config/Srvsettings.config")));
+		return s;
+	}
+
+	public static void Clean()
+	{
+		foreach(string name in Created)
+		{
+			string p = PathOf(name);
+			if(Directory.Exists(p))
+				Directory.Delete(p, true);
+			else if(File.Exists(p))
+				File.Delete(p);
+		}
+		if(Directory.Exists(PathOf("config")) && Directory.GetFileSystemEntries(PathOf("config")).Length == 0)
+			Directory.Delete(PathOf("config"));
+		foreach(IChannel c in ChannelServices.RegisteredChannels)
+			if(c.ChannelName == "http")
+				ChannelServices.UnregisterChannel(c);
+	}
+
+	public static void Pump(int ms)
+	{
+		DateTime end = DateTime.Now.AddMilliseconds(ms);
+		while(DateTime.Now < end)
+		{
+			Application.DoEvents();
+			Thread.Sleep(10);
+		}
+	}
+
+	/// <summary>A click on the tray icon; the settings dialog that it opens is handed to the action.</summary>
+	public static void ClickTrayIcon(Trayserv t, Action<Form> onDialog)
+	{
+		System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+		timer.Interval = 200;
+		timer.Tick += delegate
+		{
+			foreach(Form f in Application.OpenForms)
+				if(f is NotifyDLG && f.Visible)
+				{
+					timer.Stop();
+					onDialog(f);
+					return;
+				}
+		};
+		timer.Start();
+		typeof(Trayserv).GetMethod("notifyIcon1_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(t, new object[] { null, EventArgs.Empty });
+		timer.Dispose();
+	}
+
+	public static Button ButtonOf(Control form, string text)
+	{
+		foreach(Control c in form.Controls)
+		{
+			if(c is Button && c.Text == text)
+				return (Button)c;
+			Button b = ButtonOf(c, text);
+			if(b != null)
+				return b;
+		}
+		return null;
+	}
+
+	public static object Field(object o, string name)
+	{
+		return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(o);
+	}
+
+	/// <summary>A program as the IDE's build writes it: code, the end marker, two CRC bytes, 16384 bytes in all.</summary>
+	public static byte[] Program(params byte[] code)
+	{
+		byte[] image = new byte[16384];
+		code.CopyTo(image, 0);
+		new byte[] { 0x0F, 0xF8, 0x57, 0xF8, 0xC0, 0x00, 0x12, 0x34 }.CopyTo(image, code.Length);
+		return image;
+	}
+
+	public static int FreePortUnder10000()
+	{
+		for(int p = 9100; p < 9999; p++)
+		{
+			try
+			{
+				System.Net.Sockets.TcpListener l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Any, p);
+				l.Start();
+				l.Stop();
+				l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Any, Convert.ToInt32(p.ToString(), 16));
+				l.Start();
+				l.Stop();
+				return p;
+			}
+			catch
+			{
+			}
+		}
+		throw new Exception("no free port");
+	}
+}

@@ -1,0 +1,146 @@
+using System;
+using System.Collections;
+using System.Data;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Windows.Forms;
+using calrero;
+using Channels;
+using Compress;
+using Xunit;
+
+public class TrayservTests : IDisposable
+{
+	public void Dispose()
+	{
+		TrayHost.Clean();
+	}
+
+	static bool Journal(DataTable dt, int group, int msg)
+	{
+		foreach(DataRow r in dt.Rows)
+		{
+			ulong d = (ulong)r["DATA"];
+			if((int)(d >> 48) == group && (int)((d >> 32) & 0xFFFF) == msg)
+				return true;
+		}
+		return false;
+	}
+
+	[Fact]
+	public void SettingChangedInTheTrayDialogIsSavedAndApplied()
+	{
+		TrayHost.Settings(s => { });
+		Trayserv t = new Trayserv(true);
+		TrayHost.ClickTrayIcon(t, dlg =>
+		{
+			SrvSettings s = (SrvSettings)((NotifyDLG)dlg).SelectedObject;
+			s.HmiSlideTime = 7;
+			Assert.False(TrayHost.ButtonOf(dlg, "Остановить сервер").Enabled);
+			TrayHost.ButtonOf(dlg, "OK").PerformClick();
+		});
+		Assert.Equal(7, TrayHost.SavedSettings().HmiSlideTime);
+		Assert.False(t.IsDisposed);
+		t.Dispose();
+	}
+
+	[Fact]
+	public void NetPlcRunsTheLoadedProgramAndJournalsStartAndStop()
+	{
+		TrayHost.Settings(s => { s.NetPlcLoad = true; s.HmiLoad = "plc/"; s.NetSyncTime = 100; });
+		Directory.CreateDirectory(TrayHost.PathOf("plc"));
+		// NC 0; SET 010: bit 010 follows the inverse of bit 0
+		File.WriteAllBytes(TrayHost.PathOf("plc/PROGRAM.BIN"), TrayHost.Program(0x10, 0x00, 0x50, 0x08));
+		File.WriteAllBytes(TrayHost.PathOf("plc/DATA.BIN"), new byte[] { 0x11, 0x22 });
+		NetPlc.SetBit(8, false);
+		Trayserv t = new Trayserv(true);
+		Assert.Equal(0x11, NetPlc.GetByte(2048));
+		TrayHost.Pump(1500);
+		Assert.True(NetPlc.GetBit(8));
+		Assert.True(Journal(NetPlc.datatable, 100, 5));
+		t.ServerStop();
+		string log = TrayHost.PathOf(Path.Combine("log", string.Format("{0:dd_MM_yyyy}", DateTime.Now) + ".datatable"));
+		DataTable saved = (DataTable)new Impex().ImportData(log);
+		Assert.True(Journal(saved, 100, 4));
+		t.Dispose();
+	}
+
+	[Fact]
+	public void ScreensLoadFromTheHmiFolderAndAPushedScreenIsAdded()
+	{
+		MeasuringDevices.CreateData();
+		HMIPanel editor = new HMIPanel(new Form());
+		editor.Panel = new Panel();
+		ArrayList screen = new ArrayList();
+		screen.Add(((IBase)new FBase(editor, false)).SerializeObject());
+		screen.Add(((IBase)new ABase(editor, false)).SerializeObject());
+		TrayHost.Settings(s => { s.HmiLoad = "hmi/"; s.NetSyncTime = 100; });
+		new Impex().ExportData(screen, TrayHost.PathOf("hmi/one.hmi"));
+		Trayserv t = new Trayserv(true);
+		ComboBox combo = (ComboBox)TrayHost.Field(t, "comboBox1");
+		Assert.Equal(new object[] { "one.hmi" }, new ArrayList(combo.Items).ToArray());
+
+		MemoryStream ms = new MemoryStream();
+		new BinaryFormatter().Serialize(ms, screen);
+		new FSim.FSimulator().RunHMI(ms.ToArray());
+		TrayHost.Pump(2000);
+		Assert.Equal("Fregat HMI Editor", combo.SelectedItem);
+		Assert.Equal(2, t.hmiforms.Count);
+		t.Dispose();
+	}
+
+	[Fact]
+	public void AutoSaveKeepsTheControllersAcrossStopAndStart()
+	{
+		TrayHost.Settings(s => { s.AutoSave = true; });
+		FDSimulator plc = new FDSimulator();
+		plc.SetNode = 5;
+		plc.PlcWriteMem(new byte[] { 7, 8, 9 }, 3, 10);
+		Trayserv t = new Trayserv(true);
+		t.ServerStop();
+		t.Dispose();
+		plc.SetNode = 5;
+		plc.PlcWriteMem(new byte[3], 3, 10);
+		t = new Trayserv(true);
+		byte[] back = new byte[3];
+		plc.SetNode = 5;
+		plc.PlcReadMem(ref back, 3, 10);
+		Assert.Equal(new byte[] { 7, 8, 9 }, back);
+		t.Dispose();
+	}
+
+	[Fact]
+	public void ClientModeScreensReadTheRemotePlcAndStopEndsTheServer()
+	{
+		int port = TrayHost.FreePortUnder10000();
+		using(ServerProcess srv = new ServerProcess(s => { s.NetPlcLoad = true; s.HmiLoad = "plc/"; }, port))
+		{
+			Directory.CreateDirectory(srv.PathOf("plc"));
+			File.WriteAllBytes(srv.PathOf("plc/PROGRAM.BIN"), TrayHost.Program());
+			File.WriteAllBytes(srv.PathOf("plc/DATA.BIN"), new byte[] { 0, 0x40, 0, 0 });
+			srv.Start();
+			FSim.FSimulator remote = (FSim.FSimulator)Activator.GetObject(typeof(FSim.FSimulator), "http://127.0.0.1:" + port + "/FSim.rem");
+			Assert.True(ServerProcess.WaitFor(() => remote.GetWord(2048) != 0, 20000));
+
+			MeasuringDevices.CreateData();
+			HMIPanel editor = new HMIPanel(new Form());
+			editor.Panel = new Panel();
+			ArrayList screen = new ArrayList();
+			screen.Add(((IBase)new FBase(editor, false)).SerializeObject());
+			screen.Add(((IBase)new ABase(editor, false)).SerializeObject());
+			TrayHost.Settings(s => { s.HmiLoad = "hmi/"; s.NetSyncTime = 100; s.HmiRemoteServer = "127.0.0.1:" + port; });
+			new Impex().ExportData(screen, TrayHost.PathOf("hmi/one.hmi"));
+			NetPlc.SetWord(2048, 0);
+			Trayserv t = new Trayserv(false);
+			TrayHost.Pump(1500);
+			HMIPanel shown = (HMIPanel)t.hmiforms[0];
+			Assert.Same(TrayHost.Field(t, "nas"), shown.Interface);
+			Assert.Equal(remote.GetWord(2048), shown.Interface.GetWord(2048));
+			Assert.NotEqual(NetPlc.GetWord(2048), remote.GetWord(2048));
+
+			TrayHost.ClickTrayIcon(t, dlg => TrayHost.ButtonOf(dlg, "Остановить сервер").PerformClick());
+			Assert.True(t.IsDisposed || !t.Visible && !((NotifyIcon)TrayHost.Field(t, "notifyIcon1")).Visible);
+			Assert.DoesNotContain(t, new ArrayList(Application.OpenForms).ToArray());
+		}
+	}
+}
