@@ -45,6 +45,31 @@ public class ChannelsTests
 	}
 
 	[Fact]
+	public void ControlWritesItsReportWhenItsBitReachesTheReportLevel()
+	{
+		string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N"));
+		System.IO.Directory.CreateDirectory(dir);
+		System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "template.xls"), "шаблон");
+		HMIPanel screen = NewScreen();
+		DContr valve = new DContr(screen, false);
+		valve.Address = "4020";
+		valve.EnaAddress = "4021";
+		valve.ReportLevel = true;
+		valve.ReportTemplateFile = System.IO.Path.Combine(dir, "template.xls");
+		valve.ReportOutputFile = System.IO.Path.Combine(dir, "report_*.xls");
+		NetPlc.SetBit(2064, false);
+		NetPlc.SetBit(2065, true);
+		valve.ShowControl();
+		Assert.Empty(System.IO.Directory.GetFiles(dir, "report_*"));
+		NetPlc.SetBit(2064, true);
+		valve.ShowControl();
+		string[] reports = System.IO.Directory.GetFiles(dir, "report_*.xls");
+		Assert.Single(reports);
+		Assert.Equal("шаблон", System.IO.File.ReadAllText(reports[0]));
+		System.IO.Directory.Delete(dir, true);
+	}
+
+	[Fact]
 	public void DeviceScalesBothWaysAndReportsLeavingTheNormalZone()
 	{
 		Device d = new Device();
