@@ -16,6 +16,7 @@ namespace calrero
 		Fregat fregat;
 
 		string connfile = "Connections.datatable";
+		ImageList ac { get { return imageList1; } }	// так список картинок назван в InitializeComponent
 
 		public Connman(Fregat f)
 		{
