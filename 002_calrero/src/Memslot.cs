@@ -94,13 +94,16 @@ namespace calrero
 		/// </summary>
 		public Memslot(HardwareMonitor h,int id)
 		{
-			if(h.fregat.project!=null)
-				prjsettings=h.fregat.project.prjprop;
+			if(h.telsadex.project!=null)
+				prjsettings=h.telsadex.project.prjprop;
 			idx=id;
 			//
 			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
+			// blank placeholders for the three slot pictures when the resources have none
+			for(int i=imageList1.Images.Count;i<3;i++)
+				imageList1.Images.Add(new Bitmap(16,16));
 			this.hm=h;
 			int type=1;
 			bool _bintype=true;
@@ -722,6 +725,36 @@ namespace calrero
 					break;
 				}
 			return true;
+		}
+
+		/// <summary>
+		/// Shows the address in label2 (base abase) and, in memory mode, splits data into the four
+		/// memtext lines: Bytes bytes per value, low byte first, zero-padded in base cbase. Each
+		/// value ends with a space, so DataStopEditing can join the lines and split them again.
+		/// For example, 16 bytes 0x01,0x02,... with Bytes 2 and cbase 16 give "0201 0403 ".
+		/// </summary>
+		public void GenerateText()
+		{
+			if(memaddr<0)
+				label2.Text="";
+			else
+				label2.Text=Convert.ToString(memaddr,abase).PadLeft(5,'0')+" ";
+			if(!bintype){
+				int digits=Convert.ToString((1L<<(8*Bytes))-1,cbase).Length;
+				int perline=datasize/4;
+				for(int i=0;i<4;i++){
+					string s="";
+					for(int p=i*perline;p<(i+1)*perline;p+=Bytes){
+						long val=0;
+						for(int k=Bytes-1;k>=0;--k)
+							val=(val<<8)+data[p+k];
+						s+=Convert.ToString(val,cbase).PadLeft(digits,'0')+" ";
+					}
+					memtext[i]=s;
+				}
+			}
+			label1.Invalidate();
+			label2.Invalidate();
 		}
 
 		/// <summary>
