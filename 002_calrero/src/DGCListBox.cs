@@ -68,6 +68,7 @@ namespace calrero
 
 		protected override void SetDataGridInColumn(DataGrid value)
 		{
+			if(value == null) return; // Mono hands no grid before the table style is on one
 			datagrid = value;
 			boldFont = new Font(datagrid.Font,FontStyle.Bold);
 			//　datagridのコントロールを既に親に持っている場合は解除。

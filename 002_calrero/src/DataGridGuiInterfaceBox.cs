@@ -43,6 +43,7 @@ namespace calrero
 		
 		protected override void SetDataGridInColumn(DataGrid value)
 		{
+			if(value == null) return; // Mono hands no grid before the table style is on one
 			this.datagrid = value;
 			base.SetDataGridInColumn(value);
 			

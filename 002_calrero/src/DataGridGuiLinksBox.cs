@@ -41,6 +41,7 @@ namespace calrero
 
 		 protected override void SetDataGridInColumn(DataGrid value)
         {
+            if(value == null) return; // Mono hands no grid before the table style is on one
             datagrid = value;
             base.SetDataGridInColumn(value);
             font = datagrid.Font;

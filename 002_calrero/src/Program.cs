@@ -2627,6 +2627,7 @@ namespace calrero
 			this.SuspendLayout();
 			this.dataGrid1.Size = new System.Drawing.Size(738, 410);
 			this.imageList1.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList1.ImageStream")));
+			for(int i = this.imageList1.Images.Count; i < 43; i++) this.imageList1.Images.Add(new System.Drawing.Bitmap(16, 16)); // blank placeholders
 			this.imageList1.Images.SetKeyName(0, "");
 			this.imageList1.Images.SetKeyName(1, "");
 			this.imageList1.Images.SetKeyName(2, "");

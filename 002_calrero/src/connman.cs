@@ -275,6 +275,7 @@ namespace calrero
 			// 
 			
 			this.ac.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList1.ImageStream")));
+			for(int i = this.ac.Images.Count; i < 43; i++) this.ac.Images.Add(new System.Drawing.Bitmap(16, 16)); // blank placeholders
 			this.ac.Images.SetKeyName(0, "");
 			this.ac.Images.SetKeyName(1, "");
 			this.ac.Images.SetKeyName(2, "");
