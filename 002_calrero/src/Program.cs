@@ -1197,13 +1197,13 @@ namespace calrero
 			}
 			else
 			{
-				project.iTelsadex.WaitState(true);
+				project.iFregat.WaitState(true);
 				BuildThread();
 				if (errbuild)
 					MessageBox.Show(errtxt,"Ошибки сборки");
 				project.symtable.SynchronizeFormatAddress();
 				StoreTimers();
-				project.iTelsadex.WaitState(false);
+				project.iFregat.WaitState(false);
 				if (run)
 				{
 					HardwareMonitor hm=instance.hmonitor;
