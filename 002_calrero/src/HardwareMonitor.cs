@@ -220,7 +220,7 @@ namespace calrero {
       // imageList1
       // 
       this.imageList1.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList1.ImageStream")));
-      for(int i = this.imageList1.Images.Count; i < 19; i++) this.imageList1.Images.Add(new System.Drawing.Bitmap(16, 16)); // blank placeholders
+      for(int i = this.imageList1.Images.Count; i < 14; i++) this.imageList1.Images.Add(new System.Drawing.Bitmap(16, 16)); // blank placeholders
       this.imageList1.TransparentColor = System.Drawing.Color.Transparent;
       this.imageList1.Images.SetKeyName(0, "");
       this.imageList1.Images.SetKeyName(1, "");
@@ -315,6 +315,7 @@ namespace calrero {
       // imageList2
       // 
       this.imageList2.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList2.ImageStream")));
+      for(int i = this.imageList2.Images.Count; i < 5; i++) this.imageList2.Images.Add(new System.Drawing.Bitmap(16, 16)); // blank placeholders
       this.imageList2.TransparentColor = System.Drawing.Color.Transparent;
       this.imageList2.Images.SetKeyName(0, "");
       this.imageList2.Images.SetKeyName(1, "");

@@ -915,7 +915,7 @@ namespace calrero
 			// 
 			// ac
 			// 
-			this.ac.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList1.ImageStream")));
+			this.imageList1.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList1.ImageStream")));
 			// 
 			// splitter1
 			// 

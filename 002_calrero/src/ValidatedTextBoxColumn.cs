@@ -17,6 +17,7 @@ namespace calrero
 		}
 
 		protected override void SetDataGridInColumn(DataGrid value) {
+			if(value == null) return; // Mono hands no grid before the table style is on one
 			datagrid = value;
 			font = datagrid.Font;
 			base.SetDataGridInColumn(value);
