@@ -9,17 +9,13 @@ using calrero;
 using Compress;
 
 /// <summary>
-/// Runs the tray server in the test process. Its files live beside Application.ExecutablePath, which here is the
-/// test host's folder: the files a test writes there are removed by Clean.
+/// Runs the tray server in the test process, with its files in ExeDir.
 /// </summary>
 public static class TrayHost
 {
-	public static readonly string ExeDir = Path.GetDirectoryName(Application.ExecutablePath);
-	static readonly string[] Created = { "config/Srvsettings.config", "config/Srvstate.config", "FServer.exe.config", "log", "plc", "hmi" };
-
 	public static string PathOf(string name)
 	{
-		return Path.Combine(ExeDir, name);
+		return ExeDir.PathOf(name);
 	}
 
 	public static void Settings(Action<SrvSettings> change)
@@ -39,16 +35,7 @@ public static class TrayHost
 
 	public static void Clean()
 	{
-		foreach(string name in Created)
-		{
-			string p = PathOf(name);
-			if(Directory.Exists(p))
-				Directory.Delete(p, true);
-			else if(File.Exists(p))
-				File.Delete(p);
-		}
-		if(Directory.Exists(PathOf("config")) && Directory.GetFileSystemEntries(PathOf("config")).Length == 0)
-			Directory.Delete(PathOf("config"));
+		ExeDir.Clean();
 		foreach(IChannel c in ChannelServices.RegisteredChannels)
 			if(c.ChannelName == "http")
 				ChannelServices.UnregisterChannel(c);

@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows.Forms;
+
+/// <summary>
+/// The programs keep their files beside Application.ExecutablePath, which in the test process is the test host's
+/// folder. Provision puts the IDE's shipped data files there; Clean removes whatever the tests added.
+/// </summary>
+public static class ExeDir
+{
+	public static readonly string Dir = Path.GetDirectoryName(Application.ExecutablePath);
+	static readonly HashSet<string> before = new HashSet<string>(Directory.GetFileSystemEntries(Dir));
+
+	public static string PathOf(string name)
+	{
+		return Path.Combine(Dir, name);
+	}
+
+	public static void Provision()
+	{
+		string from = Path.Combine(Path.GetDirectoryName(new Uri(typeof(ExeDir).Assembly.CodeBase).LocalPath), "config");
+		Directory.CreateDirectory(PathOf("config"));
+		foreach(string f in Directory.GetFiles(from))
+			File.Copy(f, Path.Combine(PathOf("config"), Path.GetFileName(f)), true);
+	}
+
+	public static void Clean()
+	{
+		foreach(string p in Directory.GetFileSystemEntries(Dir))
+		{
+			if(before.Contains(p))
+				continue;
+			if(Directory.Exists(p))
+				Directory.Delete(p, true);
+			else
+				File.Delete(p);
+		}
+	}
+}

@@ -1,0 +1,62 @@
+using System.Windows.Forms;
+using calrero;
+using WeifenLuo.WinFormsUI;
+using Xunit;
+
+public class IdeShellTests
+{
+	[Fact]
+	public void MainWindowStartsWithMenuStatusBarProjectListAndOutputAndOpensEachWindow()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			Fregat f = ide.Main;
+			Assert.Equal(new[] { "Файл", "Правка", "Вид", "Проект", "ПЛК", "Сервис" }, Texts(f.Menu));
+			Assert.True(f.GetSBar().Panels.Count >= 2);
+			Assert.Same(f.dockPanel, f.outputwin.DockPanel);
+			Assert.True(f.outputwin.Visible);
+			Assert.False(ide.MenuItem("Файл,Сохранить").Enabled);
+			Assert.True(Telsadex.dFunctions.Tables["Functions"].Rows.Count > 0);
+			Assert.True(f.dHardware.Tables["Modules"].Rows.Count > 0);
+
+			foreach(string item in new[] { "Вид,Свойства", "Вид,Список проектов", "ПЛК,Монитор", "ПЛК,Соединения", "ПЛК,Каталог аппаратуры" })
+				ide.Menu(item);
+			foreach(DockContent c in new DockContent[] { f.settings, f.projectlist, f.hmonitor, f.connman, f.hwconfig })
+			{
+				Assert.Same(f.dockPanel, c.DockPanel);
+				Assert.NotNull(c.Parent);
+			}
+			ide.Menu("ПЛК,Сетевой обмен PROFIBUS");
+			ide.Menu("ПЛК,Редактор данных");
+			Assert.Contains(typeof(Netman), Shown(f));
+			Assert.Contains(typeof(HexEditor), Shown(f));
+		}
+	}
+
+	static string[] Texts(Menu m)
+	{
+		string[] t = new string[m.MenuItems.Count];
+		for(int i = 0; i < t.Length; i++)
+			t[i] = m.MenuItems[i].Text;
+		return t;
+	}
+
+	internal static System.Collections.Generic.List<System.Type> Shown(Form main)
+	{
+		System.Collections.Generic.List<System.Type> l = new System.Collections.Generic.List<System.Type>();
+		Collect(main, l);
+		foreach(Form o in main.OwnedForms)
+			Collect(o, l);
+		return l;
+	}
+
+	static void Collect(Control c, System.Collections.Generic.List<System.Type> l)
+	{
+		foreach(Control x in c.Controls)
+		{
+			if(x is DockContent)
+				l.Add(x.GetType());
+			Collect(x, l);
+		}
+	}
+}
