@@ -10,7 +10,24 @@ using System.Windows.Forms;
 public static class ExeDir
 {
 	public static readonly string Dir = Path.GetDirectoryName(Application.ExecutablePath);
+	// One test run at a time uses the folder: the lock is held until the test process ends.
+	static readonly FileStream runlock = Lock();
 	static readonly HashSet<string> before = new HashSet<string>(Directory.GetFileSystemEntries(Dir));
+
+	static FileStream Lock()
+	{
+		while(true)
+		{
+			try
+			{
+				return new FileStream(Path.Combine(Path.GetTempPath(), "fregat-tests.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+			}
+			catch(IOException)
+			{
+				System.Threading.Thread.Sleep(500);
+			}
+		}
+	}
 
 	public static string PathOf(string name)
 	{
