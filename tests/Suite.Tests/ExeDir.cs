@@ -10,20 +10,40 @@ using System.Windows.Forms;
 public static class ExeDir
 {
 	public static readonly string Dir = Path.GetDirectoryName(Application.ExecutablePath);
-	// One test run at a time uses the folder: the lock is held until the test process ends.
-	static readonly FileStream runlock = Lock();
+	// One test run at a time uses the folder: the lock file holds the id of the test process that owns it.
+	static readonly bool locked = Lock();
 	static readonly HashSet<string> before = new HashSet<string>(Directory.GetFileSystemEntries(Dir));
 
-	static FileStream Lock()
+	static bool Lock()
 	{
+		string file = Path.Combine(Path.GetTempPath(), "fregat-tests.lock");
+		int me = System.Diagnostics.Process.GetCurrentProcess().Id;
 		while(true)
 		{
 			try
 			{
-				return new FileStream(Path.Combine(Path.GetTempPath(), "fregat-tests.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+				File.WriteAllText(file + me, me.ToString());
+				File.Move(file + me, file);
+				EventHandler release = delegate { File.Delete(file); };
+				AppDomain.CurrentDomain.DomainUnload += release;
+				AppDomain.CurrentDomain.ProcessExit += release;
+				return true;
 			}
 			catch(IOException)
 			{
+				File.Delete(file + me);
+				try
+				{
+					System.Diagnostics.Process.GetProcessById(int.Parse(File.ReadAllText(file)));
+				}
+				catch(ArgumentException)
+				{
+					File.Delete(file);	// its owner has ended
+					continue;
+				}
+				catch(IOException)
+				{
+				}
 				System.Threading.Thread.Sleep(500);
 			}
 		}
