@@ -421,6 +421,10 @@ namespace calrero
 
 			dataview=new System.Data.DataView(dataset.Tables["Program"]);
 			dataview.Sort="Order";
+			// Mono: пустая сетка без строки добавления не открывает редактор ячейки при фокусе,
+			// а первую добавленную строку показывает только после повторной привязки
+			dataview.AllowNew=false;
+			dataview.ListChanged+=delegate { if (dataview.Count==1) { dataGrid1.DataSource=null; dataGrid1.DataSource=dataview; } };
 			dataGrid1.DataSource=dataview;
 			ReorderBlocks();
 			this.SetIconIndex(2);
@@ -1595,7 +1599,7 @@ namespace calrero
 				if (op=="") 
 				{
 
-					if (line==lines-1) 
+					if (currline==lines-1) 
 					{
 						errbuild=true;
 						errtxt+="Отсутствует выходная катушка"+string.Format("Блок:{0}, цепь: {1}, строка: {2}\n\r",block,circuit,line);
@@ -1897,7 +1901,7 @@ namespace calrero
 			System.Data.DataRowView drv;
 			string btype="";
 			int pos=dataGrid1.CurrentRowIndex;
-			if (pos>=0)
+			if (pos>=0 && pos<dataview.Count)	// пустая таблица блоков (Mono): строки нет
 			{
 				drv=dataview[pos];
 				btype=(string)drv["Type"];

@@ -12,6 +12,25 @@ namespace calrero
 	///<exclude/>
 	public class StlParameters
 	{
+		// Mono: DataGrid (ProcessDialogKey, ProcessKeyPreview) забирает Enter и Esc у дочерних
+		// полей ввода, поэтому поле передает их в свой KeyDown само
+		class KeyTextBox : TextBox
+		{
+			protected override bool IsInputKey(Keys k)
+			{
+				return k == Keys.Return || k == Keys.Escape || base.IsInputKey(k);
+			}
+
+			protected override bool ProcessKeyMessage(ref Message m)
+			{
+				Keys k = (Keys)(int)m.WParam;
+				if (m.Msg == 0x100 && (k == Keys.Return || k == Keys.Escape))
+					return ProcessKeyEventArgs(ref m);
+				return base.ProcessKeyMessage(ref m);
+			}
+		}
+
+
 		Rectangle lrect = Rectangle.Empty;//label
 		Rectangle mrect = Rectangle.Empty;//command
 		Rectangle prect = Rectangle.Empty;//command + additional parameters
@@ -47,7 +66,7 @@ namespace calrero
 		//controls
 		protected ListBox listBoxC = new ListBox();
 		protected int listsize = 7;
-		protected TextBox textBoxC = new TextBox();
+		protected TextBox textBoxC = new KeyTextBox();
 		protected Label apply = new Label();
 		protected Label ladvw = new Label();
 
