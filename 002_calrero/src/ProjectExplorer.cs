@@ -561,7 +561,7 @@ namespace calrero
 			impfilename = file;
 			string s = System.IO.Path.GetDirectoryName(file);
 			string sobj = "Импорт проекта";
-			int psl = s.LastIndexOf("\\", s.Length-1, s.Length-1);
+			int psl = s.LastIndexOf(System.IO.Path.DirectorySeparatorChar, s.Length-1, s.Length-1);
 			if (psl >0)
 				sobj = s.Substring(psl+1, s.Length-psl-1);
 			else
@@ -594,7 +594,7 @@ namespace calrero
 			bool needcomm2 = needcomm;
 			try
 			{
-				fs = new FileStream(path+"\\COMMENT.APL", FileMode.Open);
+				fs = new FileStream(System.IO.Path.Combine(path, "COMMENT.APL"), FileMode.Open);
 				br = new BinaryReader(fs);
 			}
 			catch
