@@ -1,0 +1,446 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using calrero;
+using Xunit;
+
+/// <summary>STL editor, symbol table and the build of program.bin/data.bin, driven from the IDE's main window.</summary>
+public class StlBuildTests : IDisposable
+{
+	readonly string dir = Path.Combine(Path.GetTempPath(), "stlbuild-" + Guid.NewGuid().ToString("N"));
+
+	public StlBuildTests()
+	{
+		Directory.CreateDirectory(dir);
+	}
+
+	public void Dispose()
+	{
+		Directory.Delete(dir, true);
+	}
+
+	[Fact]
+	public void StlLinesTypedInPlaceAreStoredAsTheCompilerReadsThemAndCreateSymbols()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			ide.Menu("Файл,Создать");
+			Program prog = ide.Main.project.program;
+			StlIde.Call(prog, "menuItem3_Click", null, EventArgs.Empty);
+			TrayHost.Pump(200);
+			StlEditor ed = (StlEditor)prog.FindDocument("Stl:Block0");
+
+			StlIde.TypeInCell(ed, 1, 3, "TNO");
+			StlIde.TypeInCell(ed, 1, 4, "+1X1");		// !X1
+			StlIde.ClickBelowLastRow(ed);
+			StlIde.TypeInCell(ed, 2, 3, "YON");
+			StlIde.TypeInCell(ed, 2, 4, "+/Y1");		// ?Y1
+			StlIde.TypeInCell(ed, 0, 2, "Pump");
+
+			DataView stl = new DataView(ide.Main.project.dProject.Tables["Stl"], "Block = 0", "Number", DataViewRowState.CurrentRows);
+			Assert.Equal("Pump", stl[0]["Label"]);
+			Assert.Equal(new[] { "TNO", "C:X1;" }, new[] { stl[1]["Mnemonic"], stl[1]["Contact"] });
+			Assert.Equal(new[] { "YON", "C:Y1;" }, new[] { stl[2]["Mnemonic"], stl[2]["Contact"] });
+			Assert.Equal("I", StlIde.Symbol(ide, "X1")["Type"]);
+			Assert.Equal("F", StlIde.Symbol(ide, "Y1")["Type"]);
+		}
+	}
+
+	[Fact]
+	public void SymbolTableAddsValidatesJumpsFromAReferenceDeletesExportsAndImports()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			ide.Menu("Файл,Создать");
+			ide.Main.project.prjprop.ProjectPath = dir;
+			ide.Menu("Вид,Таблица символов");
+			SymbolTable st = ide.Main.project.symtable;
+
+			StlIde.ToolButton(st, 0);
+			AddSymbols add = StlIde.Open<AddSymbols>();
+			Assert.Equal("X1", StlIde.Create(add, "", "X1", "I"));
+			Assert.Equal("Y1", StlIde.Create(add, "", "Y1", "F"));
+			Assert.Equal("Имя: Level создано.", StlIde.Create(add, "4000", "Level", "M"));
+			Assert.Equal("Имя Level уже существует!!!", StlIde.Create(add, "", "Level", "M"));
+			Assert.Equal("Недопустимые символы в адресе 99 ", StlIde.Create(add, "99", "Pump", "I"));
+			add.Close();
+			Assert.Equal(new object[] { "M", "M", 2048 }, new[] { StlIde.Symbol(ide, "Level")["Type"], StlIde.Symbol(ide, "Level")["Def"], StlIde.Symbol(ide, "Level")["Address"] });
+			Assert.False(st.ValidateName("Level", "X1"));
+			Assert.False(st.ValidateName("A:B", "X1"));
+			Assert.True(st.ValidateName("Start", "X1"));
+
+			StlIde.StlBlock(ide, new[] { "TNA", "C:X1;" }, new[] { "YON", "C:Y1;" });
+			StlIde.Build(ide, false);
+			((StlEditor)ide.Main.project.program.FindDocument("Stl:Block0")).Close();
+			StlIde.SelectSymbol(st, "X1");
+			st.dataGrid1_Click(null, EventArgs.Empty);
+			DataView refs = (DataView)TrayHost.Field(st, "xview");
+			Assert.Equal(1, refs.Count);
+			Assert.Equal(new object[] { "R", "0", "0" }, new[] { refs[0]["Type"], refs[0]["Block"], refs[0]["Circuit"] });
+			StlIde.Call(st, "dataGrid2_Click", null, EventArgs.Empty);
+			Assert.NotNull(ide.Main.project.program.FindDocument("Stl:Block0"));
+
+			StlIde.SelectSymbol(st, "Level");
+			using(StlIde.Answers a = new StlIde.Answers("ok"))
+				StlIde.ToolButton(st, 2);
+			Assert.Null(StlIde.Symbol(ide, "Level"));
+
+			string names = Path.Combine(dir, "names.dataset");
+			StlIde.SelectSymbol(st, "X1");
+			using(StlIde.Answers a = new StlIde.Answers(names, "ok"))
+				StlIde.ToolButton(st, 6);
+			using(StlIde.Answers a = new StlIde.Answers("no"))
+				ide.Menu("Файл,Создать");
+			Assert.Null(StlIde.Symbol(ide, "X1"));
+			using(StlIde.Answers a = new StlIde.Answers(names))
+				StlIde.ToolButton(ide.Main.project.symtable, 5);
+			Assert.Equal("I", StlIde.Symbol(ide, "X1")["Type"]);
+			Assert.Null(StlIde.Symbol(ide, "Y1"));
+		}
+	}
+
+	[Fact]
+	public void BuildOfAnLadAndAnStlBlockWritesProgramDataAndTimersAndListsTheOutput()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			ide.Menu("Файл,Создать");
+			ide.Main.project.prjprop.ProjectPath = dir;
+			ide.Menu("Вид,Таблица символов");
+			SymbolTable st = ide.Main.project.symtable;
+			foreach(string n in new[] { "X1", "X2" })
+				st.CreateName("", n, "авто", "I");
+			foreach(string n in new[] { "Y1", "Y2", "T1" })
+				st.CreateName("", n, "авто", "F");
+			st.CreateName("4000", "Level", "авто", "M");
+			StlIde.Symbol(ide, "Level")["Value"] = 0x1234;
+
+			StlIde.StlBlock(ide, new[] { "TNA", "C:X1;" }, new[] { "YON", "C:Y1;" });
+			StlIde.AddCircuit(ide, 0, 1, new[] { "TNA", "C:X2;" }, new[] { "TIM", "C:T1;N:10;" });
+			StlIde.StlBlock(ide, new[] { "TNO", "C:X1;" }, new[] { "TNE", "C:X2;" }, new[] { "YON", "C:Y2;" });
+			Program prog = ide.Main.project.program;
+			prog.dataGrid1.CurrentRowIndex = 1;
+			StlIde.Call(prog, "menuItem16_Click", null, EventArgs.Empty);	// "Открыть как" LAD
+			Assert.Equal("Lad", prog.dataview[1]["Type"]);
+			TrayHost.Pump(200);
+
+			LadEditor led = (LadEditor)prog.FindDocument("Lad:Block1");
+			using(StlIde.Answers a = new StlIde.Answers())
+			{
+				StlIde.ToolButton(led, 12);		// "Сборка проекта" of the LAD editor
+				Assert.Empty(a.Seen);
+			}
+
+			byte[] code = { 0x08, 0x00, 0x54, 0x00, 0x08, 0x01, 0x64, 0x02, 10, 0x00, 0x18, 0x00, 0x28, 0x01, 0x54, 0x01, 0x0F, 0xF8, 0x57, 0xF8, 0xC0, 0x00 };
+			byte[] bin = File.ReadAllBytes(Path.Combine(dir, "program.bin"));
+			Assert.Equal(16384, bin.Length);
+			Assert.Equal(code, Slice(bin, 0, code.Length));
+			int crc = 0;
+			foreach(byte b in code)
+				crc += b;
+			Assert.Equal(new[] { (byte)crc, (byte)(crc >> 8) }, Slice(bin, code.Length, 2));
+			Assert.StartsWith("Новый проект", System.Text.Encoding.Unicode.GetString(bin, code.Length + 2, 384));
+
+			byte[] data = File.ReadAllBytes(Path.Combine(dir, "data.bin"));
+			Assert.Equal(2050, data.Length);
+			Assert.Equal(new byte[] { 0x34, 0x12 }, Slice(data, 0, 2));
+
+			DataTable timers = ide.Main.project.dProject.Tables["Timers"];
+			Assert.Equal(1, timers.Rows.Count);
+			Assert.Equal(new object[] { "T1", 9 }, timers.Rows[0].ItemArray);
+			Assert.Contains(StlIde.Output(ide), r => (string)r["Text"] == "Длина программы: 0x18 байт.");
+			Assert.Equal("Lad", prog.dataview[1]["Type"]);
+		}
+	}
+
+	[Fact]
+	public void BuildReportsAMissingOutputCoilAtTheEndOfALaterCircuitAndWritesNoProgram()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			ide.Menu("Файл,Создать");
+			ide.Main.project.prjprop.ProjectPath = dir;
+			ide.Menu("Вид,Таблица символов");
+			ide.Main.project.symtable.CreateName("", "X1", "авто", "I");
+			ide.Main.project.symtable.CreateName("", "Y1", "авто", "F");
+			StlIde.StlBlock(ide, new[] { "TNA", "C:X1;" }, new[] { "", "" }, new[] { "YON", "C:Y1;" });
+			StlIde.AddCircuit(ide, 0, 1, new[] { "TNA", "C:X1;" }, new[] { "", "" });
+
+			using(StlIde.Answers a = new StlIde.Answers("ok"))
+			{
+				StlIde.Build(ide, false);
+				Assert.Contains("Отсутствует выходная катушка", a.Seen[0]);
+			}
+			DataRow[] errors = StlIde.Output(ide).FindAll(r => (int)r["Type"] == 0).ToArray();
+			Assert.Single(errors);
+			Assert.Equal("Отсутствует выходная катушка", errors[0]["Text"]);
+			Assert.Equal(1, errors[0]["Circuit"]);
+			Assert.False(File.Exists(Path.Combine(dir, "program.bin")));
+		}
+	}
+
+	[Fact]
+	public void BuildAndLoadPutsProgramBinIntoTheConnectedPlc()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			ide.Main.fgtsettings.Autoserve = "Да";
+			HardwareMonitor hm = ide.Main.hmonitor;
+			using(StlIde.Answers a = new StlIde.Answers("yes"))
+				hm.ConnectProc("local", "8989", "симулятор", 1, 0);
+			Assert.True(hm.connected);
+			ide.Menu("Файл,Создать");
+			ide.Main.project.prjprop.ProjectPath = dir;
+			ide.Menu("Вид,Таблица символов");
+			ide.Main.project.symtable.CreateName("", "X1", "авто", "I");
+			ide.Main.project.symtable.CreateName("", "Y1", "авто", "F");
+			StlIde.StlBlock(ide, new[] { "TNA", "C:X1;" }, new[] { "YON", "C:Y1;" });
+
+			using(StlIde.Answers a = new StlIde.Answers())
+			{
+				StlIde.Build(ide, true);
+				Assert.Empty(a.Seen);
+			}
+			byte[] bin = File.ReadAllBytes(Path.Combine(dir, "program.bin"));
+			byte[] plc = new byte[16384];
+			hm.remSim.PlcReadProgram(ref plc, 16384, 0);
+			Assert.Equal(Slice(bin, 0, 12 + 384), Slice(plc, 0, 12 + 384));
+			hm.remSim.Stop(false);
+		}
+	}
+
+	static byte[] Slice(byte[] b, int from, int n)
+	{
+		byte[] r = new byte[n];
+		Array.Copy(b, from, r, 0, n);
+		return r;
+	}
+}
+
+/// <summary>Steps of the STL, symbol and build jobs as the user takes them in the IDE.</summary>
+static class StlIde
+{
+	public static object Call(object o, string method, params object[] args)
+	{
+		for(Type t = o.GetType(); t != null; t = t.BaseType)
+		{
+			MethodInfo m = t.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+			if(m != null)
+				return m.Invoke(o, args);
+		}
+		throw new MissingMethodException(method);
+	}
+
+	static object Field(object o, string name)
+	{
+		for(Type t = o.GetType(); t != null; t = t.BaseType)
+		{
+			FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+			if(f != null)
+				return f.GetValue(o);
+		}
+		throw new MissingFieldException(name);
+	}
+
+	/// <summary>A click on a cell of the STL grid, a click on the box it shows, then typing and Enter.</summary>
+	public static void TypeInCell(StlEditor ed, int row, int col, string text)
+	{
+		StlParameters p = (StlParameters)Field(ed, "parameters");
+		p.SetSelData(row, col);
+		if(col != 2 || (int)ed.dataGrid1[row, 0] >= 0)
+		{
+			Label overlay = (Label)Field(p, "ladvw");
+			Rectangle cell = ed.dataGrid1.GetCellBounds(row, col);
+			Call(p, "ladvw_MouseDown", overlay, new MouseEventArgs(MouseButtons.Left, 1, cell.X - overlay.Left + 3, 3, 0));
+		}
+		TextBox box = (TextBox)Field(p, "textBoxC");
+		Assert.True(box.Visible);
+		box.Focus();
+		Keys(box, text);
+		Keys(box, "{ENTER}");
+	}
+
+	/// <summary>
+	/// Keystrokes as SendKeys makes them, sent to the control's window (SendKeys itself sends to the active
+	/// window, and without a window manager there is none); they go through the message loop as typed keys do.
+	/// </summary>
+	static void Keys(Control c, string keys)
+	{
+		typeof(SendKeys).GetMethod("Parse", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { keys });
+		System.Collections.Queue queue = (System.Collections.Queue)typeof(SendKeys).GetField("keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
+		xplat.GetMethod("SendInput", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static).Invoke(null, new object[] { c.Handle, queue });
+		queue.Clear();
+		TrayHost.Pump(200);
+	}
+
+	/// <summary>A click in the grid's empty row below the last line adds a line to the circuit.</summary>
+	public static void ClickBelowLastRow(StlEditor ed)
+	{
+		DataGrid g = ed.dataGrid1;
+		int rows = ((DataView)g.DataSource).Count;
+		Rectangle last = g.GetCellBounds(rows - 1, 3);
+		// Editor's handler (StlEditor has its own for the row headers)
+		typeof(Editor).GetMethod("dataGrid1_MouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ed, new object[] { g, new MouseEventArgs(MouseButtons.Left, 1, last.X + 3, last.Bottom + 3, 0) });
+	}
+
+	public static DataRow Symbol(IdeHost ide, string name)
+	{
+		DataRow[] r = ide.Main.project.dProject.Tables["SymbolTable"].Select("Name = '" + name + "'");
+		return r.Length == 0 ? null : r[0];
+	}
+
+	public static void SelectSymbol(SymbolTable st, string name)
+	{
+		DataView v = (DataView)st.dataGrid1.DataSource;
+		for(int i = 0; i < v.Count; i++)
+		{
+			if((string)v[i]["Name"] == name)
+			{
+				st.dataGrid1.CurrentRowIndex = i;
+				st.dataGrid1.Select(i);
+			}
+			else
+				st.dataGrid1.UnSelect(i);
+		}
+	}
+
+	public static void ToolButton(Control window, int index)
+	{
+		ToolBar tb = (ToolBar)Field(window, "toolBar1");
+		tb.GetType().GetMethod("OnButtonClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tb, new object[] { new ToolBarButtonClickEventArgs(tb.Buttons[index]) });
+		TrayHost.Pump(100);
+	}
+
+	public static T Open<T>() where T : Form
+	{
+		foreach(Form f in Application.OpenForms)
+			if(f is T)
+				return (T)f;
+		return null;
+	}
+
+	/// <summary>Fills the AddSymbols dialog and presses "Создать"; returns the line it shows.</summary>
+	public static string Create(AddSymbols dlg, string address, string name, string type)
+	{
+		((TextBox)Field(dlg, "textBox1")).Text = address;
+		((TextBox)Field(dlg, "textBox2")).Text = name;
+		((ComboBox)Field(dlg, "comboBox1")).Text = type;
+		((Button)Field(dlg, "button1")).PerformClick();
+		return ((Label)Field(dlg, "label4")).Text;
+	}
+
+	/// <summary>A new STL block from the Program toolbar's drop-down, with its first circuit's lines.</summary>
+	public static void StlBlock(IdeHost ide, params string[][] lines)
+	{
+		Program prog = ide.Main.project.program;
+		int block = ide.Main.project.cBlocks;
+		Call(prog, "menuItem3_Click", null, EventArgs.Empty);
+		TrayHost.Pump(100);
+		AddCircuit(ide, block, 0, lines);
+	}
+
+	/// <summary>Lines of a circuit as the STL editor stores them (the circuit's header row is added when missing).</summary>
+	public static void AddCircuit(IdeHost ide, int block, int circuit, params string[][] lines)
+	{
+		DataTable stl = ide.Main.project.dProject.Tables["Stl"];
+		foreach(DataRow r in stl.Select("Block = " + block + " AND Circuit = " + circuit + " AND Number >= 0"))
+			r.Delete();
+		if(stl.Select("Block = " + block + " AND Circuit = " + circuit).Length == 0)
+			stl.Rows.Add(Row(stl, block, circuit, -999, "", ""));
+		for(int i = 0; i < lines.Length; i++)
+			stl.Rows.Add(Row(stl, block, circuit, i, lines[i][0], lines[i][1]));
+	}
+
+	static DataRow Row(DataTable stl, int block, int circuit, int number, string mnemonic, string contact)
+	{
+		DataRow r = stl.NewRow();
+		r["Block"] = block;
+		r["Circuit"] = circuit;
+		r["Number"] = number;
+		r["Mnemonic"] = mnemonic;
+		r["Contact"] = contact;
+		return r;
+	}
+
+	/// <summary>The Program toolbar's "Сборка проекта" (9) or "Сборка и загрузка проекта в ПЛК" (10).</summary>
+	public static void Build(IdeHost ide, bool load)
+	{
+		ToolButton(ide.Main.project.program, load ? 10 : 9);
+	}
+
+	public static List<DataRow> Output(IdeHost ide)
+	{
+		DataTable t = (DataTable)Field(ide.Main.outputwin, "datatable");
+		return new List<DataRow>(t.Select());
+	}
+
+	/// <summary>
+	/// Answers the modal boxes and file dialogs the IDE opens, in turn: "ok", "yes", "no" or "cancel" for a message box
+	/// (an unexpected box gets "ok"), a path for a file dialog. Seen collects the texts of the boxes.
+	/// </summary>
+	public sealed class Answers : IDisposable
+	{
+		readonly Queue<string> queue;
+		readonly Timer timer = new Timer();
+		public readonly List<string> Seen = new List<string>();
+
+		public Answers(params string[] answers)
+		{
+			queue = new Queue<string>(answers);
+			timer.Interval = 100;
+			timer.Tick += Tick;
+			timer.Start();
+		}
+
+		void Tick(object sender, EventArgs e)
+		{
+			List<Form> forms = new List<Form>();
+			foreach(Form f in Application.OpenForms)
+				forms.Add(f);
+			foreach(Form f in forms)
+			{
+				if(!f.Visible)
+					continue;
+				if(f.GetType().Name == "MessageBoxForm")
+				{
+					Seen.Add((string)Field(f, "msgbox_text"));
+					string a = queue.Count > 0 ? queue.Dequeue() : "ok";
+					f.DialogResult = a == "yes" ? DialogResult.Yes : a == "no" ? DialogResult.No : a == "cancel" ? DialogResult.Cancel : DialogResult.OK;
+					return;
+				}
+				if(f.GetType().Name == "DialogForm" && queue.Count > 0)
+				{
+					string path = queue.Dequeue();
+					Control name = Find(f, c => c is ComboBox && ((ComboBox)c).DropDownStyle != ComboBoxStyle.DropDownList);
+					name.Text = path;
+					((Button)Find(f, c => c is Button && (c.Text == "Open" || c.Text == "Save"))).PerformClick();
+					return;
+				}
+			}
+		}
+
+		static Control Find(Control parent, Predicate<Control> match)
+		{
+			foreach(Control c in parent.Controls)
+			{
+				if(match(c))
+					return c;
+				Control r = Find(c, match);
+				if(r != null)
+					return r;
+			}
+			return null;
+		}
+
+		public void Dispose()
+		{
+			timer.Stop();
+			timer.Dispose();
+		}
+	}
+}
