@@ -200,16 +200,18 @@ public class StlBuildTests : IDisposable
 			ide.Main.project.symtable.CreateName("", "Y1", "авто", "F");
 			StlIde.StlBlock(ide, new[] { "TNA", "C:X1;" }, new[] { "YON", "C:Y1;" });
 
+			List<string> boxes;
 			using(StlIde.Answers a = new StlIde.Answers())
 			{
 				StlIde.Build(ide, true);
-				Assert.Empty(a.Seen);
+				boxes = a.Seen;
 			}
-			byte[] bin = File.ReadAllBytes(Path.Combine(dir, "program.bin"));
 			byte[] plc = new byte[16384];
 			hm.remSim.PlcReadProgram(ref plc, 16384, 0);
-			Assert.Equal(Slice(bin, 0, 12 + 384), Slice(plc, 0, 12 + 384));
 			hm.remSim.Stop(false);
+			Assert.Empty(boxes);
+			byte[] bin = File.ReadAllBytes(Path.Combine(dir, "program.bin"));
+			Assert.Equal(Slice(bin, 0, 12 + 384), Slice(plc, 0, 12 + 384));
 		}
 	}
 
