@@ -30,7 +30,6 @@ namespace calrero
 			}
 		}
 
-
 		Rectangle lrect = Rectangle.Empty;//label
 		Rectangle mrect = Rectangle.Empty;//command
 		Rectangle prect = Rectangle.Empty;//command + additional parameters
