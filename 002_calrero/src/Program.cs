@@ -421,6 +421,7 @@ namespace calrero
 
 			dataview=new System.Data.DataView(dataset.Tables["Program"]);
 			dataview.Sort="Order";
+			dataview.AllowNew=false; // Mono: иначе пустая таблица при получении фокуса падает в DataGrid.Edit
 			dataGrid1.DataSource=dataview;
 			ReorderBlocks();
 			this.SetIconIndex(2);
@@ -1367,7 +1368,7 @@ namespace calrero
 				return;
 			}
 			this.panel.Text="Запись PROGRAM.BIN...";
-			string fn=Path.Combine(project.prjprop.ProjectPath,"program.bin");
+			string fn=Path.Combine(project.prjprop.ProjectPath,"PROGRAM.BIN");
 
 			if (!Directory.Exists(project.prjprop.ProjectPath))
 			{
@@ -1429,7 +1430,7 @@ namespace calrero
 						}
 					}
 
-					fn=Path.Combine(project.prjprop.ProjectPath,"data.bin");
+					fn=Path.Combine(project.prjprop.ProjectPath,"DATA.BIN");
 					fs=new FileStream(fn,FileMode.Create);
 					bw=new BinaryWriter(fs);
 					for (int i=0;i<maxaddr;i++)
@@ -1897,7 +1898,7 @@ namespace calrero
 			System.Data.DataRowView drv;
 			string btype="";
 			int pos=dataGrid1.CurrentRowIndex;
-			if (pos>=0)
+			if (pos>=0 && pos<dataview.Count) // Mono: у пустой таблицы CurrentRowIndex = 0
 			{
 				drv=dataview[pos];
 				btype=(string)drv["Type"];
