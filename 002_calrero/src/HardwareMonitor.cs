@@ -1129,7 +1129,7 @@ namespace calrero {
             if (telsadex.project.program.timers.Contains(tname)){
               int addr=(int)telsadex.project.program.timers[tname];
               if (remSim.PlcReadProgram(ref data,2,addr)){
-                TimerValues[tname]=(int)data[1];
+                TimerValues[tname]=(int)data[0];
               }
             }
           }
@@ -1555,7 +1555,7 @@ namespace calrero {
       }
       //Псевдо-пуск контроллера
       remSim.Start(false);
-      remSim.GetControllerType();
+      ShowRunState();
       timer1.Start();
     }
 
@@ -1699,22 +1699,33 @@ namespace calrero {
                   (int)lStep1.Value;
     }
 
+    private void ShowRunState() {
+      //Тип и состояние ПЛК - первая строка надписи, имя проекта остается
+      int p=connectname.IndexOf(":\n\r");
+      connectname=remSim.GetControllerType()+(p<0?"":connectname.Substring(p));
+      ShowConnectState();
+    }
+
     private void bPusk_Click(object sender, System.EventArgs e) {
       remSim.Start(false);
+      ShowRunState();
     }
 
     private void bStop_Click(object sender, System.EventArgs e) {
       remSim.Stop(true);
       remSim.Stop(false);
+      ShowRunState();
     }
 
     private void button1_Click(object sender, System.EventArgs e) {
       remSim.Start(true);
+      ShowRunState();
     }
 
     private void bStep_Click(object sender, System.EventArgs e) {
       int i=Steps();
       remSim.Step(i);
+      ShowRunState();
     }
 
     private void bRead_Click(object sender, System.EventArgs e) {

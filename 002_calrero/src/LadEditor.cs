@@ -2331,6 +2331,7 @@ namespace calrero
 					}
 					DrawVatch(LadRow[i],LadCol[i], val);
 				}
+				dataGrid1.Invalidate();	// Mono: DataGrid не перерисовывает ячейки, измененные через DataView
 			}
 			catch
 			{

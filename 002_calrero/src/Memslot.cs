@@ -115,6 +115,7 @@ namespace calrero
 			if(prjsettings!=null){
 				switch(prjsettings.СистемаСчисления){
 					case "16":
+						Cbase=16;
 						break;
 					case "8":
 						Cbase=8;

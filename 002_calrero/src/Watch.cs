@@ -129,6 +129,8 @@ namespace calrero
 				Memslot ms=(Memslot)ioslots[i];
 				if (!panel1.Controls.Contains(ms))
 				{
+					ms=new Memslot(hm,i);		// a new slot takes the base and data size of the open project
+					ioslots[i]=ms;
 					ShowSlot(ms);
 					active=i;
 					return;
