@@ -1371,7 +1371,7 @@ namespace calrero
 				return;
 			}
 			this.panel.Text="Запись PROGRAM.BIN...";
-			string fn=Path.Combine(project.prjprop.ProjectPath,"program.bin");
+			string fn=Path.Combine(project.prjprop.ProjectPath,"PROGRAM.BIN");
 
 			if (!Directory.Exists(project.prjprop.ProjectPath))
 			{
@@ -1433,7 +1433,7 @@ namespace calrero
 						}
 					}
 
-					fn=Path.Combine(project.prjprop.ProjectPath,"data.bin");
+					fn=Path.Combine(project.prjprop.ProjectPath,"DATA.BIN");
 					fs=new FileStream(fn,FileMode.Create);
 					bw=new BinaryWriter(fs);
 					for (int i=0;i<maxaddr;i++)
