@@ -421,6 +421,7 @@ namespace calrero
 
 			dataview=new System.Data.DataView(dataset.Tables["Program"]);
 			dataview.Sort="Order";
+			dataview.AllowNew=false; // Mono: иначе пустая таблица при получении фокуса падает в DataGrid.Edit
 			dataGrid1.DataSource=dataview;
 			ReorderBlocks();
 			this.SetIconIndex(2);
@@ -1897,7 +1898,7 @@ namespace calrero
 			System.Data.DataRowView drv;
 			string btype="";
 			int pos=dataGrid1.CurrentRowIndex;
-			if (pos>=0)
+			if (pos>=0 && pos<dataview.Count) // Mono: у пустой таблицы CurrentRowIndex = 0
 			{
 				drv=dataview[pos];
 				btype=(string)drv["Type"];
