@@ -316,6 +316,7 @@ namespace calrero
 			int addr = 2048+bank*4096;
 			
 			DataTable dt = dataview.Table;
+			dataGrid1.DataSource = null;	// Mono: первая строка в пустой привязанной таблице ломает CurrentCell (Edit -> GetCellBounds)
 			dt.Clear();
 
 			for(int i = 0; i < 2048; i += 16)
@@ -329,6 +330,7 @@ namespace calrero
 				row["Number"] = i;
 				dt.Rows.Add(row);
 			}
+			dataGrid1.DataSource = dataview;
 		}
 
 		// Изменение номера банка
@@ -849,9 +851,9 @@ namespace calrero
 				try
 				{
 					ulong ival = Convert.ToUInt64(num, codebase);
-					if (datasize < 2)
+					if (datasize < 3)	// двойное слово тоже (сдвиг int на 32 давал 1)
 					{
-						ulong maxnum = (ulong)(1 << (8 << datasize));
+						ulong maxnum = (ulong)1 << (8 << datasize);
 						if(ival < maxnum)
 						{
 							dv[erow]["i"+(ecol-1).ToString()] = num.PadLeft(PaddingSymbols(datasize, codebase),'0');

@@ -2086,6 +2086,7 @@ namespace calrero
 					return;
 				// Name and Comment come from the module row, IO takes its Type number, and Address
 				// takes its Contact value.
+				sview.AllowNew = true;	// как в ImportNames: вид таблицы запрещает AddNew
 				for (int iii=0; iii<dvs.Count; iii++)
 				{
 					DataRowView newRow = sview.AddNew();
@@ -2099,6 +2100,7 @@ namespace calrero
 					newRow["Address"] = (int)dvs[iii]["Contact"];
 					newRow.EndEdit();
 				}
+				sview.AllowNew = false;
 				dvs = null;
 				dataGrid1.Refresh();
 			}
