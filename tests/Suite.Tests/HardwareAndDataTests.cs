@@ -1,0 +1,396 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using calrero;
+using Channels;
+using Compress;
+using Xunit;
+
+/// <summary>
+/// The hardware catalogue, the rack table, the data banks, the HMI message tables and the PROFIBUS links, each run
+/// from the IDE's main window; the PLC is the in-process simulator (monitor host "local").
+/// </summary>
+public class HardwareAndDataTests
+{
+	[Fact]
+	public void CatalogueShowsModulesOfTheChosenTypeAndSavesAnAddedModule()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			ide.Menu("ПЛК,Каталог аппаратуры");
+			HardwareConfig hw = ide.Main.hwconfig;
+			((ComboBox)Field(hw, "comboBox1")).SelectedIndex = 3;		// Модули ввода-вывода
+			Assert.Equal(new[] { "DI-8", "DO-8" }, Column((DataView)hw.dataGrid1.DataSource, "Name"));
+
+			Click(hw, 1);												// Добавить модуль
+			List<string> shown = Modal(() => Click(hw, 0), DialogResult.OK);	// Сохранить конфигурацию
+			Assert.Equal(new[] { "Конфигурация сохранена" }, shown);
+
+			DataSet saved = (DataSet)new Impex().ImportData(ExeDir.PathOf("config/Hardware.config"));
+			DataRow added = saved.Tables["Modules"].Select("ID = 5")[0];
+			Assert.Equal(2, (int)added["Type"]);
+			Assert.Equal(5, saved.Tables["Modules"].Rows.Count);
+		}
+	}
+
+	[Fact]
+	public void ModulesDroppedIntoTheRackGiveContactsThatTheBuildLinksToTheSymbolsWhenTheConfigurationIsApplied()
+	{
+		string tmp = TempDir();
+		try
+		{
+			using(IdeHost ide = new IdeHost())
+			{
+				ide.Menu("Файл,Создать");
+				ProjectExplorer p = ide.Main.project;
+				p.prjprop.ProjectPath = tmp;
+				ide.Menu("ПЛК,Каталог аппаратуры");
+				HardwareTable ht = p.hdwtable;
+				Drop(ht, ht.dataGrid1, 0, 1, DragFromCatalogue(ide.Main.hwconfig, 2));
+				Drop(ht, ht.dataGrid1, 1, 1, DragFromCatalogue(ide.Main.hwconfig, 3));
+				DataTable hw = p.dProject.Tables["Hardware"];
+				Assert.Equal("DI-8", hw.Select("ID = 0")[0]["Type"]);
+				DataRow[] contacts = p.dProject.Tables["Hdwspec"].Select("ID = 0", "Contact");
+				Assert.Equal(8, contacts.Length);
+				Assert.Equal("M0_DI_IN3", contacts[3]["Name"]);
+				DataView slots = (DataView)ht.dataGrid1.DataSource;		// адреса модулей, как их вводят в таблицу
+				slots[0]["Address"] = "0";
+				slots[0].EndEdit();
+				slots[1]["Address"] = "100";
+				slots[1].EndEdit();
+
+				// the input module's contacts become symbols (its name dropped on the symbol table); an output as the
+				// LAD editor adds it goes to a free output contact
+				ide.Menu("Вид,Таблица символов");
+				p.symtable.CreateName("2000", "FLAG", "авто", "F");
+				TrayHost.Pump(200);
+				Modal(() => Drop(p.symtable, p.symtable.dataGrid1, 0, 2, "DI-8"), DialogResult.Yes);
+				p.symtable.AddToSymbolTable("Y", "I", 2, 1);
+
+				Click(ht, 3);											// Применить конфигурацию
+				Assert.Empty(Modal(() => ide.Menu("Проект,Сборка")));
+				DataTable sym = p.dProject.Tables["SymbolTable"];
+				Assert.Equal("M0_DI_IN3", sym.Select("Name = 'IN3'")[0]["Hvar"]);
+				Assert.Equal(3, sym.Select("Name = 'IN3'")[0]["Address"]);
+				Assert.Equal(Convert.ToInt32("100", 8), sym.Select("Name = 'Y'")[0]["Address"]);
+
+				// the configuration goes to a file and comes back after "Новая конфигурация"
+				string file = Path.Combine(tmp, "rack.dataset");
+				Modal(() => Click(ht, 2), Answer(ht, "saveFileDialog1", file));
+				Click(ht, 0);
+				Assert.Equal("", p.dProject.Tables["Hardware"].Select("ID = 0")[0]["Type"]);
+				Modal(() => Click(ht, 1), Answer(ht, "openFileDialog1", file));
+				Assert.Equal("DO-8", p.dProject.Tables["Hardware"].Select("ID = 1")[0]["Type"]);
+				Assert.Equal(16, p.dProject.Tables["Hdwspec"].Rows.Count);
+			}
+		}
+		finally
+		{
+			Directory.Delete(tmp, true);
+		}
+	}
+
+	[Fact]
+	public void DataBankEditedAsBytesAndDwordsGoesToThePlcAndComesBackFromItAndFromAFile()
+	{
+		string tmp = TempDir();
+		try
+		{
+			using(IdeHost ide = new IdeHost())
+			{
+				Connect(ide.Main);
+				ide.Menu("ПЛК,Редактор данных");
+				HexEditor hex = (HexEditor)Field(ide.Main, "hexedit");
+				((ComboBox)Field(hex, "comboBox1")).SelectedIndex = 4;	// банк 4: новый блок с 044000
+				DataView dv = (DataView)hex.dataGrid1.DataSource;
+				Assert.Equal("44000", dv[0]["BaseAddress"]);
+
+				hex.dataGrid1.CurrentCell = new DataGridCell(0, 1);
+				Invoke(hex, "dataGrid1_Click", hex.dataGrid1, EventArgs.Empty);
+				Type(hex, "377");
+				Type(hex, "12");
+				Type(hex, "9");										// не восьмеричное: не принимается
+				Assert.Equal(new[] { "377", "012", "000" }, new[] { dv[0]["i0"], dv[0]["i1"], dv[0]["i2"] });
+				((ComboBox)Field(hex, "combobase")).SelectedIndex = 2;	// 16
+				((ComboBox)Field(hex, "combosize")).SelectedIndex = 2;	// двойное слово
+				dv = (DataView)hex.dataGrid1.DataSource;
+				Assert.Equal("00000aff", dv[0]["i0"]);
+				hex.dataGrid1.CurrentCell = new DataGridCell(0, 2);
+				Invoke(hex, "dataGrid1_Click", hex.dataGrid1, EventArgs.Empty);
+				Type(hex, "12345678");
+				Assert.Equal("12345678", dv[0]["i1"]);
+
+				Click(hex, 5);											// записать в ПЛК
+				byte[] mem = new byte[8];
+				ide.Main.hmonitor.PLCReadMemory(2048 + 4 * 4096, 8, ref mem);
+				Assert.Equal(new byte[] { 0xff, 0x0a, 0, 0, 0x78, 0x56, 0x34, 0x12 }, mem);
+				Click(hex, 0);
+				Click(hex, 4);											// прочитать из ПЛК
+				dv = (DataView)hex.dataGrid1.DataSource;
+				Assert.Equal(new[] { "00000aff", "12345678" }, new[] { dv[0]["i0"], dv[0]["i1"] });
+
+				string file = Path.Combine(tmp, "bank4.dataset");
+				Modal(() => Click(hex, 2), Answer(hex, "saveFileDialog1", file));
+				Click(hex, 0);
+				Modal(() => Click(hex, 1), Answer(hex, "openFileDialog1", file));
+				dv = (DataView)hex.dataGrid1.DataSource;
+				Assert.Equal(new[] { "00000aff", "12345678" }, new[] { dv[0]["i0"], dv[0]["i1"] });
+				ide.Main.hmonitor.DisconnectProc();
+			}
+		}
+		finally
+		{
+			Directory.Delete(tmp, true);
+		}
+	}
+
+	[Fact]
+	public void MessageTablesSavedFromTheIdeAreTheGroupsMessagesAndDevicesTheServerLoads()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			ide.Menu("Файл,Создать");
+			ide.Menu("Вид,Таблицы сообщений HMI");
+			Messages m = ide.Main.project.messages;
+			string hmi = "hmi-" + Guid.NewGuid().ToString("N") + "/";	// папка HmiLoad сервера
+			Directory.CreateDirectory(ExeDir.PathOf(hmi));
+			ComboBox table = (ComboBox)Field(m, "comboBox1");
+			object[][] rows = { new object[] { 1, "Насосная" }, new object[] { 7, "Перегрев", "T1" }, new object[] { 3, "T1" } };
+			string[] files = { "groups", "messages", "devices" };
+			for(int i = 0; i < 3; i++)
+			{
+				table.SelectedIndex = i;
+				DataRowView r = ((DataView)m.dataGrid1.DataSource).AddNew();
+				for(int c = 0; c < rows[i].Length; c++)
+					r[c] = rows[i][c];
+				r.EndEdit();
+				Modal(() => Click(m, 2), Answer(m, "saveFileDialog1", ExeDir.PathOf(hmi + files[i] + ".datatable")));
+			}
+			Click(m, 0);												// очистить
+			Assert.Equal(0, ide.Main.project.dProject.Tables["Messages"].Rows.Count);
+			Modal(() => Click(m, 1), Answer(m, "openFileDialog1", ExeDir.PathOf(hmi + "messages.datatable")));
+			Assert.Equal("Перегрев", ((DataView)m.dataGrid1.DataSource)[0]["name"]);
+
+			SrvSettings s = new SrvSettings();
+			s.HmiLoad = hmi;
+			new Impex().ExportData(s.SerializeObject(), ExeDir.PathOf("config/Srvsettings.config"));
+			Trayserv t = new Trayserv(true);
+			try
+			{
+				Assert.Equal("Насосная", MeasuringDevices.Groups.Select("id = 1")[0]["name"]);
+				Assert.Equal("T1", MeasuringDevices.Messages.Select("id = 7")[0]["device"]);
+				Assert.Equal(new[] { "T1" }, MeasuringDevices.DeviceNames);
+			}
+			finally
+			{
+				t.Dispose();
+			}
+		}
+	}
+
+	[Fact]
+	public void ProfibusLinksAreSavedOpenedWrittenToThePlcAndReadBack()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			Connect(ide.Main);
+			ide.Menu("ПЛК,Сетевой обмен PROFIBUS");
+			Netman n = (Netman)Field(ide.Main, "netman");
+			DataView links = (DataView)n.dataGrid1.DataSource;
+			Set(links[0], 64, 72, 1024, 3, 1);							// биты 0100..0117 (2 байта) узлу 3
+			Set(links[1], 3000, 3004, 4000, 2, 2);						// слова 3000..3004
+			Click(n, 2);												// сохранить
+			Assert.True(File.Exists(ExeDir.PathOf("Profibus.datatable")));
+			Click(n, 0);
+			Assert.Equal(0, ((DataView)n.dataGrid1.DataSource)[0]["src"]);
+			Click(n, 1);												// загрузить
+			Assert.Equal(72, ((DataView)n.dataGrid1.DataSource)[0]["count"]);
+
+			Click(n, 5);												// в контроллер
+			byte[] image = ide.Main.hmonitor.PLCReadLinks();
+			Assert.Equal(new byte[] { 64, 0, 0, 4, 2, 0, 3, 1 }, Slice(image, 0, 8));
+			Click(n, 0);
+			Click(n, 4);												// из контроллера
+			links = (DataView)n.dataGrid1.DataSource;
+			Assert.Equal(new object[] { 64, 72, 1024, 3, 1, "Из ПЛК" }, Row(links[0]));
+			Assert.Equal(new object[] { 3000, 3004, 4000, 2, 2, "Из ПЛК" }, Row(links[1]));
+			ide.Main.hmonitor.DisconnectProc();
+		}
+	}
+
+	// --- helpers -------------------------------------------------------------------------------------------------
+
+	static string TempDir()
+	{
+		string d = Path.Combine(Path.GetTempPath(), "hwtest-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(d);
+		return d;
+	}
+
+	/// <summary>The monitor's connection to the simulator inside the IDE, answering its question.</summary>
+	static void Connect(Fregat f)
+	{
+		f.fgtsettings.Autoserve = "Да";
+		Modal(() => f.hmonitor.ConnectProc("local", "8989", "симулятор", 1, 0), DialogResult.Yes);
+		Assert.True(f.hmonitor.connected);
+	}
+
+	static object Field(object o, string name)
+	{
+		for(Type t = o.GetType(); t != null; t = t.BaseType)
+		{
+			FieldInfo fi = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+			if(fi != null)
+				return fi.GetValue(o);
+		}
+		throw new ArgumentException(name);
+	}
+
+	static void Invoke(object o, string name, params object[] args)
+	{
+		for(Type t = o.GetType(); t != null; t = t.BaseType)
+		{
+			MethodInfo mi = t.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+			if(mi != null)
+			{
+				mi.Invoke(o, args);
+				return;
+			}
+		}
+		throw new ArgumentException(name);
+	}
+
+	/// <summary>A click on the window's toolbar button number i.</summary>
+	static void Click(ServiceGrid w, int i)
+	{
+		ToolBar tb = (ToolBar)Field(w, "toolBar1");
+		typeof(ToolBar).GetMethod("OnButtonClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tb, new object[] { new ToolBarButtonClickEventArgs(tb.Buttons[i]) });
+		TrayHost.Pump(50);
+	}
+
+	/// <summary>Text typed into the data editor's cell box and Enter.</summary>
+	static void Type(HexEditor hex, string text)
+	{
+		hex.tbox.Text = text;
+		Invoke(hex, "tbox_KeyPress", hex.tbox, new KeyPressEventArgs('\r'));
+	}
+
+	/// <summary>The text that a drag from the catalogue's row carries (DragDropSupport).</summary>
+	static string DragFromCatalogue(HardwareConfig hw, int row)
+	{
+		Rectangle c = hw.dataGrid1.GetCellBounds(row, 0);
+		Invoke(hw, "dragGrid_MouseDown", hw.dataGrid1, new MouseEventArgs(MouseButtons.Left, 1, c.X + 5, c.Y + c.Height / 2, 0));
+		return (string)Field(hw, "dragtext");
+	}
+
+	/// <summary>A string dropped on the grid's cell.</summary>
+	static void Drop(ServiceGrid w, DataGrid grid, int row, int col, string text)
+	{
+		Rectangle c = grid.GetCellBounds(row, col);
+		Point p = grid.PointToScreen(new Point(c.X + c.Width / 2, c.Y + c.Height / 2));
+		Invoke(w, "dataGrid1_DragDrop", grid, new DragEventArgs(new DataObject(text), 0, p.X, p.Y, DragDropEffects.Copy, DragDropEffects.Copy));
+		TrayHost.Pump(50);
+	}
+
+	/// <summary>The answer to the window's file dialog: the file name typed in and the open/save button.</summary>
+	static Action Answer(object window, string dialog, string path)
+	{
+		FileDialog d = (FileDialog)Field(window, dialog);
+		d.InitialDirectory = Path.GetDirectoryName(path);	// Mono открывает последнюю папку, а ее мог уже удалить другой тест
+		return delegate
+		{
+			Button ok = (Button)Field(d, "openSaveButton");
+			if(ok.FindForm() == null || !ok.FindForm().Visible)
+				throw new InvalidOperationException();
+			((ComboBox)Field(d, "fileNameComboBox")).Text = path;
+			ok.BeginInvoke((MethodInvoker)ok.PerformClick);			// после такта таймера: тот не вызывается повторно
+		};
+	}
+
+	/// <summary>
+	/// Runs the action and answers its modal dialogs in turn: a DialogResult closes a message box, an Action answers a
+	/// file dialog. Returns the texts of the message boxes shown.
+	/// </summary>
+	static List<string> Modal(Action act, params object[] answers)
+	{
+		List<string> texts = new List<string>();
+		int next = 0;
+		DateTime deadline = DateTime.Now.AddSeconds(20);
+		Timer timer = new Timer();
+		timer.Interval = 100;
+		timer.Tick += delegate
+		{
+			foreach(Form f in Application.OpenForms)
+			{
+				if(f.Visible && DateTime.Now > deadline && (f.GetType().Name == "MessageBoxForm" || f.GetType().Name == "DialogForm"))
+				{
+					texts.Add("не закрыто: " + f.Text);
+					f.DialogResult = DialogResult.Cancel;
+					return;
+				}
+				if(!f.Visible || f.GetType().Name != "MessageBoxForm")
+					continue;
+				texts.Add((string)Field(f, "msgbox_text"));
+				f.DialogResult = next < answers.Length && answers[next] is DialogResult ? (DialogResult)answers[next++] : DialogResult.Cancel;
+				return;
+			}
+			if(next < answers.Length && answers[next] is Action)
+			{
+				try
+				{
+					((Action)answers[next])();
+					next++;
+				}
+				catch(InvalidOperationException)
+				{
+				}
+			}
+		};
+		timer.Start();
+		try
+		{
+			act();
+		}
+		finally
+		{
+			timer.Dispose();
+		}
+		TrayHost.Pump(100);
+		return texts;
+	}
+
+	static string[] Column(DataView dv, string name)
+	{
+		string[] r = new string[dv.Count];
+		for(int i = 0; i < r.Length; i++)
+			r[i] = (string)dv[i][name];
+		return r;
+	}
+
+	static void Set(DataRowView r, int src, int count, int dst, int node, int dir)
+	{
+		r.BeginEdit();
+		r["src"] = src;
+		r["count"] = count;
+		r["dst"] = dst;
+		r["node"] = node;
+		r["dir"] = dir;
+		r.EndEdit();
+	}
+
+	static object[] Row(DataRowView r)
+	{
+		return new object[] { r["src"], r["count"], r["dst"], r["node"], r["dir"], r["comment"] };
+	}
+
+	static byte[] Slice(byte[] b, int from, int n)
+	{
+		byte[] r = new byte[n];
+		Array.Copy(b, from, r, 0, n);
+		return r;
+	}
+}
