@@ -16,7 +16,7 @@ public class AplImportTests : IDisposable
 	public AplImportTests()
 	{
 		Directory.CreateDirectory(dir);
-		// as the build writes program.bin: code, end marker, additive CRC, the rest 0xFF
+		// as the build writes PROGRAM.BIN: code, end marker, additive CRC, the rest 0xFF
 		byte[] bin = new byte[16384];
 		for(int i = 0; i < bin.Length; i++)
 			bin[i] = 0xFF;
@@ -106,7 +106,7 @@ public class AplImportTests : IDisposable
 				StlIde.Build(ide, false);
 				Assert.Empty(a.Seen);
 			}
-			byte[] built = File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(dir), "program.bin"));
+			byte[] built = File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(dir), "PROGRAM.BIN"));
 			byte[] original = File.ReadAllBytes(Path.Combine(dir, "PROGRAM.BIN"));
 			Assert.Equal(Head(original, code.Length + 8), Head(built, code.Length + 8));
 		}

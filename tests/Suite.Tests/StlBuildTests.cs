@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using calrero;
 using Xunit;
 
-/// <summary>STL editor, symbol table and the build of program.bin/data.bin, driven from the IDE's main window.</summary>
+/// <summary>STL editor, symbol table and the build of PROGRAM.BIN/DATA.BIN, driven from the IDE's main window.</summary>
 public class StlBuildTests : IDisposable
 {
 	readonly string dir = Path.Combine(Path.GetTempPath(), "stlbuild-" + Guid.NewGuid().ToString("N"));
@@ -136,7 +136,7 @@ public class StlBuildTests : IDisposable
 			}
 
 			byte[] code = { 0x08, 0x00, 0x54, 0x00, 0x08, 0x01, 0x64, 0x02, 10, 0x00, 0x18, 0x00, 0x28, 0x01, 0x54, 0x01, 0x0F, 0xF8, 0x57, 0xF8, 0xC0, 0x00 };
-			byte[] bin = File.ReadAllBytes(Path.Combine(dir, "program.bin"));
+			byte[] bin = File.ReadAllBytes(Path.Combine(dir, "PROGRAM.BIN"));
 			Assert.Equal(16384, bin.Length);
 			Assert.Equal(code, Slice(bin, 0, code.Length));
 			int crc = 0;
@@ -145,7 +145,7 @@ public class StlBuildTests : IDisposable
 			Assert.Equal(new[] { (byte)crc, (byte)(crc >> 8) }, Slice(bin, code.Length, 2));
 			Assert.StartsWith("Новый проект", System.Text.Encoding.Unicode.GetString(bin, code.Length + 2, 384));
 
-			byte[] data = File.ReadAllBytes(Path.Combine(dir, "data.bin"));
+			byte[] data = File.ReadAllBytes(Path.Combine(dir, "DATA.BIN"));
 			Assert.Equal(2050, data.Length);
 			Assert.Equal(new byte[] { 0x34, 0x12 }, Slice(data, 0, 2));
 
@@ -179,7 +179,7 @@ public class StlBuildTests : IDisposable
 			Assert.Single(errors);
 			Assert.Equal("Отсутствует выходная катушка", errors[0]["Text"]);
 			Assert.Equal(1, errors[0]["Circuit"]);
-			Assert.False(File.Exists(Path.Combine(dir, "program.bin")));
+			Assert.False(File.Exists(Path.Combine(dir, "PROGRAM.BIN")));
 		}
 	}
 
@@ -210,7 +210,7 @@ public class StlBuildTests : IDisposable
 			hm.remSim.PlcReadProgram(ref plc, 16384, 0);
 			hm.remSim.Stop(false);
 			Assert.Empty(boxes);
-			byte[] bin = File.ReadAllBytes(Path.Combine(dir, "program.bin"));
+			byte[] bin = File.ReadAllBytes(Path.Combine(dir, "PROGRAM.BIN"));
 			Assert.Equal(Slice(bin, 0, 12 + 384), Slice(plc, 0, 12 + 384));
 		}
 	}
