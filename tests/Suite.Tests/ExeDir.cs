@@ -10,43 +10,15 @@ using System.Windows.Forms;
 public static class ExeDir
 {
 	public static readonly string Dir = Path.GetDirectoryName(Application.ExecutablePath);
-	// One test run at a time uses the folder: the lock file holds the id of the test process that owns it.
-	static readonly bool locked = Lock();
-	static readonly HashSet<string> before = new HashSet<string>(Directory.GetFileSystemEntries(Dir));
+	// What the test host itself ships; anything else there was left by a program run and goes.
+	static readonly HashSet<string> hostdirs = new HashSet<string>(new[] { "cs", "de", "es", "fr", "it", "ja", "ko", "pl", "pt-BR", "ru", "tr", "zh-Hans", "zh-Hant", "x64", "x86", "arm64" });
 
-	static bool Lock()
+	static bool OfHost(string p)
 	{
-		string file = Path.Combine(Path.GetTempPath(), "fregat-tests.lock");
-		int me = System.Diagnostics.Process.GetCurrentProcess().Id;
-		while(true)
-		{
-			try
-			{
-				File.WriteAllText(file + me, me.ToString());
-				File.Move(file + me, file);
-				EventHandler release = delegate { File.Delete(file); };
-				AppDomain.CurrentDomain.DomainUnload += release;
-				AppDomain.CurrentDomain.ProcessExit += release;
-				return true;
-			}
-			catch(IOException)
-			{
-				File.Delete(file + me);
-				try
-				{
-					System.Diagnostics.Process.GetProcessById(int.Parse(File.ReadAllText(file)));
-				}
-				catch(ArgumentException)
-				{
-					File.Delete(file);	// its owner has ended
-					continue;
-				}
-				catch(IOException)
-				{
-				}
-				System.Threading.Thread.Sleep(500);
-			}
-		}
+		string n = Path.GetFileName(p);
+		if(Directory.Exists(p))
+			return hostdirs.Contains(n);
+		return n.EndsWith(".dll") || n.StartsWith("testhost") || n.StartsWith("datacollector");
 	}
 
 	public static string PathOf(string name)
@@ -66,7 +38,7 @@ public static class ExeDir
 	{
 		foreach(string p in Directory.GetFileSystemEntries(Dir))
 		{
-			if(before.Contains(p))
+			if(OfHost(p))
 				continue;
 			if(Directory.Exists(p))
 				Directory.Delete(p, true);
