@@ -394,6 +394,7 @@ static class StlIde
 		public Answers(params string[] answers)
 		{
 			queue = new Queue<string>(answers);
+			Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));	// Mono's file dialog opens there
 			timer.Interval = 100;
 			timer.Tick += Tick;
 			timer.Start();
@@ -411,7 +412,7 @@ static class StlIde
 				if(f.GetType().Name == "MessageBoxForm")
 				{
 					Seen.Add((string)Field(f, "msgbox_text"));
-					string a = queue.Count > 0 ? queue.Dequeue() : "ok";
+					string a = queue.Count > 0 && Array.IndexOf(new[] { "ok", "yes", "no", "cancel" }, queue.Peek()) >= 0 ? queue.Dequeue() : "ok";
 					f.DialogResult = a == "yes" ? DialogResult.Yes : a == "no" ? DialogResult.No : a == "cancel" ? DialogResult.Cancel : DialogResult.OK;
 					return;
 				}
@@ -420,7 +421,8 @@ static class StlIde
 					string path = queue.Dequeue();
 					Control name = Find(f, c => c is ComboBox && ((ComboBox)c).DropDownStyle != ComboBoxStyle.DropDownList);
 					name.Text = path;
-					((Button)Find(f, c => c is Button && (c.Text == "Open" || c.Text == "Save"))).PerformClick();
+					Button b = (Button)Find(f, c => c is Button && (c.Text == "Open" || c.Text == "Save"));
+					f.BeginInvoke((MethodInvoker)b.PerformClick);	// outside Tick, so that a box the click opens is answered too
 					return;
 				}
 			}
