@@ -29,6 +29,11 @@ namespace calrero
 			{
 				case System.Windows.Forms.Keys.Tab:
 					return true;
+				case System.Windows.Forms.Keys.Return:
+				case System.Windows.Forms.Keys.Escape:
+					// Mono: the DataGrid that holds the box takes these as its own keys (dialog key and
+					// key preview), so they go straight to this box's key events (apply / cancel the edit)
+					return ProcessKeyEventArgs(ref m);
 				case System.Windows.Forms.Keys.PageUp:
 				case System.Windows.Forms.Keys.PageDown:
 				case System.Windows.Forms.Keys.End:
@@ -46,6 +51,14 @@ namespace calrero
 			}
 
 			return base.ProcessKeyMessage(ref m);
+		}
+
+		// the same two keys are the box's own, not dialog keys of the grid
+		protected override bool IsInputKey(System.Windows.Forms.Keys keyData)
+		{
+			if(keyData == System.Windows.Forms.Keys.Return || keyData == System.Windows.Forms.Keys.Escape)
+				return true;
+			return base.IsInputKey(keyData);
 		}
 	}
 }

@@ -2045,6 +2045,7 @@ namespace calrero
 					break;
 				case 10:
 					Undo();
+					dynalad.SetCircuit(CurrBlock, CurrCircuit, datatable);	// Undo put in a new Lad table
 					tbUndo.Enabled = (program.UndoCount() == 0 ? false : true);
 					break;
 				case 12:	// Компиляция

@@ -852,7 +852,7 @@ namespace calrero
 				vad+=10;
 				hv=symtable.FindVariableNameByAddress(Convert.ToInt32(vad));
 			}
-			symtable.CreateName(vad.ToString(),tmp,"авто","");
+			symtable.CreateName(Convert.ToString(vad,8),tmp,"авто","");	// CreateName reads the address as octal
 		}
 		//인인인인인인인인인인인인인인인인인인인인인인인인인
 
@@ -968,7 +968,7 @@ namespace calrero
 						break;
 					case "S":
 						listBoxC.DataSource=mesv;
-						listBoxC.DisplayMember="message";
+						listBoxC.DisplayMember="name";	// Messages.cs names the column "name"
 						listBoxC.ValueMember="id";
 						break;
 					default:

@@ -421,6 +421,7 @@ namespace calrero
 
 			dataview=new System.Data.DataView(dataset.Tables["Program"]);
 			dataview.Sort="Order";
+			dataview.AllowNew=false;	// Mono: the read-only grid over an empty view throws in DataGrid.Edit() when it gets focus
 			dataGrid1.DataSource=dataview;
 			ReorderBlocks();
 			this.SetIconIndex(2);
@@ -764,6 +765,7 @@ namespace calrero
 					Blocks++;
 					System.Data.DataRowView drv=dataview[dataview.Count-1];
 					drv["Elements"]=12;
+					if (dataview.Count==1) { dataGrid1.DataSource=null; dataGrid1.DataSource=dataview; }	// Mono: the read-only grid shows no rows added to an empty view until bound anew
 					led.Show(instance.dockPanel);
 					project.IsModified=true;
 					break;
@@ -1897,7 +1899,7 @@ namespace calrero
 			System.Data.DataRowView drv;
 			string btype="";
 			int pos=dataGrid1.CurrentRowIndex;
-			if (pos>=0)
+			if (pos>=0 && pos<dataview.Count)	// Mono: CurrentRowIndex is 0 on an empty grid
 			{
 				drv=dataview[pos];
 				btype=(string)drv["Type"];
@@ -1979,6 +1981,7 @@ namespace calrero
 			Blocks++;
 			System.Data.DataRowView drv=dataview[dataview.Count-1];
 			drv["Elements"]=12;
+			if (dataview.Count==1) { dataGrid1.DataSource=null; dataGrid1.DataSource=dataview; }	// Mono: the read-only grid shows no rows added to an empty view until bound anew
 		
 			led.Show(dockpanel);
 		}

@@ -1568,7 +1568,7 @@ namespace calrero
 			// AcceptChanges commits the whole table, including any other pending edits, so the new
 			// row is not a pending change.
 			symtable.AcceptChanges();
-			dataGrid1.Select(0);
+			if (dataGrid1.IsHandleCreated) dataGrid1.Select(0);	// Mono: the grid of a window never shown has no rows to select
 			dataGrid1.Refresh();
 		}
 		/// <summary>
@@ -1592,7 +1592,7 @@ namespace calrero
 			symtable.Rows.Add(NewRow);
 			symtable.AcceptChanges();
 			int nrow = sview.Find(addr);
-			if (nrow > -1)
+			if (nrow > -1 && dataGrid1.IsHandleCreated)	// Mono: the grid of a window never shown has no rows to select
 			{
 				dataGrid1.Select(nrow);
 				dataGrid1.Refresh();
