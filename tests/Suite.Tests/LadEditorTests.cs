@@ -1,0 +1,620 @@
+using System;
+using System.Collections;
+using System.Data;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using calrero;
+using Xunit;
+
+/// <summary>
+/// The LAD editor's jobs as a user reaches them: a new project, a new LAD block from the Program
+/// window's toolbar, then the editor's own toolbar, mouse and keys.
+/// </summary>
+public class LadEditorTests
+{
+	// toolbar indexes of the LAD editor (Editor adds 0 and 1, LadEditor the rest)
+	const int NewCirc = 0, NO = 2, NC = 3, Coil = 4, Copy = 7, Paste = 8, Del = 9, Undo = 10, Symbols = 16, Snap = 17;
+
+	[Fact]
+	public void ContactsAndEachOutputElementFromTheToolbar()
+	{
+		using(Lad lad = new Lad())
+		{
+			lad.Series();
+			Assert.StartsWith("%20", lad.Cell(0, 1));
+			Assert.StartsWith("%21", lad.Cell(0, 3));
+			Assert.StartsWith("%30", lad.Cell(0, 64));
+
+			MenuItem[] output = lad.OutputMenu();
+			lad.AnswerMessageBox(() => output[1].PerformClick());
+			Assert.StartsWith("%31", lad.Cell(0, 64));
+			lad.AnswerMessageBox(() => output[2].PerformClick());
+			Assert.StartsWith("%32", lad.Cell(0, 64));
+
+			// the function comes from FuncChoose, which lists dFunctions
+			lad.AnswerMessageBox(() => lad.Answer<FuncChoose>(f =>
+			{
+				ListView lv = (ListView)Lad.Get(f, "listView1");
+				Assert.Equal(Telsadex.dFunctions.Tables["Functions"].Rows.Count, lv.Items.Count);
+				foreach(ListViewItem it in lv.Items)
+					it.Selected = (int)it.Tag == 56;
+				TrayHost.ButtonOf(f, "Выбрать").PerformClick();
+			}, () => output[3].PerformClick()));
+			Assert.StartsWith("%33", lad.Cell(0, 64));
+			Assert.Contains("N:56;", lad.Cell(0, 64));
+		}
+	}
+
+	[Fact]
+	public void ParallelBranchFromTheTriangleToTheCircleLeftNoRightNc()
+	{
+		using(Lad lad = new Lad())
+		{
+			lad.Series();
+			// around the NO contact: left button gives a NO contact
+			lad.Branch(0, 0, 2, MouseButtons.Left);
+			Assert.StartsWith("%20", lad.Cell(1, 1));
+			// around the NC contact: right button gives a NC contact
+			lad.Branch(0, 2, 4, MouseButtons.Right);
+			Assert.StartsWith("%21", lad.Cell(1, 3));
+			Assert.StartsWith("%20", lad.Cell(0, 1));
+			Assert.StartsWith("%21", lad.Cell(0, 3));
+			Assert.StartsWith("%30", lad.Cell(0, 64));
+		}
+	}
+
+	[Fact]
+	public void ElementsAndCircuitsAreCutCopiedPastedDeletedAndUndone()
+	{
+		using(Lad lad = new Lad())
+		{
+			lad.Series();
+			// element: copy the NO contact and paste it behind the NC one
+			lad.ClickCell(0, 1, 0.5);
+			lad.Press(Copy);
+			lad.ClickCell(0, 4, 0.75);
+			lad.Press(Paste);
+			Assert.StartsWith("%20", lad.Cell(0, 5));
+
+			// delete the NC contact, undo brings it back, and the editor goes on editing the restored table
+			lad.ClickCell(0, 3, 0.5);
+			lad.Press(Del);
+			Assert.DoesNotContain(lad.Row(0).ItemArray, c => c.ToString().StartsWith("%21"));
+			lad.Press(Undo);
+			Assert.StartsWith("%21", lad.Cell(0, 3));
+			lad.ClickCell(0, 3, 0.5);
+			lad.Press(NO);
+			Assert.StartsWith("%20", lad.Cell(0, 3));
+
+			// circuit: a row-header click, copy and paste gives a second circuit like the first
+			lad.ClickHeader(0);
+			lad.Press(Copy);
+			lad.ClickHeader(0);
+			lad.Press(Paste);
+			Assert.Equal(2, lad.Circuits());
+			Assert.StartsWith("%30", lad.Cell(0, 64, 1));
+			Assert.StartsWith("%20", lad.Cell(0, 5, 1));
+			// new circuit after the current one, then delete it as a whole
+			lad.ClickCell(0, 1, 0.5, 1);
+			lad.Press(NewCirc);
+			Assert.Equal(3, lad.Circuits());
+			Assert.StartsWith("%05", lad.Cell(0, 64, 2));
+			lad.ClickHeader(2);
+			lad.Press(Del);
+			Assert.Equal(2, lad.Circuits());
+		}
+	}
+
+	[Fact]
+	public void NamesCountsParametersAndCommentsAreEditedInPlace()
+	{
+		using(Lad lad = new Lad(true))
+		{
+			DataTable messages = lad.Ide.Main.project.dProject.Tables["Messages"];
+			messages.Rows.Add(MessageRow(messages, 4, "Норма"));
+			messages.Rows.Add(MessageRow(messages, 5, "Авария"));
+			lad.Ide.Main.project.prjprop.РежимКомментариевЦепей = "Полный";
+			lad.Series();
+
+			// new names become symbols, each at its own address
+			lad.EditName(0, 1, "Пуск");
+			lad.EditName(0, 3, "Стоп");
+			lad.EditName(0, 64, "Мотор");
+			Assert.Contains("C:Пуск;", lad.Cell(0, 1));
+			SymbolTable st = lad.Ide.Main.project.symtable;
+			int a = st.FindVariableAddressByName("Пуск"), b = st.FindVariableAddressByName("Стоп"), c = st.FindVariableAddressByName("Мотор");
+			Assert.True(a >= 0 && b >= 0 && c >= 0);
+			Assert.True(a != b && b != c && a != c);
+			// =<octal> re-addresses the variable
+			lad.EditName(0, 1, "=100");
+			Assert.Equal(64, st.FindVariableAddressByName("Пуск"));
+			Assert.Contains("C:Пуск;", lad.Cell(0, 1));
+
+			// a timer's count
+			lad.AnswerMessageBox(() => lad.OutputMenu()[1].PerformClick());
+			lad.Edit(0, 64, "N", "25");
+			Assert.Contains("N:25;", lad.Cell(0, 64));
+
+			// the message list of a function parameter shows the Messages table's names
+			lad.AnswerMessageBox(() => lad.Answer<FuncChoose>(f =>
+			{
+				foreach(ListViewItem it in ((ListView)Lad.Get(f, "listView1")).Items)
+					it.Selected = (int)it.Tag == 47;
+				TrayHost.ButtonOf(f, "Выбрать").PerformClick();
+			}, () => lad.OutputMenu()[3].PerformClick()));
+			ListBox list = lad.OpenList(0, 64, "2");
+			Assert.Equal("Авария", list.GetItemText(list.Items[1]));
+			list.SelectedIndex = 1;
+			lad.Key(Keys.Return);
+			Assert.Contains("D:5;", lad.Cell(0, 64));
+
+			// the circuit comment
+			lad.ClickCell(-999, 0, 0.5);
+			TextBox box = lad.Box();
+			Assert.True(box.Visible);
+			box.Text = "Пуск мотора";
+			lad.Key(Keys.Return);
+			Assert.Equal("Пуск мотора", lad.Cell(-999, 0));
+		}
+	}
+
+	[Fact]
+	public void TooltipColumnWidthVisibleContactsJumpToCircuitAndSymbolPane()
+	{
+		using(Lad lad = new Lad())
+		{
+			lad.Series();
+			lad.EditName(0, 1, "Пуск");
+			lad.Press(NewCirc);
+			lad.Press(NewCirc);
+
+			lad.Ide.Main.project.prjprop.РежимКомментариев = "Полный";
+			lad.Move(0, 1);
+			string tip = ((ToolTip)Lad.Get(lad.Editor, "toolTip1")).GetToolTip(lad.Grid);
+			Assert.Contains("Пуск", tip);
+			Assert.Contains("Контакт", tip);
+
+			// a column border dragged in the header; the width goes to the block's -1000 row
+			Rectangle r = lad.Grid.GetCellBounds(0, 1);
+			int y = r.Top - 5;
+			lad.Mouse("OnMouseDown", MouseButtons.Left, r.Right - 1, y);
+			lad.Mouse("OnMouseUp", MouseButtons.Left, r.Right + 30, y);
+			Assert.Equal(r.Width + 30, int.Parse(lad.Cell(-1000, 1)));
+
+			// the visible contacts combo
+			ComboBox contacts = (ComboBox)Lad.Get(lad.Editor, "comboBox3");
+			Assert.Equal(0, lad.Grid.TableStyles["Lad"].GridColumnStyles[15].Width);
+			contacts.SelectedIndex = contacts.Items.IndexOf(10);
+			TrayHost.Pump(200);
+			Assert.True(lad.Grid.TableStyles["Lad"].GridColumnStyles[15].Width > 0);
+
+			// jump to circuit 2 and back to 0
+			ComboBox circuits = (ComboBox)Lad.Get(lad.Editor, "comboBox2");
+			circuits.SelectedIndex = 3;
+			TrayHost.Pump(200);
+			Assert.Equal(lad.RowIndex(0, 2), lad.Grid.CurrentCell.RowNumber);
+			circuits.SelectedIndex = 1;
+			TrayHost.Pump(200);
+			Assert.Equal(lad.RowIndex(0, 0), lad.Grid.CurrentCell.RowNumber);
+
+			// the in-editor symbol pane
+			lad.Toggle(Symbols, true);
+			DataGrid pane = (DataGrid)Lad.Get(lad.Editor, "dataGrid2");
+			Assert.True(pane.Visible);
+			Assert.Equal("SymbolTable", ((DataView)pane.DataSource).Table.TableName);
+			lad.Toggle(Symbols, false);
+			Assert.False(pane.Visible);
+		}
+	}
+
+	[Fact]
+	public void CircuitSnapshotIsSavedAsPng()
+	{
+		string png = Path.Combine(Path.GetTempPath(), "lad-snap-" + Guid.NewGuid().ToString("N") + ".png");
+		try
+		{
+			using(Lad lad = new Lad())
+			{
+				lad.Series();
+				lad.SaveThrough(png, () => lad.Press(Snap));
+			}
+			using(Bitmap b = new Bitmap(png))
+			{
+				// a NO, a NC and a coil: the picture holds the whole circuit and some black lines
+				Assert.True(b.Width > 48 * 3 && b.Height >= 48);
+				Assert.Equal(Color.FromArgb(255, 255, 255, 255), b.GetPixel(b.Width / 2, 3));
+				Assert.True(Lad.Dark(b) > 50);
+			}
+		}
+		finally
+		{
+			File.Delete(png);
+		}
+	}
+
+	[Fact]
+	public void LadWithSeriesAndParallelContactsConvertsToStlAndBack()
+	{
+		using(Lad lad = new Lad())
+		{
+			lad.Series();
+			lad.Branch(0, 0, 2, MouseButtons.Left);
+			lad.SetName(0, 1, "A");
+			lad.SetName(1, 1, "B");
+			lad.SetName(0, 3, "C");
+			lad.SetName(0, 64, "Y");
+
+			// the new block is a row of the Program window, where "Открыть как" works on it
+			Program program = lad.Ide.Main.project.program;
+			Rectangle row = program.dataGrid1.GetCellBounds(0, 2);
+			Assert.Equal(DataGrid.HitTestType.Cell, program.dataGrid1.HitTest(row.X + 2, row.Y + 2).Type);
+			MenuItem[] openAs = lad.OpenAsMenu();
+			openAs[0].PerformClick();		// STL
+			TrayHost.Pump(300);
+			DataView stl = new DataView(lad.Ide.Main.project.dProject.Tables["Stl"], "Block=0 AND Number>=0", "Circuit,Number", DataViewRowState.CurrentRows);
+			string code = "";
+			foreach(DataRowView r in stl)
+				code += r["Mnemonic"] + " " + r["Contact"] + "\n";
+			Assert.Equal("TNO C:A;\nTNE C:B;\nTFA C:C;\nYON C:Y;\n", code);
+			Assert.Equal("Stl", lad.Ide.Main.project.dProject.Tables["Program"].Rows[0]["Type"]);
+
+			openAs[1].PerformClick();		// LAD
+			TrayHost.Pump(300);
+			Assert.Equal("Lad", lad.Ide.Main.project.dProject.Tables["Program"].Rows[0]["Type"]);
+			Assert.StartsWith("%20", lad.Cell(0, 1));
+			Assert.Contains("C:A;", lad.Cell(0, 1));
+			Assert.StartsWith("%20", lad.Cell(1, 1));
+			Assert.Contains("C:B;", lad.Cell(1, 1));
+			Assert.StartsWith("%21", lad.Cell(0, 3));
+			Assert.Contains("C:C;", lad.Cell(0, 3));
+			Assert.StartsWith("%30", lad.Cell(0, 64));
+			Assert.Contains("C:Y;", lad.Cell(0, 64));
+			// the branch: down from the left rail to B and up again behind it
+			Assert.Equal(8, Wire(lad.Cell(0, 0)) & 8);
+			Assert.Equal(8, Wire(lad.Cell(0, 2)) & 8);
+			Assert.Equal(2, Wire(lad.Cell(1, 2)) & 2);
+		}
+	}
+
+	static DataRow MessageRow(DataTable t, int id, string name)
+	{
+		DataRow r = t.NewRow();
+		r["id"] = id;
+		r["name"] = name;
+		return r;
+	}
+
+	static int Wire(string cell)
+	{
+		return int.Parse(cell.Substring(1, 2));
+	}
+
+	/// <summary>A new project with one new LAD block open in its editor.</summary>
+	sealed class Lad : IDisposable
+	{
+		public readonly IdeHost Ide;
+		public readonly LadEditor Editor;
+		public readonly DataGrid Grid;
+
+		public Lad() : this(false)
+		{
+		}
+
+		public Lad(bool messages)
+		{
+			Ide = new IdeHost();
+			Ide.Menu("Файл,Создать");
+			if(messages)
+				Ide.Menu("Вид,Таблицы сообщений HMI");
+			Program program = Ide.Main.project.program;
+			PressOn(program, 0);
+			Editor = (LadEditor)((ArrayList)Get(program, "editors"))[0];
+			Grid = Editor.dataGrid1;
+			TrayHost.Pump(200);
+		}
+
+		public void Dispose()
+		{
+			Ide.Main.project.IsModified = false;
+			Ide.Dispose();
+		}
+
+		/// <summary>NO contact, NC contact and a coil in circuit 0, put in as a user does.</summary>
+		public void Series()
+		{
+			ClickCell(0, 1, 0.5);
+			Press(NO);
+			ClickCell(0, 2, 0.75);
+			Press(NC);
+			Press(Coil);
+		}
+
+		/// <summary>Click on the triangle at the right side of a wire cell, move to another wire cell, click the circle.</summary>
+		public void Branch(int number, int from, int to, MouseButtons button)
+		{
+			ClickCell(number, from, 0.75);
+			Label ldraw = (Label)Get(Editor, "ldraw");
+			Label lconn = (Label)Get(Editor, "lconn");
+			Assert.True(ldraw.Visible);
+			Call(ldraw, "OnMouseDown", new MouseEventArgs(button, 1, ldraw.Width - 6, ldraw.Height / 2, 0));
+			Rectangle r = Grid.GetCellBounds(RowIndex(number), to);
+			Mouse("OnMouseMove", MouseButtons.None, r.Left + r.Width / 2, r.Top + 40);
+			Assert.True(lconn.Visible);
+			Call(lconn, "OnMouseDown", new MouseEventArgs(button, 1, 10, 10, 0));
+			TrayHost.Pump(200);
+		}
+
+		public void Press(int button)
+		{
+			PressOn(Editor, button);
+		}
+
+		public void Toggle(int button, bool pushed)
+		{
+			((ToolBar)Get(Editor, "toolBar1")).Buttons[button].Pushed = pushed;
+			PressOn(Editor, button);
+		}
+
+		static void PressOn(Control owner, int button)
+		{
+			ToolBar tb = (ToolBar)Get(owner, "toolBar1");
+			Call(tb, "OnButtonClick", new ToolBarButtonClickEventArgs(tb.Buttons[button]));
+			TrayHost.Pump(150);
+		}
+
+		public MenuItem[] OutputMenu()
+		{
+			return ((ToolBar)Get(Editor, "toolBar1")).Buttons[Coil].DropDownMenu.MenuItems.Cast();
+		}
+
+		public MenuItem[] OpenAsMenu()
+		{
+			return ((ToolBar)Get(Ide.Main.project.program, "toolBar1")).Buttons[2].DropDownMenu.MenuItems.Cast();
+		}
+
+		public DataRow Row(int number, int circuit = 0)
+		{
+			return Ide.Main.project.dProject.Tables["Lad"].Rows.Find(new object[] { 0, circuit, number });
+		}
+
+		public string Cell(int number, int col, int circuit = 0)
+		{
+			return (string)Row(number, circuit)["i" + col];
+		}
+
+		public void SetName(int number, int col, string name)
+		{
+			string c = Cell(number, col);
+			Row(number)["i" + col] = c.Substring(0, 4) + "C:" + name + ";";
+		}
+
+		public int Circuits()
+		{
+			return new DataView(Ide.Main.project.dProject.Tables["Lad"], "Block=0 AND Number=0", "", DataViewRowState.CurrentRows).Count;
+		}
+
+		public int RowIndex(int number, int circuit = 0)
+		{
+			DataView dv = (DataView)Grid.DataSource;
+			for(int i = 0; i < dv.Count; i++)
+				if((int)dv[i]["Circuit"] == circuit && (int)dv[i]["Number"] == number)
+					return i;
+			throw new ArgumentException("no row " + number);
+		}
+
+		public void Mouse(string what, MouseButtons b, int x, int y)
+		{
+			Call(Grid, what, new MouseEventArgs(b, b == MouseButtons.None ? 0 : 1, x, y, 0));
+		}
+
+		public void ClickAt(int x, int y, MouseButtons b = MouseButtons.Left)
+		{
+			Mouse("OnMouseDown", b, x, y);
+			Mouse("OnMouseUp", b, x, y);
+			TrayHost.Pump(150);
+		}
+
+		/// <summary>A click inside a cell, at a fraction of its width, half way down its ladder line.</summary>
+		public void ClickCell(int number, int col, double at, int circuit = 0)
+		{
+			Rectangle r = Grid.GetCellBounds(RowIndex(number, circuit), col);
+			ClickAt(r.Left + (int)(r.Width * at), r.Top + Math.Min(24, r.Height / 2));
+		}
+
+		public void ClickHeader(int circuit)
+		{
+			Rectangle r = Grid.GetCellBounds(RowIndex(0, circuit), 0);
+			ClickAt(r.Left - 10, r.Top + 10);
+		}
+
+		public void Move(int number, int col)
+		{
+			Rectangle r = Grid.GetCellBounds(RowIndex(number), col);
+			Mouse("OnMouseMove", MouseButtons.None, r.Left + r.Width / 2, r.Top + 24);
+		}
+
+		/// <summary>A click on a parameter of an element (C name, N count, 1..4 function slots) opens the box.</summary>
+		public void Open(int number, int col, string param)
+		{
+			Rectangle r = Grid.GetCellBounds(RowIndex(number), col);
+			int id = int.Parse(Cell(number, col).Substring(1, 2));
+			Rectangle p = LadBase.parrect(r, param, id);
+			ClickAt(p.Left + p.Width / 2, p.Top + p.Height / 2);
+		}
+
+		public void Edit(int number, int col, string param, string text)
+		{
+			Open(number, col, param);
+			TextBox box = Box();
+			Assert.True(box.Visible);
+			box.Text = text;
+			Key(Keys.Return);
+		}
+
+		public void EditName(int number, int col, string text)
+		{
+			Edit(number, col, "C", text);
+		}
+
+		public ListBox OpenList(int number, int col, string param)
+		{
+			Open(number, col, param);
+			Call(Box(), "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0));
+			return (ListBox)Get(Get(Editor, "parameters"), "listBoxC");
+		}
+
+		public TextBox Box()
+		{
+			return (TextBox)Get(Get(Editor, "parameters"), "textBoxC");
+		}
+
+		/// <summary>A key pressed in the in-place box, through the message loop's own steps.</summary>
+		public void Key(Keys key)
+		{
+			TextBox box = Box();
+			Message m = Message.Create(box.Handle, 0x100, (IntPtr)(int)key, IntPtr.Zero);
+			if(!box.PreProcessMessage(ref m))
+				Call(box, "WndProc", m);
+			TrayHost.Pump(150);
+		}
+
+		/// <summary>Runs the action; the modal window it opens (matched by the test) is handed to onDialog.</summary>
+		public void Answer<T>(Action<T> onDialog, Action action, Func<T, bool> match = null) where T : Form
+		{
+			Timer timer = new Timer();
+			timer.Interval = 200;
+			timer.Tick += delegate
+			{
+				foreach(Form f in Application.OpenForms)
+					if(f is T && f.Visible && f != Ide.Main && f.Modal && (match == null || match((T)f)))
+					{
+						timer.Stop();
+						onDialog((T)f);
+						return;
+					}
+			};
+			timer.Start();
+			action();
+			timer.Dispose();
+			TrayHost.Pump(150);
+		}
+
+		/// <summary>The confirmation box that replaces an output element is answered OK.</summary>
+		public void AnswerMessageBox(Action action)
+		{
+			Answer<Form>(f => Find<Button>(f, "OK").PerformClick(), action, f => Find<Button>(f, "OK") != null && !(f is FuncChoose));
+		}
+
+		/// <summary>
+		/// Runs the action and answers the save dialog it opens: the path typed as the file name (the
+		/// dialog's one editable combo box), then Save. Should Mono's dialog still report a missing
+		/// folder, that box is answered OK.
+		/// </summary>
+		public void SaveThrough(string path, Action action)
+		{
+			Timer timer = new Timer();
+			timer.Interval = 200;
+			timer.Tick += delegate
+			{
+				foreach(Form f in Application.OpenForms)
+					if(f.Visible && f.Modal && Find<Button>(f, "OK") != null && Find<Button>(f, "Save") == null)
+					{
+						Button ok = Find<Button>(f, "OK");
+						f.BeginInvoke((MethodInvoker)delegate { ok.PerformClick(); });
+						return;
+					}
+				foreach(Form f in Application.OpenForms)
+					if(f.Visible && f.Modal && f.Enabled && Find<Button>(f, "Save") != null)
+					{
+						// Mono's dialog checks the folder it shows, which may be gone: it is moved to the file's folder
+						object view = Get(Get(f, "owner"), "mwfFileView");
+						view.GetType().GetMethod("ChangeDirectory", new[] { typeof(object), typeof(string), typeof(string) }).Invoke(view, new object[] { null, Path.GetDirectoryName(path), null });
+						FileName(f).Text = Path.GetFileName(path);
+						Button save = Find<Button>(f, "Save");
+						// clicked from the message loop, so this timer goes on ticking under a box it opens
+						f.BeginInvoke((MethodInvoker)delegate { save.PerformClick(); });
+						return;
+					}
+			};
+			timer.Start();
+			action();
+			timer.Dispose();
+			TrayHost.Pump(150);
+		}
+
+		static ComboBox FileName(Control c)
+		{
+			foreach(Control x in c.Controls)
+			{
+				if(x is ComboBox && ((ComboBox)x).DropDownStyle == ComboBoxStyle.DropDown)
+					return (ComboBox)x;
+				ComboBox found = FileName(x);
+				if(found != null)
+					return found;
+			}
+			return null;
+		}
+
+		public static T Find<T>(Control c, string text) where T : Control
+		{
+			foreach(Control x in c.Controls)
+			{
+				if(x is T && (text == null || x.Text == text))
+					return (T)x;
+				T found = Find<T>(x, text);
+				if(found != null)
+					return found;
+			}
+			return null;
+		}
+
+		public static int Dark(Bitmap b)
+		{
+			int n = 0;
+			for(int x = 0; x < b.Width; x++)
+				for(int y = 0; y < b.Height; y++)
+					if(b.GetPixel(x, y).GetBrightness() < 0.3)
+						n++;
+			return n;
+		}
+
+		public static object Get(object o, string name)
+		{
+			for(Type t = o.GetType(); t != null; t = t.BaseType)
+			{
+				FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+				if(f != null)
+					return f.GetValue(o);
+			}
+			throw new ArgumentException("no field " + name);
+		}
+
+		public static void Call(object o, string name, object arg)
+		{
+			for(Type t = o.GetType(); t != null; t = t.BaseType)
+			{
+				MethodInfo m = t.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly, null, new[] { arg.GetType() }, null);
+				if(m == null && arg is Message)
+					m = t.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly, null, new[] { typeof(Message).MakeByRefType() }, null);
+				if(m != null)
+				{
+					m.Invoke(o, new[] { arg });
+					return;
+				}
+			}
+			throw new ArgumentException("no method " + name);
+		}
+	}
+}
+
+static class LadMenuItems
+{
+	public static MenuItem[] Cast(this Menu.MenuItemCollection items)
+	{
+		MenuItem[] a = new MenuItem[items.Count];
+		items.CopyTo(a, 0);
+		return a;
+	}
+}
