@@ -161,7 +161,7 @@ namespace calrero
 			this.Layout+=new LayoutEventHandler(Program_Layout);
 
 			tbox.Visible=false;
-			tbox.KeyDown+=new KeyEventHandler(tbox_KeyDown);
+			tbox.KeyUp+=new KeyEventHandler(tbox_KeyDown); // Mono: нажатие Enter забирает сетка (DataGrid.ProcessKeyPreview)
 			tbox.Leave+=new EventHandler(tbox_Leave);
 			tbox.BorderStyle=BorderStyle.None;
 			tbox.Multiline=true;
@@ -245,13 +245,10 @@ namespace calrero
 			return ed;
 		}
 
+		// Вызывают только LadEditor.Close и StlEditor.Close, которые сами закрывают окно
 		public void CloseEditor(object ed)
 		{
 			editors.Remove(ed);
-			if (ed.GetType()==typeof(LadEditor))
-			{
-				((LadEditor)ed).Close();
-			}
 		}
 
 		public void AddEditor(object ed)
@@ -421,6 +418,8 @@ namespace calrero
 
 			dataview=new System.Data.DataView(dataset.Tables["Program"]);
 			dataview.Sort="Order";
+			dataview.AllowNew=false; // Mono: иначе пустая таблица при получении фокуса падает в DataGrid.Edit
+			dataview.ListChanged+=new ListChangedEventHandler(dataview_ListChanged);
 			dataGrid1.DataSource=dataview;
 			ReorderBlocks();
 			this.SetIconIndex(2);
@@ -599,8 +598,9 @@ namespace calrero
 			DialogResult dr=MessageBox.Show("Удалить блок " + bnum.ToString() + " " + bname + "?","Удаление",MessageBoxButtons.OKCancel);
 			if (dr==DialogResult.OK)
 			{
-				LadEditor led=(LadEditor)FindDocument(btype + ":" + bname);
-				if (led!=null) led.Close();
+				Editor led=FindDocument(btype + ":" + bname);
+				if (led is LadEditor) ((LadEditor)led).Close();
+				if (led is StlEditor) ((StlEditor)led).Close();
 
 				dataview.Delete(dataGrid1.CurrentRowIndex);
 				dataGrid1.Refresh();
@@ -1882,6 +1882,16 @@ namespace calrero
 			project.IsModified=true;
 		}
 
+		// Mono: первую строку пустой таблицы сетка покажет только после новой привязки
+		private void dataview_ListChanged(object sender, ListChangedEventArgs e)
+		{
+			if (e.ListChangedType==ListChangedType.ItemAdded && dataview.Count==1)
+			{
+				dataGrid1.DataSource=null;
+				dataGrid1.DataSource=dataview;
+			}
+		}
+
 		private void dataGrid1_DoubleClick(object sender, System.EventArgs e)
 		{
 			ShowEditorByType();		
@@ -1897,7 +1907,7 @@ namespace calrero
 			System.Data.DataRowView drv;
 			string btype="";
 			int pos=dataGrid1.CurrentRowIndex;
-			if (pos>=0)
+			if (pos>=0 && pos<dataview.Count) // Mono: у пустой таблицы CurrentRowIndex = 0
 			{
 				drv=dataview[pos];
 				btype=(string)drv["Type"];

@@ -60,7 +60,13 @@ namespace calrero
 		Hashtable lcomms = new Hashtable();
 		Hashtable comments = new Hashtable();
 
-		public bool IsModified = false;
+		// Проект изменен: окна ставят признак напрямую, и пункт "Сохранить" должен следовать за ним
+		private bool modified = false;
+		public bool IsModified
+		{
+			get { return modified; }
+			set { modified = value; if (value) iFregat.Enable("Файл,Сохранить"); }
+		}
 
 		ArrayList WindowsList = new ArrayList(100);
 
@@ -302,6 +308,7 @@ namespace calrero
 			hdwtable.CreateTables(dProject, iFregat.dHardware);
 			hdwtable.SetData(dProject, iFregat.dHardware);
 			CheckDataSet(dProject);
+			messages.SetData(dProject);
 
 			symtable.CreateTables(dProject);
 
@@ -1270,6 +1277,7 @@ namespace calrero
 			}
 			else if (treeView1.SelectedNode == treeView1.Nodes[0].Nodes[psNode]) // Settings
 			{
+				ShowSettings();
 			}
 		}
 
