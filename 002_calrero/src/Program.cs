@@ -687,6 +687,7 @@ namespace calrero
 
 				System.Data.DataTable srct=dss.Tables[blktype];
 				System.Data.DataTable dstt=dataset.Tables[blktype];
+				if (dstt==null) dataset.Tables.Add(dstt=srct.Clone()); // в проекте еще нет блоков этого вида
 				System.Data.DataView	sdv=srct.DefaultView;
 
 				foreach (System.Data.DataRowView drv in sdv)
@@ -835,6 +836,7 @@ namespace calrero
 			string s="";
 			if (findrep.SrcScope()==3)
 			{
+				project.ShowSymbols(); // Mono: текущую ячейку задать можно только у показанной таблицы
 				srcresult=symtable.FindFirst(findrep.SrcWhat(),findrep.ReplTo(),findrep.SrcObj(),findrep.SrcCase(),findrep.SrcWord());
 			}
 			else
@@ -2539,7 +2541,7 @@ namespace calrero
 							}
 							else
 							{
-								if (stringpos < (lads[ladparam].Length - what.Length) && stringpos > -1 )
+								if (stringpos <= (lads[ladparam].Length - what.Length) && stringpos > -1 ) // <=: и имя целиком
 								{
 									stringpos=this.ladso[ladparam].IndexOf(what,stringpos);
 
