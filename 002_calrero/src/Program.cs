@@ -161,7 +161,7 @@ namespace calrero
 			this.Layout+=new LayoutEventHandler(Program_Layout);
 
 			tbox.Visible=false;
-			tbox.KeyDown+=new KeyEventHandler(tbox_KeyDown);
+			tbox.KeyUp+=new KeyEventHandler(tbox_KeyDown); // Mono: нажатие Enter забирает сетка (DataGrid.ProcessKeyPreview)
 			tbox.Leave+=new EventHandler(tbox_Leave);
 			tbox.BorderStyle=BorderStyle.None;
 			tbox.Multiline=true;
@@ -245,13 +245,10 @@ namespace calrero
 			return ed;
 		}
 
+		// Вызывают только LadEditor.Close и StlEditor.Close, которые сами закрывают окно
 		public void CloseEditor(object ed)
 		{
 			editors.Remove(ed);
-			if (ed.GetType()==typeof(LadEditor))
-			{
-				((LadEditor)ed).Close();
-			}
 		}
 
 		public void AddEditor(object ed)
@@ -603,8 +600,9 @@ namespace calrero
 			DialogResult dr=MessageBox.Show("Удалить блок " + bnum.ToString() + " " + bname + "?","Удаление",MessageBoxButtons.OKCancel);
 			if (dr==DialogResult.OK)
 			{
-				LadEditor led=(LadEditor)FindDocument(btype + ":" + bname);
-				if (led!=null) led.Close();
+				Editor led=FindDocument(btype + ":" + bname);
+				if (led is LadEditor) ((LadEditor)led).Close();
+				if (led is StlEditor) ((StlEditor)led).Close();
 
 				dataview.Delete(dataGrid1.CurrentRowIndex);
 				dataGrid1.Refresh();
@@ -691,6 +689,7 @@ namespace calrero
 
 				System.Data.DataTable srct=dss.Tables[blktype];
 				System.Data.DataTable dstt=dataset.Tables[blktype];
+				if (dstt==null) dataset.Tables.Add(dstt=srct.Clone()); // в проекте еще нет блоков этого вида
 				System.Data.DataView	sdv=srct.DefaultView;
 
 				foreach (System.Data.DataRowView drv in sdv)
@@ -839,6 +838,7 @@ namespace calrero
 			string s="";
 			if (findrep.SrcScope()==3)
 			{
+				project.ShowSymbols(); // Mono: текущую ячейку задать можно только у показанной таблицы
 				srcresult=symtable.FindFirst(findrep.SrcWhat(),findrep.ReplTo(),findrep.SrcObj(),findrep.SrcCase(),findrep.SrcWord());
 			}
 			else
@@ -2533,7 +2533,7 @@ namespace calrero
 							}
 							else
 							{
-								if (stringpos < (lads[ladparam].Length - what.Length) && stringpos > -1 )
+								if (stringpos <= (lads[ladparam].Length - what.Length) && stringpos > -1 ) // <=: и имя целиком
 								{
 									stringpos=this.ladso[ladparam].IndexOf(what,stringpos);
 
