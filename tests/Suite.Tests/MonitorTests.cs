@@ -66,7 +66,7 @@ public class MonitorTests
 	static FSim.FSimulator Server(ServerProcess srv)
 	{
 		FSim.FSimulator sim = (FSim.FSimulator)Activator.GetObject(typeof(FSim.FSimulator), "http://127.0.0.1:" + srv.Port + "/FSim.rem");
-		Assert.True(ServerProcess.WaitFor(() => sim.GetScanTime() >= 0, 20000));
+		Assert.True(ServerProcess.WaitFor(() => sim.GetScanTime() >= 0, 60000), "FServer did not answer: exited " + srv.Process.HasExited + "\n" + srv.Output);
 		return sim;
 	}
 

@@ -13,6 +13,7 @@ public sealed class ServerProcess : IDisposable
 	public readonly string Dir;
 	public readonly int Port;
 	public Process Process;
+	public readonly System.Text.StringBuilder Output = new System.Text.StringBuilder();	// what the server printed
 
 	public ServerProcess(Action<SrvSettings> settings, int port = 0)
 	{
@@ -45,6 +46,8 @@ public sealed class ServerProcess : IDisposable
 		psi.RedirectStandardOutput = true;
 		psi.RedirectStandardError = true;
 		Process = Process.Start(psi);
+		Process.OutputDataReceived += (o, e) => { lock(Output) Output.AppendLine(e.Data); };
+		Process.ErrorDataReceived += (o, e) => { lock(Output) Output.AppendLine(e.Data); };
 		Process.BeginOutputReadLine();
 		Process.BeginErrorReadLine();
 		return this;
