@@ -90,11 +90,11 @@ public class AplImportTests : IDisposable
 			Assert.Equal(new[] { "0", "1" }, Array.ConvertAll(refs, r => (string)r["Circuit"]));
 
 			prog.dataGrid1.CurrentRowIndex = 0;
-			StlIde.Call(prog, "ShowEditorByType");
+			TrayHost.Call(prog, "ShowEditorByType");
 			Assert.NotNull(prog.FindDocument("Stl:PUMPS"));
 			using(StlIde.Answers a = new StlIde.Answers())
 			{
-				StlIde.Call(prog, "menuItem16_Click", null, EventArgs.Empty);	// "Открыть как" LAD
+				TrayHost.Call(prog, "menuItem16_Click", null, EventArgs.Empty);	// "Открыть как" LAD
 				Assert.Empty(a.Seen);
 			}
 			Assert.Equal("Lad", prog.dataview[0]["Type"]);

@@ -23,8 +23,8 @@ public class HardwareAndDataTests
 		{
 			ide.Menu("ПЛК,Каталог аппаратуры");
 			HardwareConfig hw = ide.Main.hwconfig;
-			((ComboBox)Field(hw, "comboBox1")).SelectedIndex = 3;		// Модули ввода-вывода
-			Assert.Equal(new[] { "DI-8", "DO-8" }, Column((DataView)hw.dataGrid1.DataSource, "Name"));
+			((ComboBox)TrayHost.Field(hw, "comboBox1")).SelectedIndex = 3;		// Модули ввода-вывода
+			Assert.Equal(new[] { "DI-8", "DO-8" }, TrayHost.Column((DataView)hw.dataGrid1.DataSource, "Name"));
 
 			Click(hw, 1);												// Добавить модуль
 			List<string> shown = Modal(() => Click(hw, 0), DialogResult.OK);	// Сохранить конфигурацию
@@ -40,7 +40,7 @@ public class HardwareAndDataTests
 	[Fact]
 	public void ModulesDroppedIntoTheRackGiveContactsThatTheBuildLinksToTheSymbolsWhenTheConfigurationIsApplied()
 	{
-		string tmp = TempDir();
+		string tmp = TrayHost.TempDir("hwtest-");
 		try
 		{
 			using(IdeHost ide = new IdeHost())
@@ -97,30 +97,30 @@ public class HardwareAndDataTests
 	[Fact]
 	public void DataBankEditedAsBytesAndDwordsGoesToThePlcAndComesBackFromItAndFromAFile()
 	{
-		string tmp = TempDir();
+		string tmp = TrayHost.TempDir("hwtest-");
 		try
 		{
 			using(IdeHost ide = new IdeHost())
 			{
 				Connect(ide.Main);
 				ide.Menu("ПЛК,Редактор данных");
-				HexEditor hex = (HexEditor)Field(ide.Main, "hexedit");
-				((ComboBox)Field(hex, "comboBox1")).SelectedIndex = 4;	// банк 4: новый блок с 044000
+				HexEditor hex = (HexEditor)TrayHost.Field(ide.Main, "hexedit");
+				((ComboBox)TrayHost.Field(hex, "comboBox1")).SelectedIndex = 4;	// банк 4: новый блок с 044000
 				DataView dv = (DataView)hex.dataGrid1.DataSource;
 				Assert.Equal("44000", dv[0]["BaseAddress"]);
 
 				hex.dataGrid1.CurrentCell = new DataGridCell(0, 1);
-				Invoke(hex, "dataGrid1_Click", hex.dataGrid1, EventArgs.Empty);
+				TrayHost.Call(hex, "dataGrid1_Click", hex.dataGrid1, EventArgs.Empty);
 				Type(hex, "377");
 				Type(hex, "12");
 				Type(hex, "9");										// не восьмеричное: не принимается
 				Assert.Equal(new[] { "377", "012", "000" }, new[] { dv[0]["i0"], dv[0]["i1"], dv[0]["i2"] });
-				((ComboBox)Field(hex, "combobase")).SelectedIndex = 2;	// 16
-				((ComboBox)Field(hex, "combosize")).SelectedIndex = 2;	// двойное слово
+				((ComboBox)TrayHost.Field(hex, "combobase")).SelectedIndex = 2;	// 16
+				((ComboBox)TrayHost.Field(hex, "combosize")).SelectedIndex = 2;	// двойное слово
 				dv = (DataView)hex.dataGrid1.DataSource;
 				Assert.Equal("00000aff", dv[0]["i0"]);
 				hex.dataGrid1.CurrentCell = new DataGridCell(0, 2);
-				Invoke(hex, "dataGrid1_Click", hex.dataGrid1, EventArgs.Empty);
+				TrayHost.Call(hex, "dataGrid1_Click", hex.dataGrid1, EventArgs.Empty);
 				Type(hex, "12345678");
 				Assert.Equal("12345678", dv[0]["i1"]);
 
@@ -158,7 +158,7 @@ public class HardwareAndDataTests
 			Messages m = ide.Main.project.messages;
 			string hmi = "hmi-" + Guid.NewGuid().ToString("N") + "/";	// папка HmiLoad сервера
 			Directory.CreateDirectory(ExeDir.PathOf(hmi));
-			ComboBox table = (ComboBox)Field(m, "comboBox1");
+			ComboBox table = (ComboBox)TrayHost.Field(m, "comboBox1");
 			object[][] rows = { new object[] { 1, "Насосная" }, new object[] { 7, "Перегрев", "T1" }, new object[] { 3, "T1" } };
 			string[] files = { "groups", "messages", "devices" };
 			for(int i = 0; i < 3; i++)
@@ -199,7 +199,7 @@ public class HardwareAndDataTests
 		{
 			Connect(ide.Main);
 			ide.Menu("ПЛК,Сетевой обмен PROFIBUS");
-			Netman n = (Netman)Field(ide.Main, "netman");
+			Netman n = (Netman)TrayHost.Field(ide.Main, "netman");
 			DataView links = (DataView)n.dataGrid1.DataSource;
 			Set(links[0], 64, 72, 1024, 3, 1);							// биты 0100..0117 (2 байта) узлу 3
 			Set(links[1], 3000, 3004, 4000, 2, 2);						// слова 3000..3004
@@ -212,7 +212,7 @@ public class HardwareAndDataTests
 
 			Click(n, 5);												// в контроллер
 			byte[] image = ide.Main.hmonitor.PLCReadLinks();
-			Assert.Equal(new byte[] { 64, 0, 0, 4, 2, 0, 3, 1 }, Slice(image, 0, 8));
+			Assert.Equal(new byte[] { 64, 0, 0, 4, 2, 0, 3, 1 }, TrayHost.Slice(image, 0, 8));
 			Click(n, 0);
 			Click(n, 4);												// из контроллера
 			links = (DataView)n.dataGrid1.DataSource;
@@ -224,13 +224,6 @@ public class HardwareAndDataTests
 
 	// --- helpers -------------------------------------------------------------------------------------------------
 
-	static string TempDir()
-	{
-		string d = Path.Combine(Path.GetTempPath(), "hwtest-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(d);
-		return d;
-	}
-
 	/// <summary>The monitor's connection to the simulator inside the IDE, answering its question.</summary>
 	static void Connect(Fregat f)
 	{
@@ -239,35 +232,10 @@ public class HardwareAndDataTests
 		Assert.True(f.hmonitor.connected);
 	}
 
-	static object Field(object o, string name)
-	{
-		for(Type t = o.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo fi = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
-			if(fi != null)
-				return fi.GetValue(o);
-		}
-		throw new ArgumentException(name);
-	}
-
-	static void Invoke(object o, string name, params object[] args)
-	{
-		for(Type t = o.GetType(); t != null; t = t.BaseType)
-		{
-			MethodInfo mi = t.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
-			if(mi != null)
-			{
-				mi.Invoke(o, args);
-				return;
-			}
-		}
-		throw new ArgumentException(name);
-	}
-
 	/// <summary>A click on the window's toolbar button number i.</summary>
 	static void Click(ServiceGrid w, int i)
 	{
-		ToolBar tb = (ToolBar)Field(w, "toolBar1");
+		ToolBar tb = (ToolBar)TrayHost.Field(w, "toolBar1");
 		typeof(ToolBar).GetMethod("OnButtonClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tb, new object[] { new ToolBarButtonClickEventArgs(tb.Buttons[i]) });
 		TrayHost.Pump(50);
 	}
@@ -276,15 +244,15 @@ public class HardwareAndDataTests
 	static void Type(HexEditor hex, string text)
 	{
 		hex.tbox.Text = text;
-		Invoke(hex, "tbox_KeyPress", hex.tbox, new KeyPressEventArgs('\r'));
+		TrayHost.Call(hex, "tbox_KeyPress", hex.tbox, new KeyPressEventArgs('\r'));
 	}
 
 	/// <summary>The text that a drag from the catalogue's row carries (DragDropSupport).</summary>
 	static string DragFromCatalogue(HardwareConfig hw, int row)
 	{
 		Rectangle c = hw.dataGrid1.GetCellBounds(row, 0);
-		Invoke(hw, "dragGrid_MouseDown", hw.dataGrid1, new MouseEventArgs(MouseButtons.Left, 1, c.X + 5, c.Y + c.Height / 2, 0));
-		return (string)Field(hw, "dragtext");
+		TrayHost.Call(hw, "dragGrid_MouseDown", hw.dataGrid1, new MouseEventArgs(MouseButtons.Left, 1, c.X + 5, c.Y + c.Height / 2, 0));
+		return (string)TrayHost.Field(hw, "dragtext");
 	}
 
 	/// <summary>A string dropped on the grid's cell.</summary>
@@ -292,21 +260,21 @@ public class HardwareAndDataTests
 	{
 		Rectangle c = grid.GetCellBounds(row, col);
 		Point p = grid.PointToScreen(new Point(c.X + c.Width / 2, c.Y + c.Height / 2));
-		Invoke(w, "dataGrid1_DragDrop", grid, new DragEventArgs(new DataObject(text), 0, p.X, p.Y, DragDropEffects.Copy, DragDropEffects.Copy));
+		TrayHost.Call(w, "dataGrid1_DragDrop", grid, new DragEventArgs(new DataObject(text), 0, p.X, p.Y, DragDropEffects.Copy, DragDropEffects.Copy));
 		TrayHost.Pump(50);
 	}
 
 	/// <summary>The answer to the window's file dialog: the file name typed in and the open/save button.</summary>
 	static Action Answer(object window, string dialog, string path)
 	{
-		FileDialog d = (FileDialog)Field(window, dialog);
+		FileDialog d = (FileDialog)TrayHost.Field(window, dialog);
 		d.InitialDirectory = Path.GetDirectoryName(path);	// Mono открывает последнюю папку, а ее мог уже удалить другой тест
 		return delegate
 		{
-			Button ok = (Button)Field(d, "openSaveButton");
+			Button ok = (Button)TrayHost.Field(d, "openSaveButton");
 			if(ok.FindForm() == null || !ok.FindForm().Visible)
 				throw new InvalidOperationException();
-			((ComboBox)Field(d, "fileNameComboBox")).Text = path;
+			((ComboBox)TrayHost.Field(d, "fileNameComboBox")).Text = path;
 			ok.BeginInvoke((MethodInvoker)ok.PerformClick);			// после такта таймера: тот не вызывается повторно
 		};
 	}
@@ -334,7 +302,7 @@ public class HardwareAndDataTests
 				}
 				if(!f.Visible || f.GetType().Name != "MessageBoxForm")
 					continue;
-				texts.Add((string)Field(f, "msgbox_text"));
+				texts.Add((string)TrayHost.Field(f, "msgbox_text"));
 				f.DialogResult = next < answers.Length && answers[next] is DialogResult ? (DialogResult)answers[next++] : DialogResult.Cancel;
 				return;
 			}
@@ -363,14 +331,6 @@ public class HardwareAndDataTests
 		return texts;
 	}
 
-	static string[] Column(DataView dv, string name)
-	{
-		string[] r = new string[dv.Count];
-		for(int i = 0; i < r.Length; i++)
-			r[i] = (string)dv[i][name];
-		return r;
-	}
-
 	static void Set(DataRowView r, int src, int count, int dst, int node, int dir)
 	{
 		r.BeginEdit();
@@ -385,12 +345,5 @@ public class HardwareAndDataTests
 	static object[] Row(DataRowView r)
 	{
 		return new object[] { r["src"], r["count"], r["dst"], r["node"], r["dir"], r["comment"] };
-	}
-
-	static byte[] Slice(byte[] b, int from, int n)
-	{
-		byte[] r = new byte[n];
-		Array.Copy(b, from, r, 0, n);
-		return r;
 	}
 }

@@ -36,7 +36,7 @@ public class LadEditorTests
 			// the function comes from FuncChoose, which lists dFunctions
 			lad.AnswerMessageBox(() => lad.Answer<FuncChoose>(f =>
 			{
-				ListView lv = (ListView)Lad.Get(f, "listView1");
+				ListView lv = (ListView)TrayHost.Field(f, "listView1");
 				Assert.Equal(Telsadex.dFunctions.Tables["Functions"].Rows.Count, lv.Items.Count);
 				foreach(ListViewItem it in lv.Items)
 					it.Selected = (int)it.Tag == 56;
@@ -140,7 +140,7 @@ public class LadEditorTests
 			// the message list of a function parameter shows the Messages table's names
 			lad.AnswerMessageBox(() => lad.Answer<FuncChoose>(f =>
 			{
-				foreach(ListViewItem it in ((ListView)Lad.Get(f, "listView1")).Items)
+				foreach(ListViewItem it in ((ListView)TrayHost.Field(f, "listView1")).Items)
 					it.Selected = (int)it.Tag == 47;
 				TrayHost.ButtonOf(f, "Выбрать").PerformClick();
 			}, () => lad.OutputMenu()[3].PerformClick()));
@@ -172,7 +172,7 @@ public class LadEditorTests
 
 			lad.Ide.Main.project.prjprop.РежимКомментариев = "Полный";
 			lad.Move(0, 1);
-			string tip = ((ToolTip)Lad.Get(lad.Editor, "toolTip1")).GetToolTip(lad.Grid);
+			string tip = ((ToolTip)TrayHost.Field(lad.Editor, "toolTip1")).GetToolTip(lad.Grid);
 			Assert.Contains("Пуск", tip);
 			Assert.Contains("Контакт", tip);
 
@@ -184,14 +184,14 @@ public class LadEditorTests
 			Assert.Equal(r.Width + 30, int.Parse(lad.Cell(-1000, 1)));
 
 			// the visible contacts combo
-			ComboBox contacts = (ComboBox)Lad.Get(lad.Editor, "comboBox3");
+			ComboBox contacts = (ComboBox)TrayHost.Field(lad.Editor, "comboBox3");
 			Assert.Equal(0, lad.Grid.TableStyles["Lad"].GridColumnStyles[15].Width);
 			contacts.SelectedIndex = contacts.Items.IndexOf(10);
 			TrayHost.Pump(200);
 			Assert.True(lad.Grid.TableStyles["Lad"].GridColumnStyles[15].Width > 0);
 
 			// jump to circuit 2 and back to 0
-			ComboBox circuits = (ComboBox)Lad.Get(lad.Editor, "comboBox2");
+			ComboBox circuits = (ComboBox)TrayHost.Field(lad.Editor, "comboBox2");
 			circuits.SelectedIndex = 3;
 			TrayHost.Pump(200);
 			Assert.Equal(lad.RowIndex(0, 2), lad.Grid.CurrentCell.RowNumber);
@@ -201,7 +201,7 @@ public class LadEditorTests
 
 			// the in-editor symbol pane
 			lad.Toggle(Symbols, true);
-			DataGrid pane = (DataGrid)Lad.Get(lad.Editor, "dataGrid2");
+			DataGrid pane = (DataGrid)TrayHost.Field(lad.Editor, "dataGrid2");
 			Assert.True(pane.Visible);
 			Assert.Equal("SymbolTable", ((DataView)pane.DataSource).Table.TableName);
 			lad.Toggle(Symbols, false);
@@ -310,7 +310,7 @@ public class LadEditorTests
 				Ide.Menu("Вид,Таблицы сообщений HMI");
 			Program program = Ide.Main.project.program;
 			PressOn(program, 0);
-			Editor = (LadEditor)((ArrayList)Get(program, "editors"))[0];
+			Editor = (LadEditor)((ArrayList)TrayHost.Field(program, "editors"))[0];
 			Grid = Editor.dataGrid1;
 			TrayHost.Pump(200);
 		}
@@ -335,8 +335,8 @@ public class LadEditorTests
 		public void Branch(int number, int from, int to, MouseButtons button)
 		{
 			ClickCell(number, from, 0.75);
-			Label ldraw = (Label)Get(Editor, "ldraw");
-			Label lconn = (Label)Get(Editor, "lconn");
+			Label ldraw = (Label)TrayHost.Field(Editor, "ldraw");
+			Label lconn = (Label)TrayHost.Field(Editor, "lconn");
 			Assert.True(ldraw.Visible);
 			Call(ldraw, "OnMouseDown", new MouseEventArgs(button, 1, ldraw.Width - 6, ldraw.Height / 2, 0));
 			Rectangle r = Grid.GetCellBounds(RowIndex(number), to);
@@ -353,25 +353,25 @@ public class LadEditorTests
 
 		public void Toggle(int button, bool pushed)
 		{
-			((ToolBar)Get(Editor, "toolBar1")).Buttons[button].Pushed = pushed;
+			((ToolBar)TrayHost.Field(Editor, "toolBar1")).Buttons[button].Pushed = pushed;
 			PressOn(Editor, button);
 		}
 
 		static void PressOn(Control owner, int button)
 		{
-			ToolBar tb = (ToolBar)Get(owner, "toolBar1");
+			ToolBar tb = (ToolBar)TrayHost.Field(owner, "toolBar1");
 			Call(tb, "OnButtonClick", new ToolBarButtonClickEventArgs(tb.Buttons[button]));
 			TrayHost.Pump(150);
 		}
 
 		public MenuItem[] OutputMenu()
 		{
-			return ((ToolBar)Get(Editor, "toolBar1")).Buttons[Coil].DropDownMenu.MenuItems.Cast();
+			return ((ToolBar)TrayHost.Field(Editor, "toolBar1")).Buttons[Coil].DropDownMenu.MenuItems.Cast();
 		}
 
 		public MenuItem[] OpenAsMenu()
 		{
-			return ((ToolBar)Get(Ide.Main.project.program, "toolBar1")).Buttons[2].DropDownMenu.MenuItems.Cast();
+			return ((ToolBar)TrayHost.Field(Ide.Main.project.program, "toolBar1")).Buttons[2].DropDownMenu.MenuItems.Cast();
 		}
 
 		public DataRow Row(int number, int circuit = 0)
@@ -462,12 +462,12 @@ public class LadEditorTests
 		{
 			Open(number, col, param);
 			Call(Box(), "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0));
-			return (ListBox)Get(Get(Editor, "parameters"), "listBoxC");
+			return (ListBox)TrayHost.Field(TrayHost.Field(Editor, "parameters"), "listBoxC");
 		}
 
 		public TextBox Box()
 		{
-			return (TextBox)Get(Get(Editor, "parameters"), "textBoxC");
+			return (TextBox)TrayHost.Field(TrayHost.Field(Editor, "parameters"), "textBoxC");
 		}
 
 		/// <summary>A key pressed in the in-place box, through the message loop's own steps.</summary>
@@ -529,7 +529,7 @@ public class LadEditorTests
 					if(f.Visible && f.Modal && f.Enabled && Find<Button>(f, "Save") != null)
 					{
 						// Mono's dialog checks the folder it shows, which may be gone: it is moved to the file's folder
-						object view = Get(Get(f, "owner"), "mwfFileView");
+						object view = TrayHost.Field(TrayHost.Field(f, "owner"), "mwfFileView");
 						view.GetType().GetMethod("ChangeDirectory", new[] { typeof(object), typeof(string), typeof(string) }).Invoke(view, new object[] { null, Path.GetDirectoryName(path), null });
 						FileName(f).Text = Path.GetFileName(path);
 						Button save = Find<Button>(f, "Save");
@@ -578,17 +578,6 @@ public class LadEditorTests
 					if(b.GetPixel(x, y).GetBrightness() < 0.3)
 						n++;
 			return n;
-		}
-
-		public static object Get(object o, string name)
-		{
-			for(Type t = o.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
-				if(f != null)
-					return f.GetValue(o);
-			}
-			throw new ArgumentException("no field " + name);
 		}
 
 		public static void Call(object o, string name, object arg)

@@ -47,22 +47,6 @@ public class MonitorTests
 		}
 	}
 
-	static object Call(object o, string method, params object[] args)
-	{
-		return o.GetType().GetMethod(method, Any).Invoke(o, args);
-	}
-
-	static object Field(object o, string name)
-	{
-		for(Type t = o.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(name, Any | BindingFlags.DeclaredOnly);
-			if(f != null)
-				return f.GetValue(o);
-		}
-		throw new ArgumentException(name);
-	}
-
 	static FSim.FSimulator Server(ServerProcess srv)
 	{
 		FSim.FSimulator sim = (FSim.FSimulator)Activator.GetObject(typeof(FSim.FSimulator), "http://127.0.0.1:" + srv.Port + "/FSim.rem");
@@ -80,7 +64,7 @@ public class MonitorTests
 
 	static string Shown(HardwareMonitor hm)
 	{
-		return ((Label)Field(hm, "connectpicture")).Text;
+		return ((Label)TrayHost.Field(hm, "connectpicture")).Text;
 	}
 
 	/// <summary>
@@ -91,7 +75,7 @@ public class MonitorTests
 	{
 		ide.Menu("Файл,Создать");
 		ProjectExplorer p = ide.Main.project;
-		Call(p.program, "menuItem3_Click", null, EventArgs.Empty);		// новый блок STL
+		TrayHost.Call(p.program, "menuItem3_Click", null, EventArgs.Empty);		// новый блок STL
 		DataSet ds = p.dProject;
 		DataTable st = ds.Tables["Stl"];
 		foreach(DataRow r in st.Select("Block=0"))
@@ -116,18 +100,11 @@ public class MonitorTests
 			sy.Rows.Add(r);
 		}
 		ds.AcceptChanges();
-		Call(p.program, "menuItem16_Click", null, EventArgs.Empty);		// открыть как LAD
+		TrayHost.Call(p.program, "menuItem16_Click", null, EventArgs.Empty);		// открыть как LAD
 		p.prjprop.ФайлПроекта = Path.Combine(dir, "demo.fgp");
 		p.prjprop.ЗагрузкаДанных = "Да";
 		TrayHost.Pump(200);
 		return p;
-	}
-
-	static string TempDir()
-	{
-		string d = Path.Combine(Path.GetTempPath(), "monitor-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(d);
-		return d;
 	}
 
 	static int Row(DataView dv, string host, string port)
@@ -211,7 +188,7 @@ public class MonitorTests
 	[Fact]
 	public void BuiltProgramIsLoadedIntoFServerReadBackAndComparedWithTheProjectImage()
 	{
-		string dir = TempDir();
+		string dir = TrayHost.TempDir("monitor-");
 		try
 		{
 			using(ServerProcess srv = new ServerProcess(null).Start())
@@ -258,7 +235,7 @@ public class MonitorTests
 	[Fact]
 	public void WatchSlotsFollowTheProjectSettingsWriteToThePlcAndComeBackFromHmonitorIni()
 	{
-		string dir = TempDir();
+		string dir = TrayHost.TempDir("monitor-");
 		try
 		{
 			using(IdeHost ide = new IdeHost())
@@ -268,15 +245,15 @@ public class MonitorTests
 				HardwareMonitor hm = ide.Main.hmonitor;
 				Watch w = hm.watch;
 				w.Show(ide.Main.dockPanel);
-				ToolBar tb = (ToolBar)Field(w, "toolBar1");
+				ToolBar tb = (ToolBar)TrayHost.Field(w, "toolBar1");
 				Memslot[] slots = new Memslot[2];
 				string[] address = { "0", "4000" };		// бит 0 и слово W1 (восьмеричные)
 				for(int i = 0; i < 2; i++)
 				{
-					Call(w, "toolBar1_ButtonClick", tb, new ToolBarButtonClickEventArgs(tb.Buttons[i]));
+					TrayHost.Call(w, "toolBar1_ButtonClick", tb, new ToolBarButtonClickEventArgs(tb.Buttons[i]));
 					slots[i] = (Memslot)w.ioslots[w.active];
-					((TextBox)Field(slots[i], "abox")).Text = address[i];
-					Call(slots[i], "abox_KeyDown", null, new KeyEventArgs(Keys.Return));
+					((TextBox)TrayHost.Field(slots[i], "abox")).Text = address[i];
+					TrayHost.Call(slots[i], "abox_KeyDown", null, new KeyEventArgs(Keys.Return));
 				}
 				Memslot bits = slots[0], mem = slots[1];
 				Assert.Equal(0, bits.Address);
@@ -285,13 +262,13 @@ public class MonitorTests
 				hm.remSim.PlcWriteIO(new byte[] { 0 }, 1, 0);
 				hm.remSim.PlcWriteMem(new byte[] { 0x34, 0x12, 0, 0 }, 4, 0);
 				TrayHost.Pump(500);
-				Assert.Equal("1234 0000 ", ((string[])Field(mem, "memtext"))[0]);
+				Assert.Equal("1234 0000 ", ((string[])TrayHost.Field(mem, "memtext"))[0]);
 
-				Call(bits, "label1_MouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 4, 2, 0));	// верхняя полоса - бит 0
-				Call(bits, "label1_MouseUp", null, new MouseEventArgs(MouseButtons.Left, 1, 4, 2, 0));
-				Call(mem, "hlabel_MouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
-				((TextBox)Field(mem, "textBox2")).Text = "abcd 0042";
-				Call(mem, "textBox2_KeyDown", null, new KeyEventArgs(Keys.Return));
+				TrayHost.Call(bits, "label1_MouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 4, 2, 0));	// верхняя полоса - бит 0
+				TrayHost.Call(bits, "label1_MouseUp", null, new MouseEventArgs(MouseButtons.Left, 1, 4, 2, 0));
+				TrayHost.Call(mem, "hlabel_MouseDown", null, new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
+				((TextBox)TrayHost.Field(mem, "textBox2")).Text = "abcd 0042";
+				TrayHost.Call(mem, "textBox2_KeyDown", null, new KeyEventArgs(Keys.Return));
 				TrayHost.Pump(500);
 				byte[] io = new byte[1], data = new byte[4];
 				hm.remSim.PlcReadIO(ref io, 1, 0);
@@ -311,7 +288,7 @@ public class MonitorTests
 				Memslot back = (Memslot)w.ioslots[mem.idx];
 				Assert.Equal(2048, back.Address);
 				Assert.Equal(16, back.Cbase);
-				Assert.Equal("abcd 0042 ", ((string[])Field(back, "memtext"))[0]);
+				Assert.Equal("abcd 0042 ", ((string[])TrayHost.Field(back, "memtext"))[0]);
 				Assert.Equal(0, ((Memslot)w.ioslots[bits.idx]).Address);
 				Assert.True(((Memslot)w.ioslots[bits.idx]).Started);
 			}
@@ -325,7 +302,7 @@ public class MonitorTests
 	[Fact]
 	public void LadMonitorDrawsContactsAndCoilsOfSetBitsEnergisedAndShowsTimerAndCounterValues()
 	{
-		string dir = TempDir();
+		string dir = TrayHost.TempDir("monitor-");
 		try
 		{
 			using(IdeHost ide = new IdeHost())
@@ -342,7 +319,7 @@ public class MonitorTests
 				hm.remSim.PlcWriteProgram(new byte[] { 7 }, 1, (int)p.program.timers["C1"]);
 				LadEditor led = null;
 				foreach(Form f in Application.OpenForms)
-					if(f is LadEditor && Field(f, "project") == p)
+					if(f is LadEditor && TrayHost.Field(f, "project") == p)
 						led = (LadEditor)f;
 				led.DebugStart();
 				TrayHost.Pump(1500);

@@ -30,7 +30,7 @@ public class StlBuildTests : IDisposable
 		{
 			ide.Menu("Файл,Создать");
 			Program prog = ide.Main.project.program;
-			StlIde.Call(prog, "menuItem3_Click", null, EventArgs.Empty);
+			TrayHost.Call(prog, "menuItem3_Click", null, EventArgs.Empty);
 			TrayHost.Pump(200);
 			StlEditor ed = (StlEditor)prog.FindDocument("Stl:Block0");
 
@@ -81,7 +81,7 @@ public class StlBuildTests : IDisposable
 			DataView refs = (DataView)TrayHost.Field(st, "xview");
 			Assert.Equal(1, refs.Count);
 			Assert.Equal(new object[] { "R", "0", "0" }, new[] { refs[0]["Type"], refs[0]["Block"], refs[0]["Circuit"] });
-			StlIde.Call(st, "dataGrid2_Click", null, EventArgs.Empty);
+			TrayHost.Call(st, "dataGrid2_Click", null, EventArgs.Empty);
 			Assert.NotNull(ide.Main.project.program.FindDocument("Stl:Block0"));
 
 			StlIde.SelectSymbol(st, "Level");
@@ -124,7 +124,7 @@ public class StlBuildTests : IDisposable
 			StlIde.StlBlock(ide, new[] { "TNO", "C:X1;" }, new[] { "TNE", "C:X2;" }, new[] { "YON", "C:Y2;" });
 			Program prog = ide.Main.project.program;
 			prog.dataGrid1.CurrentRowIndex = 1;
-			StlIde.Call(prog, "menuItem16_Click", null, EventArgs.Empty);	// "Открыть как" LAD
+			TrayHost.Call(prog, "menuItem16_Click", null, EventArgs.Empty);	// "Открыть как" LAD
 			Assert.Equal("Lad", prog.dataview[1]["Type"]);
 			TrayHost.Pump(200);
 
@@ -138,16 +138,16 @@ public class StlBuildTests : IDisposable
 			byte[] code = { 0x08, 0x00, 0x54, 0x00, 0x08, 0x01, 0x64, 0x02, 10, 0x00, 0x18, 0x00, 0x28, 0x01, 0x54, 0x01, 0x0F, 0xF8, 0x57, 0xF8, 0xC0, 0x00 };
 			byte[] bin = File.ReadAllBytes(Path.Combine(dir, "PROGRAM.BIN"));
 			Assert.Equal(16384, bin.Length);
-			Assert.Equal(code, Slice(bin, 0, code.Length));
+			Assert.Equal(code, TrayHost.Slice(bin, 0, code.Length));
 			int crc = 0;
 			foreach(byte b in code)
 				crc += b;
-			Assert.Equal(new[] { (byte)crc, (byte)(crc >> 8) }, Slice(bin, code.Length, 2));
+			Assert.Equal(new[] { (byte)crc, (byte)(crc >> 8) }, TrayHost.Slice(bin, code.Length, 2));
 			Assert.StartsWith("Новый проект", System.Text.Encoding.Unicode.GetString(bin, code.Length + 2, 384));
 
 			byte[] data = File.ReadAllBytes(Path.Combine(dir, "DATA.BIN"));
 			Assert.Equal(2050, data.Length);
-			Assert.Equal(new byte[] { 0x34, 0x12 }, Slice(data, 0, 2));
+			Assert.Equal(new byte[] { 0x34, 0x12 }, TrayHost.Slice(data, 0, 2));
 
 			DataTable timers = ide.Main.project.dProject.Tables["Timers"];
 			Assert.Equal(1, timers.Rows.Count);
@@ -211,55 +211,27 @@ public class StlBuildTests : IDisposable
 			hm.remSim.Stop(false);
 			Assert.Empty(boxes);
 			byte[] bin = File.ReadAllBytes(Path.Combine(dir, "PROGRAM.BIN"));
-			Assert.Equal(Slice(bin, 0, 12 + 384), Slice(plc, 0, 12 + 384));
+			Assert.Equal(TrayHost.Slice(bin, 0, 12 + 384), TrayHost.Slice(plc, 0, 12 + 384));
 		}
-	}
-
-	static byte[] Slice(byte[] b, int from, int n)
-	{
-		byte[] r = new byte[n];
-		Array.Copy(b, from, r, 0, n);
-		return r;
 	}
 }
 
 /// <summary>Steps of the STL, symbol and build jobs as the user takes them in the IDE.</summary>
 static class StlIde
 {
-	public static object Call(object o, string method, params object[] args)
-	{
-		for(Type t = o.GetType(); t != null; t = t.BaseType)
-		{
-			MethodInfo m = t.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
-			if(m != null)
-				return m.Invoke(o, args);
-		}
-		throw new MissingMethodException(method);
-	}
-
-	static object Field(object o, string name)
-	{
-		for(Type t = o.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
-			if(f != null)
-				return f.GetValue(o);
-		}
-		throw new MissingFieldException(name);
-	}
 
 	/// <summary>A click on a cell of the STL grid, a click on the box it shows, then typing and Enter.</summary>
 	public static void TypeInCell(StlEditor ed, int row, int col, string text)
 	{
-		StlParameters p = (StlParameters)Field(ed, "parameters");
+		StlParameters p = (StlParameters)TrayHost.Field(ed, "parameters");
 		p.SetSelData(row, col);
 		if(col != 2 || (int)ed.dataGrid1[row, 0] >= 0)
 		{
-			Label overlay = (Label)Field(p, "ladvw");
+			Label overlay = (Label)TrayHost.Field(p, "ladvw");
 			Rectangle cell = ed.dataGrid1.GetCellBounds(row, col);
-			Call(p, "ladvw_MouseDown", overlay, new MouseEventArgs(MouseButtons.Left, 1, cell.X - overlay.Left + 3, 3, 0));
+			TrayHost.Call(p, "ladvw_MouseDown", overlay, new MouseEventArgs(MouseButtons.Left, 1, cell.X - overlay.Left + 3, 3, 0));
 		}
-		TextBox box = (TextBox)Field(p, "textBoxC");
+		TextBox box = (TextBox)TrayHost.Field(p, "textBoxC");
 		Assert.True(box.Visible);
 		box.Focus();
 		Keys(box, text);
@@ -313,7 +285,7 @@ static class StlIde
 
 	public static void ToolButton(Control window, int index)
 	{
-		ToolBar tb = (ToolBar)Field(window, "toolBar1");
+		ToolBar tb = (ToolBar)TrayHost.Field(window, "toolBar1");
 		tb.GetType().GetMethod("OnButtonClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tb, new object[] { new ToolBarButtonClickEventArgs(tb.Buttons[index]) });
 		TrayHost.Pump(100);
 	}
@@ -329,11 +301,11 @@ static class StlIde
 	/// <summary>Fills the AddSymbols dialog and presses "Создать"; returns the line it shows.</summary>
 	public static string Create(AddSymbols dlg, string address, string name, string type)
 	{
-		((TextBox)Field(dlg, "textBox1")).Text = address;
-		((TextBox)Field(dlg, "textBox2")).Text = name;
-		((ComboBox)Field(dlg, "comboBox1")).Text = type;
-		((Button)Field(dlg, "button1")).PerformClick();
-		return ((Label)Field(dlg, "label4")).Text;
+		((TextBox)TrayHost.Field(dlg, "textBox1")).Text = address;
+		((TextBox)TrayHost.Field(dlg, "textBox2")).Text = name;
+		((ComboBox)TrayHost.Field(dlg, "comboBox1")).Text = type;
+		((Button)TrayHost.Field(dlg, "button1")).PerformClick();
+		return ((Label)TrayHost.Field(dlg, "label4")).Text;
 	}
 
 	/// <summary>A new STL block from the Program toolbar's drop-down, with its first circuit's lines.</summary>
@@ -341,7 +313,7 @@ static class StlIde
 	{
 		Program prog = ide.Main.project.program;
 		int block = ide.Main.project.cBlocks;
-		Call(prog, "menuItem3_Click", null, EventArgs.Empty);
+		TrayHost.Call(prog, "menuItem3_Click", null, EventArgs.Empty);
 		TrayHost.Pump(100);
 		AddCircuit(ide, block, 0, lines);
 	}
@@ -377,7 +349,7 @@ static class StlIde
 
 	public static List<DataRow> Output(IdeHost ide)
 	{
-		DataTable t = (DataTable)Field(ide.Main.outputwin, "datatable");
+		DataTable t = (DataTable)TrayHost.Field(ide.Main.outputwin, "datatable");
 		return new List<DataRow>(t.Select());
 	}
 
@@ -411,7 +383,7 @@ static class StlIde
 					continue;
 				if(f.GetType().Name == "MessageBoxForm")
 				{
-					Seen.Add((string)Field(f, "msgbox_text"));
+					Seen.Add((string)TrayHost.Field(f, "msgbox_text"));
 					string a = queue.Count > 0 && Array.IndexOf(new[] { "ok", "yes", "no", "cancel" }, queue.Peek()) >= 0 ? queue.Dequeue() : "ok";
 					f.DialogResult = a == "yes" ? DialogResult.Yes : a == "no" ? DialogResult.No : a == "cancel" ? DialogResult.Cancel : DialogResult.OK;
 					return;

@@ -9,7 +9,7 @@ using calrero;
 using Compress;
 
 /// <summary>
-/// Runs the tray server in the test process, with its files in ExeDir.
+/// Runs the tray server in the test process, with its files in ExeDir; and the small helpers the test classes share.
 /// </summary>
 public static class TrayHost
 {
@@ -84,9 +84,54 @@ public static class TrayHost
 		return null;
 	}
 
+	const BindingFlags Declared = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly;
+
+	/// <summary>A field of the object, private ones of its base classes too.</summary>
 	public static object Field(object o, string name)
 	{
-		return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(o);
+		for(Type t = o.GetType(); t != null; t = t.BaseType)
+		{
+			FieldInfo f = t.GetField(name, Declared);
+			if(f != null)
+				return f.GetValue(o);
+		}
+		throw new MissingFieldException(name);
+	}
+
+	/// <summary>Calls a method of the object, private ones of its base classes too.</summary>
+	public static object Call(object o, string method, params object[] args)
+	{
+		for(Type t = o.GetType(); t != null; t = t.BaseType)
+		{
+			MethodInfo m = t.GetMethod(method, Declared);
+			if(m != null)
+				return m.Invoke(o, args);
+		}
+		throw new MissingMethodException(method);
+	}
+
+	/// <summary>A new empty folder under the temp path.</summary>
+	public static string TempDir(string prefix)
+	{
+		string d = Path.Combine(Path.GetTempPath(), prefix + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(d);
+		return d;
+	}
+
+	/// <summary>The values of one column of the view, as text.</summary>
+	public static string[] Column(System.Data.DataView dv, string column)
+	{
+		string[] t = new string[dv.Count];
+		for(int i = 0; i < t.Length; i++)
+			t[i] = dv[i][column].ToString();
+		return t;
+	}
+
+	public static byte[] Slice(byte[] b, int from, int n)
+	{
+		byte[] r = new byte[n];
+		Array.Copy(b, from, r, 0, n);
+		return r;
 	}
 
 	/// <summary>A program as the IDE's build writes it: code, the end marker, two CRC bytes, 16384 bytes in all.</summary>
