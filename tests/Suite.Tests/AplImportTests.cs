@@ -62,7 +62,7 @@ public class AplImportTests : IDisposable
 	{
 		using(IdeHost ide = new IdeHost())
 		{
-			using(StlIde.Answers a = new StlIde.Answers(Path.Combine(dir, "PROGRAM.BIN"), Path.Combine(dir, "SYMBOLIC.APL")))
+			using(Answers a = new Answers(Path.Combine(dir, "PROGRAM.BIN"), Path.Combine(dir, "SYMBOLIC.APL")))
 			{
 				ide.Menu("Файл,Импорт,Программа APL с символами и комментариями...");
 				// the block is read on ProjectExplorer's timer after the menu returns
@@ -92,7 +92,7 @@ public class AplImportTests : IDisposable
 			prog.dataGrid1.CurrentRowIndex = 0;
 			TrayHost.Call(prog, "ShowEditorByType");
 			Assert.NotNull(prog.FindDocument("Stl:PUMPS"));
-			using(StlIde.Answers a = new StlIde.Answers())
+			using(Answers a = new Answers())
 			{
 				TrayHost.Call(prog, "menuItem16_Click", null, EventArgs.Empty);	// "Открыть как" LAD
 				Assert.Empty(a.Seen);
@@ -101,7 +101,7 @@ public class AplImportTests : IDisposable
 			Assert.NotNull(prog.FindDocument("Lad:PUMPS"));
 
 			project.prjprop.ProjectPath = Path.GetDirectoryName(dir);
-			using(StlIde.Answers a = new StlIde.Answers())
+			using(Answers a = new Answers())
 			{
 				StlIde.Build(ide, false);
 				Assert.Empty(a.Seen);

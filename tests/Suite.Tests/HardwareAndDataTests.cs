@@ -27,7 +27,7 @@ public class HardwareAndDataTests
 			Assert.Equal(new[] { "DI-8", "DO-8" }, TrayHost.Column((DataView)hw.dataGrid1.DataSource, "Name"));
 
 			Click(hw, 1);												// Добавить модуль
-			List<string> shown = Modal(() => Click(hw, 0), DialogResult.OK);	// Сохранить конфигурацию
+			List<string> shown = Answers.To(() => Click(hw, 0), "OK");	// Сохранить конфигурацию
 			Assert.Equal(new[] { "Конфигурация сохранена" }, shown);
 
 			DataSet saved = (DataSet)new Impex().ImportData(ExeDir.PathOf("config/Hardware.config"));
@@ -68,11 +68,11 @@ public class HardwareAndDataTests
 				ide.Menu("Вид,Таблица символов");
 				p.symtable.CreateName("2000", "FLAG", "авто", "F");
 				TrayHost.Pump(200);
-				Modal(() => Drop(p.symtable, p.symtable.dataGrid1, 0, 2, "DI-8"), DialogResult.Yes);
+				Answers.To(() => Drop(p.symtable, p.symtable.dataGrid1, 0, 2, "DI-8"), "Yes");
 				p.symtable.AddToSymbolTable("Y", "I", 2, 1);
 
 				Click(ht, 3);											// Применить конфигурацию
-				Assert.Empty(Modal(() => ide.Menu("Проект,Сборка")));
+				Assert.Empty(Answers.To(() => ide.Menu("Проект,Сборка")));
 				DataTable sym = p.dProject.Tables["SymbolTable"];
 				Assert.Equal("M0_DI_IN3", sym.Select("Name = 'IN3'")[0]["Hvar"]);
 				Assert.Equal(3, sym.Select("Name = 'IN3'")[0]["Address"]);
@@ -80,10 +80,10 @@ public class HardwareAndDataTests
 
 				// the configuration goes to a file and comes back after "Новая конфигурация"
 				string file = Path.Combine(tmp, "rack.dataset");
-				Modal(() => Click(ht, 2), Answer(ht, "saveFileDialog1", file));
+				Answers.To(() => Click(ht, 2), file);
 				Click(ht, 0);
 				Assert.Equal("", p.dProject.Tables["Hardware"].Select("ID = 0")[0]["Type"]);
-				Modal(() => Click(ht, 1), Answer(ht, "openFileDialog1", file));
+				Answers.To(() => Click(ht, 1), file);
 				Assert.Equal("DO-8", p.dProject.Tables["Hardware"].Select("ID = 1")[0]["Type"]);
 				Assert.Equal(16, p.dProject.Tables["Hdwspec"].Rows.Count);
 			}
@@ -134,9 +134,9 @@ public class HardwareAndDataTests
 				Assert.Equal(new[] { "00000aff", "12345678" }, new[] { dv[0]["i0"], dv[0]["i1"] });
 
 				string file = Path.Combine(tmp, "bank4.dataset");
-				Modal(() => Click(hex, 2), Answer(hex, "saveFileDialog1", file));
+				Answers.To(() => Click(hex, 2), file);
 				Click(hex, 0);
-				Modal(() => Click(hex, 1), Answer(hex, "openFileDialog1", file));
+				Answers.To(() => Click(hex, 1), file);
 				dv = (DataView)hex.dataGrid1.DataSource;
 				Assert.Equal(new[] { "00000aff", "12345678" }, new[] { dv[0]["i0"], dv[0]["i1"] });
 				ide.Main.hmonitor.DisconnectProc();
@@ -168,11 +168,11 @@ public class HardwareAndDataTests
 				for(int c = 0; c < rows[i].Length; c++)
 					r[c] = rows[i][c];
 				r.EndEdit();
-				Modal(() => Click(m, 2), Answer(m, "saveFileDialog1", ExeDir.PathOf(hmi + files[i] + ".datatable")));
+				Answers.To(() => Click(m, 2), ExeDir.PathOf(hmi + files[i] + ".datatable"));
 			}
 			Click(m, 0);												// очистить
 			Assert.Equal(0, ide.Main.project.dProject.Tables["Messages"].Rows.Count);
-			Modal(() => Click(m, 1), Answer(m, "openFileDialog1", ExeDir.PathOf(hmi + "messages.datatable")));
+			Answers.To(() => Click(m, 1), ExeDir.PathOf(hmi + "messages.datatable"));
 			Assert.Equal("Перегрев", ((DataView)m.dataGrid1.DataSource)[0]["name"]);
 
 			SrvSettings s = new SrvSettings();
@@ -228,7 +228,7 @@ public class HardwareAndDataTests
 	static void Connect(Fregat f)
 	{
 		f.fgtsettings.Autoserve = "Да";
-		Modal(() => f.hmonitor.ConnectProc("local", "8989", "симулятор", 1, 0), DialogResult.Yes);
+		Answers.To(() => f.hmonitor.ConnectProc("local", "8989", "симулятор", 1, 0), "Yes");
 		Assert.True(f.hmonitor.connected);
 	}
 
@@ -262,73 +262,6 @@ public class HardwareAndDataTests
 		Point p = grid.PointToScreen(new Point(c.X + c.Width / 2, c.Y + c.Height / 2));
 		TrayHost.Call(w, "dataGrid1_DragDrop", grid, new DragEventArgs(new DataObject(text), 0, p.X, p.Y, DragDropEffects.Copy, DragDropEffects.Copy));
 		TrayHost.Pump(50);
-	}
-
-	/// <summary>The answer to the window's file dialog: the file name typed in and the open/save button.</summary>
-	static Action Answer(object window, string dialog, string path)
-	{
-		FileDialog d = (FileDialog)TrayHost.Field(window, dialog);
-		d.InitialDirectory = Path.GetDirectoryName(path);	// Mono открывает последнюю папку, а ее мог уже удалить другой тест
-		return delegate
-		{
-			Button ok = (Button)TrayHost.Field(d, "openSaveButton");
-			if(ok.FindForm() == null || !ok.FindForm().Visible)
-				throw new InvalidOperationException();
-			((ComboBox)TrayHost.Field(d, "fileNameComboBox")).Text = path;
-			ok.BeginInvoke((MethodInvoker)ok.PerformClick);			// после такта таймера: тот не вызывается повторно
-		};
-	}
-
-	/// <summary>
-	/// Runs the action and answers its modal dialogs in turn: a DialogResult closes a message box, an Action answers a
-	/// file dialog. Returns the texts of the message boxes shown.
-	/// </summary>
-	static List<string> Modal(Action act, params object[] answers)
-	{
-		List<string> texts = new List<string>();
-		int next = 0;
-		DateTime deadline = DateTime.Now.AddSeconds(20);
-		Timer timer = new Timer();
-		timer.Interval = 100;
-		timer.Tick += delegate
-		{
-			foreach(Form f in Application.OpenForms)
-			{
-				if(f.Visible && DateTime.Now > deadline && (f.GetType().Name == "MessageBoxForm" || f.GetType().Name == "DialogForm"))
-				{
-					texts.Add("не закрыто: " + f.Text);
-					f.DialogResult = DialogResult.Cancel;
-					return;
-				}
-				if(!f.Visible || f.GetType().Name != "MessageBoxForm")
-					continue;
-				texts.Add((string)TrayHost.Field(f, "msgbox_text"));
-				f.DialogResult = next < answers.Length && answers[next] is DialogResult ? (DialogResult)answers[next++] : DialogResult.Cancel;
-				return;
-			}
-			if(next < answers.Length && answers[next] is Action)
-			{
-				try
-				{
-					((Action)answers[next])();
-					next++;
-				}
-				catch(InvalidOperationException)
-				{
-				}
-			}
-		};
-		timer.Start();
-		try
-		{
-			act();
-		}
-		finally
-		{
-			timer.Dispose();
-		}
-		TrayHost.Pump(100);
-		return texts;
 	}
 
 	static void Set(DataRowView r, int src, int count, int dst, int node, int dir)

@@ -19,29 +19,22 @@ public sealed class IdeHost : IDisposable
 	/// <summary>Clicks the menu item at a path such as "Файл,Создать".</summary>
 	public void Menu(string path)
 	{
-		Menu m = Main.Menu;
-		MenuItem item = null;
-		foreach(string name in path.Split(','))
-		{
-			item = null;
-			foreach(MenuItem mi in m.MenuItems)
-				if(mi.Text == name)
-					item = mi;
-			if(item == null)
-				throw new ArgumentException("no menu item " + path);
-			item.PerformSelect();
-			m = item;
-		}
+		MenuItem item = MenuItem(path);
+		if(item == null)
+			throw new ArgumentException("no menu item " + path);
 		item.PerformClick();
 		TrayHost.Pump(100);
 	}
 
+	/// <summary>The menu item at a path such as "Файл,Создать", or null.</summary>
 	public MenuItem MenuItem(string path)
 	{
 		Menu m = Main.Menu;
 		MenuItem item = null;
 		foreach(string name in path.Split(','))
 		{
+			if(m == null)
+				return null;
 			item = null;
 			foreach(MenuItem mi in m.MenuItems)
 				if(mi.Text == name)

@@ -28,20 +28,20 @@ public class LadEditorTests
 			Assert.StartsWith("%30", lad.Cell(0, 64));
 
 			MenuItem[] output = lad.OutputMenu();
-			lad.AnswerMessageBox(() => output[1].PerformClick());
+			Answers.To(() => output[1].PerformClick(), "OK");
 			Assert.StartsWith("%31", lad.Cell(0, 64));
-			lad.AnswerMessageBox(() => output[2].PerformClick());
+			Answers.To(() => output[2].PerformClick(), "OK");
 			Assert.StartsWith("%32", lad.Cell(0, 64));
 
 			// the function comes from FuncChoose, which lists dFunctions
-			lad.AnswerMessageBox(() => lad.Answer<FuncChoose>(f =>
+			Answers.To(() => lad.Answer<FuncChoose>(f =>
 			{
 				ListView lv = (ListView)TrayHost.Field(f, "listView1");
 				Assert.Equal(Telsadex.dFunctions.Tables["Functions"].Rows.Count, lv.Items.Count);
 				foreach(ListViewItem it in lv.Items)
 					it.Selected = (int)it.Tag == 56;
 				TrayHost.ButtonOf(f, "Выбрать").PerformClick();
-			}, () => output[3].PerformClick()));
+			}, () => output[3].PerformClick()), "OK");
 			Assert.StartsWith("%33", lad.Cell(0, 64));
 			Assert.Contains("N:56;", lad.Cell(0, 64));
 		}
@@ -133,17 +133,17 @@ public class LadEditorTests
 			Assert.Contains("C:Пуск;", lad.Cell(0, 1));
 
 			// a timer's count
-			lad.AnswerMessageBox(() => lad.OutputMenu()[1].PerformClick());
+			Answers.To(() => lad.OutputMenu()[1].PerformClick(), "OK");
 			lad.Edit(0, 64, "N", "25");
 			Assert.Contains("N:25;", lad.Cell(0, 64));
 
 			// the message list of a function parameter shows the Messages table's names
-			lad.AnswerMessageBox(() => lad.Answer<FuncChoose>(f =>
+			Answers.To(() => lad.Answer<FuncChoose>(f =>
 			{
 				foreach(ListViewItem it in ((ListView)TrayHost.Field(f, "listView1")).Items)
 					it.Selected = (int)it.Tag == 47;
 				TrayHost.ButtonOf(f, "Выбрать").PerformClick();
-			}, () => lad.OutputMenu()[3].PerformClick()));
+			}, () => lad.OutputMenu()[3].PerformClick()), "OK");
 			ListBox list = lad.OpenList(0, 64, "2");
 			Assert.Equal("Авария", list.GetItemText(list.Items[1]));
 			list.SelectedIndex = 1;
@@ -218,7 +218,7 @@ public class LadEditorTests
 			using(Lad lad = new Lad())
 			{
 				lad.Series();
-				lad.SaveThrough(png, () => lad.Press(Snap));
+				Answers.To(() => lad.Press(Snap), png);
 			}
 			using(Bitmap b = new Bitmap(png))
 			{
@@ -499,62 +499,6 @@ public class LadEditorTests
 			action();
 			timer.Dispose();
 			TrayHost.Pump(150);
-		}
-
-		/// <summary>The confirmation box that replaces an output element is answered OK.</summary>
-		public void AnswerMessageBox(Action action)
-		{
-			Answer<Form>(f => Find<Button>(f, "OK").PerformClick(), action, f => Find<Button>(f, "OK") != null && !(f is FuncChoose));
-		}
-
-		/// <summary>
-		/// Runs the action and answers the save dialog it opens: the path typed as the file name (the
-		/// dialog's one editable combo box), then Save. Should Mono's dialog still report a missing
-		/// folder, that box is answered OK.
-		/// </summary>
-		public void SaveThrough(string path, Action action)
-		{
-			Timer timer = new Timer();
-			timer.Interval = 200;
-			timer.Tick += delegate
-			{
-				foreach(Form f in Application.OpenForms)
-					if(f.Visible && f.Modal && Find<Button>(f, "OK") != null && Find<Button>(f, "Save") == null)
-					{
-						Button ok = Find<Button>(f, "OK");
-						f.BeginInvoke((MethodInvoker)delegate { ok.PerformClick(); });
-						return;
-					}
-				foreach(Form f in Application.OpenForms)
-					if(f.Visible && f.Modal && f.Enabled && Find<Button>(f, "Save") != null)
-					{
-						// Mono's dialog checks the folder it shows, which may be gone: it is moved to the file's folder
-						object view = TrayHost.Field(TrayHost.Field(f, "owner"), "mwfFileView");
-						view.GetType().GetMethod("ChangeDirectory", new[] { typeof(object), typeof(string), typeof(string) }).Invoke(view, new object[] { null, Path.GetDirectoryName(path), null });
-						FileName(f).Text = Path.GetFileName(path);
-						Button save = Find<Button>(f, "Save");
-						// clicked from the message loop, so this timer goes on ticking under a box it opens
-						f.BeginInvoke((MethodInvoker)delegate { save.PerformClick(); });
-						return;
-					}
-			};
-			timer.Start();
-			action();
-			timer.Dispose();
-			TrayHost.Pump(150);
-		}
-
-		static ComboBox FileName(Control c)
-		{
-			foreach(Control x in c.Controls)
-			{
-				if(x is ComboBox && ((ComboBox)x).DropDownStyle == ComboBoxStyle.DropDown)
-					return (ComboBox)x;
-				ComboBox found = FileName(x);
-				if(found != null)
-					return found;
-			}
-			return null;
 		}
 
 		public static T Find<T>(Control c, string text) where T : Control

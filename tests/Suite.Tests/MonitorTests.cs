@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using System.Reflection;
 using System.Runtime.Remoting;
 using System.Windows.Forms;
 using calrero;
@@ -14,39 +13,6 @@ using Xunit;
 /// </summary>
 public class MonitorTests
 {
-	const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
-
-	/// <summary>Answers every message box shown while it lives with the named button (else "OK") and keeps the texts.</summary>
-	sealed class MessageBoxes : IDisposable
-	{
-		readonly Timer timer = new Timer();
-		readonly HashSet<Form> seen = new HashSet<Form>();
-		public readonly List<string> Texts = new List<string>();
-
-		public MessageBoxes(string button)
-		{
-			timer.Interval = 100;
-			timer.Tick += delegate
-			{
-				foreach(Form f in new System.Collections.ArrayList(Application.OpenForms))
-				{
-					if(f.GetType().Name != "MessageBoxForm" || !f.Visible || !seen.Add(f))
-						continue;
-					Texts.Add((string)f.GetType().GetField("msgbox_text", Any).GetValue(f));
-					Button b = TrayHost.ButtonOf(f, button) ?? TrayHost.ButtonOf(f, "OK");
-					// clicked after the tick: a modal loop opened from the tick would get no more ticks
-					f.BeginInvoke((MethodInvoker)b.PerformClick);
-				}
-			};
-			timer.Start();
-		}
-
-		public void Dispose()
-		{
-			timer.Dispose();
-		}
-	}
-
 	static FSim.FSimulator Server(ServerProcess srv)
 	{
 		FSim.FSimulator sim = (FSim.FSimulator)Activator.GetObject(typeof(FSim.FSimulator), "http://127.0.0.1:" + srv.Port + "/FSim.rem");
@@ -57,7 +23,7 @@ public class MonitorTests
 	static void Connect(Fregat f, string host, string port)
 	{
 		f.fgtsettings.Autoserve = "Да";
-		using(new MessageBoxes("Yes"))
+		using(new Answers("Yes"))
 			f.hmonitor.ConnectProc(host, port, "симулятор", 1, 0);
 		Assert.True(f.hmonitor.connected);
 	}
@@ -145,7 +111,7 @@ public class MonitorTests
 			{
 				int row = Row(dv, host, host == "local" ? "8989" : srv.Port.ToString());
 				f.connman.dataGrid1.Select(row);
-				using(new MessageBoxes("Yes"))
+				using(new Answers("Yes"))
 					Array.Find(menu, m => m.Text == "Подключиться").PerformClick();
 				Assert.True(f.hmonitor.connected);
 				Assert.Equal(host != "local", RemotingServices.IsTransparentProxy(f.hmonitor.remSim));
@@ -196,16 +162,16 @@ public class MonitorTests
 			{
 				FSim.FSimulator plc = Server(srv);
 				ProjectExplorer p = Demo(ide, dir);
-				using(new MessageBoxes("OK"))
+				using(new Answers())
 					p.program.BuildCode(false);
 				byte[] image = File.ReadAllBytes(Path.Combine(dir, "PROGRAM.BIN"));
 				Assert.True(File.Exists(Path.Combine(dir, "DATA.BIN")));
 				Connect(ide.Main, "127.0.0.1", srv.Port.ToString());
 				HardwareMonitor hm = ide.Main.hmonitor;
-				using(MessageBoxes boxes = new MessageBoxes("OK"))
+				using(Answers boxes = new Answers())
 				{
 					hm.PLCLoad(false, false);
-					Assert.Empty(boxes.Texts);
+					Assert.Empty(boxes.Seen);
 				}
 				byte[] loaded = new byte[64], head = new byte[64];
 				Array.Copy(image, head, 64);
@@ -217,12 +183,12 @@ public class MonitorTests
 				Assert.Contains("РАБОТА", Shown(hm));
 				Assert.Contains(p.prjprop.НаименованиеПроекта, Shown(hm));
 
-				using(MessageBoxes boxes = new MessageBoxes("OK"))
+				using(Answers boxes = new Answers())
 				{
 					hm.CompareProgram();
 					plc.PlcWriteProgram(new byte[] { 0x09 }, 1, 1);		// в ПЛК другая программа
 					hm.CompareProgram();
-					Assert.Equal(new[] { "Совпадают", "Отличаются" }, boxes.Texts.ToArray());
+					Assert.Equal(new[] { "Совпадают", "Отличаются" }, boxes.Seen.ToArray());
 				}
 			}
 		}
@@ -279,11 +245,11 @@ public class MonitorTests
 
 				p.Save();
 				Assert.True(File.Exists(Path.Combine(dir, "Hmonitor.ini")));
-				using(MessageBoxes boxes = new MessageBoxes("OK"))
+				using(Answers boxes = new Answers())
 				{
 					ide.Main.OpenProject(p.prjprop.ФайлПроекта);
 					TrayHost.Pump(500);
-					Assert.Empty(boxes.Texts);
+					Assert.Empty(boxes.Seen);
 				}
 				Memslot back = (Memslot)w.ioslots[mem.idx];
 				Assert.Equal(2048, back.Address);
@@ -309,7 +275,7 @@ public class MonitorTests
 			{
 				ProjectExplorer p = Demo(ide, dir);
 				Connect(ide.Main, "local", "8989");
-				using(new MessageBoxes("OK"))
+				using(new Answers())
 					p.program.BuildCode(true);		// сборка и загрузка в ПЛК
 				HardwareMonitor hm = ide.Main.hmonitor;
 				SymbolTable sy = p.symtable;

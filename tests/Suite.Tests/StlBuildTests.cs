@@ -85,18 +85,18 @@ public class StlBuildTests : IDisposable
 			Assert.NotNull(ide.Main.project.program.FindDocument("Stl:Block0"));
 
 			StlIde.SelectSymbol(st, "Level");
-			using(StlIde.Answers a = new StlIde.Answers("ok"))
+			using(Answers a = new Answers("ok"))
 				StlIde.ToolButton(st, 2);
 			Assert.Null(StlIde.Symbol(ide, "Level"));
 
 			string names = Path.Combine(dir, "names.dataset");
 			StlIde.SelectSymbol(st, "X1");
-			using(StlIde.Answers a = new StlIde.Answers(names, "ok"))
+			using(Answers a = new Answers(names, "ok"))
 				StlIde.ToolButton(st, 6);
-			using(StlIde.Answers a = new StlIde.Answers("no"))
+			using(Answers a = new Answers("no"))
 				ide.Menu("Файл,Создать");
 			Assert.Null(StlIde.Symbol(ide, "X1"));
-			using(StlIde.Answers a = new StlIde.Answers(names))
+			using(Answers a = new Answers(names))
 				StlIde.ToolButton(ide.Main.project.symtable, 5);
 			Assert.Equal("I", StlIde.Symbol(ide, "X1")["Type"]);
 			Assert.Null(StlIde.Symbol(ide, "Y1"));
@@ -129,7 +129,7 @@ public class StlBuildTests : IDisposable
 			TrayHost.Pump(200);
 
 			LadEditor led = (LadEditor)prog.FindDocument("Lad:Block1");
-			using(StlIde.Answers a = new StlIde.Answers())
+			using(Answers a = new Answers())
 			{
 				StlIde.ToolButton(led, 12);		// "Сборка проекта" of the LAD editor
 				Assert.Empty(a.Seen);
@@ -170,7 +170,7 @@ public class StlBuildTests : IDisposable
 			StlIde.StlBlock(ide, new[] { "TNA", "C:X1;" }, new[] { "", "" }, new[] { "YON", "C:Y1;" });
 			StlIde.AddCircuit(ide, 0, 1, new[] { "TNA", "C:X1;" }, new[] { "", "" });
 
-			using(StlIde.Answers a = new StlIde.Answers("ok"))
+			using(Answers a = new Answers("ok"))
 			{
 				StlIde.Build(ide, false);
 				Assert.Contains("Отсутствует выходная катушка", a.Seen[0]);
@@ -190,7 +190,7 @@ public class StlBuildTests : IDisposable
 		{
 			ide.Main.fgtsettings.Autoserve = "Да";
 			HardwareMonitor hm = ide.Main.hmonitor;
-			using(StlIde.Answers a = new StlIde.Answers("yes"))
+			using(Answers a = new Answers("yes"))
 				hm.ConnectProc("local", "8989", "симулятор", 1, 0);
 			Assert.True(hm.connected);
 			ide.Menu("Файл,Создать");
@@ -201,7 +201,7 @@ public class StlBuildTests : IDisposable
 			StlIde.StlBlock(ide, new[] { "TNA", "C:X1;" }, new[] { "YON", "C:Y1;" });
 
 			List<string> boxes;
-			using(StlIde.Answers a = new StlIde.Answers())
+			using(Answers a = new Answers())
 			{
 				StlIde.Build(ide, true);
 				boxes = a.Seen;
@@ -351,72 +351,5 @@ static class StlIde
 	{
 		DataTable t = (DataTable)TrayHost.Field(ide.Main.outputwin, "datatable");
 		return new List<DataRow>(t.Select());
-	}
-
-	/// <summary>
-	/// Answers the modal boxes and file dialogs the IDE opens, in turn: "ok", "yes", "no" or "cancel" for a message box
-	/// (an unexpected box gets "ok"), a path for a file dialog. Seen collects the texts of the boxes.
-	/// </summary>
-	public sealed class Answers : IDisposable
-	{
-		readonly Queue<string> queue;
-		readonly Timer timer = new Timer();
-		public readonly List<string> Seen = new List<string>();
-
-		public Answers(params string[] answers)
-		{
-			queue = new Queue<string>(answers);
-			Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));	// Mono's file dialog opens there
-			timer.Interval = 100;
-			timer.Tick += Tick;
-			timer.Start();
-		}
-
-		void Tick(object sender, EventArgs e)
-		{
-			List<Form> forms = new List<Form>();
-			foreach(Form f in Application.OpenForms)
-				forms.Add(f);
-			foreach(Form f in forms)
-			{
-				if(!f.Visible)
-					continue;
-				if(f.GetType().Name == "MessageBoxForm")
-				{
-					Seen.Add((string)TrayHost.Field(f, "msgbox_text"));
-					string a = queue.Count > 0 && Array.IndexOf(new[] { "ok", "yes", "no", "cancel" }, queue.Peek()) >= 0 ? queue.Dequeue() : "ok";
-					f.DialogResult = a == "yes" ? DialogResult.Yes : a == "no" ? DialogResult.No : a == "cancel" ? DialogResult.Cancel : DialogResult.OK;
-					return;
-				}
-				if(f.GetType().Name == "DialogForm" && queue.Count > 0)
-				{
-					string path = queue.Dequeue();
-					Control name = Find(f, c => c is ComboBox && ((ComboBox)c).DropDownStyle != ComboBoxStyle.DropDownList);
-					name.Text = path;
-					Button b = (Button)Find(f, c => c is Button && (c.Text == "Open" || c.Text == "Save"));
-					f.BeginInvoke((MethodInvoker)b.PerformClick);	// outside Tick, so that a box the click opens is answered too
-					return;
-				}
-			}
-		}
-
-		static Control Find(Control parent, Predicate<Control> match)
-		{
-			foreach(Control c in parent.Controls)
-			{
-				if(match(c))
-					return c;
-				Control r = Find(c, match);
-				if(r != null)
-					return r;
-			}
-			return null;
-		}
-
-		public void Dispose()
-		{
-			timer.Stop();
-			timer.Dispose();
-		}
 	}
 }
