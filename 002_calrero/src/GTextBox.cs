@@ -7,9 +7,29 @@ using System.Windows.Forms;
 namespace calrero
 {
 	/// <summary>
+	/// A TextBox that keeps Return and Escape for its own key events (apply / cancel the edit). Mono: the
+	/// DataGrid that holds the box takes these as its own keys (dialog key and key preview).
+	/// </summary>
+	public class KeyTextBox : System.Windows.Forms.TextBox
+	{
+		protected override bool IsInputKey(System.Windows.Forms.Keys keyData)
+		{
+			return keyData == System.Windows.Forms.Keys.Return || keyData == System.Windows.Forms.Keys.Escape || base.IsInputKey(keyData);
+		}
+
+		protected override bool ProcessKeyMessage(ref Message m)
+		{
+			System.Windows.Forms.Keys k = (System.Windows.Forms.Keys)(int)m.WParam;
+			if(k == System.Windows.Forms.Keys.Return || k == System.Windows.Forms.Keys.Escape)
+				return ProcessKeyEventArgs(ref m);
+			return base.ProcessKeyMessage(ref m);
+		}
+	}
+
+	/// <summary>
 	/// Summary description for GTextBox.
 	/// </summary>
-	public class GTextBox : System.Windows.Forms.TextBox
+	public class GTextBox : KeyTextBox
 	{
 
 		public GTextBox()
@@ -29,11 +49,6 @@ namespace calrero
 			{
 				case System.Windows.Forms.Keys.Tab:
 					return true;
-				case System.Windows.Forms.Keys.Return:
-				case System.Windows.Forms.Keys.Escape:
-					// Mono: the DataGrid that holds the box takes these as its own keys (dialog key and
-					// key preview), so they go straight to this box's key events (apply / cancel the edit)
-					return ProcessKeyEventArgs(ref m);
 				case System.Windows.Forms.Keys.PageUp:
 				case System.Windows.Forms.Keys.PageDown:
 				case System.Windows.Forms.Keys.End:
@@ -51,14 +66,6 @@ namespace calrero
 			}
 
 			return base.ProcessKeyMessage(ref m);
-		}
-
-		// the same two keys are the box's own, not dialog keys of the grid
-		protected override bool IsInputKey(System.Windows.Forms.Keys keyData)
-		{
-			if(keyData == System.Windows.Forms.Keys.Return || keyData == System.Windows.Forms.Keys.Escape)
-				return true;
-			return base.IsInputKey(keyData);
 		}
 	}
 }

@@ -12,24 +12,6 @@ namespace calrero
 	///<exclude/>
 	public class StlParameters
 	{
-		// Mono: DataGrid (ProcessDialogKey, ProcessKeyPreview) забирает Enter и Esc у дочерних
-		// полей ввода, поэтому поле передает их в свой KeyDown само
-		class KeyTextBox : TextBox
-		{
-			protected override bool IsInputKey(Keys k)
-			{
-				return k == Keys.Return || k == Keys.Escape || base.IsInputKey(k);
-			}
-
-			protected override bool ProcessKeyMessage(ref Message m)
-			{
-				Keys k = (Keys)(int)m.WParam;
-				if (m.Msg == 0x100 && (k == Keys.Return || k == Keys.Escape))
-					return ProcessKeyEventArgs(ref m);
-				return base.ProcessKeyMessage(ref m);
-			}
-		}
-
 		Rectangle lrect = Rectangle.Empty;//label
 		Rectangle mrect = Rectangle.Empty;//command
 		Rectangle prect = Rectangle.Empty;//command + additional parameters
