@@ -55,10 +55,7 @@ public class StlBuildTests : IDisposable
 	{
 		using(IdeHost ide = new IdeHost())
 		{
-			ide.Menu("Файл,Создать");
-			ide.Main.project.prjprop.ProjectPath = dir;
-			ide.Menu("Вид,Таблица символов");
-			SymbolTable st = ide.Main.project.symtable;
+			SymbolTable st = StlIde.NewProject(ide, dir);
 
 			StlIde.ToolButton(st, 0);
 			AddSymbols add = StlIde.Open<AddSymbols>();
@@ -108,10 +105,7 @@ public class StlBuildTests : IDisposable
 	{
 		using(IdeHost ide = new IdeHost())
 		{
-			ide.Menu("Файл,Создать");
-			ide.Main.project.prjprop.ProjectPath = dir;
-			ide.Menu("Вид,Таблица символов");
-			SymbolTable st = ide.Main.project.symtable;
+			SymbolTable st = StlIde.NewProject(ide, dir);
 			foreach(string n in new[] { "X1", "X2" })
 				st.CreateName("", n, "авто", "I");
 			foreach(string n in new[] { "Y1", "Y2", "T1" })
@@ -162,11 +156,9 @@ public class StlBuildTests : IDisposable
 	{
 		using(IdeHost ide = new IdeHost())
 		{
-			ide.Menu("Файл,Создать");
-			ide.Main.project.prjprop.ProjectPath = dir;
-			ide.Menu("Вид,Таблица символов");
-			ide.Main.project.symtable.CreateName("", "X1", "авто", "I");
-			ide.Main.project.symtable.CreateName("", "Y1", "авто", "F");
+			SymbolTable st = StlIde.NewProject(ide, dir);
+			st.CreateName("", "X1", "авто", "I");
+			st.CreateName("", "Y1", "авто", "F");
 			StlIde.StlBlock(ide, new[] { "TNA", "C:X1;" }, new[] { "", "" }, new[] { "YON", "C:Y1;" });
 			StlIde.AddCircuit(ide, 0, 1, new[] { "TNA", "C:X1;" }, new[] { "", "" });
 
@@ -193,11 +185,9 @@ public class StlBuildTests : IDisposable
 			using(Answers a = new Answers("yes"))
 				hm.ConnectProc("local", "8989", "симулятор", 1, 0);
 			Assert.True(hm.connected);
-			ide.Menu("Файл,Создать");
-			ide.Main.project.prjprop.ProjectPath = dir;
-			ide.Menu("Вид,Таблица символов");
-			ide.Main.project.symtable.CreateName("", "X1", "авто", "I");
-			ide.Main.project.symtable.CreateName("", "Y1", "авто", "F");
+			SymbolTable st = StlIde.NewProject(ide, dir);
+			st.CreateName("", "X1", "авто", "I");
+			st.CreateName("", "Y1", "авто", "F");
 			StlIde.StlBlock(ide, new[] { "TNA", "C:X1;" }, new[] { "YON", "C:Y1;" });
 
 			List<string> boxes;
@@ -219,6 +209,14 @@ public class StlBuildTests : IDisposable
 /// <summary>Steps of the STL, symbol and build jobs as the user takes them in the IDE.</summary>
 static class StlIde
 {
+	/// <summary>A new project kept in the folder, with its symbol table open.</summary>
+	public static SymbolTable NewProject(IdeHost ide, string dir)
+	{
+		ide.Menu("Файл,Создать");
+		ide.Main.project.prjprop.ProjectPath = dir;
+		ide.Menu("Вид,Таблица символов");
+		return ide.Main.project.symtable;
+	}
 
 	/// <summary>A click on a cell of the STL grid, a click on the box it shows, then typing and Enter.</summary>
 	public static void TypeInCell(StlEditor ed, int row, int col, string text)
