@@ -421,7 +421,7 @@ namespace calrero
 			// Mono: пустая сетка без строки добавления не открывает редактор ячейки при фокусе,
 			// а первую добавленную строку показывает только после повторной привязки
 			dataview.AllowNew=false;
-			dataview.ListChanged+=delegate { if (dataview.Count==1) { dataGrid1.DataSource=null; dataGrid1.DataSource=dataview; } };
+			dataview.ListChanged+=delegate(object s, ListChangedEventArgs e) { if (e.ListChangedType==ListChangedType.ItemAdded && dataview.Count==1) { dataGrid1.DataSource=null; dataGrid1.DataSource=dataview; } };
 			dataGrid1.DataSource=dataview;
 			ReorderBlocks();
 			this.SetIconIndex(2);
