@@ -550,13 +550,19 @@ namespace calrero
 			}
 		}
 
+		// Строка текущего блока, -1 если ее нет: у пустой таблицы Mono дает CurrentRowIndex = 0
+		private int CurrentBlockRow
+		{
+			get { return dataGrid1.CurrentRowIndex<dataview.Count ? dataGrid1.CurrentRowIndex : -1; }
+		}
+
 		private void ShowEditorByType()
 		{
 			System.Data.DataRowView drv;
 			string blklabel="";
 			string bkltype="";
 			int blknum=0;
-			int pos=dataGrid1.CurrentRowIndex;
+			int pos=CurrentBlockRow;
 			if (pos<0) return;
 			drv=dataview[pos];
 
@@ -589,7 +595,7 @@ namespace calrero
 		private void DeleteBlock()
 		{
 			System.Data.DataRowView drv;
-			int pos=dataGrid1.CurrentRowIndex;
+			int pos=CurrentBlockRow;
 			if (pos==-1) return;
 			drv=dataview[pos];
 
@@ -718,7 +724,7 @@ namespace calrero
 		private void ExportProgram()
 		{	
 			System.Data.DataRowView drv;
-			int pos=dataGrid1.CurrentRowIndex;
+			int pos=CurrentBlockRow;
 			if (pos==-1) return;
 			drv=dataview[pos];
 
@@ -1900,8 +1906,8 @@ namespace calrero
 		{
 			System.Data.DataRowView drv;
 			string btype="";
-			int pos=dataGrid1.CurrentRowIndex;
-			if (pos>=0 && pos<dataview.Count)	// пустая таблица блоков (Mono): строки нет
+			int pos=CurrentBlockRow;
+			if (pos>=0)
 			{
 				drv=dataview[pos];
 				btype=(string)drv["Type"];
@@ -1933,7 +1939,7 @@ namespace calrero
 		{
 			System.Data.DataRowView drv;
 			string btype;
-			int pos=dataGrid1.CurrentRowIndex;
+			int pos=CurrentBlockRow;
 			if (pos<0) return;
 			drv=dataview[pos];
 			btype=(string)drv["Label"];
