@@ -46,7 +46,7 @@ public sealed class Answers : IDisposable
 	void Tick(object sender, EventArgs e)
 	{
 		answered.RemoveWhere(f => !f.Visible);		// a file dialog's window is shown again by its next ShowDialog
-		foreach(Form f in new List<Form>(EachForm()))
+		foreach(Form f in new List<Form>(TrayHost.OpenForms()))
 		{
 			if(!f.Visible || answered.Contains(f))
 				continue;
@@ -72,12 +72,6 @@ public sealed class Answers : IDisposable
 			f.BeginInvoke((MethodInvoker)open.PerformClick);	// outside Tick, so that a box the click opens is answered too
 			return;
 		}
-	}
-
-	static IEnumerable<Form> EachForm()
-	{
-		foreach(Form f in Application.OpenForms)
-			yield return f;
 	}
 
 	static Control Find(Control parent, Predicate<Control> match)

@@ -108,14 +108,7 @@ public class AplImportTests : IDisposable
 			}
 			byte[] built = File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(dir), "PROGRAM.BIN"));
 			byte[] original = File.ReadAllBytes(Path.Combine(dir, "PROGRAM.BIN"));
-			Assert.Equal(Head(original, code.Length + 8), Head(built, code.Length + 8));
+			Assert.Equal(TrayHost.Slice(original, 0, code.Length + 8), TrayHost.Slice(built, 0, code.Length + 8));
 		}
-	}
-
-	static byte[] Head(byte[] b, int n)
-	{
-		byte[] r = new byte[n];
-		Array.Copy(b, r, n);
-		return r;
 	}
 }

@@ -26,8 +26,8 @@ public class HardwareAndDataTests
 			((ComboBox)TrayHost.Field(hw, "comboBox1")).SelectedIndex = 3;		// Модули ввода-вывода
 			Assert.Equal(new[] { "DI-8", "DO-8" }, TrayHost.Column((DataView)hw.dataGrid1.DataSource, "Name"));
 
-			Click(hw, 1);												// Добавить модуль
-			List<string> shown = Answers.To(() => Click(hw, 0), "OK");	// Сохранить конфигурацию
+			TrayHost.ToolButton(hw, 1);												// Добавить модуль
+			List<string> shown = Answers.To(() => TrayHost.ToolButton(hw, 0), "OK");	// Сохранить конфигурацию
 			Assert.Equal(new[] { "Конфигурация сохранена" }, shown);
 
 			DataSet saved = (DataSet)new Impex().ImportData(ExeDir.PathOf("config/Hardware.config"));
@@ -71,7 +71,7 @@ public class HardwareAndDataTests
 				Answers.To(() => Drop(p.symtable, p.symtable.dataGrid1, 0, 2, "DI-8"), "Yes");
 				p.symtable.AddToSymbolTable("Y", "I", 2, 1);
 
-				Click(ht, 3);											// Применить конфигурацию
+				TrayHost.ToolButton(ht, 3);											// Применить конфигурацию
 				Assert.Empty(Answers.To(() => ide.Menu("Проект,Сборка")));
 				DataTable sym = p.dProject.Tables["SymbolTable"];
 				Assert.Equal("M0_DI_IN3", sym.Select("Name = 'IN3'")[0]["Hvar"]);
@@ -80,10 +80,10 @@ public class HardwareAndDataTests
 
 				// the configuration goes to a file and comes back after "Новая конфигурация"
 				string file = Path.Combine(tmp, "rack.dataset");
-				Answers.To(() => Click(ht, 2), file);
-				Click(ht, 0);
+				Answers.To(() => TrayHost.ToolButton(ht, 2), file);
+				TrayHost.ToolButton(ht, 0);
 				Assert.Equal("", p.dProject.Tables["Hardware"].Select("ID = 0")[0]["Type"]);
-				Answers.To(() => Click(ht, 1), file);
+				Answers.To(() => TrayHost.ToolButton(ht, 1), file);
 				Assert.Equal("DO-8", p.dProject.Tables["Hardware"].Select("ID = 1")[0]["Type"]);
 				Assert.Equal(16, p.dProject.Tables["Hdwspec"].Rows.Count);
 			}
@@ -124,19 +124,19 @@ public class HardwareAndDataTests
 				Type(hex, "12345678");
 				Assert.Equal("12345678", dv[0]["i1"]);
 
-				Click(hex, 5);											// записать в ПЛК
+				TrayHost.ToolButton(hex, 5);											// записать в ПЛК
 				byte[] mem = new byte[8];
 				ide.Main.hmonitor.PLCReadMemory(2048 + 4 * 4096, 8, ref mem);
 				Assert.Equal(new byte[] { 0xff, 0x0a, 0, 0, 0x78, 0x56, 0x34, 0x12 }, mem);
-				Click(hex, 0);
-				Click(hex, 4);											// прочитать из ПЛК
+				TrayHost.ToolButton(hex, 0);
+				TrayHost.ToolButton(hex, 4);											// прочитать из ПЛК
 				dv = (DataView)hex.dataGrid1.DataSource;
 				Assert.Equal(new[] { "00000aff", "12345678" }, new[] { dv[0]["i0"], dv[0]["i1"] });
 
 				string file = Path.Combine(tmp, "bank4.dataset");
-				Answers.To(() => Click(hex, 2), file);
-				Click(hex, 0);
-				Answers.To(() => Click(hex, 1), file);
+				Answers.To(() => TrayHost.ToolButton(hex, 2), file);
+				TrayHost.ToolButton(hex, 0);
+				Answers.To(() => TrayHost.ToolButton(hex, 1), file);
 				dv = (DataView)hex.dataGrid1.DataSource;
 				Assert.Equal(new[] { "00000aff", "12345678" }, new[] { dv[0]["i0"], dv[0]["i1"] });
 				ide.Main.hmonitor.DisconnectProc();
@@ -168,11 +168,11 @@ public class HardwareAndDataTests
 				for(int c = 0; c < rows[i].Length; c++)
 					r[c] = rows[i][c];
 				r.EndEdit();
-				Answers.To(() => Click(m, 2), ExeDir.PathOf(hmi + files[i] + ".datatable"));
+				Answers.To(() => TrayHost.ToolButton(m, 2), ExeDir.PathOf(hmi + files[i] + ".datatable"));
 			}
-			Click(m, 0);												// очистить
+			TrayHost.ToolButton(m, 0);												// очистить
 			Assert.Equal(0, ide.Main.project.dProject.Tables["Messages"].Rows.Count);
-			Answers.To(() => Click(m, 1), ExeDir.PathOf(hmi + "messages.datatable"));
+			Answers.To(() => TrayHost.ToolButton(m, 1), ExeDir.PathOf(hmi + "messages.datatable"));
 			Assert.Equal("Перегрев", ((DataView)m.dataGrid1.DataSource)[0]["name"]);
 
 			SrvSettings s = new SrvSettings();
@@ -203,18 +203,18 @@ public class HardwareAndDataTests
 			DataView links = (DataView)n.dataGrid1.DataSource;
 			Set(links[0], 64, 72, 1024, 3, 1);							// биты 0100..0117 (2 байта) узлу 3
 			Set(links[1], 3000, 3004, 4000, 2, 2);						// слова 3000..3004
-			Click(n, 2);												// сохранить
+			TrayHost.ToolButton(n, 2);												// сохранить
 			Assert.True(File.Exists(ExeDir.PathOf("Profibus.datatable")));
-			Click(n, 0);
+			TrayHost.ToolButton(n, 0);
 			Assert.Equal(0, ((DataView)n.dataGrid1.DataSource)[0]["src"]);
-			Click(n, 1);												// загрузить
+			TrayHost.ToolButton(n, 1);												// загрузить
 			Assert.Equal(72, ((DataView)n.dataGrid1.DataSource)[0]["count"]);
 
-			Click(n, 5);												// в контроллер
+			TrayHost.ToolButton(n, 5);												// в контроллер
 			byte[] image = ide.Main.hmonitor.PLCReadLinks();
 			Assert.Equal(new byte[] { 64, 0, 0, 4, 2, 0, 3, 1 }, TrayHost.Slice(image, 0, 8));
-			Click(n, 0);
-			Click(n, 4);												// из контроллера
+			TrayHost.ToolButton(n, 0);
+			TrayHost.ToolButton(n, 4);												// из контроллера
 			links = (DataView)n.dataGrid1.DataSource;
 			Assert.Equal(new object[] { 64, 72, 1024, 3, 1, "Из ПЛК" }, Row(links[0]));
 			Assert.Equal(new object[] { 3000, 3004, 4000, 2, 2, "Из ПЛК" }, Row(links[1]));
@@ -233,13 +233,6 @@ public class HardwareAndDataTests
 	}
 
 	/// <summary>A click on the window's toolbar button number i.</summary>
-	static void Click(ServiceGrid w, int i)
-	{
-		ToolBar tb = (ToolBar)TrayHost.Field(w, "toolBar1");
-		typeof(ToolBar).GetMethod("OnButtonClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tb, new object[] { new ToolBarButtonClickEventArgs(tb.Buttons[i]) });
-		TrayHost.Pump(50);
-	}
-
 	/// <summary>Text typed into the data editor's cell box and Enter.</summary>
 	static void Type(HexEditor hex, string text)
 	{

@@ -309,7 +309,7 @@ public class LadEditorTests
 			if(messages)
 				Ide.Menu("Вид,Таблицы сообщений HMI");
 			Program program = Ide.Main.project.program;
-			PressOn(program, 0);
+			TrayHost.ToolButton(program, 0);
 			Editor = (LadEditor)((ArrayList)TrayHost.Field(program, "editors"))[0];
 			Grid = Editor.dataGrid1;
 			TrayHost.Pump(200);
@@ -348,20 +348,13 @@ public class LadEditorTests
 
 		public void Press(int button)
 		{
-			PressOn(Editor, button);
+			TrayHost.ToolButton(Editor, button);
 		}
 
 		public void Toggle(int button, bool pushed)
 		{
 			((ToolBar)TrayHost.Field(Editor, "toolBar1")).Buttons[button].Pushed = pushed;
-			PressOn(Editor, button);
-		}
-
-		static void PressOn(Control owner, int button)
-		{
-			ToolBar tb = (ToolBar)TrayHost.Field(owner, "toolBar1");
-			Call(tb, "OnButtonClick", new ToolBarButtonClickEventArgs(tb.Buttons[button]));
-			TrayHost.Pump(150);
+			TrayHost.ToolButton(Editor, button);
 		}
 
 		public MenuItem[] OutputMenu()
@@ -499,19 +492,6 @@ public class LadEditorTests
 			action();
 			timer.Dispose();
 			TrayHost.Pump(150);
-		}
-
-		public static T Find<T>(Control c, string text) where T : Control
-		{
-			foreach(Control x in c.Controls)
-			{
-				if(x is T && (text == null || x.Text == text))
-					return (T)x;
-				T found = Find<T>(x, text);
-				if(found != null)
-					return found;
-			}
-			return null;
 		}
 
 		public static int Dark(Bitmap b)

@@ -57,7 +57,7 @@ public class StlBuildTests : IDisposable
 		{
 			SymbolTable st = StlIde.NewProject(ide, dir);
 
-			StlIde.ToolButton(st, 0);
+			TrayHost.ToolButton(st, 0);
 			AddSymbols add = StlIde.Open<AddSymbols>();
 			Assert.Equal("X1", StlIde.Create(add, "", "X1", "I"));
 			Assert.Equal("Y1", StlIde.Create(add, "", "Y1", "F"));
@@ -83,18 +83,18 @@ public class StlBuildTests : IDisposable
 
 			StlIde.SelectSymbol(st, "Level");
 			using(Answers a = new Answers("ok"))
-				StlIde.ToolButton(st, 2);
+				TrayHost.ToolButton(st, 2);
 			Assert.Null(StlIde.Symbol(ide, "Level"));
 
 			string names = Path.Combine(dir, "names.dataset");
 			StlIde.SelectSymbol(st, "X1");
 			using(Answers a = new Answers(names, "ok"))
-				StlIde.ToolButton(st, 6);
+				TrayHost.ToolButton(st, 6);
 			using(Answers a = new Answers("no"))
 				ide.Menu("Файл,Создать");
 			Assert.Null(StlIde.Symbol(ide, "X1"));
 			using(Answers a = new Answers(names))
-				StlIde.ToolButton(ide.Main.project.symtable, 5);
+				TrayHost.ToolButton(ide.Main.project.symtable, 5);
 			Assert.Equal("I", StlIde.Symbol(ide, "X1")["Type"]);
 			Assert.Null(StlIde.Symbol(ide, "Y1"));
 		}
@@ -125,7 +125,7 @@ public class StlBuildTests : IDisposable
 			LadEditor led = (LadEditor)prog.FindDocument("Lad:Block1");
 			using(Answers a = new Answers())
 			{
-				StlIde.ToolButton(led, 12);		// "Сборка проекта" of the LAD editor
+				TrayHost.ToolButton(led, 12);		// "Сборка проекта" of the LAD editor
 				Assert.Empty(a.Seen);
 			}
 
@@ -281,13 +281,6 @@ static class StlIde
 		}
 	}
 
-	public static void ToolButton(Control window, int index)
-	{
-		ToolBar tb = (ToolBar)TrayHost.Field(window, "toolBar1");
-		tb.GetType().GetMethod("OnButtonClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tb, new object[] { new ToolBarButtonClickEventArgs(tb.Buttons[index]) });
-		TrayHost.Pump(100);
-	}
-
 	public static T Open<T>() where T : Form
 	{
 		foreach(Form f in Application.OpenForms)
@@ -342,7 +335,7 @@ static class StlIde
 	/// <summary>The Program toolbar's "Сборка проекта" (9) or "Сборка и загрузка проекта в ПЛК" (10).</summary>
 	public static void Build(IdeHost ide, bool load)
 	{
-		ToolButton(ide.Main.project.program, load ? 10 : 9);
+		TrayHost.ToolButton(ide.Main.project.program, load ? 10 : 9);
 	}
 
 	public static List<DataRow> Output(IdeHost ide)

@@ -84,6 +84,20 @@ public static class TrayHost
 		return null;
 	}
 
+	/// <summary>A click on a button of the window's toolbar (toolBar1), raised through the toolbar's own ButtonClick.</summary>
+	public static void ToolButton(Control window, int index)
+	{
+		ToolBar tb = (ToolBar)Field(window, "toolBar1");
+		Call(tb, "OnButtonClick", new ToolBarButtonClickEventArgs(tb.Buttons[index]));
+		Pump(150);
+	}
+
+	public static System.Collections.Generic.IEnumerable<Form> OpenForms()
+	{
+		foreach(Form f in Application.OpenForms)
+			yield return f;
+	}
+
 	const BindingFlags Declared = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly;
 
 	/// <summary>A field of the object, private ones of its base classes too.</summary>
