@@ -68,23 +68,10 @@ public sealed class Answers : IDisposable
 				f.DialogResult = DialogResult.Cancel;
 				return;
 			}
-			Find(f, c => c is ComboBox && ((ComboBox)c).DropDownStyle != ComboBoxStyle.DropDownList).Text = queue.Dequeue();
+			TrayHost.Find(f, c => c is ComboBox && ((ComboBox)c).DropDownStyle != ComboBoxStyle.DropDownList).Text = queue.Dequeue();
 			f.BeginInvoke((MethodInvoker)open.PerformClick);	// outside Tick, so that a box the click opens is answered too
 			return;
 		}
-	}
-
-	static Control Find(Control parent, Predicate<Control> match)
-	{
-		foreach(Control c in parent.Controls)
-		{
-			if(match(c))
-				return c;
-			Control r = Find(c, match);
-			if(r != null)
-				return r;
-		}
-		return null;
 	}
 
 	public void Dispose()

@@ -73,13 +73,19 @@ public static class TrayHost
 
 	public static Button ButtonOf(Control form, string text)
 	{
-		foreach(Control c in form.Controls)
+		return (Button)Find(form, c => c is Button && c.Text == text);
+	}
+
+	/// <summary>The first control under the parent, at any depth, that matches.</summary>
+	public static Control Find(Control parent, Predicate<Control> match)
+	{
+		foreach(Control c in parent.Controls)
 		{
-			if(c is Button && c.Text == text)
-				return (Button)c;
-			Button b = ButtonOf(c, text);
-			if(b != null)
-				return b;
+			if(match(c))
+				return c;
+			Control r = Find(c, match);
+			if(r != null)
+				return r;
 		}
 		return null;
 	}
