@@ -80,12 +80,19 @@ namespace calrero
 			this.HideOnClose = false;
 			Layout += new LayoutEventHandler(Editor_Layout);
 			this.Enter += new EventHandler(Editor_Enter);
+			this.Closed += new EventHandler(Editor_Closed);
 			this.menuItem03.Enabled = true;
 			this.menuItem011.Click += new EventHandler(Undo_Click);
 			this.menuItem09.Click += new EventHandler(Delete_Click);
 			this.toolBar1.Wrappable = true;
 			this.timer1.Interval = 50;
 			dataGrid1.Paint += new PaintEventHandler(dataGrid1_Paint);
+		}
+
+		// закрытие вкладкой минует Close редактора: редактор уходит из списка программы и здесь
+		private void Editor_Closed(object sender, EventArgs e)
+		{
+			if (program != null) program.CloseEditor(this);
 		}
 
 		public void PrepUndo()     // создать копию перед редактированием (для команды отмены)

@@ -245,7 +245,7 @@ namespace calrero
 			return ed;
 		}
 
-		// Вызывают только LadEditor.Close и StlEditor.Close, которые сами закрывают окно
+		// Вызывают LadEditor.Close и StlEditor.Close, которые сами закрывают окно, и закрытие редактора вкладкой
 		public void CloseEditor(object ed)
 		{
 			editors.Remove(ed);
