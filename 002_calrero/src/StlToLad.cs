@@ -119,7 +119,6 @@ namespace calrero
 				szlabels = 0;
 				for (int j=0;j<stlview.Count;j++) {
 					string mnemonic = ((string) stlview[j]["Mnemonic"]);
-					if (mnemonic == "") return 12;
 					if (lastcommand) {
 						if (mnemonic == "TNO" || mnemonic == "TFO") {
 						}
@@ -270,6 +269,9 @@ namespace calrero
 							horirow=endrow=col;// save for parallel
 							break;
 
+						case "":	// a circuit with no output element ends here too
+							SaveData = true;
+							break;
 						case "YON":
 							ladview[0]["i"+maxlads.ToString()] =
 								"%30 " + contact+ ";";
