@@ -1991,7 +1991,6 @@ namespace calrero
 			syntable.AcceptChanges();
 			dvs = new DataView(dataset.Tables["SymbolTable"]);
 			dvs.Sort = "Name";
-			DataRowView firstrow = dvs[0];
 			Reset2IO(); // reset io variables for order phase
 			return true;
 		}
