@@ -278,6 +278,24 @@ public class LadEditorTests
 		}
 	}
 
+	[Fact]
+	public void UnnamedContactConvertsToStlAndBackToLad()
+	{
+		using(Lad lad = new Lad())
+		{
+			lad.ClickCell(0, 1, 0.5);
+			lad.Press(NO);
+			string contact = lad.Cell(0, 1);
+			MenuItem[] openAs = lad.OpenAsMenu();
+			openAs[0].PerformClick();		// STL
+			TrayHost.Pump(300);
+			openAs[1].PerformClick();		// LAD
+			TrayHost.Pump(300);
+			Assert.Equal("Lad", lad.Ide.Main.project.dProject.Tables["Program"].Rows[0]["Type"]);
+			Assert.Equal(contact, lad.Cell(0, 1));
+		}
+	}
+
 	static DataRow MessageRow(DataTable t, int id, string name)
 	{
 		DataRow r = t.NewRow();

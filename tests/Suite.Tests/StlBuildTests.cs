@@ -176,6 +176,19 @@ public class StlBuildTests : IDisposable
 	}
 
 	[Fact]
+	public void BuildOfAProjectWithAnEmptySymbolTableRunsToItsReport()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			StlIde.NewProject(ide, dir);
+			TrayHost.ToolButton(ide.Main.project.program, 0);		// пустой блок LAD
+			Assert.Contains("Отсутствует выходная катушка", Answers.To(() => ide.Menu("Проект,Сборка"), "ok")[0]);
+			List<DataRow> output = StlIde.Output(ide);
+			Assert.StartsWith("Длина программы", (string)output[output.Count - 1]["Text"]);
+		}
+	}
+
+	[Fact]
 	public void BuildAndLoadPutsProgramBinIntoTheConnectedPlc()
 	{
 		using(IdeHost ide = new IdeHost())
