@@ -1597,6 +1597,7 @@ namespace calrero {
       int opindex,oplength;
       Opcodes op=new Opcodes();
       for(int i=0;i<prglength;i+=oplength){
+        if (CheckEOF(bblock,i)) return;
         int cop=Opcodes.COP(bblock[i]);
         if (cop<0) return;
         oplength=op.OpLength[cop];

@@ -199,6 +199,25 @@ public class MonitorTests
 	}
 
 	[Fact]
+	public void ProgramReadIntoAFileEqualsTheLoadedImageWhenItsCrcDecodesAsATimer()
+	{
+		string dir = TrayHost.TempDir("monitor-"), file = Path.Combine(dir, "read.bin");
+		using(IdeHost ide = new IdeHost())
+		{
+			// Stop1 NC, Start1 NO -> Motor1; Motor1 -> Tim1 N=50; CRC 68 04 (CTR), the name "Пуск" from 0x14
+			byte[] image = TrayHost.Program(0x10, 0x00, 0x08, 0x0A, 0x50, 0x14, 0x08, 0x14, 0x60, 0x1E, 0x32, 0x00);
+			image[0x12] = 0x68; image[0x13] = 0x04;
+			System.Text.Encoding.Unicode.GetBytes("Пуск").CopyTo(image, 0x14);
+			ide.Menu("ПЛК,Монитор");
+			Connect(ide.Main, "local", "8989");
+			Assert.True(ide.Main.hmonitor.remSim.PlcWriteProgram(image, 0x14 + 384, 0));
+			Answers.To(TrayHost.ButtonOf(ide.Main.hmonitor, "Чтение").PerformClick, file, "OK");
+			Assert.Equal(TrayHost.Slice(image, 0, 0x14 + 384), TrayHost.Slice(File.ReadAllBytes(file), 0, 0x14 + 384));
+		}
+		Directory.Delete(dir, true);
+	}
+
+	[Fact]
 	public void WatchSlotsFollowTheProjectSettingsWriteToThePlcAndComeBackFromHmonitorIni()
 	{
 		string dir = TrayHost.TempDir("monitor-");
