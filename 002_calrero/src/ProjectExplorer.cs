@@ -658,8 +658,8 @@ namespace calrero
 			openFileDialog1.FilterIndex = 2;
 			if (openFileDialog1.ShowDialog() != DialogResult.OK)
 			{
-				if (needsymb)
-					DummyNames();
+				needsymb = true;		// имена $ooooo и в таблицу символов, как при импорте с символами
+				DummyNames();
 				return;
 			}
 			string TheFile = openFileDialog1.FileName;

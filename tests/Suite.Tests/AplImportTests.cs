@@ -111,4 +111,24 @@ public class AplImportTests : IDisposable
 			Assert.Equal(TrayHost.Slice(original, 0, code.Length + 8), TrayHost.Slice(built, 0, code.Length + 8));
 		}
 	}
+
+	[Fact]
+	public void ImportWithoutSymbolsNamesTheOperandsByAddressAndBuilds()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			using(Answers a = new Answers(Path.Combine(dir, "PROGRAM.BIN")))		// the symbol file dialog is cancelled
+			{
+				ide.Menu("Файл,Импорт,Программа APL без символов...");
+				for(int i = 0; i < 50 && !ide.Main.project.dProject.Tables.Contains("Stl"); i++)
+					TrayHost.Pump(100);
+			}
+			ProjectExplorer project = ide.Main.project;
+			Assert.Equal("C:$00000;", project.dProject.Tables["Stl"].Select("Number = 0", "Circuit")[0]["Contact"]);
+			project.prjprop.ProjectPath = Path.GetDirectoryName(dir);
+			Answers.To(delegate { StlIde.Build(ide, false); });
+			byte[] built = File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(dir), "PROGRAM.BIN"));
+			Assert.Equal(TrayHost.Slice(File.ReadAllBytes(Path.Combine(dir, "PROGRAM.BIN")), 0, code.Length + 8), TrayHost.Slice(built, 0, code.Length + 8));
+		}
+	}
 }
