@@ -2558,7 +2558,7 @@ namespace calrero
 										string r=findrep.ReplTo();
 										ns=ns.Substring(0,stringpos) + r + ns.Substring(stringpos+what.Length);
 										lads[ladparam]=ns;
-										stringpos+=r.Length;
+										stringpos+=what.Length;
 										srcresult=true;
 										return true;
 									}
