@@ -200,6 +200,7 @@ namespace FSim
 
         public void SetBit(int addr,bool bit)
         {
+            NetPlc.SetBit(addr,bit);
         }
 
         public int GetWord(int addr)
@@ -211,6 +212,7 @@ namespace FSim
 
         public void SetWord(int addr,int w)
         {
+            NetPlc.SetWord(addr,(short)w);
         }
 
         public int GetByte(int addr)
@@ -222,6 +224,7 @@ namespace FSim
 
         public void SetByte(int addr,int w)
         {
+            NetPlc.SetByte(addr,(short)w);
         }
 
         public int GetScanTime()
@@ -256,6 +259,7 @@ namespace FSim
 
         public void StoreMessage(int group, int val)
         {
+            NetPlc.AddRecord(group,val);
         }
 
         #endregion

@@ -143,4 +143,39 @@ public class TrayservTests : IDisposable
 			Assert.DoesNotContain(t, new ArrayList(Application.OpenForms).ToArray());
 		}
 	}
+
+	[Fact]
+	public void ClientModeClickAndTypedValueReachTheRemotePlc()
+	{
+		int port = TrayHost.FreePortUnder10000();
+		using(ServerProcess srv = new ServerProcess(null, port).Start())
+		{
+			FSim.FSimulator remote = (FSim.FSimulator)Activator.GetObject(typeof(FSim.FSimulator), "http://127.0.0.1:" + port + "/FSim.rem");
+			Assert.True(ServerProcess.WaitFor(() => remote.GetScanTime() >= 0, 20000));
+			HMIPanel editor = new HMIPanel(new Form());
+			editor.Panel = new Panel();
+			DBase start = new DBase(editor, false);
+			start.Enabled = true;
+			start.TextFalse = "Пуск";
+			AWBase input = new AWBase(editor, false);
+			input.Device.PhyMax = 65535;
+			ArrayList screen = new ArrayList();
+			screen.Add(((IBase)new FBase(editor, false)).SerializeObject());
+			screen.Add(start.SerializeObject());
+			screen.Add(input.SerializeObject());
+			TrayHost.Settings(s => { s.HmiLoad = "hmi/"; s.NetSyncTime = 100; s.HmiRemoteServer = "127.0.0.1:" + port; });
+			new Impex().ExportData(screen, TrayHost.PathOf("hmi/one.hmi"));
+			Trayserv t = new Trayserv(false);
+			TrayHost.Pump(1500);
+			Panel shown = ((HMIPanel)t.hmiforms[0]).Panel;
+			TrayHost.Call(TrayHost.Find(shown, c => c.Text == "Пуск"), "OnClick", EventArgs.Empty);
+			TextBox box = (TextBox)TrayHost.Find(shown, c => c is TextBox);
+			box.Text = "42";
+			TrayHost.Call(box, "OnKeyUp", new KeyEventArgs(Keys.Return));
+			Assert.True(remote.GetBit(2048));
+			Assert.Equal(42, remote.GetWord(2048));
+			t.Dispose();
+		}
+	}
+
 }
