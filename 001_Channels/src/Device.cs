@@ -172,6 +172,7 @@ namespace Channels
 			_preciz = (int)so[5];
 			_edizm = (string)so[6];
 			_scale = (double[])so[7];
+			ReInit();
 		}
 	}
 }

@@ -178,4 +178,25 @@ public class TrayservTests : IDisposable
 		}
 	}
 
+	[Fact]
+	public void AScreensDeviceTakesItsRowFromTheDevicesTableWhenItLoads()
+	{
+		MeasuringDevices.CreateData();
+		HMIPanel editor = new HMIPanel(new Form());
+		editor.Panel = new Panel();
+		ABase gauge = new ABase(editor, false);
+		gauge.Device.Name = "PT100";
+		ArrayList screen = new ArrayList();
+		screen.Add(((IBase)new FBase(editor, false)).SerializeObject());
+		screen.Add(gauge.SerializeObject());
+		TrayHost.Settings(s => { s.HmiLoad = "hmi/"; s.NetSyncTime = 100; });
+		new Impex().ExportData(screen, TrayHost.PathOf("hmi/one.hmi"));
+		MeasuringDevices.DeviceTypes.Rows.Add(1, "PT100", 0, 4000, 0.0, 16.0, 2, "bar");
+		new Impex().ExportData(MeasuringDevices.DeviceTypes, TrayHost.PathOf("hmi/devices.datatable"));
+		NetPlc.SetWord(2048, 2050);
+		Trayserv t = new Trayserv(true);
+		TrayHost.Pump(1500);
+		Assert.Matches("^8[.,]2.* bar$", ((HMIPanel)t.hmiforms[0]).Panel.Controls[1].Text);
+		t.Dispose();
+	}
 }
