@@ -143,4 +143,60 @@ public class TrayservTests : IDisposable
 			Assert.DoesNotContain(t, new ArrayList(Application.OpenForms).ToArray());
 		}
 	}
+
+	[Fact]
+	public void ClientModeClickAndTypedValueReachTheRemotePlc()
+	{
+		int port = TrayHost.FreePortUnder10000();
+		using(ServerProcess srv = new ServerProcess(null, port).Start())
+		{
+			FSim.FSimulator remote = (FSim.FSimulator)Activator.GetObject(typeof(FSim.FSimulator), "http://127.0.0.1:" + port + "/FSim.rem");
+			Assert.True(ServerProcess.WaitFor(() => remote.GetScanTime() >= 0, 20000));
+			HMIPanel editor = new HMIPanel(new Form());
+			editor.Panel = new Panel();
+			DBase start = new DBase(editor, false);
+			start.Enabled = true;
+			start.TextFalse = "Пуск";
+			AWBase input = new AWBase(editor, false);
+			input.Device.PhyMax = 65535;
+			ArrayList screen = new ArrayList();
+			screen.Add(((IBase)new FBase(editor, false)).SerializeObject());
+			screen.Add(start.SerializeObject());
+			screen.Add(input.SerializeObject());
+			TrayHost.Settings(s => { s.HmiLoad = "hmi/"; s.NetSyncTime = 100; s.HmiRemoteServer = "127.0.0.1:" + port; });
+			new Impex().ExportData(screen, TrayHost.PathOf("hmi/one.hmi"));
+			Trayserv t = new Trayserv(false);
+			TrayHost.Pump(1500);
+			Panel shown = ((HMIPanel)t.hmiforms[0]).Panel;
+			TrayHost.Call(TrayHost.Find(shown, c => c.Text == "Пуск"), "OnClick", EventArgs.Empty);
+			TextBox box = (TextBox)TrayHost.Find(shown, c => c is TextBox);
+			box.Text = "42";
+			TrayHost.Call(box, "OnKeyUp", new KeyEventArgs(Keys.Return));
+			Assert.True(remote.GetBit(2048));
+			Assert.Equal(42, remote.GetWord(2048));
+			t.Dispose();
+		}
+	}
+
+	[Fact]
+	public void AScreensDeviceTakesItsRowFromTheDevicesTableWhenItLoads()
+	{
+		MeasuringDevices.CreateData();
+		HMIPanel editor = new HMIPanel(new Form());
+		editor.Panel = new Panel();
+		ABase gauge = new ABase(editor, false);
+		gauge.Device.Name = "PT100";
+		ArrayList screen = new ArrayList();
+		screen.Add(((IBase)new FBase(editor, false)).SerializeObject());
+		screen.Add(gauge.SerializeObject());
+		TrayHost.Settings(s => { s.HmiLoad = "hmi/"; s.NetSyncTime = 100; });
+		new Impex().ExportData(screen, TrayHost.PathOf("hmi/one.hmi"));
+		MeasuringDevices.DeviceTypes.Rows.Add(1, "PT100", 0, 4000, 0.0, 16.0, 2, "bar");
+		new Impex().ExportData(MeasuringDevices.DeviceTypes, TrayHost.PathOf("hmi/devices.datatable"));
+		NetPlc.SetWord(2048, 2050);
+		Trayserv t = new Trayserv(true);
+		TrayHost.Pump(1500);
+		Assert.Matches("^8[.,]2.* bar$", ((HMIPanel)t.hmiforms[0]).Panel.Controls[1].Text);
+		t.Dispose();
+	}
 }
