@@ -353,6 +353,8 @@ namespace calrero
 			datatable = dataset.Tables[docname];
 			DataView dv = new DataView(datatable);
 			dv.Sort = "Block,Circuit,Number";
+			// Mono: DataGrid не пересчитывает строки после Reset (смена RowFilter), заново привязываем
+			dv.ListChanged += delegate(object s, ListChangedEventArgs e) { if (e.ListChangedType == ListChangedType.Reset) { dataGrid1.DataSource = null; dataGrid1.DataSource = dv; } };
 			dataGrid1.DataSource = dv;
 
 			// create column format

@@ -70,7 +70,6 @@ namespace calrero
 
 		protected override void Paint(Graphics g, Rectangle Bounds, CurrencyManager Source, int RowNum, Brush BackBrush, Brush ForeBrush, bool AlignToRight)
 		{
-			if (RowNum >= Source.Count) return; // Mono paints a list just filtered shorter before it counts its rows again
 			if ((int) datagrid[RowNum,SpecialColumnNumber()] < 0)
 			{
 				string s;
