@@ -1120,6 +1120,7 @@ namespace calrero
 			if (ht.Type == DataGrid.HitTestType.Cell)
 			{
 				if (row > dvc.Count - 1) dataTableAddRow(dca, CurrBlock, CurrCircuit, -1);
+				for (int i = 0; i < dvc.Count; i++) dataGrid1.UnSelect(i);	// Mono снимает выделение строк по щелчку, только если ячейка не текущая
 				dataGrid1.CurrentCell = new DataGridCell(row, column);
 				CurrCircuit = (int)dvc[row]["Circuit"];
 				undoview.RowFilter = filter;

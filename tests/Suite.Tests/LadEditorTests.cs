@@ -108,6 +108,25 @@ public class LadEditorTests
 	}
 
 	[Fact]
+	public void AfterARowHeaderClickACellClickCopiesPastesAndDeletesTheElementAlone()
+	{
+		using(Lad lad = new Lad())
+		{
+			lad.Series();
+			lad.ClickHeader(0);
+			lad.ClickCell(0, 1, 0.5);
+			lad.Press(Copy);
+			lad.ClickCell(0, 4, 0.75);
+			lad.Press(Paste);
+			Assert.StartsWith("%20", lad.Cell(0, 5));
+			lad.ClickCell(0, 3, 0.5);
+			lad.Press(Del);
+			Assert.DoesNotContain(lad.Row(0).ItemArray, c => c.ToString().StartsWith("%21"));
+			Assert.Equal(1, lad.Circuits());
+		}
+	}
+
+	[Fact]
 	public void NamesCountsParametersAndCommentsAreEditedInPlace()
 	{
 		using(Lad lad = new Lad(true))
