@@ -53,6 +53,7 @@ namespace calrero
 				catch{break;}
 			}
 			dataGrid1.Select(R);
+			if (e.Button == MouseButtons.Right) dataGrid1.CurrentCell = new DataGridCell(R, C);	// Mono ведет и правый щелчок как левый: выделение снимается, если щелкнутая ячейка не редактируется
 		}
 
 		private void saveMenu_Click(object sender, System.EventArgs e)

@@ -125,6 +125,27 @@ public class MonitorTests
 	}
 
 	[Fact]
+	public void RightClickedConnectionConnectsFromTheRowMenu()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			Fregat f = ide.Main;
+			f.fgtsettings.Autoserve = "Да";
+			ide.Menu("ПЛК,Соединения");
+			DataGrid g = f.connman.dataGrid1;
+			DataRowView added = ((DataView)g.DataSource).AddNew();
+			added["host"] = "local";
+			added.EndEdit();
+			System.Drawing.Rectangle r = g.GetCellBounds(Row((DataView)g.DataSource, "local", "8989"), 0);
+			TrayHost.Call(g, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, r.X + 5, r.Y + 5, 0));
+			using(new Answers("Yes"))
+				Array.Find(g.ContextMenu.MenuItems.Cast(), m => m.Text == "Подключиться").PerformClick();
+			Assert.True(f.hmonitor.connected);
+			Assert.False(RemotingServices.IsTransparentProxy(f.hmonitor.remSim));
+		}
+	}
+
+	[Fact]
 	public void MonitorRunsStopsDebugsAndStepsThePlcAndShowsItsState()
 	{
 		using(ServerProcess srv = new ServerProcess(null).Start())
