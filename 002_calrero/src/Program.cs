@@ -204,7 +204,7 @@ namespace calrero
 
 		public void CloseEditors()
 		{
-			for (int i=0;i<editors.Count;i++)
+			for (int i=editors.Count-1;i>=0;i--)	// закрытый редактор сам уходит из списка
 			{
 				Editor ed=(Editor)editors[i];
 				ed.Close();
