@@ -71,7 +71,8 @@ public class LadEditorTests
 		using(Lad lad = new Lad())
 		{
 			lad.Series();
-			// element: copy the NO contact and paste it behind the NC one
+			// element: copy the NO contact and paste it behind the NC one; a cell click ends a circuit's selection
+			lad.ClickHeader(0);
 			lad.ClickCell(0, 1, 0.5);
 			lad.Press(Copy);
 			lad.ClickCell(0, 4, 0.75);
@@ -104,25 +105,6 @@ public class LadEditorTests
 			lad.ClickHeader(2);
 			lad.Press(Del);
 			Assert.Equal(2, lad.Circuits());
-		}
-	}
-
-	[Fact]
-	public void AfterARowHeaderClickACellClickCopiesPastesAndDeletesTheElementAlone()
-	{
-		using(Lad lad = new Lad())
-		{
-			lad.Series();
-			lad.ClickHeader(0);
-			lad.ClickCell(0, 1, 0.5);
-			lad.Press(Copy);
-			lad.ClickCell(0, 4, 0.75);
-			lad.Press(Paste);
-			Assert.StartsWith("%20", lad.Cell(0, 5));
-			lad.ClickCell(0, 3, 0.5);
-			lad.Press(Del);
-			Assert.DoesNotContain(lad.Row(0).ItemArray, c => c.ToString().StartsWith("%21"));
-			Assert.Equal(1, lad.Circuits());
 		}
 	}
 
