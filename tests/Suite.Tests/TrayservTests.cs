@@ -65,17 +65,33 @@ public class TrayservTests : IDisposable
 		t.Dispose();
 	}
 
+	/// <summary>An editor's panel for the elements of a screen.</summary>
+	static HMIPanel Editor()
+	{
+		HMIPanel editor = new HMIPanel(new Form());
+		editor.Panel = new Panel();
+		return editor;
+	}
+
+	/// <summary>Saves hmi/one.hmi, a frame and the elements, and settings that load it (HmiRemoteServer: remote, unless null);
+	/// returns the screen.</summary>
+	static ArrayList SaveScreen(HMIPanel editor, string remote, params IBase[] elements)
+	{
+		ArrayList screen = new ArrayList();
+		screen.Add(((IBase)new FBase(editor, false)).SerializeObject());
+		foreach(IBase b in elements)
+			screen.Add(b.SerializeObject());
+		TrayHost.Settings(s => { s.HmiLoad = "hmi/"; s.NetSyncTime = 100; if(remote != null) s.HmiRemoteServer = remote; });
+		new Impex().ExportData(screen, TrayHost.PathOf("hmi/one.hmi"));
+		return screen;
+	}
+
 	[Fact]
 	public void ScreensLoadFromTheHmiFolderAndAPushedScreenIsAdded()
 	{
 		MeasuringDevices.CreateData();
-		HMIPanel editor = new HMIPanel(new Form());
-		editor.Panel = new Panel();
-		ArrayList screen = new ArrayList();
-		screen.Add(((IBase)new FBase(editor, false)).SerializeObject());
-		screen.Add(((IBase)new ABase(editor, false)).SerializeObject());
-		TrayHost.Settings(s => { s.HmiLoad = "hmi/"; s.NetSyncTime = 100; });
-		new Impex().ExportData(screen, TrayHost.PathOf("hmi/one.hmi"));
+		HMIPanel editor = Editor();
+		ArrayList screen = SaveScreen(editor, null, new ABase(editor, false));
 		Trayserv t = new Trayserv(true);
 		ComboBox combo = (ComboBox)TrayHost.Field(t, "comboBox1");
 		Assert.Equal(new object[] { "one.hmi" }, new ArrayList(combo.Items).ToArray());
@@ -123,13 +139,8 @@ public class TrayservTests : IDisposable
 			Assert.True(ServerProcess.WaitFor(() => remote.GetWord(2048) != 0, 20000));
 
 			MeasuringDevices.CreateData();
-			HMIPanel editor = new HMIPanel(new Form());
-			editor.Panel = new Panel();
-			ArrayList screen = new ArrayList();
-			screen.Add(((IBase)new FBase(editor, false)).SerializeObject());
-			screen.Add(((IBase)new ABase(editor, false)).SerializeObject());
-			TrayHost.Settings(s => { s.HmiLoad = "hmi/"; s.NetSyncTime = 100; s.HmiRemoteServer = "127.0.0.1:" + port; });
-			new Impex().ExportData(screen, TrayHost.PathOf("hmi/one.hmi"));
+			HMIPanel editor = Editor();
+			SaveScreen(editor, "127.0.0.1:" + port, new ABase(editor, false));
 			NetPlc.SetWord(2048, 0);
 			Trayserv t = new Trayserv(false);
 			TrayHost.Pump(1500);
@@ -152,19 +163,13 @@ public class TrayservTests : IDisposable
 		{
 			FSim.FSimulator remote = (FSim.FSimulator)Activator.GetObject(typeof(FSim.FSimulator), "http://127.0.0.1:" + port + "/FSim.rem");
 			Assert.True(ServerProcess.WaitFor(() => remote.GetScanTime() >= 0, 20000));
-			HMIPanel editor = new HMIPanel(new Form());
-			editor.Panel = new Panel();
+			HMIPanel editor = Editor();
 			DBase start = new DBase(editor, false);
 			start.Enabled = true;
 			start.TextFalse = "Пуск";
 			AWBase input = new AWBase(editor, false);
 			input.Device.PhyMax = 65535;
-			ArrayList screen = new ArrayList();
-			screen.Add(((IBase)new FBase(editor, false)).SerializeObject());
-			screen.Add(start.SerializeObject());
-			screen.Add(input.SerializeObject());
-			TrayHost.Settings(s => { s.HmiLoad = "hmi/"; s.NetSyncTime = 100; s.HmiRemoteServer = "127.0.0.1:" + port; });
-			new Impex().ExportData(screen, TrayHost.PathOf("hmi/one.hmi"));
+			SaveScreen(editor, "127.0.0.1:" + port, start, input);
 			Trayserv t = new Trayserv(false);
 			TrayHost.Pump(1500);
 			Panel shown = ((HMIPanel)t.hmiforms[0]).Panel;
@@ -182,15 +187,10 @@ public class TrayservTests : IDisposable
 	public void AScreensDeviceTakesItsRowFromTheDevicesTableWhenItLoads()
 	{
 		MeasuringDevices.CreateData();
-		HMIPanel editor = new HMIPanel(new Form());
-		editor.Panel = new Panel();
+		HMIPanel editor = Editor();
 		ABase gauge = new ABase(editor, false);
 		gauge.Device.Name = "PT100";
-		ArrayList screen = new ArrayList();
-		screen.Add(((IBase)new FBase(editor, false)).SerializeObject());
-		screen.Add(gauge.SerializeObject());
-		TrayHost.Settings(s => { s.HmiLoad = "hmi/"; s.NetSyncTime = 100; });
-		new Impex().ExportData(screen, TrayHost.PathOf("hmi/one.hmi"));
+		SaveScreen(editor, null, gauge);
 		MeasuringDevices.DeviceTypes.Rows.Add(1, "PT100", 0, 4000, 0.0, 16.0, 2, "bar");
 		new Impex().ExportData(MeasuringDevices.DeviceTypes, TrayHost.PathOf("hmi/devices.datatable"));
 		NetPlc.SetWord(2048, 2050);
