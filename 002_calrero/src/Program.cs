@@ -858,6 +858,7 @@ namespace calrero
 
 				blockpos=0;
 				rowpos=-1;
+				stringpos=0;
 				for (;blockpos<findblocks.Count;blockpos++)
 				{
 					columnpos=-1;
