@@ -1956,6 +1956,10 @@ namespace calrero
 				sled.Close();
 			}
 			int elements=0;
+			// Mono: сетка открытого редактора блока зависает, когда под ней удаляют и добавляют все строки блока; на время преобразования отвязываем
+			Editor ed=FindDocument(dsttype + ":" + btype);
+			object src=(ed==null) ? null : ed.dataGrid1.DataSource;
+			if (ed!=null) ed.dataGrid1.DataSource=null;
 			if (dsttype=="Lad")
 			{
 				StlToLad s2l=new StlToLad(dataset.Tables["Lad"],dataset.Tables["Stl"],block,instance.outputwin);
@@ -1969,6 +1973,11 @@ namespace calrero
 				instance.WaitState(true);
 				l2s.Conversion(instance.statusBar1.Panels[1]);
 				instance.WaitState(false);
+			}
+			if (ed!=null)
+			{
+				ed.dataGrid1.DataSource=src;
+				ed.AutoSizeGrid();
 			}
 			drv["Type"]=dsttype;
 			drv["Elements"]=elements;

@@ -280,7 +280,7 @@ public class LadEditorTests
 	}
 
 	[Fact]
-	public void UnnamedContactConvertsToStlAndBackToLad()
+	public void UnnamedContactConvertsToStlAndBackToLadInTheEditorLeftOpen()
 	{
 		using(Lad lad = new Lad())
 		{
@@ -294,6 +294,13 @@ public class LadEditorTests
 			TrayHost.Pump(300);
 			Assert.Equal("Lad", lad.Ide.Main.project.dProject.Tables["Program"].Rows[0]["Type"]);
 			Assert.Equal(contact, lad.Cell(0, 1));
+
+			// the editor left open takes clicks and a new element in a new circuit
+			lad.ClickCell(0, 1, 0.5);
+			lad.Press(NewCirc);
+			lad.ClickCell(0, 1, 0.5, 1);
+			Assert.Empty(Answers.To(() => lad.Press(NO)));
+			Assert.StartsWith("%20", lad.Cell(0, 1, 1));
 		}
 	}
 
