@@ -41,6 +41,7 @@ namespace calrero
 			
 			string result = TextBox.Text;
 			if(validateTextDelegate(result, currentText) ) {   // test is valid, commit
+                    ((DataGridTextBox)TextBox).IsInEditOrNavigateMode = false;	// Mono: a row header click has already left the edit, and base.Commit would then write nothing
                     base.Commit(source, row);
 			}
 			else {  // revert to original because of invalid data

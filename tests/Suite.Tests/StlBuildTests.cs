@@ -101,6 +101,35 @@ public class StlBuildTests : IDisposable
 	}
 
 	[Fact]
+	public void SymbolRenamedInTheGridAndLeftByAnotherRowsHeaderBuilds()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			ide.Menu("Файл,Создать");
+			ide.Main.project.prjprop.ProjectPath = dir;
+			SymbolTable st = ide.Main.project.symtable;
+			st.CreateName("0", "X1", "авто", "I");
+			st.CreateName("2000", "MOTOR", "авто", "F");
+			TrayHost.ToolButton(ide.Main.project.program, 0);		// LAD
+			DataRow lad = ide.Main.project.dProject.Tables["Lad"].Select("Block = 0 AND Number = 0")[0];
+			lad["i1"] = "%20 C:X1;";
+			lad["i64"] = "%30 C:MOTOR;";
+			ide.Main.project.ShowSymbols();
+			DataGrid g = st.dataGrid1;
+			Rectangle name = g.GetCellBounds(1, 2);							// MOTOR, after X1 by address
+			TrayHost.Call(g, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, name.X + 5, name.Y + 5, 0));
+			StlIde.Keys(((DataGridTextBoxColumn)g.TableStyles["SymbolTable"].GridColumnStyles["Name"]).TextBox, "MOTOR2");
+			Rectangle x1 = g.GetCellBounds(0, 0);
+			Assert.Equal(DataGrid.HitTestType.RowHeader, g.HitTest(x1.X - 10, x1.Y + 5).Type);
+			TrayHost.Call(g, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x1.X - 10, x1.Y + 5, 0));
+			Assert.Equal(new[] { "X1", "MOTOR2" }, TrayHost.Column((DataView)g.DataSource, "Name"));
+			Assert.Equal("%30 C:MOTOR2;", lad["i64"]);
+			Assert.Empty(Answers.To(() => StlIde.Build(ide, false)));
+			Assert.True(File.Exists(Path.Combine(dir, "PROGRAM.BIN")));
+		}
+	}
+
+	[Fact]
 	public void BuildOfAnLadAndAnStlBlockWritesProgramDataAndTimersAndListsTheOutput()
 	{
 		using(IdeHost ide = new IdeHost())
@@ -253,7 +282,7 @@ static class StlIde
 	/// Keystrokes as SendKeys makes them, sent to the control's window (SendKeys itself sends to the active
 	/// window, and without a window manager there is none); they go through the message loop as typed keys do.
 	/// </summary>
-	static void Keys(Control c, string keys)
+	public static void Keys(Control c, string keys)
 	{
 		typeof(SendKeys).GetMethod("Parse", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { keys });
 		System.Collections.Queue queue = (System.Collections.Queue)typeof(SendKeys).GetField("keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
