@@ -1564,10 +1564,14 @@ namespace calrero
 			NewRow["Type"]=vtype; // io or mem type: I,F,M
 			NewRow["IO"]=IOtype; // used as output -> 1
 			NewRow["DataSize"]=size; // data bit size (1 for relay logic)
+			// Mono: показанная сетка без строк зависает, когда под ней появляется первая строка; на это время отвязываем
+			DataView shown=dataGrid1.DataSource as DataView;
+			if (shown!=null && shown.Count==0) dataGrid1.DataSource=null; else shown=null;
 			symtable.Rows.Add(NewRow);
 			// AcceptChanges commits the whole table, including any other pending edits, so the new
 			// row is not a pending change.
 			symtable.AcceptChanges();
+			if (shown!=null) dataGrid1.DataSource=shown;
 			if (dataGrid1.IsHandleCreated) dataGrid1.Select(0);	// Mono: the grid of a window never shown has no rows to select
 			dataGrid1.Refresh();
 		}
@@ -1589,8 +1593,11 @@ namespace calrero
 			NewRow["Def"]=deftype;
 			NewRow["Address"]=addr;
 			NewRow["DataSize"]=size; // data bit size (1 for relay logic)
+			DataView shown=dataGrid1.DataSource as DataView;	// Mono: как выше
+			if (shown!=null && shown.Count==0) dataGrid1.DataSource=null; else shown=null;
 			symtable.Rows.Add(NewRow);
 			symtable.AcceptChanges();
+			if (shown!=null) dataGrid1.DataSource=shown;
 			int nrow = sview.Find(addr);
 			if (nrow > -1 && dataGrid1.IsHandleCreated)	// Mono: the grid of a window never shown has no rows to select
 			{

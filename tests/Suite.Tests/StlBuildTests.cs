@@ -130,6 +130,29 @@ public class StlBuildTests : IDisposable
 	}
 
 	[Fact]
+	public void SymbolTableShownEmptyTakesAClickARenameAndASecondSymbolAfterItsFirst()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			SymbolTable st = StlIde.NewProject(ide, dir);
+			TrayHost.ToolButton(st, 0);
+			AddSymbols add = StlIde.Open<AddSymbols>();
+			Assert.Equal("Имя: VALVE создано.", StlIde.Create(add, "0200", "VALVE", "I"));
+			DataGrid g = st.dataGrid1;
+			Rectangle name = g.GetCellBounds(0, 2);
+			TrayHost.Call(g, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, name.X + 5, name.Y + 5, 0));
+			Assert.Equal(new DataGridCell(0, 2), g.CurrentCell);
+			TextBox box = ((DataGridTextBoxColumn)g.TableStyles["SymbolTable"].GridColumnStyles["Name"]).TextBox;
+			StlIde.Keys(box, "VALVE2");
+			Message enter = Message.Create(box.Handle, 0x100, (IntPtr)(int)Keys.Return, IntPtr.Zero);	// as the message loop hands it on
+			Assert.True(box.PreProcessMessage(ref enter));
+			Assert.Equal("Имя: PUMP создано.", StlIde.Create(add, "0100", "PUMP", "I"));
+			add.Close();
+			Assert.Equal(new[] { "PUMP", "VALVE2" }, TrayHost.Column((DataView)g.DataSource, "Name"));
+		}
+	}
+
+	[Fact]
 	public void BuildOfAnLadAndAnStlBlockWritesProgramDataAndTimersAndListsTheOutput()
 	{
 		using(IdeHost ide = new IdeHost())
