@@ -180,6 +180,7 @@ namespace calrero
 			combosize.SelectedIndexChanged += new EventHandler(combosize_SelectedIndexChanged);
 
 			this.Closing += new CancelEventHandler(HexEditor_Closing);
+			this.HideOnClose = false;
 		
 		}
 

@@ -59,6 +59,7 @@ public class Netman:ServiceGrid
     dataGrid1.CaptionText="Сетевой обмен";
 
     ShowHint=DockState.DockLeft;
+    HideOnClose=false;
 
     // Buttons are added in the order New, Open, Save, separator, Read, Write, and
     // toolBar1_ButtonClick relies on these being the toolbar's only buttons in this order.

@@ -90,6 +90,9 @@ namespace calrero
 			dataGrid2.Visible = false;
 			dataGrid2.Name = "dataGrid2";
 
+			// окна служб меню показывают снова тем же экземпляром: вкладка их только скрывает (Editor, Netman и HexEditor закрываются)
+			HideOnClose = true;
+
 			// docking goes from the last control to the first: toolbar, dataGrid1, splitter, dataGrid2
 			AutoScaleBaseSize = new Size(5, 13);
 			ClientSize = new Size(376, 293);
