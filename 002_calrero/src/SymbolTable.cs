@@ -39,6 +39,10 @@ namespace calrero
 		/// </summary>
 		private DataView sview;
 		/// <summary>
+		/// Every grid styled by AddSymbolTableStyle: the window's own and the editors' panes.
+		/// </summary>
+		private ArrayList symgrids=new ArrayList();
+		/// <summary>
 		/// Cross-reference rows filtered to one symbol ID at a time; FindVariable also appends new
 		/// reference rows through its Table.
 		/// </summary>
@@ -551,6 +555,7 @@ namespace calrero
 
 			dataset.Tables["SymbolTable"].CaseSensitive = true;
 			dataGrid.TableStyles.Add(symTableStyle);
+			symgrids.Add(dataGrid);
 			// sview must exist before SetDataFilter, which writes its RowFilter.
 			sview = new DataView(dataset.Tables["SymbolTable"]);
 			sview.AllowNew = false;
@@ -1549,6 +1554,20 @@ namespace calrero
 			}
 		}
 
+		// Mono: сетка символов (окна или панели редактора), показанная без строк, зависает, когда под ней появляется
+		// первая строка; на это время отвязываем каждую сетку, чей вид пуст
+		private Hashtable UnbindEmptyGrids()
+		{
+			Hashtable shown=new Hashtable();
+			foreach (DataGrid g in symgrids)
+				if (g.DataSource is DataView && ((DataView)g.DataSource).Count==0)
+				{
+					shown[g]=g.DataSource;
+					g.DataSource=null;
+				}
+			return shown;
+		}
+
 		/// <summary>
 		/// adds one entry in io symbol table with one bit long size
 		/// </summary>
@@ -1564,14 +1583,12 @@ namespace calrero
 			NewRow["Type"]=vtype; // io or mem type: I,F,M
 			NewRow["IO"]=IOtype; // used as output -> 1
 			NewRow["DataSize"]=size; // data bit size (1 for relay logic)
-			// Mono: показанная сетка без строк зависает, когда под ней появляется первая строка; на это время отвязываем
-			DataView shown=dataGrid1.DataSource as DataView;
-			if (shown!=null && shown.Count==0) dataGrid1.DataSource=null; else shown=null;
+			Hashtable shown=UnbindEmptyGrids();
 			symtable.Rows.Add(NewRow);
 			// AcceptChanges commits the whole table, including any other pending edits, so the new
 			// row is not a pending change.
 			symtable.AcceptChanges();
-			if (shown!=null) dataGrid1.DataSource=shown;
+			foreach (DictionaryEntry e in shown) ((DataGrid)e.Key).DataSource=e.Value;
 			if (dataGrid1.IsHandleCreated) dataGrid1.Select(0);	// Mono: the grid of a window never shown has no rows to select
 			dataGrid1.Refresh();
 		}
@@ -1593,11 +1610,10 @@ namespace calrero
 			NewRow["Def"]=deftype;
 			NewRow["Address"]=addr;
 			NewRow["DataSize"]=size; // data bit size (1 for relay logic)
-			DataView shown=dataGrid1.DataSource as DataView;	// Mono: как выше
-			if (shown!=null && shown.Count==0) dataGrid1.DataSource=null; else shown=null;
+			Hashtable shown=UnbindEmptyGrids();	// Mono: как выше
 			symtable.Rows.Add(NewRow);
 			symtable.AcceptChanges();
-			if (shown!=null) dataGrid1.DataSource=shown;
+			foreach (DictionaryEntry e in shown) ((DataGrid)e.Key).DataSource=e.Value;
 			int nrow = sview.Find(addr);
 			if (nrow > -1 && dataGrid1.IsHandleCreated)	// Mono: the grid of a window never shown has no rows to select
 			{

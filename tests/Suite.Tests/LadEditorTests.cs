@@ -211,6 +211,42 @@ public class LadEditorTests
 	}
 
 	[Fact]
+	public void SymbolPaneOpenedWithNoSymbolsShowsAndEditsTheFirstWhetherShownOrHiddenWhenItCame()
+	{
+		foreach(bool shownFirst in new[] { true, false })
+			using(Lad lad = new Lad())
+			{
+				DataGrid pane = (DataGrid)TrayHost.Field(lad.Editor, "dataGrid2");
+				lad.Toggle(Symbols, shownFirst);
+				lad.ClickCell(0, 1, 0.5);
+				lad.Press(NO);
+				lad.EditName(0, 1, "START");
+				lad.Toggle(Symbols, true);
+				TextBox box = ((DataGridTextBoxColumn)pane.TableStyles["SymbolTable"].GridColumnStyles["Name"]).TextBox;
+				ClickPaneName(pane, 0);
+				Assert.True(box.Visible);
+				StlIde.Keys(box, "START2");
+				Message enter = Message.Create(box.Handle, 0x100, (IntPtr)(int)Keys.Return, IntPtr.Zero);
+				Assert.True(box.PreProcessMessage(ref enter));
+				Assert.Contains("C:START2;", lad.Cell(0, 1));
+
+				TrayHost.ToolButton(lad.Ide.Main.project.symtable, 0);
+				AddSymbols add = StlIde.Open<AddSymbols>();
+				Assert.Equal("Имя: STOP создано.", StlIde.Create(add, "0300", "STOP", "I"));
+				add.Close();
+				Assert.Equal(new[] { "START2", "STOP" }, TrayHost.Column((DataView)pane.DataSource, "Name"));
+				ClickPaneName(pane, 1);
+			}
+	}
+
+	static void ClickPaneName(DataGrid pane, int row)
+	{
+		Rectangle name = pane.GetCellBounds(row, 2);
+		TrayHost.Call(pane, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, name.X + 5, name.Y + 5, 0));
+		Assert.Equal(new DataGridCell(row, 2), pane.CurrentCell);
+	}
+
+	[Fact]
 	public void CircuitSnapshotIsSavedAsPng()
 	{
 		string png = Path.Combine(Path.GetTempPath(), "lad-snap-" + Guid.NewGuid().ToString("N") + ".png");
