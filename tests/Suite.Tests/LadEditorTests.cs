@@ -222,12 +222,7 @@ public class LadEditorTests
 				lad.Press(NO);
 				lad.EditName(0, 1, "START");
 				lad.Toggle(Symbols, true);
-				TextBox box = ((DataGridTextBoxColumn)pane.TableStyles["SymbolTable"].GridColumnStyles["Name"]).TextBox;
-				ClickPaneName(pane, 0);
-				Assert.True(box.Visible);
-				StlIde.Keys(box, "START2");
-				Message enter = Message.Create(box.Handle, 0x100, (IntPtr)(int)Keys.Return, IntPtr.Zero);
-				Assert.True(box.PreProcessMessage(ref enter));
+				StlIde.Rename(pane, 0, "START2");
 				Assert.Contains("C:START2;", lad.Cell(0, 1));
 
 				TrayHost.ToolButton(lad.Ide.Main.project.symtable, 0);
@@ -235,15 +230,8 @@ public class LadEditorTests
 				Assert.Equal("Имя: STOP создано.", StlIde.Create(add, "0300", "STOP", "I"));
 				add.Close();
 				Assert.Equal(new[] { "START2", "STOP" }, TrayHost.Column((DataView)pane.DataSource, "Name"));
-				ClickPaneName(pane, 1);
+				StlIde.ClickName(pane, 1);
 			}
-	}
-
-	static void ClickPaneName(DataGrid pane, int row)
-	{
-		Rectangle name = pane.GetCellBounds(row, 2);
-		TrayHost.Call(pane, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, name.X + 5, name.Y + 5, 0));
-		Assert.Equal(new DataGridCell(row, 2), pane.CurrentCell);
 	}
 
 	[Fact]

@@ -139,13 +139,7 @@ public class StlBuildTests : IDisposable
 			AddSymbols add = StlIde.Open<AddSymbols>();
 			Assert.Equal("Имя: VALVE создано.", StlIde.Create(add, "0200", "VALVE", "I"));
 			DataGrid g = st.dataGrid1;
-			Rectangle name = g.GetCellBounds(0, 2);
-			TrayHost.Call(g, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, name.X + 5, name.Y + 5, 0));
-			Assert.Equal(new DataGridCell(0, 2), g.CurrentCell);
-			TextBox box = ((DataGridTextBoxColumn)g.TableStyles["SymbolTable"].GridColumnStyles["Name"]).TextBox;
-			StlIde.Keys(box, "VALVE2");
-			Message enter = Message.Create(box.Handle, 0x100, (IntPtr)(int)Keys.Return, IntPtr.Zero);	// as the message loop hands it on
-			Assert.True(box.PreProcessMessage(ref enter));
+			StlIde.Rename(g, 0, "VALVE2");
 			Assert.Equal("Имя: PUMP создано.", StlIde.Create(add, "0100", "PUMP", "I"));
 			add.Close();
 			Assert.Equal(new[] { "PUMP", "VALVE2" }, TrayHost.Column((DataView)g.DataSource, "Name"));
@@ -281,6 +275,25 @@ static class StlIde
 		ide.Main.project.prjprop.ProjectPath = dir;
 		ide.Menu("Вид,Таблица символов");
 		return ide.Main.project.symtable;
+	}
+
+	/// <summary>A click on the Имя cell of a symbol grid (the window's or an editor's pane), which must make it current.</summary>
+	public static void ClickName(DataGrid g, int row)
+	{
+		Rectangle name = g.GetCellBounds(row, 2);
+		TrayHost.Call(g, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, name.X + 5, name.Y + 5, 0));
+		Assert.Equal(new DataGridCell(row, 2), g.CurrentCell);
+	}
+
+	/// <summary>The Имя cell clicked, the name typed into its box, then Return as the message loop hands it on.</summary>
+	public static void Rename(DataGrid g, int row, string name)
+	{
+		ClickName(g, row);
+		TextBox box = ((DataGridTextBoxColumn)g.TableStyles["SymbolTable"].GridColumnStyles["Name"]).TextBox;
+		Assert.True(box.Visible);
+		Keys(box, name);
+		Message enter = Message.Create(box.Handle, 0x100, (IntPtr)(int)System.Windows.Forms.Keys.Return, IntPtr.Zero);
+		Assert.True(box.PreProcessMessage(ref enter));
 	}
 
 	/// <summary>A click on a cell of the STL grid, a click on the box it shows, then typing and Enter.</summary>
