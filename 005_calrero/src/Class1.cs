@@ -866,7 +866,7 @@ namespace calrero
 		public static int COP(byte opcode)
 		{
 			int copua=opcode>>3;
-			if (copua<0xF||copua==29||copua==30)
+			if (copua<=0xF||copua==29||copua==30)
 			{
 				return copua;
 			}

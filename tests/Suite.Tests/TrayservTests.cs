@@ -65,6 +65,20 @@ public class TrayservTests : IDisposable
 		t.Dispose();
 	}
 
+	[Fact]
+	public void NetPlcEndsItsScanAtTheEndInstruction()
+	{
+		// END; NC 0; SET 010: nothing after END runs
+		byte[] program = TrayHost.Program(0x78, 0x00, 0x10, 0x00, 0x50, 0x08);
+		NetPlc.PLCWriteBytes(2, program, program.Length, 0);
+		NetPlc.SetBit(0, false);
+		NetPlc.SetBit(8, false);
+		NetPlc.Scan(0);
+		bool set = NetPlc.GetBit(8);
+		NetPlc.PLCWriteBytes(2, new byte[16384], 16384, 0);
+		Assert.False(set);
+	}
+
 	/// <summary>An editor's panel for the elements of a screen.</summary>
 	static HMIPanel Editor()
 	{
