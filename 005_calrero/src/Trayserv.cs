@@ -268,7 +268,7 @@ namespace calrero
 					buffer=new byte[256];
 					NetPlc.PLCWriteBytes(0,buffer,256,0);
 					buffer=new byte[16384];
-					buffer=br.ReadBytes(16384);
+					br.ReadBytes(16384).CopyTo(buffer,0);
 					fs.Close();
 					int i=0;
 					for(;i<(16384 - 8);i++)

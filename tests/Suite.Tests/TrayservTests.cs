@@ -66,6 +66,19 @@ public class TrayservTests : IDisposable
 	}
 
 	[Fact]
+	public void AProgramFileShorterThanTheProgramMemoryLoadsAndRuns()
+	{
+		TrayHost.Settings(s => { s.NetPlcLoad = true; s.HmiLoad = "plc/"; s.NetSyncTime = 100; });
+		Directory.CreateDirectory(TrayHost.PathOf("plc"));
+		File.WriteAllBytes(TrayHost.PathOf("plc/PROGRAM.BIN"), TrayHost.Slice(TrayHost.Program(0x10, 0x00, 0x50, 0x08), 0, 12));
+		NetPlc.SetBit(8, false);
+		Trayserv t = new Trayserv(true);
+		TrayHost.Pump(1500);
+		Assert.True(NetPlc.GetBit(8));
+		t.Dispose();
+	}
+
+	[Fact]
 	public void NetPlcEndsItsScanAtTheEndInstruction()
 	{
 		// END; NC 0; SET 010: nothing after END runs
