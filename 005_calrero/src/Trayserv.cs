@@ -605,6 +605,7 @@ namespace calrero
 				ServerStop();
 				NetPlc.UnloadDLL();
 				Application.Exit();
+				return;
 			}
 			if(hmiload!=srvsettings.HmiLoad)
 			{

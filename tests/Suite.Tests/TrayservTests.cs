@@ -178,6 +178,7 @@ public class TrayservTests : IDisposable
 
 			TrayHost.ClickTrayIcon(t, dlg => TrayHost.ButtonOf(dlg, "Остановить сервер").PerformClick());
 			Assert.True(t.IsDisposed || !t.Visible && !((NotifyIcon)TrayHost.Field(t, "notifyIcon1")).Visible);
+			Assert.False(((Timer)TrayHost.Field(t, "timer2")).Enabled);
 			Assert.DoesNotContain(t, new ArrayList(Application.OpenForms).ToArray());
 		}
 	}
