@@ -741,6 +741,7 @@ namespace calrero
 			catch(Exception e)
 			{
 				MessageBox.Show(e.Message,"Ошибка загрузки проекта");
+				return;
 			}
 			finally
 			{
