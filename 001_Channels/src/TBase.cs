@@ -14,7 +14,7 @@ namespace Channels
         {
             object[] so = base.SerializeObject();
 
-            so[6] = _format;
+            so[10] = _format;
             so[7] = _front;
             so[8] = _imageidx_0;
             so[9] = _imageidx_1;
@@ -25,7 +25,7 @@ namespace Channels
         public new void DeserializeObject(object[] so)
         {
             base.DeserializeObject(so);
-            _format = (string) so[6];
+            _format = (string) (so[10] ?? so[6]);
             _front = (string) so[7];
             _imageidx_0 = (int) so[8];
             _imageidx_1 = (int) so[9];

@@ -45,6 +45,20 @@ public class ChannelsTests
 	}
 
 	[Fact]
+	public void TimeElementKeepsItsSyncAddressThroughSaveAndLoad()
+	{
+		HMIPanel editor = NewScreen();
+		TBase clock = new TBase(editor, false);
+		clock.SyncType = "20";
+		ArrayList records = new ArrayList();
+		records.Add(((IBase)new FBase(editor, false)).SerializeObject());
+		records.Add(((IBase)clock).SerializeObject());
+		HMIPanel screen = NewScreen();
+		screen.SetSerializableObject(records);
+		Assert.Equal("20", ((TBase)((ArrayList)TrayHost.Field(screen, "elements"))[1]).SyncType);
+	}
+
+	[Fact]
 	public void ControlWritesItsReportWhenItsBitReachesTheReportLevel()
 	{
 		string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N"));
