@@ -44,12 +44,14 @@ namespace Channels
             DateTimeFormatInfo datetimeformat = (new CultureInfo("ru-RU", false)).DateTimeFormat;
             switch (_front)
             {
+                case "1":
                 case "0/1":
                     if (AppValue == 1)
                         sync = (old != AppValue) ? 1 : 2;
                     else
                         sync = (old == 1) ? 3 : 0;
                     break;
+                case "0":
                 case "1\\0":
                     if (AppValue == 0)
                         sync = (old != AppValue) ? 1 : 2;

@@ -59,6 +59,16 @@ public class ChannelsTests
 	}
 
 	[Fact]
+	public void TimeElementOfSyncTypeOneTimesTheBitsOnePhase()
+	{
+		TBase clock = new TBase(NewScreen(), false);
+		clock.Address = "4030";
+		NetPlc.SetBit(2072, true);
+		clock.Syncro = "1";
+		Assert.Matches(@"\d\d - $", clock.cObject.Text);
+	}
+
+	[Fact]
 	public void ControlWritesItsReportWhenItsBitReachesTheReportLevel()
 	{
 		string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N"));
