@@ -25,9 +25,9 @@ namespace Channels
             if (value is string)
             {
                 string s = (string)value;
-                string reg = "(?<type>\\w+):(?<data>[^;]+)%;";
+                string reg = "(?<type>\\w+):(?<data>[^;]+);";
                 Regex r = new Regex(reg);
-                MatchCollection m = r.Matches(s.Substring(3));
+                MatchCollection m = r.Matches(s);
 
                 try
                 {
@@ -35,16 +35,16 @@ namespace Channels
                     scale.PhyMin = 0.0;
                     scale.PhyMax=100.0;
 
-                    bool found = true;
+                    bool found = m.Count > 0;
                     for (int i = 0; i < m.Count; i++)
                     {
                         switch (m[i].Groups["type"].Value.ToString())
                         {
                             case "Min":
-                                scale.PhyMin = Convert.ToInt32(m[i].Groups["data"].Value.ToString());
+                                scale.PhyMin = Convert.ToDouble(m[i].Groups["data"].Value.ToString());
                                 break;
                             case "Max":
-                                scale.PhyMax = Convert.ToInt32(m[i].Groups["data"].Value.ToString());
+                                scale.PhyMax = Convert.ToDouble(m[i].Groups["data"].Value.ToString());
                                 break;
                             default:
                                 found = false;

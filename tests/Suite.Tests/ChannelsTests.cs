@@ -112,4 +112,16 @@ public class ChannelsTests
 		Assert.True(d.CheckScale(-49));
 		Assert.Equal("ниже нормы", d.ScaleMessage());
 	}
+
+	[Fact]
+	public void DeviceRangeTextEditedInThePropertyGridIsReadBack()
+	{
+		System.ComponentModel.TypeConverter c = System.ComponentModel.TypeDescriptor.GetConverter(typeof(Device));
+		Device d = new Device();
+		d.PhyMin = -5;
+		d.PhyMax = 50.5;
+		Device back = (Device)c.ConvertFrom(c.ConvertToString(d));
+		Assert.Equal(-5, back.PhyMin);
+		Assert.Equal(50.5, back.PhyMax);
+	}
 }
