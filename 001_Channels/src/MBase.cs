@@ -443,7 +443,8 @@ namespace Channels
 			PrintDocument pd = new PrintDocument();
 			PrintPreviewDialog ppd = new PrintPreviewDialog();			
 			psd.Document = pd;
-			psd.ShowDialog();
+			if(psd.ShowDialog() != DialogResult.OK)
+				return;
 
 			pd.PrintPage +=new PrintPageEventHandler(pd_PrintPage);
 

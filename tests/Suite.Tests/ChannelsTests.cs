@@ -94,6 +94,31 @@ public class ChannelsTests
 	}
 
 	[Fact]
+	public void JournalIsNotPrintedWhenThePageSetupIsCancelled()
+	{
+		MeasuringDevices.CreateData();
+		MBase journal = new MBase(NewScreen(), false);
+		Timer t = new Timer();
+		t.Interval = 100;
+		t.Tick += delegate
+		{
+			foreach(Form f in new System.Collections.Generic.List<Form>(TrayHost.OpenForms()))
+				if(f.Visible && f.Modal && TrayHost.ButtonOf(f, "Cancel") != null)
+					TrayHost.ButtonOf(f, "Cancel").PerformClick();
+		};
+		t.Start();
+		try
+		{
+			TrayHost.Call(journal, "PrintMessages");
+		}
+		finally
+		{
+			t.Dispose();
+		}
+		Assert.Equal(0, (int)TrayHost.Field(journal, "pagenumber"));
+	}
+
+	[Fact]
 	public void DeviceScalesBothWaysAndReportsLeavingTheNormalZone()
 	{
 		Device d = new Device();
