@@ -251,16 +251,17 @@ namespace Channels
 
 			for (int i=0; i <= _fcount; i++)
 			{
+				string text = i < _filters.Length ? _filters[i] : "";
 				tbs[i] = new Button();
 				tbs[i].Font = f;
-				SizeF sz = g.MeasureString(_filters[i], f, 10000, sf);
+				SizeF sz = g.MeasureString(text, f, 10000, sf);
 				tbs[i].Size = new Size(Convert.ToInt32(sz.Width) + 13, 18);
 				tbs[i].FlatStyle = FlatStyle.Flat;
-				tbs[i].Text = _filters[i];
+				tbs[i].Text = text;
 				tbs[i].Dock = DockStyle.Left;
 				tbs[i].Tag = i;
 				tbs[i].Click += new EventHandler(MBase_Click);
-				if(_filters[i] == " " || _filters[i] == "")
+				if(text == " " || text == "")
 					tbs[i].Visible = false;
 			}
 

@@ -94,6 +94,17 @@ public class ChannelsTests
 	}
 
 	[Fact]
+	public void JournalTakesFewerFiltersThanItHasGroups()
+	{
+		MeasuringDevices.CreateData();
+		MeasuringDevices.Groups.Rows.Add(1, "Насосы");
+		MeasuringDevices.Groups.Rows.Add(2, "Котлы");
+		MBase journal = new MBase(NewScreen(), false);
+		journal.Filters = new string[] { "Котлы" };
+		Assert.Equal("Котлы", ((Button[])TrayHost.Field(journal, "tbs"))[0].Text);
+	}
+
+	[Fact]
 	public void JournalIsNotPrintedWhenThePageSetupIsCancelled()
 	{
 		MeasuringDevices.CreateData();
