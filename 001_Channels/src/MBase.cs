@@ -84,8 +84,8 @@ namespace Channels
 				string [] f = (string [])so[6];
 				if(f != null)
 				{
-					_filters = f;
 					InitButtonsTexts();
+					_filters = f;
 					CreateButtons();
 				}
 			}
