@@ -293,7 +293,7 @@ namespace Channels
               { interval[j]=(float)_device.PercentScale[j]*width/100;
               if(j>0)g.FillRectangle(scalestate[j-1],
                   interval[j-1],0,
-                  interval[j],(height/2));
+                  interval[j]-interval[j-1],(height/2));
                 }
           // нанесение черточек и подписей
           StringFormat sf=new StringFormat(StringFormat.GenericDefault);
