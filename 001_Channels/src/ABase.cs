@@ -61,7 +61,8 @@ namespace Channels
            if(!SyncTime())return;
            int ival =form.Interface.GetWord(_addr);      // входное значение ( регистра ответа)
            //двигаем буфер
-            if(_keepmax && ival<2) return;
+            if(_keepmax && ival<maxvalue) return;
+            maxvalue=ival;
             int j; 
             for(j=1;j<bufsize;j++)bufnval[j-1]=bufnval[j];  // сдвиг буфера
             bufnval[bufsize-1]=(int)(_device.NormalizedValue()*(uc.Height-header*2));
