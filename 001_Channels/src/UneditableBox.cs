@@ -96,7 +96,7 @@ namespace Channels
 					case "BLUE":	fore = Brushes.Blue; break;
 					case "RED":		fore = Brushes.Red; break;
 					case "GREEN":	fore = Brushes.ForestGreen; break;
-					case "BOLD":	fnt = new Font(font, FontStyle.Bold); break;
+					case "BOLD":	fnt = fontbold; break;
 				};
 			}
 			catch(Exception e)
