@@ -139,7 +139,10 @@ namespace Channels
                    if (_datatype == "BYTE")
                        form.Interface.SetByte(_addr, v);
                }
-               catch { }
+               catch (Exception ex)
+               {
+                   MessageBox.Show(ex.Message, "Значение не записано");
+               }
             
             }
 
