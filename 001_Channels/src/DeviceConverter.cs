@@ -35,7 +35,7 @@ namespace Channels
                     scale.PhyMin = 0.0;
                     scale.PhyMax=100.0;
 
-                    bool found = m.Count > 0;
+                    bool found = true;
                     for (int i = 0; i < m.Count; i++)
                     {
                         switch (m[i].Groups["type"].Value.ToString())
