@@ -501,7 +501,8 @@ namespace calrero
 			if ((string)textBoxC.Tag == "T")
 				return;
 
-			pc = FastVarCreate(pc);
+			if (pm != "JMY" && pm != "JMN" && pm != "JMP")	// a jump's operand is a label, not a symbol
+				pc = FastVarCreate(pc);
 			ps = FastVarCreate(ps,1);
 			pd = FastVarCreate(pd,1);
 			pr = FastVarCreate(pr,1);

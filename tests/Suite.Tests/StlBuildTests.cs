@@ -40,11 +40,16 @@ public class StlBuildTests : IDisposable
 			StlIde.TypeInCell(ed, 2, 3, "YON");
 			StlIde.TypeInCell(ed, 2, 4, "+/Y1");		// ?Y1
 			StlIde.TypeInCell(ed, 0, 2, "Pump");
+			StlIde.ClickBelowLastRow(ed);
+			StlIde.TypeInCell(ed, 3, 3, "JMP");
+			StlIde.TypeInCell(ed, 3, 4, "Pump");		// a label
 
 			DataView stl = new DataView(ide.Main.project.dProject.Tables["Stl"], "Block = 0", "Number", DataViewRowState.CurrentRows);
 			Assert.Equal("Pump", stl[0]["Label"]);
 			Assert.Equal(new[] { "TNO", "C:X1;" }, new[] { stl[1]["Mnemonic"], stl[1]["Contact"] });
 			Assert.Equal(new[] { "YON", "C:Y1;" }, new[] { stl[2]["Mnemonic"], stl[2]["Contact"] });
+			Assert.Equal(new[] { "JMP", "C:Pump;" }, new[] { stl[3]["Mnemonic"], stl[3]["Contact"] });
+			Assert.Null(StlIde.Symbol(ide, "Pump"));
 			Assert.Equal("I", StlIde.Symbol(ide, "X1")["Type"]);
 			Assert.Equal("F", StlIde.Symbol(ide, "Y1")["Type"]);
 		}
