@@ -333,7 +333,8 @@ namespace calrero
 					crect = parrect("C");
 					dw.Sort = "Fn";
 					
-					int r1 = dw.Find(Convert.ToInt32(pn));
+					int fn;
+					int r1 = int.TryParse(pn, out fn) ? dw.Find(fn) : -1;	// an N that is no number names no function
 					if(r1>-1)
 					{
 						funcbits = (string)dw[r1]["Outbits"];

@@ -43,6 +43,10 @@ public class StlBuildTests : IDisposable
 			StlIde.ClickBelowLastRow(ed);
 			StlIde.TypeInCell(ed, 3, 3, "JMP");
 			StlIde.TypeInCell(ed, 3, 4, "Pump");		// a label
+			StlIde.ClickBelowLastRow(ed);
+			StlIde.TypeInCell(ed, 4, 3, "FON");
+			StlIde.TypeInCell(ed, 4, 4, "x", 64);		// N: no number
+			((StlParameters)TrayHost.Field(ed, "parameters")).SetSelData(4, 4);		// the row clicked again
 
 			DataView stl = new DataView(ide.Main.project.dProject.Tables["Stl"], "Block = 0", "Number", DataViewRowState.CurrentRows);
 			Assert.Equal("Pump", stl[0]["Label"]);
@@ -50,6 +54,7 @@ public class StlBuildTests : IDisposable
 			Assert.Equal(new[] { "YON", "C:Y1;" }, new[] { stl[2]["Mnemonic"], stl[2]["Contact"] });
 			Assert.Equal(new[] { "JMP", "C:Pump;" }, new[] { stl[3]["Mnemonic"], stl[3]["Contact"] });
 			Assert.Null(StlIde.Symbol(ide, "Pump"));
+			Assert.Equal(new[] { "FON", "C:;N:x0;" }, new[] { stl[4]["Mnemonic"], stl[4]["Contact"] });
 			Assert.Equal("I", StlIde.Symbol(ide, "X1")["Type"]);
 			Assert.Equal("F", StlIde.Symbol(ide, "Y1")["Type"]);
 		}
@@ -301,8 +306,8 @@ static class StlIde
 		Assert.True(box.PreProcessMessage(ref enter));
 	}
 
-	/// <summary>A click on a cell of the STL grid, a click on the box it shows, then typing and Enter.</summary>
-	public static void TypeInCell(StlEditor ed, int row, int col, string text)
+	/// <summary>A click on a cell of the STL grid, a click on the box it shows (dx to the right), then typing and Enter.</summary>
+	public static void TypeInCell(StlEditor ed, int row, int col, string text, int dx = 0)
 	{
 		StlParameters p = (StlParameters)TrayHost.Field(ed, "parameters");
 		p.SetSelData(row, col);
@@ -310,7 +315,7 @@ static class StlIde
 		{
 			Label overlay = (Label)TrayHost.Field(p, "ladvw");
 			Rectangle cell = ed.dataGrid1.GetCellBounds(row, col);
-			TrayHost.Call(p, "ladvw_MouseDown", overlay, new MouseEventArgs(MouseButtons.Left, 1, cell.X - overlay.Left + 3, 3, 0));
+			TrayHost.Call(p, "ladvw_MouseDown", overlay, new MouseEventArgs(MouseButtons.Left, 1, cell.X - overlay.Left + 3 + dx, 3, 0));
 		}
 		TextBox box = (TextBox)TrayHost.Field(p, "textBoxC");
 		Assert.True(box.Visible);
