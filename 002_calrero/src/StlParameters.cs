@@ -258,6 +258,7 @@ namespace calrero
 				apply.Top = textBoxC.Top + textBoxC.Height+2;
 				apply.Left = textBoxC.Left+2;
 				apply.BackColor = Color.Pink;
+				apply.Visible = true;
 				apply.BringToFront();
 				
 				return;
@@ -518,7 +519,7 @@ namespace calrero
 
 		private void apply_Click(object sender, System.EventArgs e)
 		{
-			ApplyChanges();		
+			readparameters();		
 			StopEditing();			
 		}
 
