@@ -319,9 +319,11 @@ public class StlEditor : Editor
     // Leaves the Edit mode without storing the value
     protected override void Abort(int Rownum)
     {
-      // Hides the label and clears the edit flag, so RowVal is not written for this edit.
+      // Hides the label and clears the edit flag, so RowVal is not written for this edit; 99999
+      // lets the next Edit of the same row show the label again.
       StopEditing();
       isEditing = false;
+      currow=99999;
     }
     // This virtual function stores the modified value in the
     // and is the method of leaving the Edit mode normally.
