@@ -225,6 +225,8 @@ public class StlEditor : Editor
         string stlcell=dataGrid1[rownum,2].ToString();
         // newsize=measured size of text
         SizeF newsize=g.MeasureString(stlcell, dataGrid1.Font,integralwidth, strFormat);
+        g.Dispose();
+        strFormat.Dispose();
 
         rowHeights=new DataGridRowHeightSetter(dataGrid1);
         // The measured height is rounded and then padded by 8 pixels: a measured 26.4 becomes 26,
