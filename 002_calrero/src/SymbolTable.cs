@@ -802,21 +802,21 @@ namespace calrero
 				{
 				}
 			}
-			// Without an address, varname becomes the type prefix plus vname (! for I, ? for F, @
-			// for M) so FastVarCreate can read the type back through GetVariableName; names that
-			// start with $ get no prefix.
+			// Without an address, varname gets the type prefix (! for I, ? for F, @ for M) before
+			// the name and its size so FastVarCreate can read the type back through
+			// GetVariableName; names that start with $ get no prefix.
 			if ((vname.Substring(0,1) != "$") && (addrstr == ""))
 			{
 				switch(defined)
 				{
 					case "I":
-					varname = "!" + vname;
+					varname = "!" + varname;
 					break;
 					case "F":
-						varname = "?" + vname;
+						varname = "?" + varname;
 						break;
 					case "M":
-						varname = "@" + vname;
+						varname = "@" + varname;
 						break;
 				}
 			}

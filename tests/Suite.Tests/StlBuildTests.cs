@@ -74,7 +74,10 @@ public class StlBuildTests : IDisposable
 			Assert.Equal("Имя: Level создано.", StlIde.Create(add, "4000", "Level", "M"));
 			Assert.Equal("Имя Level уже существует!!!", StlIde.Create(add, "", "Level", "M"));
 			Assert.Equal("Недопустимые символы в адресе 99 ", StlIde.Create(add, "99", "Pump", "I"));
+			((TextBox)TrayHost.Field(add, "textBox3")).Text = "4";
+			Assert.Equal("Arr", StlIde.Create(add, "", "Arr", "M"));
 			add.Close();
+			Assert.Equal(4, StlIde.Symbol(ide, "Arr")["DataSize"]);
 			Assert.Equal(new object[] { "M", "M", 2048 }, new[] { StlIde.Symbol(ide, "Level")["Type"], StlIde.Symbol(ide, "Level")["Def"], StlIde.Symbol(ide, "Level")["Address"] });
 			Assert.False(st.ValidateName("Level", "X1"));
 			Assert.False(st.ValidateName("A:B", "X1"));
