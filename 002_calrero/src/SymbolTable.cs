@@ -596,8 +596,8 @@ namespace calrero
 		{
 			string newname = name;
 			// Returns false to reject the grid edit. Checks run in order: forbidden characters,
-			// then an unchanged name is accepted, then duplicates, then a rename of a known name
-			// updates both hashtables and the ladder references.
+			// then an unchanged name is accepted, an empty one refused, then duplicates, then a
+			// rename of a known name updates both hashtables and the ladder references.
 			dataGrid1.CaptionText = "";
 			int ind = newname.IndexOfAny(new char[] {':',';','\\'});
 			if (ind != -1)
@@ -608,6 +608,11 @@ namespace calrero
 			// An unchanged name is accepted before the hashtables are ever built.
 			if (name == oldname)
 				return true;
+			if (name == "")
+			{
+				dataGrid1.CaptionText = "Имя не задано";
+				return false;
+			}
 
 			// An empty varatab is taken to mean not yet built.
 			if (varatab.Count == 0)
