@@ -597,7 +597,7 @@ namespace calrero
 			string newname = name;
 			// Returns false to reject the grid edit. Checks run in order: forbidden characters,
 			// then an unchanged name is accepted, an empty one refused, then duplicates, then a
-			// rename of a known name updates both hashtables and the ladder references.
+			// rename updates the ladder references, and both hashtables for a name with an address.
 			dataGrid1.CaptionText = "";
 			int ind = newname.IndexOfAny(new char[] {':',';','\\'});
 			if (ind != -1)
@@ -619,8 +619,8 @@ namespace calrero
 			{
 				CreateVarHash();
 			}
-			// check if varname exists
-			if (varatab.ContainsKey(name))
+			// check if varname exists, with an address or without one
+			if (varatab.ContainsKey(name) || dvs.Find(name) > -1)
 			{
 				if (name != oldname)
 				{
@@ -649,8 +649,10 @@ namespace calrero
 				}
 			}
 			// A name that varatab doesn't know (a new row, or a row without an address) is
-			// accepted without touching the hashtables.
+			// accepted without touching the hashtables; the ladder references follow a known name.
 			dataGrid1.CaptionText = String.Format("Новое имя {0}", name);
+			if (oldname != "")
+				ChangeName(oldname,name);
 			return true;
 		}
 

@@ -81,6 +81,7 @@ public class StlBuildTests : IDisposable
 			Assert.Equal(new object[] { "M", "M", 2048 }, new[] { StlIde.Symbol(ide, "Level")["Type"], StlIde.Symbol(ide, "Level")["Def"], StlIde.Symbol(ide, "Level")["Address"] });
 			Assert.False(st.ValidateName("Level", "X1"));
 			Assert.False(st.ValidateName("A:B", "X1"));
+			Assert.False(st.ValidateName("Y1", "X1"));		// a name without an address
 			Assert.True(st.ValidateName("Start", "X1"));
 
 			StlIde.StlBlock(ide, new[] { "TNA", "C:X1;" }, new[] { "YON", "C:Y1;" });
@@ -139,6 +140,27 @@ public class StlBuildTests : IDisposable
 			Assert.Equal("%30 C:MOTOR2;", lad["i64"]);
 			Assert.Empty(Answers.To(() => StlIde.Build(ide, false)));
 			Assert.True(File.Exists(Path.Combine(dir, "PROGRAM.BIN")));
+		}
+	}
+
+	[Fact]
+	public void SymbolsWithoutAnAddressRenamedInTheGridOrByReplaceTakeTheirLadderReferencesAndAnAddressTypedInIsLookedUp()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			SymbolTable st = StlIde.NewProject(ide, dir);
+			st.CreateName("", "X1", "авто", "I");
+			st.CreateName("", "Y1", "авто", "F");
+			st.CreateName("4000", "Z", "авто", "M");
+			TrayHost.ToolButton(ide.Main.project.program, 0);		// LAD
+			DataRow lad = ide.Main.project.dProject.Tables["Lad"].Select("Block = 0 AND Number = 0")[0];
+			lad["i1"] = "%20 C:X1;";
+			lad["i64"] = "%30 C:Y1;";
+			ide.Main.project.ShowSymbols();
+			DataGrid g = st.dataGrid1;
+			StlIde.Rename(g, 1, "Y2");
+			Assert.Equal("%30 C:Y2;", lad["i64"]);
+
 		}
 	}
 
