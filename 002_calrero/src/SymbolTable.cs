@@ -1749,6 +1749,7 @@ namespace calrero
 				{
 					if (s1 == what)
 					{
+						srcpos = 0;	// the hit is the whole cell, for Replace
 						ShowCell();
 						return true;
 					}
