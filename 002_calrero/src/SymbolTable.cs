@@ -1707,7 +1707,12 @@ namespace calrero
 			s2 += origto;
 			if (srcpos < (s1.Length-1))
 				s2 += s1.Substring(srcpos+what.Length);
-			sview[srcrow][srccolumns[srccol]] = s2;
+			if (srccolumns[srccol] != "Name" || ValidateName(s2, s1))	// a name is checked and renamed as in the grid
+			{
+				sview[srcrow][srccolumns[srccol]] = s2;
+				// the cell's box, opened by ShowCell, would write the old text back when the grid leaves it
+				((DataGridTextBoxColumn)dataGrid1.TableStyles["SymbolTable"].GridColumnStyles[srccolumns[srccol]]).TextBox.Text = s2;
+			}
 		}
 		public bool Find()
 		{

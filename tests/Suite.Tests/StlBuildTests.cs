@@ -161,6 +161,20 @@ public class StlBuildTests : IDisposable
 			StlIde.Rename(g, 1, "Y2");
 			Assert.Equal("%30 C:Y2;", lad["i64"]);
 
+			ide.Menu("Правка,Заменить...");
+			Form findrep = (Form)TrayHost.Field(ide.Main.project.program, "findrep");
+			((ComboBox)TrayHost.Field(findrep, "comboBox1")).Text = "X1";
+			((ComboBox)TrayHost.Field(findrep, "comboBox2")).Text = "X2";
+			((ComboBox)TrayHost.Field(findrep, "comboBox3")).SelectedIndex = 3;		// таблица символов
+			((CheckBox)TrayHost.Field(findrep, "checkBox2")).Checked = true;			// слово целиком
+			TrayHost.ButtonOf(findrep, "Найти").PerformClick();
+			Answers.To(TrayHost.ButtonOf(findrep, "Заменить").PerformClick, "OK");		// "Поиск завершен"
+
+			// the address typed into X2's Адрес cell (Mono's grid keeps the keys from its box), then the next name clicked
+			Rectangle addr = g.GetCellBounds(0, 0);
+			TrayHost.Call(g, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, addr.X + 5, addr.Y + 5, 0));
+			Assert.Equal(new[] { "X2", "Y2", "Z" }, TrayHost.Column((DataView)g.DataSource, "Name"));
+			Assert.Equal("%20 C:X2;", lad["i1"]);
 		}
 	}
 
