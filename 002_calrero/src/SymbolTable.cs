@@ -686,8 +686,8 @@ namespace calrero
 		public bool CheckAddressExist(int addr, int oldaddr)
 		{
 			// Rejects an address already in adrvtab and shows it in octal in the caption.
-			// Otherwise the name moves from oldaddr to addr, e.g. changing 0100 to 0200 moves the
-			// entry from key 64 to key 128.
+			// Otherwise both hashtables are emptied, and the lookups build them again from the rows,
+			// the new address written, since oldaddr -1 names no row.
 			if (adrvtab.Count == 0)
 				CreateVarHash();
 			if (adrvtab.ContainsKey(addr))
@@ -697,9 +697,8 @@ namespace calrero
 			}
 			else
 			{
-				string varname=(string)adrvtab[oldaddr];
-				adrvtab.Remove(oldaddr);
-				adrvtab.Add(addr,varname);
+				varatab.Clear();
+				adrvtab.Clear();
 				return true;
 			}
 		}

@@ -175,6 +175,13 @@ public class StlBuildTests : IDisposable
 			TrayHost.Call(g, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, addr.X + 5, addr.Y + 5, 0));
 			Assert.Equal(new[] { "X2", "Y2", "Z" }, TrayHost.Column((DataView)g.DataSource, "Name"));
 			Assert.Equal("%20 C:X2;", lad["i1"]);
+			OctalNumBox address = (OctalNumBox)g.TableStyles["SymbolTable"].GridColumnStyles["Address"];
+			((TextBox)TrayHost.Field(address, "textBox")).Text = "100";
+			address.DataIsChanged();
+			StlIde.ClickName(g, 1);
+			Assert.Equal(new[] { "Y2", "X2", "Z" }, TrayHost.Column((DataView)g.DataSource, "Name"));
+			Assert.Equal(64, st.FindVariableAddressByName("X2"));
+			Assert.Equal("X2", st.FindVariableNameByAddress(64));
 		}
 	}
 
