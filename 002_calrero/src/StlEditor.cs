@@ -191,6 +191,7 @@ public class StlEditor : Editor
       // DataSource must be a DataView here or the cast throws; rownum indexes its rows in the
       // order the grid shows them.
       dv=(DataView)dataGrid1.DataSource;
+      if (rownum>=dv.Count) return; // the header of the new row below the last: no row yet
       int circuit=(int)dv[rownum]["Circuit"];
       int block=(int)dv[rownum]["Block"];
       int number=(int)dv[rownum]["Number"];

@@ -47,6 +47,8 @@ public class StlBuildTests : IDisposable
 			StlIde.TypeInCell(ed, 4, 3, "FON");
 			StlIde.TypeInCell(ed, 4, 4, "x", 64);		// N: no number
 			((StlParameters)TrayHost.Field(ed, "parameters")).SetSelData(4, 4);		// the row clicked again
+			Rectangle last = ed.dataGrid1.GetCellBounds(4, 2);
+			TrayHost.Call(ed.dataGrid1, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 5, last.Bottom + 3, 0));	// the new row's header
 
 			DataView stl = new DataView(ide.Main.project.dProject.Tables["Stl"], "Block = 0", "Number", DataViewRowState.CurrentRows);
 			Assert.Equal("Pump", stl[0]["Label"]);
