@@ -1301,7 +1301,8 @@ namespace calrero
 				if (localview.Count == 0)
 				{
 					filteredview.RowFilter = "ID = "+id.ToString();
-					table.ImportRow(filteredview[0].Row);
+					if (filteredview.Count > 0)	// a symbol deleted since the build leaves its references
+						table.ImportRow(filteredview[0].Row);
 				}
 			}
 			return table; // this view will be used in autonames for CXL

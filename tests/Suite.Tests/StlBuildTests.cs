@@ -101,6 +101,12 @@ public class StlBuildTests : IDisposable
 			using(Answers a = new Answers("ok"))
 				TrayHost.ToolButton(st, 2);
 			Assert.Null(StlIde.Symbol(ide, "Level"));
+			StlIde.SelectSymbol(st, "Y1");
+			using(Answers a = new Answers("ok"))
+				TrayHost.ToolButton(st, 2);
+			ide.Main.project.program.dataGrid1.CurrentRowIndex = 0;
+			Answers.To(delegate { TrayHost.ToolButton(ide.Main.project.program, 13); }, "Yes");		// the block exported, its Y1 deleted
+			Assert.True(File.Exists(Path.Combine(dir, "Stl.0.dataset")));
 
 			string names = Path.Combine(dir, "names.dataset");
 			StlIde.SelectSymbol(st, "X1");
