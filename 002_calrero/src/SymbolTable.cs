@@ -1711,7 +1711,9 @@ namespace calrero
 			{
 				sview[srcrow][srccolumns[srccol]] = s2;
 				// the cell's box, opened by ShowCell, would write the old text back when the grid leaves it
-				((DataGridTextBoxColumn)dataGrid1.TableStyles["SymbolTable"].GridColumnStyles[srccolumns[srccol]]).TextBox.Text = s2;
+				DataGridTextBoxColumn box = dataGrid1.TableStyles["SymbolTable"].GridColumnStyles[srccolumns[srccol]] as DataGridTextBoxColumn;
+				if (box != null)
+					box.TextBox.Text = s2;
 			}
 		}
 		public bool Find()
@@ -1777,11 +1779,13 @@ namespace calrero
 		private void ShowCell()
 		{
 			// Sets the grid's current cell to the match and selects the matched characters in the
-			// column's edit box; the cast needs that column's style to be a DataGridTextBoxColumn.
+			// column's edit box; Hvar's list column has no such box, so its hit is only made current.
 			// srcrow lines up with grid rows because the grid shows sview.
 			DataGridColumnStyle cs = dataGrid1.TableStyles["SymbolTable"].GridColumnStyles[srccolumns[srccol]];
-			DataGridTextBoxColumn csb = (DataGridTextBoxColumn)cs;
+			DataGridTextBoxColumn csb = cs as DataGridTextBoxColumn;
 			dataGrid1.CurrentCell = new DataGridCell(srcrow,srccoln[srccol]);
+			if (csb == null)
+				return;
 			int spos = 0;
 			if (!entire)
 			{

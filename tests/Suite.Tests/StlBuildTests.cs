@@ -190,6 +190,13 @@ public class StlBuildTests : IDisposable
 			Assert.Equal(new[] { "Y2", "X2", "Z" }, TrayHost.Column((DataView)g.DataSource, "Name"));
 			Assert.Equal(64, st.FindVariableAddressByName("X2"));
 			Assert.Equal("X2", st.FindVariableNameByAddress(64));
+
+			StlIde.Symbol(ide, "Z")["Hvar"] = "M0_IN3";
+			((ComboBox)TrayHost.Field(findrep, "comboBox1")).Text = "IN3";
+			((ComboBox)TrayHost.Field(findrep, "comboBox4")).SelectedIndex = 2;		// имена, комментарии и связи
+			((CheckBox)TrayHost.Field(findrep, "checkBox2")).Checked = false;
+			TrayHost.ButtonOf(findrep, "Найти").PerformClick();
+			Assert.Equal(new DataGridCell(2, 8), g.CurrentCell);
 		}
 	}
 
