@@ -191,6 +191,7 @@ public class StlEditor : Editor
       // DataSource must be a DataView here or the cast throws; rownum indexes its rows in the
       // order the grid shows them.
       dv=(DataView)dataGrid1.DataSource;
+      if (rownum>=dv.Count) return; // the header of the new row below the last: no row yet
       int circuit=(int)dv[rownum]["Circuit"];
       int block=(int)dv[rownum]["Block"];
       int number=(int)dv[rownum]["Number"];
@@ -225,6 +226,8 @@ public class StlEditor : Editor
         string stlcell=dataGrid1[rownum,2].ToString();
         // newsize=measured size of text
         SizeF newsize=g.MeasureString(stlcell, dataGrid1.Font,integralwidth, strFormat);
+        g.Dispose();
+        strFormat.Dispose();
 
         rowHeights=new DataGridRowHeightSetter(dataGrid1);
         // The measured height is rounded and then padded by 8 pixels: a measured 26.4 becomes 26,
@@ -319,9 +322,11 @@ public class StlEditor : Editor
     // Leaves the Edit mode without storing the value
     protected override void Abort(int Rownum)
     {
-      // Hides the label and clears the edit flag, so RowVal is not written for this edit.
+      // Hides the label and clears the edit flag, so RowVal is not written for this edit; 99999
+      // lets the next Edit of the same row show the label again.
       StopEditing();
       isEditing = false;
+      currow=99999;
     }
     // This virtual function stores the modified value in the
     // and is the method of leaving the Edit mode normally.

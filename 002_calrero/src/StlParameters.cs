@@ -258,6 +258,7 @@ namespace calrero
 				apply.Top = textBoxC.Top + textBoxC.Height+2;
 				apply.Left = textBoxC.Left+2;
 				apply.BackColor = Color.Pink;
+				apply.Visible = true;
 				apply.BringToFront();
 				
 				return;
@@ -333,7 +334,8 @@ namespace calrero
 					crect = parrect("C");
 					dw.Sort = "Fn";
 					
-					int r1 = dw.Find(Convert.ToInt32(pn));
+					int fn;
+					int r1 = int.TryParse(pn, out fn) ? dw.Find(fn) : -1;	// an N that is no number names no function
 					if(r1>-1)
 					{
 						funcbits = (string)dw[r1]["Outbits"];
@@ -501,7 +503,8 @@ namespace calrero
 			if ((string)textBoxC.Tag == "T")
 				return;
 
-			pc = FastVarCreate(pc);
+			if (pm != "JMY" && pm != "JMN" && pm != "JMP")	// a jump's operand is a label, not a symbol
+				pc = FastVarCreate(pc);
 			ps = FastVarCreate(ps,1);
 			pd = FastVarCreate(pd,1);
 			pr = FastVarCreate(pr,1);
@@ -516,7 +519,7 @@ namespace calrero
 
 		private void apply_Click(object sender, System.EventArgs e)
 		{
-			ApplyChanges();		
+			readparameters();		
 			StopEditing();			
 		}
 

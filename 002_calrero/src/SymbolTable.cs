@@ -596,8 +596,8 @@ namespace calrero
 		{
 			string newname = name;
 			// Returns false to reject the grid edit. Checks run in order: forbidden characters,
-			// then an unchanged name is accepted, then duplicates, then a rename of a known name
-			// updates both hashtables and the ladder references.
+			// then an unchanged name is accepted, an empty one refused, then duplicates, then a
+			// rename updates the ladder references, and both hashtables for a name with an address.
 			dataGrid1.CaptionText = "";
 			int ind = newname.IndexOfAny(new char[] {':',';','\\'});
 			if (ind != -1)
@@ -608,14 +608,19 @@ namespace calrero
 			// An unchanged name is accepted before the hashtables are ever built.
 			if (name == oldname)
 				return true;
+			if (name == "")
+			{
+				dataGrid1.CaptionText = "Имя не задано";
+				return false;
+			}
 
 			// An empty varatab is taken to mean not yet built.
 			if (varatab.Count == 0)
 			{
 				CreateVarHash();
 			}
-			// check if varname exists
-			if (varatab.ContainsKey(name))
+			// check if varname exists, with an address or without one
+			if (varatab.ContainsKey(name) || dvs.Find(name) > -1)
 			{
 				if (name != oldname)
 				{
@@ -644,8 +649,10 @@ namespace calrero
 				}
 			}
 			// A name that varatab doesn't know (a new row, or a row without an address) is
-			// accepted without touching the hashtables.
+			// accepted without touching the hashtables; the ladder references follow a known name.
 			dataGrid1.CaptionText = String.Format("Новое имя {0}", name);
+			if (oldname != "")
+				ChangeName(oldname,name);
 			return true;
 		}
 
@@ -679,8 +686,8 @@ namespace calrero
 		public bool CheckAddressExist(int addr, int oldaddr)
 		{
 			// Rejects an address already in adrvtab and shows it in octal in the caption.
-			// Otherwise the name moves from oldaddr to addr, e.g. changing 0100 to 0200 moves the
-			// entry from key 64 to key 128.
+			// Otherwise both hashtables are emptied, and the lookups build them again from the rows,
+			// the new address written, since oldaddr -1 names no row.
 			if (adrvtab.Count == 0)
 				CreateVarHash();
 			if (adrvtab.ContainsKey(addr))
@@ -690,9 +697,8 @@ namespace calrero
 			}
 			else
 			{
-				string varname=(string)adrvtab[oldaddr];
-				adrvtab.Remove(oldaddr);
-				adrvtab.Add(addr,varname);
+				varatab.Clear();
+				adrvtab.Clear();
 				return true;
 			}
 		}
@@ -802,21 +808,21 @@ namespace calrero
 				{
 				}
 			}
-			// Without an address, varname becomes the type prefix plus vname (! for I, ? for F, @
-			// for M) so FastVarCreate can read the type back through GetVariableName; names that
-			// start with $ get no prefix.
+			// Without an address, varname gets the type prefix (! for I, ? for F, @ for M) before
+			// the name and its size so FastVarCreate can read the type back through
+			// GetVariableName; names that start with $ get no prefix.
 			if ((vname.Substring(0,1) != "$") && (addrstr == ""))
 			{
 				switch(defined)
 				{
 					case "I":
-					varname = "!" + vname;
+					varname = "!" + varname;
 					break;
 					case "F":
-						varname = "?" + vname;
+						varname = "?" + varname;
 						break;
 					case "M":
-						varname = "@" + vname;
+						varname = "@" + varname;
 						break;
 				}
 			}
@@ -1295,7 +1301,8 @@ namespace calrero
 				if (localview.Count == 0)
 				{
 					filteredview.RowFilter = "ID = "+id.ToString();
-					table.ImportRow(filteredview[0].Row);
+					if (filteredview.Count > 0)	// a symbol deleted since the build leaves its references
+						table.ImportRow(filteredview[0].Row);
 				}
 			}
 			return table; // this view will be used in autonames for CXL
@@ -1700,7 +1707,14 @@ namespace calrero
 			s2 += origto;
 			if (srcpos < (s1.Length-1))
 				s2 += s1.Substring(srcpos+what.Length);
-			sview[srcrow][srccolumns[srccol]] = s2;
+			if (srccolumns[srccol] != "Name" || ValidateName(s2, s1))	// a name is checked and renamed as in the grid
+			{
+				sview[srcrow][srccolumns[srccol]] = s2;
+				// the cell's box, opened by ShowCell, would write the old text back when the grid leaves it
+				DataGridTextBoxColumn box = dataGrid1.TableStyles["SymbolTable"].GridColumnStyles[srccolumns[srccol]] as DataGridTextBoxColumn;
+				if (box != null)
+					box.TextBox.Text = s2;
+			}
 		}
 		public bool Find()
 		{
@@ -1742,6 +1756,7 @@ namespace calrero
 				{
 					if (s1 == what)
 					{
+						srcpos = 0;	// the hit is the whole cell, for Replace
 						ShowCell();
 						return true;
 					}
@@ -1764,11 +1779,13 @@ namespace calrero
 		private void ShowCell()
 		{
 			// Sets the grid's current cell to the match and selects the matched characters in the
-			// column's edit box; the cast needs that column's style to be a DataGridTextBoxColumn.
+			// column's edit box; Hvar's list column has no such box, so its hit is only made current.
 			// srcrow lines up with grid rows because the grid shows sview.
 			DataGridColumnStyle cs = dataGrid1.TableStyles["SymbolTable"].GridColumnStyles[srccolumns[srccol]];
-			DataGridTextBoxColumn csb = (DataGridTextBoxColumn)cs;
+			DataGridTextBoxColumn csb = cs as DataGridTextBoxColumn;
 			dataGrid1.CurrentCell = new DataGridCell(srcrow,srccoln[srccol]);
+			if (csb == null)
+				return;
 			int spos = 0;
 			if (!entire)
 			{

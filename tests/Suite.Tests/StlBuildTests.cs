@@ -40,11 +40,23 @@ public class StlBuildTests : IDisposable
 			StlIde.TypeInCell(ed, 2, 3, "YON");
 			StlIde.TypeInCell(ed, 2, 4, "+/Y1");		// ?Y1
 			StlIde.TypeInCell(ed, 0, 2, "Pump");
+			StlIde.ClickBelowLastRow(ed);
+			StlIde.TypeInCell(ed, 3, 3, "JMP");
+			StlIde.TypeInCell(ed, 3, 4, "Pump");		// a label
+			StlIde.ClickBelowLastRow(ed);
+			StlIde.TypeInCell(ed, 4, 3, "FON");
+			StlIde.TypeInCell(ed, 4, 4, "x", 64);		// N: no number
+			((StlParameters)TrayHost.Field(ed, "parameters")).SetSelData(4, 4);		// the row clicked again
+			Rectangle last = ed.dataGrid1.GetCellBounds(4, 2);
+			TrayHost.Call(ed.dataGrid1, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 5, last.Bottom + 3, 0));	// the new row's header
 
 			DataView stl = new DataView(ide.Main.project.dProject.Tables["Stl"], "Block = 0", "Number", DataViewRowState.CurrentRows);
 			Assert.Equal("Pump", stl[0]["Label"]);
 			Assert.Equal(new[] { "TNO", "C:X1;" }, new[] { stl[1]["Mnemonic"], stl[1]["Contact"] });
 			Assert.Equal(new[] { "YON", "C:Y1;" }, new[] { stl[2]["Mnemonic"], stl[2]["Contact"] });
+			Assert.Equal(new[] { "JMP", "C:Pump;" }, new[] { stl[3]["Mnemonic"], stl[3]["Contact"] });
+			Assert.Null(StlIde.Symbol(ide, "Pump"));
+			Assert.Equal(new[] { "FON", "C:;N:x0;" }, new[] { stl[4]["Mnemonic"], stl[4]["Contact"] });
 			Assert.Equal("I", StlIde.Symbol(ide, "X1")["Type"]);
 			Assert.Equal("F", StlIde.Symbol(ide, "Y1")["Type"]);
 		}
@@ -64,10 +76,14 @@ public class StlBuildTests : IDisposable
 			Assert.Equal("Имя: Level создано.", StlIde.Create(add, "4000", "Level", "M"));
 			Assert.Equal("Имя Level уже существует!!!", StlIde.Create(add, "", "Level", "M"));
 			Assert.Equal("Недопустимые символы в адресе 99 ", StlIde.Create(add, "99", "Pump", "I"));
+			((TextBox)TrayHost.Field(add, "textBox3")).Text = "4";
+			Assert.Equal("Arr", StlIde.Create(add, "", "Arr", "M"));
 			add.Close();
+			Assert.Equal(4, StlIde.Symbol(ide, "Arr")["DataSize"]);
 			Assert.Equal(new object[] { "M", "M", 2048 }, new[] { StlIde.Symbol(ide, "Level")["Type"], StlIde.Symbol(ide, "Level")["Def"], StlIde.Symbol(ide, "Level")["Address"] });
 			Assert.False(st.ValidateName("Level", "X1"));
 			Assert.False(st.ValidateName("A:B", "X1"));
+			Assert.False(st.ValidateName("Y1", "X1"));		// a name without an address
 			Assert.True(st.ValidateName("Start", "X1"));
 
 			StlIde.StlBlock(ide, new[] { "TNA", "C:X1;" }, new[] { "YON", "C:Y1;" });
@@ -85,6 +101,12 @@ public class StlBuildTests : IDisposable
 			using(Answers a = new Answers("ok"))
 				TrayHost.ToolButton(st, 2);
 			Assert.Null(StlIde.Symbol(ide, "Level"));
+			StlIde.SelectSymbol(st, "Y1");
+			using(Answers a = new Answers("ok"))
+				TrayHost.ToolButton(st, 2);
+			ide.Main.project.program.dataGrid1.CurrentRowIndex = 0;
+			Answers.To(delegate { TrayHost.ToolButton(ide.Main.project.program, 13); }, "Yes");		// the block exported, its Y1 deleted
+			Assert.True(File.Exists(Path.Combine(dir, "Stl.0.dataset")));
 
 			string names = Path.Combine(dir, "names.dataset");
 			StlIde.SelectSymbol(st, "X1");
@@ -126,6 +148,55 @@ public class StlBuildTests : IDisposable
 			Assert.Equal("%30 C:MOTOR2;", lad["i64"]);
 			Assert.Empty(Answers.To(() => StlIde.Build(ide, false)));
 			Assert.True(File.Exists(Path.Combine(dir, "PROGRAM.BIN")));
+		}
+	}
+
+	[Fact]
+	public void SymbolsWithoutAnAddressRenamedInTheGridOrByReplaceTakeTheirLadderReferencesAndAnAddressTypedInIsLookedUp()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			SymbolTable st = StlIde.NewProject(ide, dir);
+			st.CreateName("", "X1", "авто", "I");
+			st.CreateName("", "Y1", "авто", "F");
+			st.CreateName("4000", "Z", "авто", "M");
+			TrayHost.ToolButton(ide.Main.project.program, 0);		// LAD
+			DataRow lad = ide.Main.project.dProject.Tables["Lad"].Select("Block = 0 AND Number = 0")[0];
+			lad["i1"] = "%20 C:X1;";
+			lad["i64"] = "%30 C:Y1;";
+			ide.Main.project.ShowSymbols();
+			DataGrid g = st.dataGrid1;
+			StlIde.Rename(g, 1, "Y2");
+			Assert.Equal("%30 C:Y2;", lad["i64"]);
+
+			ide.Menu("Правка,Заменить...");
+			Form findrep = (Form)TrayHost.Field(ide.Main.project.program, "findrep");
+			((ComboBox)TrayHost.Field(findrep, "comboBox1")).Text = "X1";
+			((ComboBox)TrayHost.Field(findrep, "comboBox2")).Text = "X2";
+			((ComboBox)TrayHost.Field(findrep, "comboBox3")).SelectedIndex = 3;		// таблица символов
+			((CheckBox)TrayHost.Field(findrep, "checkBox2")).Checked = true;			// слово целиком
+			TrayHost.ButtonOf(findrep, "Найти").PerformClick();
+			Answers.To(TrayHost.ButtonOf(findrep, "Заменить").PerformClick, "OK");		// "Поиск завершен"
+
+			// the address typed into X2's Адрес cell (Mono's grid keeps the keys from its box), then the next name clicked
+			Rectangle addr = g.GetCellBounds(0, 0);
+			TrayHost.Call(g, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, addr.X + 5, addr.Y + 5, 0));
+			Assert.Equal(new[] { "X2", "Y2", "Z" }, TrayHost.Column((DataView)g.DataSource, "Name"));
+			Assert.Equal("%20 C:X2;", lad["i1"]);
+			OctalNumBox address = (OctalNumBox)g.TableStyles["SymbolTable"].GridColumnStyles["Address"];
+			((TextBox)TrayHost.Field(address, "textBox")).Text = "100";
+			address.DataIsChanged();
+			StlIde.ClickName(g, 1);
+			Assert.Equal(new[] { "Y2", "X2", "Z" }, TrayHost.Column((DataView)g.DataSource, "Name"));
+			Assert.Equal(64, st.FindVariableAddressByName("X2"));
+			Assert.Equal("X2", st.FindVariableNameByAddress(64));
+
+			StlIde.Symbol(ide, "Z")["Hvar"] = "M0_IN3";
+			((ComboBox)TrayHost.Field(findrep, "comboBox1")).Text = "IN3";
+			((ComboBox)TrayHost.Field(findrep, "comboBox4")).SelectedIndex = 2;		// имена, комментарии и связи
+			((CheckBox)TrayHost.Field(findrep, "checkBox2")).Checked = false;
+			TrayHost.ButtonOf(findrep, "Найти").PerformClick();
+			Assert.Equal(new DataGridCell(2, 8), g.CurrentCell);
 		}
 	}
 
@@ -296,8 +367,8 @@ static class StlIde
 		Assert.True(box.PreProcessMessage(ref enter));
 	}
 
-	/// <summary>A click on a cell of the STL grid, a click on the box it shows, then typing and Enter.</summary>
-	public static void TypeInCell(StlEditor ed, int row, int col, string text)
+	/// <summary>A click on a cell of the STL grid, a click on the box it shows (dx to the right), then typing and Enter.</summary>
+	public static void TypeInCell(StlEditor ed, int row, int col, string text, int dx = 0)
 	{
 		StlParameters p = (StlParameters)TrayHost.Field(ed, "parameters");
 		p.SetSelData(row, col);
@@ -305,7 +376,7 @@ static class StlIde
 		{
 			Label overlay = (Label)TrayHost.Field(p, "ladvw");
 			Rectangle cell = ed.dataGrid1.GetCellBounds(row, col);
-			TrayHost.Call(p, "ladvw_MouseDown", overlay, new MouseEventArgs(MouseButtons.Left, 1, cell.X - overlay.Left + 3, 3, 0));
+			TrayHost.Call(p, "ladvw_MouseDown", overlay, new MouseEventArgs(MouseButtons.Left, 1, cell.X - overlay.Left + 3 + dx, 3, 0));
 		}
 		TextBox box = (TextBox)TrayHost.Field(p, "textBoxC");
 		Assert.True(box.Visible);
