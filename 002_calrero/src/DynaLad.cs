@@ -112,23 +112,29 @@ namespace calrero
 		public bool SetCircuit(int block, int circuit, DataTable dt)
 		{
 			IsMyTurn(circ);
-			DrawSelection(" ");
-			d				= new DataView(dt);
-			errlad			= false;
-			errtxt			= "";
-			blk				= block;
-			circ			= circuit;
-			d.RowFilter		= "Block = " + blk.ToString() + " AND Circuit = " + circ.ToString() + " AND Number > -1";
-			d.Sort			= "Block,Circuit,Number ASC";
-			if(d.Count > 0) 
+			try
 			{
-				Analyze();
-				tOut = dt.Clone();
-				tOut.Clear();
-				x = new DataView(tOut);
-				Synthesis();
+				DrawSelection(" ");
+				d				= new DataView(dt);
+				errlad			= false;
+				errtxt			= "";
+				blk				= block;
+				circ			= circuit;
+				d.RowFilter		= "Block = " + blk.ToString() + " AND Circuit = " + circ.ToString() + " AND Number > -1";
+				d.Sort			= "Block,Circuit,Number ASC";
+				if(d.Count > 0) 
+				{
+					Analyze();
+					tOut = dt.Clone();
+					tOut.Clear();
+					x = new DataView(tOut);
+					Synthesis();
+				}
 			}
-			FinishTurn();
+			finally
+			{
+				FinishTurn();
+			}
 			if(errlad) MessageBox.Show(errtxt);
 			return errlad;
 		}
@@ -435,16 +441,21 @@ namespace calrero
 			string lad = "%20 C:;";
 			if(ladtype == 1) lad = "%21 C:;";
 			IsMyTurn(circ);
-			FindCircuit(Math.Abs(ptels[0]), 0);
-			if(ci < 0)
+			try
+			{
+				FindCircuit(Math.Abs(ptels[0]), 0);
+				if(ci < 0)
+				{
+					return;
+				}
+				InsertParall(ci, cj, lad, direction);
+				Synthesis();
+				Analyze();
+			}
+			finally
 			{
 				FinishTurn();
-				return;
 			}
-			InsertParall(ci, cj, lad, direction);
-			Synthesis();
-			Analyze();
-			FinishTurn();
 		} // Connect()
 		/// <summary>
 		/// Looks for the very last circuit
@@ -788,11 +799,17 @@ namespace calrero
 		public void CutSelected()
 		{
 			IsMyTurn(circ);
-			CopySelected();
-			DeleteSelected();
-			Synthesis();
-			Analyze();
-			FinishTurn();
+			try
+			{
+				CopySelected();
+				DeleteSelected();
+				Synthesis();
+				Analyze();
+			}
+			finally
+			{
+				FinishTurn();
+			}
 		}
 
 		/// <summary>
@@ -928,8 +945,14 @@ namespace calrero
 		public void AddElement(string lad)
 		{
 			IsMyTurn(circ);
-			AddElementSub(lad);
-			FinishTurn();
+			try
+			{
+				AddElementSub(lad);
+			}
+			finally
+			{
+				FinishTurn();
+			}
 		}
 		/// <summary>
 		/// Subsidiary method to add Element
@@ -1222,10 +1245,16 @@ namespace calrero
 		public void DelElement()
 		{
 			IsMyTurn(circ);
-			DeleteItem();
-			Synthesis();
-			Analyze();
-			FinishTurn();
+			try
+			{
+				DeleteItem();
+				Synthesis();
+				Analyze();
+			}
+			finally
+			{
+				FinishTurn();
+			}
 		}
 		/// <summary>
 		/// 
