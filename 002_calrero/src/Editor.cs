@@ -1156,59 +1156,71 @@ namespace calrero
 		public void AddRow()
 		{
 			IsMyTurn(CurrCircuit);
-			DataView dv = (DataView)dataGrid1.DataSource;
-			DataTable dt = dv.Table;
-			int row = dataGrid1.CurrentCell.RowNumber;	// информация о текущей ячейке в порядке строк дата таблицы
-			int column = dataGrid1.CurrentCell.ColumnNumber;
-			int block = (int)dv[row]["Block"];
-			int circuit = (int)dv[row]["Circuit"];
-			int line = 1 + (int)dv[row]["Number"];
+			try
+			{
+				DataView dv = (DataView)dataGrid1.DataSource;
+				DataTable dt = dv.Table;
+				int row = dataGrid1.CurrentCell.RowNumber;	// информация о текущей ячейке в порядке строк дата таблицы
+				int column = dataGrid1.CurrentCell.ColumnNumber;
+				int block = (int)dv[row]["Block"];
+				int circuit = (int)dv[row]["Circuit"];
+				int line = 1 + (int)dv[row]["Number"];
 
-			DataRow dr = dt.NewRow();
-			dr["Comment"] = "";
-			dr["Block"] = block;
-			dr["Circuit"] = circuit;
-			dr["Number"] = line;
-			dt.Rows.Add(dr);
-			FinishTurn();
+				DataRow dr = dt.NewRow();
+				dr["Comment"] = "";
+				dr["Block"] = block;
+				dr["Circuit"] = circuit;
+				dr["Number"] = line;
+				dt.Rows.Add(dr);
+			}
+			finally
+			{
+				FinishTurn();
+			}
 			AutoSizeGrid();
 		}
 
 		public void InsertRow()
 		{
 			IsMyTurn(CurrCircuit);
-			DataView dv = (DataView)dataGrid1.DataSource;
-			DataTable dt = dv.Table;
-			int row = dataGrid1.CurrentCell.RowNumber;	// информация о текущей ячейке в порядке строк дата таблицы
-			int column = dataGrid1.CurrentCell.ColumnNumber;
-			int block = (int)dv[row]["Block"];
-			int circuit = (int)dv[row]["Circuit"];
-			int line = 1 + (int)dv[row]["Number"];
-
-			DataRow dr = dt.NewRow();
-			dr["Comment"] = "";
-			dr["Block"] = block;
-			dr["Circuit"] = circuit;
-			dr["Number"] = line;
-
-			DataView dve = new DataView(dt);
-			dve.RowFilter = "Block = " + block.ToString() + " AND Circuit = " + circuit.ToString();
-			dve.Sort = "Circuit,Number DESC";
-			int rn;
-			for (int i = 0; i < dve.Count; i++)
+			try
 			{
-				rn = (int)dve[i]["Number"];
-				if (line <= rn)
+				DataView dv = (DataView)dataGrid1.DataSource;
+				DataTable dt = dv.Table;
+				int row = dataGrid1.CurrentCell.RowNumber;	// информация о текущей ячейке в порядке строк дата таблицы
+				int column = dataGrid1.CurrentCell.ColumnNumber;
+				int block = (int)dv[row]["Block"];
+				int circuit = (int)dv[row]["Circuit"];
+				int line = 1 + (int)dv[row]["Number"];
+
+				DataRow dr = dt.NewRow();
+				dr["Comment"] = "";
+				dr["Block"] = block;
+				dr["Circuit"] = circuit;
+				dr["Number"] = line;
+
+				DataView dve = new DataView(dt);
+				dve.RowFilter = "Block = " + block.ToString() + " AND Circuit = " + circuit.ToString();
+				dve.Sort = "Circuit,Number DESC";
+				int rn;
+				for (int i = 0; i < dve.Count; i++)
 				{
-					DataRowView rv = dve[i];
-					rv.BeginEdit();
-					rv["Number"] = rn + 1;
-					rv.EndEdit();
+					rn = (int)dve[i]["Number"];
+					if (line <= rn)
+					{
+						DataRowView rv = dve[i];
+						rv.BeginEdit();
+						rv["Number"] = rn + 1;
+						rv.EndEdit();
+					}
+					else break;
 				}
-				else break;
+				dt.Rows.Add(dr);
 			}
-			dt.Rows.Add(dr);
-			FinishTurn();
+			finally
+			{
+				FinishTurn();
+			}
 			AutoSizeGrid();
 		}
 
