@@ -379,7 +379,7 @@ namespace calrero
 			{
 				r = r1; r1a = r0; c = c1; c1a = c0;
 			}
-			ptels = new int[ptsize];
+			ptels = new int[64];	// as many as a row of Circuit holds
 			ptcount = 0; // No points found aet
 			s0 = FindAtPoint(r, c, selType0); // Gets the value at the point
 			int ssign0 = Math.Sign(s0);

@@ -66,6 +66,18 @@ public class LadEditorTests
 	}
 
 	[Fact]
+	public void ParallelBranchAcrossElevenContacts()
+	{
+		using(Lad lad = new Lad())
+		{
+			lad.LongSeries(11);
+			lad.Branch(0, 0, 22, MouseButtons.Left);
+			Assert.StartsWith("%20", lad.Cell(1, 1));
+			Assert.StartsWith("%20", lad.Cell(0, 21));
+		}
+	}
+
+	[Fact]
 	public void ElementsAndCircuitsAreCutCopiedPastedDeletedAndUndone()
 	{
 		using(Lad lad = new Lad())
@@ -379,6 +391,22 @@ public class LadEditorTests
 			ClickCell(0, 2, 0.75);
 			Press(NC);
 			Press(Coil);
+		}
+
+		/// <summary>n NO contacts in series and a coil in circuit 0, the long rung of a loaded project, with room for it on the screen.</summary>
+		public void LongSeries(int n)
+		{
+			Ide.Main.Width = 1280;
+			ComboBox contacts = (ComboBox)TrayHost.Field(Editor, "comboBox3");
+			contacts.SelectedIndex = contacts.Items.IndexOf(n + 1);
+			ClickCell(0, 1, 0.5);
+			Press(NO);
+			Press(Coil);
+			for(int k = 1; k < n; k++)
+				Row(0)["i" + (2 * k + 1)] = Cell(0, 1);
+			Press(NewCirc);		// the editor reads circuit 0 anew when it comes back to it
+			ClickCell(0, 1, 0.5);
+			TrayHost.Pump(200);
 		}
 
 		/// <summary>Click on the triangle at the right side of a wire cell, move to another wire cell, click the circle.</summary>
