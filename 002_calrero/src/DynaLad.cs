@@ -1803,7 +1803,7 @@ namespace calrero
 				if(dt.Rows.Count>0) nRow["Number"]		= 1+(int)dt.Rows[dt.Rows.Count-1]["Number"];			
 				else nRow["Number"]		= 0;
 			}
-			for(int i = 0; i < maxlads;i++)
+			for(int i = 0; i <= maxlads;i++)
 			{
 				nRow["i" + i.ToString()]	= "%00 ";  /*       - All | Top |  Left  | Inversion | Vert | right | Horiz" */
 			}

@@ -538,7 +538,7 @@ namespace calrero
 				if (dt.Rows.Count > 0) newrow["Number"] = 1 + (int)dt.Rows[dt.Rows.Count-1]["Number"];
 				else newrow["Number"] = 0;
 			}
-			for (int i=0;i<maxlads;i++) {
+			for (int i=0;i<=maxlads;i++) {
 				newrow["i"+i.ToString()] = "%00 ";
 			}
 			dt.Rows.Add (newrow);
