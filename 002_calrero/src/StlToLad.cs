@@ -54,8 +54,12 @@ namespace calrero
 			stlview.RowFilter = "Block=" + blk.ToString() ;
 			stlview.Sort = "Block,Circuit,Number";
 
-			DataRowView drv = (DataRowView)stlview[stlview.Count - 1];
-			cCount = (int) drv["Circuit"];
+			cCount = -1;	// a block with no source rows has no circuit: the ladder stays empty
+			if (stlview.Count > 0)
+			{
+				DataRowView drv = (DataRowView)stlview[stlview.Count - 1];
+				cCount = (int) drv["Circuit"];
+			}
 			ladview = new DataView(l);
 
 			ArrayList JMPs = new ArrayList();

@@ -316,6 +316,24 @@ public class LadEditorTests
 	}
 
 	[Fact]
+	public void StlBlockWithNoRowsConvertsToAnEmptyLadder()
+	{
+		using(Lad lad = new Lad())
+		{
+			MenuItem[] openAs = lad.OpenAsMenu();
+			openAs[0].PerformClick();		// STL
+			TrayHost.Pump(300);
+			DataSet ds = lad.Ide.Main.project.dProject;
+			foreach(DataRow r in ds.Tables["Stl"].Select("Block = 0"))
+				r.Delete();
+			openAs[1].PerformClick();		// LAD
+			TrayHost.Pump(300);
+			Assert.Equal("Lad", ds.Tables["Program"].Rows[0]["Type"]);
+			Assert.Empty(ds.Tables["Lad"].Select("Block = 0 AND Number > -1000"));
+		}
+	}
+
+	[Fact]
 	public void UnnamedContactConvertsToStlAndBackToLadInTheEditorLeftOpen()
 	{
 		using(Lad lad = new Lad())
