@@ -827,6 +827,7 @@ namespace calrero
 
 		public void StopEditing()
 		{
+			string rp=(string)textBoxC.Tag;
 			if((string)textBoxC.Tag=="T") editor.AutoSizeGrid();
 			
 			modified=false;
@@ -842,8 +843,9 @@ namespace calrero
 			rrect=Rectangle.Empty;
 			reg=par;
 			
-			//인인인 Auto generate auto variable else
-			string tmp=textBoxC.Text;
+			//인인인 Auto generate auto variable for the name of the element just edited
+			if(rp=="" || editmod) return;
+			string tmp=pc;
 			
 			int vad=0;
 			string hv="???";

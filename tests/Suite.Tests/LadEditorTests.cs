@@ -170,6 +170,13 @@ public class LadEditorTests
 			box.Text = "Пуск мотора";
 			lad.Key(Keys.Return);
 			Assert.Equal("Пуск мотора", lad.Cell(-999, 0));
+
+			// only names of elements become symbols: not a count, a comment or a name left with Escape
+			lad.Open(0, 3, "C");
+			lad.Box().Text = "Лишнее";
+			lad.Key(Keys.Escape);
+			foreach(string junk in new[] { "25", "Пуск мотора", "Лишнее" })
+				Assert.Null(StlIde.Symbol(lad.Ide, junk));
 		}
 	}
 
