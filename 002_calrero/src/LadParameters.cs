@@ -1146,6 +1146,7 @@ namespace calrero
 
 		private void listBoxC_DrawItem(object sender, DrawItemEventArgs e)
 		{
+			if(e.Index<0) return;
 			e.DrawBackground();
 			Brush br=Brushes.Black;
 			// The selected item is drawn in orange.
