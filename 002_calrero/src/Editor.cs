@@ -1125,13 +1125,13 @@ namespace calrero
 			DataTable dca = dvc.Table;
 			int row = dataGrid1.HitTest(e.X, e.Y).Row;
 			int column = dataGrid1.HitTest(e.X, e.Y).Column;
-			string filter = "Block = " + CurrBlock.ToString() + " AND Circuit = " + CurrCircuit.ToString() + " AND Number > -1";
 			if (ht.Type == DataGrid.HitTestType.Cell)
 			{
 				if (row > dvc.Count - 1) dataTableAddRow(dca, CurrBlock, CurrCircuit, -1);
 				for (int i = 0; i < dvc.Count; i++) dataGrid1.UnSelect(i);	// Mono снимает выделение строк по щелчку, только если ячейка не текущая
 				dataGrid1.CurrentCell = new DataGridCell(row, column);
 				CurrCircuit = (int)dvc[row]["Circuit"];
+				string filter = "Block = " + CurrBlock.ToString() + " AND Circuit = " + CurrCircuit.ToString() + " AND Number > -1";
 				undoview.RowFilter = filter;
 				curcircview.RowFilter = filter;
 			}
@@ -1140,6 +1140,7 @@ namespace calrero
 				if (row > dvc.Count - 1) return;
 				dataGrid1.CurrentCell = new DataGridCell(row, 0);
 				CurrCircuit = (int)dvc[row]["Circuit"];
+				string filter = "Block = " + CurrBlock.ToString() + " AND Circuit = " + CurrCircuit.ToString() + " AND Number > -1";
 				undoview.RowFilter = filter;
 				curcircview.RowFilter = filter;
 				rowheaderselected = true;

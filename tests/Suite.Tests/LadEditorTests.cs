@@ -230,6 +230,29 @@ public class LadEditorTests
 	}
 
 	[Fact]
+	public void AutoWidthShowsTheClickedCircuitUpToItsLastContact()
+	{
+		using(Lad lad = new Lad())
+		{
+			lad.Ide.Main.project.prjprop.АвтоподстройкаШирины = "Да";
+			Lad.Call(lad.Editor, "OnEnter", EventArgs.Empty);
+			ComboBox contacts = (ComboBox)TrayHost.Field(lad.Editor, "comboBox3");
+			lad.Series();
+			for(int col = 4; col <= 8; col += 2)
+			{
+				lad.ClickCell(0, col, 0.75);
+				lad.Press(NO);
+			}
+			lad.Press(NewCirc);
+			// the width follows the circuit clicked: five contacts in circuit 0, none in circuit 1
+			lad.ClickCell(0, 1, 0.5);
+			Assert.Equal(5, contacts.SelectedIndex);
+			lad.ClickCell(0, 1, 0.5, 1);
+			Assert.Equal(1, contacts.SelectedIndex);
+		}
+	}
+
+	[Fact]
 	public void SymbolPaneOpenedWithNoSymbolsShowsAndEditsTheFirstWhetherShownOrHiddenWhenItCame()
 	{
 		foreach(bool shownFirst in new[] { true, false })
