@@ -763,7 +763,7 @@ namespace calrero
 				j = Math.Max(j, curc+1);
 			}
 			j = Math.Min(j, 63);
-			comboBox3.SelectedIndex = Math.Max((j+1)/2,1);
+			comboBox3.SelectedIndex = Math.Min(Math.Max((j+1)/2,1), comboBox3.Items.Count-1);
 
 			SetColumnWidth(-1, 0);
 		}

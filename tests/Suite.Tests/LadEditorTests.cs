@@ -249,6 +249,11 @@ public class LadEditorTests
 			Assert.Equal(5, contacts.SelectedIndex);
 			lad.ClickCell(0, 1, 0.5, 1);
 			Assert.Equal(1, contacts.SelectedIndex);
+			// a contact in the last contact column: all columns the combo offers
+			DataRow r = lad.Row(0, 1);
+			r["i61"] = lad.Cell(0, 1);
+			lad.ClickCell(0, 1, 0.5, 1);
+			Assert.Equal(contacts.Items.Count - 1, contacts.SelectedIndex);
 		}
 	}
 
