@@ -916,6 +916,7 @@ namespace calrero
 		{
 			PrepUndo();
 			DataTable clipboard = program.circtable.Copy();
+			string clipname = program.circtablename;
 			ArrayList newcirc = new ArrayList();
 			newcirc.Add(0);
 			Copy(newcirc);
@@ -936,6 +937,7 @@ namespace calrero
 				Paste(circ);
 				CurrCircuit = circ;
 				program.circtable = clipboard;
+				program.circtablename = clipname;
 				EditorChanged();
 			}
 		}

@@ -121,6 +121,21 @@ public class LadEditorTests
 	}
 
 	[Fact]
+	public void CircuitInsertedBeforeAnyCopyLeavesNothingToPaste()
+	{
+		using(Lad lad = new Lad())
+		{
+			lad.Press(NewCirc);
+			lad.ClickCell(0, 1, 0.5);
+			lad.Press(NewCirc);		// between circuits 0 and 1
+			Assert.Equal(3, lad.Circuits());
+			lad.ClickHeader(0);
+			lad.Press(Paste);
+			Assert.Equal(3, lad.Circuits());
+		}
+	}
+
+	[Fact]
 	public void NamesCountsParametersAndCommentsAreEditedInPlace()
 	{
 		using(Lad lad = new Lad(true))
