@@ -127,6 +127,10 @@ namespace calrero
                     ret.X      = x_hw + breakt + 8;
                     ret.Y      = step_2 + 3 * step - 6;
                     break;
+                case "4":
+                    ret.X      = x_hw + breakt + 8;
+                    ret.Y      = step_2 + 4 * step - 6;
+                    break;
                 case "5":
                     ret.X      = x_hw + breakt + 8;
                     ret.Y      = step_2 - 4;

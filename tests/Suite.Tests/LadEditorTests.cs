@@ -273,6 +273,38 @@ public class LadEditorTests
 	}
 
 	[Fact]
+	public void FunctionWithTwoOutputsDrawsTheSecondBelowTheFirst()
+	{
+		using(Lad lad = new Lad())
+		{
+			DataTable fn = Telsadex.dFunctions.Tables["Functions"];
+			DataRow f = fn.NewRow();
+			f["Fn"] = 99;
+			f["Name"] = "ДВА";
+			f["Outparams0"] = "DM";
+			f["Outparams1"] = "RM";
+			fn.Rows.Add(f);
+			try
+			{
+				using(Bitmap b = new Bitmap(400, 300))
+				using(Graphics g = Graphics.FromImage(b))
+				{
+					g.Clear(Color.White);
+					Rectangle r = new Rectangle(100, 100, 188, 96);
+					LadBase.Draw(g, lad.Grid.Font, Brushes.White, Brushes.Black, 3, "%33 C:Ф;N:99;D:Один;R:Два;", r.X, r.Y, r.Width, r.Height, "W", 0);
+					// the second output's value stands in its own place on the right, not at the picture's corner
+					Assert.Equal(0, Lad.Dark(b.Clone(new Rectangle(0, 0, 100, 100), b.PixelFormat)));
+					Assert.True(Lad.Dark(b.Clone(LadBase.parrect(r, "4", 33), b.PixelFormat)) > 10);
+				}
+			}
+			finally
+			{
+				fn.Rows.Remove(f);
+			}
+		}
+	}
+
+	[Fact]
 	public void SymbolPaneOpenedWithNoSymbolsShowsAndEditsTheFirstWhetherShownOrHiddenWhenItCame()
 	{
 		foreach(bool shownFirst in new[] { true, false })
