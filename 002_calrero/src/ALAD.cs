@@ -878,6 +878,7 @@ namespace calrero
 						lineData.Add(mnemonic);
 						lineData.Add(symb);
 						lineData.Add(data);
+						tlabel = "";
 					}
 
 					Code[i] = sb.ToString();

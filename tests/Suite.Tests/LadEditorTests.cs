@@ -416,6 +416,24 @@ public class LadEditorTests
 	}
 
 	[Fact]
+	public void NestedBranchesConvertToStlWithEachLabelOnce()
+	{
+		using(Lad lad = new Lad())
+		{
+			// (A1 A2 || W) X (B1 B2 || Q) in series, all of it parallel to one contact: X is a jump's target,
+			// and the jump over the second group follows it
+			lad.LongSeries(5);
+			lad.Branch(0, 0, 4, MouseButtons.Left);
+			lad.Branch(0, 6, 10, MouseButtons.Left);
+			lad.Branch(0, 0, 10, MouseButtons.Left);
+			lad.OpenAsMenu()[0].PerformClick();		// STL
+			TrayHost.Pump(300);
+			string[] labels = TrayHost.Column(new DataView(lad.Ide.Main.project.dProject.Tables["Stl"], "Block=0 AND Circuit=0 AND Number>=0 AND Label<>''", "Number", DataViewRowState.CurrentRows), "Label");
+			Assert.Equal(new[] { "lab0202", "lab0102", "lab0002" }, labels);
+		}
+	}
+
+	[Fact]
 	public void UnnamedContactConvertsToStlAndBackToLadInTheEditorLeftOpen()
 	{
 		using(Lad lad = new Lad())
