@@ -302,6 +302,7 @@ namespace calrero
 				drow["Symb"] = symb;
 			}
 			drow["Contact"] = symb;
+			drow["Data"] = data;
 			drow["Block"] = blk;
 			drow["Circuit"] = circ;
 			drow["Number"] = linenumber++;
