@@ -401,7 +401,7 @@ namespace calrero
 				dv.Sort = "Number ASC";
                 
                 int circcount = dv.Count;
-				int circson = 20;
+				int circson = Math.Max(20, CalcLadSize(pblk, pcirc) + 1);	// up to the last contact of the circuit
 				
 				while (prow < circcount )
 				{
@@ -460,7 +460,7 @@ namespace calrero
 									if (pcol%2 == 1)
 									{
 										crect.X = (pcol-1)/2*48 + 3;
-										crect.Width = 48;
+										crect.Width = 48 * 20 / circson;
 									}
 									else
 									{

@@ -305,6 +305,39 @@ public class LadEditorTests
 	}
 
 	[Fact]
+	public void PrintedCircuitShowsEveryContactOfALongRung()
+	{
+		using(Lad lad = new Lad())
+		{
+			lad.LongSeries(12);
+			ProjectExplorer p = lad.Ide.Main.project;
+			using(LadEditor print = new LadEditor(p.program, p.dProject, "Lad", 0, "~", p, 10))	// as Program prints a block
+			using(Bitmap b = new Bitmap(800, 400))
+			using(Graphics g = Graphics.FromImage(b))
+			{
+				g.Clear(Color.White);
+				print.PrintInit();
+				print.PrintPage(g, new Rectangle(0, 0, 800, 380), 0, 0);
+				// on a line with a rung, the line 5 pixels above crosses each NO contact's two bars
+				Func<int, int, bool> dark = (x, y) => b.GetPixel(x, y).GetBrightness() < 0.3;
+				int bars = 0;
+				for(int y = 5; y < b.Height; y++)
+				{
+					int ink = 0, runs = 0;
+					for(int x = 0; x < b.Width; x++)
+						if(dark(x, y))
+							ink++;
+					for(int x = 1; x < b.Width && ink > 200; x++)
+						if(dark(x, y - 5) && !dark(x - 1, y - 5))
+							runs++;
+					bars = Math.Max(bars, runs);
+				}
+				Assert.True(bars >= 2 * 12, bars + " bars");
+			}
+		}
+	}
+
+	[Fact]
 	public void SymbolPaneOpenedWithNoSymbolsShowsAndEditsTheFirstWhetherShownOrHiddenWhenItCame()
 	{
 		foreach(bool shownFirst in new[] { true, false })
