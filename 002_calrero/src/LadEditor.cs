@@ -1302,7 +1302,7 @@ namespace calrero
 					LadColumn ct = (LadColumn)dataGrid1.TableStyles["Lad"].GridColumnStyles[col];
 					
 					string typ  = (string)dataGrid1[startcell];
-					if ((ct.LType() == 1 || ct.LType() == 0) && typ.IndexOf("00") == -1)
+					if ((ct.LType() == 1 || ct.LType() == 0) && !typ.StartsWith("%00"))
 					{
 						
 						Rectangle rec = dataGrid1.GetCellBounds(row,col);
@@ -1433,7 +1433,7 @@ namespace calrero
 
 			string typ  = (string)dataGrid1[startcell];
 
-			if ((ct.LType() == 1 || ct.LType() == 0) && typ.IndexOf("00") == -1)
+			if ((ct.LType() == 1 || ct.LType() == 0) && !typ.StartsWith("%00"))
 			{
 				int r = 0;
 				if (startcell.ColumnNumber != col)
