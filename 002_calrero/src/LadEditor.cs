@@ -1240,9 +1240,9 @@ namespace calrero
 				// precise hitron
 				Rectangle crect = dataGrid1.GetCellBounds(0, col);
 
-				if (e.Y > crect.Left)
+				if (e.X > crect.Left)
 				{
-					if (Math.Abs(e.Y-crect.Left) < 4) col--;
+					if (Math.Abs(e.X-crect.Left) < 4) col--;
 				}
 
 				if (col < 0)
