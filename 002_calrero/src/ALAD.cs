@@ -302,6 +302,7 @@ namespace calrero
 				drow["Symb"] = symb;
 			}
 			drow["Contact"] = symb;
+			drow["Data"] = data;
 			drow["Block"] = blk;
 			drow["Circuit"] = circ;
 			drow["Number"] = linenumber++;
@@ -878,6 +879,7 @@ namespace calrero
 						lineData.Add(mnemonic);
 						lineData.Add(symb);
 						lineData.Add(data);
+						tlabel = "";
 					}
 
 					Code[i] = sb.ToString();

@@ -112,23 +112,29 @@ namespace calrero
 		public bool SetCircuit(int block, int circuit, DataTable dt)
 		{
 			IsMyTurn(circ);
-			DrawSelection(" ");
-			d				= new DataView(dt);
-			errlad			= false;
-			errtxt			= "";
-			blk				= block;
-			circ			= circuit;
-			d.RowFilter		= "Block = " + blk.ToString() + " AND Circuit = " + circ.ToString() + " AND Number > -1";
-			d.Sort			= "Block,Circuit,Number ASC";
-			if(d.Count > 0) 
+			try
 			{
-				Analyze();
-				tOut = dt.Clone();
-				tOut.Clear();
-				x = new DataView(tOut);
-				Synthesis();
+				DrawSelection(" ");
+				d				= new DataView(dt);
+				errlad			= false;
+				errtxt			= "";
+				blk				= block;
+				circ			= circuit;
+				d.RowFilter		= "Block = " + blk.ToString() + " AND Circuit = " + circ.ToString() + " AND Number > -1";
+				d.Sort			= "Block,Circuit,Number ASC";
+				if(d.Count > 0) 
+				{
+					Analyze();
+					tOut = dt.Clone();
+					tOut.Clear();
+					x = new DataView(tOut);
+					Synthesis();
+				}
 			}
-			FinishTurn();
+			finally
+			{
+				FinishTurn();
+			}
 			if(errlad) MessageBox.Show(errtxt);
 			return errlad;
 		}
@@ -373,7 +379,7 @@ namespace calrero
 			{
 				r = r1; r1a = r0; c = c1; c1a = c0;
 			}
-			ptels = new int[ptsize];
+			ptels = new int[64];	// as many as a row of Circuit holds
 			ptcount = 0; // No points found aet
 			s0 = FindAtPoint(r, c, selType0); // Gets the value at the point
 			int ssign0 = Math.Sign(s0);
@@ -435,16 +441,21 @@ namespace calrero
 			string lad = "%20 C:;";
 			if(ladtype == 1) lad = "%21 C:;";
 			IsMyTurn(circ);
-			FindCircuit(Math.Abs(ptels[0]), 0);
-			if(ci < 0)
+			try
+			{
+				FindCircuit(Math.Abs(ptels[0]), 0);
+				if(ci < 0)
+				{
+					return;
+				}
+				InsertParall(ci, cj, lad, direction);
+				Synthesis();
+				Analyze();
+			}
+			finally
 			{
 				FinishTurn();
-				return;
 			}
-			InsertParall(ci, cj, lad, direction);
-			Synthesis();
-			Analyze();
-			FinishTurn();
 		} // Connect()
 		/// <summary>
 		/// Looks for the very last circuit
@@ -788,11 +799,17 @@ namespace calrero
 		public void CutSelected()
 		{
 			IsMyTurn(circ);
-			CopySelected();
-			DeleteSelected();
-			Synthesis();
-			Analyze();
-			FinishTurn();
+			try
+			{
+				CopySelected();
+				DeleteSelected();
+				Synthesis();
+				Analyze();
+			}
+			finally
+			{
+				FinishTurn();
+			}
 		}
 
 		/// <summary>
@@ -928,8 +945,14 @@ namespace calrero
 		public void AddElement(string lad)
 		{
 			IsMyTurn(circ);
-			AddElementSub(lad);
-			FinishTurn();
+			try
+			{
+				AddElementSub(lad);
+			}
+			finally
+			{
+				FinishTurn();
+			}
 		}
 		/// <summary>
 		/// Subsidiary method to add Element
@@ -1222,10 +1245,16 @@ namespace calrero
 		public void DelElement()
 		{
 			IsMyTurn(circ);
-			DeleteItem();
-			Synthesis();
-			Analyze();
-			FinishTurn();
+			try
+			{
+				DeleteItem();
+				Synthesis();
+				Analyze();
+			}
+			finally
+			{
+				FinishTurn();
+			}
 		}
 		/// <summary>
 		/// 
@@ -1774,7 +1803,7 @@ namespace calrero
 				if(dt.Rows.Count>0) nRow["Number"]		= 1+(int)dt.Rows[dt.Rows.Count-1]["Number"];			
 				else nRow["Number"]		= 0;
 			}
-			for(int i = 0; i < maxlads;i++)
+			for(int i = 0; i <= maxlads;i++)
 			{
 				nRow["i" + i.ToString()]	= "%00 ";  /*       - All | Top |  Left  | Inversion | Vert | right | Horiz" */
 			}

@@ -916,6 +916,7 @@ namespace calrero
 		{
 			PrepUndo();
 			DataTable clipboard = program.circtable.Copy();
+			string clipname = program.circtablename;
 			ArrayList newcirc = new ArrayList();
 			newcirc.Add(0);
 			Copy(newcirc);
@@ -936,6 +937,7 @@ namespace calrero
 				Paste(circ);
 				CurrCircuit = circ;
 				program.circtable = clipboard;
+				program.circtablename = clipname;
 				EditorChanged();
 			}
 		}
@@ -1125,13 +1127,13 @@ namespace calrero
 			DataTable dca = dvc.Table;
 			int row = dataGrid1.HitTest(e.X, e.Y).Row;
 			int column = dataGrid1.HitTest(e.X, e.Y).Column;
-			string filter = "Block = " + CurrBlock.ToString() + " AND Circuit = " + CurrCircuit.ToString() + " AND Number > -1";
 			if (ht.Type == DataGrid.HitTestType.Cell)
 			{
 				if (row > dvc.Count - 1) dataTableAddRow(dca, CurrBlock, CurrCircuit, -1);
 				for (int i = 0; i < dvc.Count; i++) dataGrid1.UnSelect(i);	// Mono снимает выделение строк по щелчку, только если ячейка не текущая
 				dataGrid1.CurrentCell = new DataGridCell(row, column);
 				CurrCircuit = (int)dvc[row]["Circuit"];
+				string filter = "Block = " + CurrBlock.ToString() + " AND Circuit = " + CurrCircuit.ToString() + " AND Number > -1";
 				undoview.RowFilter = filter;
 				curcircview.RowFilter = filter;
 			}
@@ -1140,6 +1142,7 @@ namespace calrero
 				if (row > dvc.Count - 1) return;
 				dataGrid1.CurrentCell = new DataGridCell(row, 0);
 				CurrCircuit = (int)dvc[row]["Circuit"];
+				string filter = "Block = " + CurrBlock.ToString() + " AND Circuit = " + CurrCircuit.ToString() + " AND Number > -1";
 				undoview.RowFilter = filter;
 				curcircview.RowFilter = filter;
 				rowheaderselected = true;
@@ -1156,59 +1159,71 @@ namespace calrero
 		public void AddRow()
 		{
 			IsMyTurn(CurrCircuit);
-			DataView dv = (DataView)dataGrid1.DataSource;
-			DataTable dt = dv.Table;
-			int row = dataGrid1.CurrentCell.RowNumber;	// информация о текущей ячейке в порядке строк дата таблицы
-			int column = dataGrid1.CurrentCell.ColumnNumber;
-			int block = (int)dv[row]["Block"];
-			int circuit = (int)dv[row]["Circuit"];
-			int line = 1 + (int)dv[row]["Number"];
+			try
+			{
+				DataView dv = (DataView)dataGrid1.DataSource;
+				DataTable dt = dv.Table;
+				int row = dataGrid1.CurrentCell.RowNumber;	// информация о текущей ячейке в порядке строк дата таблицы
+				int column = dataGrid1.CurrentCell.ColumnNumber;
+				int block = (int)dv[row]["Block"];
+				int circuit = (int)dv[row]["Circuit"];
+				int line = 1 + (int)dv[row]["Number"];
 
-			DataRow dr = dt.NewRow();
-			dr["Comment"] = "";
-			dr["Block"] = block;
-			dr["Circuit"] = circuit;
-			dr["Number"] = line;
-			dt.Rows.Add(dr);
-			FinishTurn();
+				DataRow dr = dt.NewRow();
+				dr["Comment"] = "";
+				dr["Block"] = block;
+				dr["Circuit"] = circuit;
+				dr["Number"] = line;
+				dt.Rows.Add(dr);
+			}
+			finally
+			{
+				FinishTurn();
+			}
 			AutoSizeGrid();
 		}
 
 		public void InsertRow()
 		{
 			IsMyTurn(CurrCircuit);
-			DataView dv = (DataView)dataGrid1.DataSource;
-			DataTable dt = dv.Table;
-			int row = dataGrid1.CurrentCell.RowNumber;	// информация о текущей ячейке в порядке строк дата таблицы
-			int column = dataGrid1.CurrentCell.ColumnNumber;
-			int block = (int)dv[row]["Block"];
-			int circuit = (int)dv[row]["Circuit"];
-			int line = 1 + (int)dv[row]["Number"];
-
-			DataRow dr = dt.NewRow();
-			dr["Comment"] = "";
-			dr["Block"] = block;
-			dr["Circuit"] = circuit;
-			dr["Number"] = line;
-
-			DataView dve = new DataView(dt);
-			dve.RowFilter = "Block = " + block.ToString() + " AND Circuit = " + circuit.ToString();
-			dve.Sort = "Circuit,Number DESC";
-			int rn;
-			for (int i = 0; i < dve.Count; i++)
+			try
 			{
-				rn = (int)dve[i]["Number"];
-				if (line <= rn)
+				DataView dv = (DataView)dataGrid1.DataSource;
+				DataTable dt = dv.Table;
+				int row = dataGrid1.CurrentCell.RowNumber;	// информация о текущей ячейке в порядке строк дата таблицы
+				int column = dataGrid1.CurrentCell.ColumnNumber;
+				int block = (int)dv[row]["Block"];
+				int circuit = (int)dv[row]["Circuit"];
+				int line = 1 + (int)dv[row]["Number"];
+
+				DataRow dr = dt.NewRow();
+				dr["Comment"] = "";
+				dr["Block"] = block;
+				dr["Circuit"] = circuit;
+				dr["Number"] = line;
+
+				DataView dve = new DataView(dt);
+				dve.RowFilter = "Block = " + block.ToString() + " AND Circuit = " + circuit.ToString();
+				dve.Sort = "Circuit,Number DESC";
+				int rn;
+				for (int i = 0; i < dve.Count; i++)
 				{
-					DataRowView rv = dve[i];
-					rv.BeginEdit();
-					rv["Number"] = rn + 1;
-					rv.EndEdit();
+					rn = (int)dve[i]["Number"];
+					if (line <= rn)
+					{
+						DataRowView rv = dve[i];
+						rv.BeginEdit();
+						rv["Number"] = rn + 1;
+						rv.EndEdit();
+					}
+					else break;
 				}
-				else break;
+				dt.Rows.Add(dr);
 			}
-			dt.Rows.Add(dr);
-			FinishTurn();
+			finally
+			{
+				FinishTurn();
+			}
 			AutoSizeGrid();
 		}
 

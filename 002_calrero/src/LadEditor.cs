@@ -401,7 +401,7 @@ namespace calrero
 				dv.Sort = "Number ASC";
                 
                 int circcount = dv.Count;
-				int circson = 20;
+				int circson = Math.Max(20, CalcLadSize(pblk, pcirc) + 1);	// up to the last contact of the circuit
 				
 				while (prow < circcount )
 				{
@@ -460,7 +460,7 @@ namespace calrero
 									if (pcol%2 == 1)
 									{
 										crect.X = (pcol-1)/2*48 + 3;
-										crect.Width = 48;
+										crect.Width = 48 * 20 / circson;
 									}
 									else
 									{
@@ -763,7 +763,7 @@ namespace calrero
 				j = Math.Max(j, curc+1);
 			}
 			j = Math.Min(j, 63);
-			comboBox3.SelectedIndex = Math.Max((j+1)/2,1);
+			comboBox3.SelectedIndex = Math.Min(Math.Max((j+1)/2,1), comboBox3.Items.Count-1);
 
 			SetColumnWidth(-1, 0);
 		}
@@ -1240,9 +1240,9 @@ namespace calrero
 				// precise hitron
 				Rectangle crect = dataGrid1.GetCellBounds(0, col);
 
-				if (e.Y > crect.Left)
+				if (e.X > crect.Left)
 				{
-					if (Math.Abs(e.Y-crect.Left) < 4) col--;
+					if (Math.Abs(e.X-crect.Left) < 4) col--;
 				}
 
 				if (col < 0)
@@ -1302,7 +1302,7 @@ namespace calrero
 					LadColumn ct = (LadColumn)dataGrid1.TableStyles["Lad"].GridColumnStyles[col];
 					
 					string typ  = (string)dataGrid1[startcell];
-					if ((ct.LType() == 1 || ct.LType() == 0) && typ.IndexOf("00") == -1)
+					if ((ct.LType() == 1 || ct.LType() == 0) && !typ.StartsWith("%00"))
 					{
 						
 						Rectangle rec = dataGrid1.GetCellBounds(row,col);
@@ -1433,7 +1433,7 @@ namespace calrero
 
 			string typ  = (string)dataGrid1[startcell];
 
-			if ((ct.LType() == 1 || ct.LType() == 0) && typ.IndexOf("00") == -1)
+			if ((ct.LType() == 1 || ct.LType() == 0) && !typ.StartsWith("%00"))
 			{
 				int r = 0;
 				if (startcell.ColumnNumber != col)

@@ -54,8 +54,12 @@ namespace calrero
 			stlview.RowFilter = "Block=" + blk.ToString() ;
 			stlview.Sort = "Block,Circuit,Number";
 
-			DataRowView drv = (DataRowView)stlview[stlview.Count - 1];
-			cCount = (int) drv["Circuit"];
+			cCount = -1;	// a block with no source rows has no circuit: the ladder stays empty
+			if (stlview.Count > 0)
+			{
+				DataRowView drv = (DataRowView)stlview[stlview.Count - 1];
+				cCount = (int) drv["Circuit"];
+			}
 			ladview = new DataView(l);
 
 			ArrayList JMPs = new ArrayList();
@@ -538,7 +542,7 @@ namespace calrero
 				if (dt.Rows.Count > 0) newrow["Number"] = 1 + (int)dt.Rows[dt.Rows.Count-1]["Number"];
 				else newrow["Number"] = 0;
 			}
-			for (int i=0;i<maxlads;i++) {
+			for (int i=0;i<=maxlads;i++) {
 				newrow["i"+i.ToString()] = "%00 ";
 			}
 			dt.Rows.Add (newrow);

@@ -66,6 +66,18 @@ public class LadEditorTests
 	}
 
 	[Fact]
+	public void ParallelBranchAcrossElevenContacts()
+	{
+		using(Lad lad = new Lad())
+		{
+			lad.LongSeries(11);
+			lad.Branch(0, 0, 22, MouseButtons.Left);
+			Assert.StartsWith("%20", lad.Cell(1, 1));
+			Assert.StartsWith("%20", lad.Cell(0, 21));
+		}
+	}
+
+	[Fact]
 	public void ElementsAndCircuitsAreCutCopiedPastedDeletedAndUndone()
 	{
 		using(Lad lad = new Lad())
@@ -105,6 +117,21 @@ public class LadEditorTests
 			lad.ClickHeader(2);
 			lad.Press(Del);
 			Assert.Equal(2, lad.Circuits());
+		}
+	}
+
+	[Fact]
+	public void CircuitInsertedBeforeAnyCopyLeavesNothingToPaste()
+	{
+		using(Lad lad = new Lad())
+		{
+			lad.Press(NewCirc);
+			lad.ClickCell(0, 1, 0.5);
+			lad.Press(NewCirc);		// between circuits 0 and 1
+			Assert.Equal(3, lad.Circuits());
+			lad.ClickHeader(0);
+			lad.Press(Paste);
+			Assert.Equal(3, lad.Circuits());
 		}
 	}
 
@@ -158,6 +185,13 @@ public class LadEditorTests
 			box.Text = "Пуск мотора";
 			lad.Key(Keys.Return);
 			Assert.Equal("Пуск мотора", lad.Cell(-999, 0));
+
+			// only names of elements become symbols: not a count, a comment or a name left with Escape
+			lad.Open(0, 3, "C");
+			lad.Box().Text = "Лишнее";
+			lad.Key(Keys.Escape);
+			foreach(string junk in new[] { "25", "Пуск мотора", "Лишнее" })
+				Assert.Null(StlIde.Symbol(lad.Ide, junk));
 		}
 	}
 
@@ -207,6 +241,99 @@ public class LadEditorTests
 			Assert.Equal("SymbolTable", ((DataView)pane.DataSource).Table.TableName);
 			lad.Toggle(Symbols, false);
 			Assert.False(pane.Visible);
+		}
+	}
+
+	[Fact]
+	public void AutoWidthShowsTheClickedCircuitUpToItsLastContact()
+	{
+		using(Lad lad = new Lad())
+		{
+			lad.Ide.Main.project.prjprop.АвтоподстройкаШирины = "Да";
+			Lad.Call(lad.Editor, "OnEnter", EventArgs.Empty);
+			ComboBox contacts = (ComboBox)TrayHost.Field(lad.Editor, "comboBox3");
+			lad.Series();
+			for(int col = 4; col <= 8; col += 2)
+			{
+				lad.ClickCell(0, col, 0.75);
+				lad.Press(NO);
+			}
+			lad.Press(NewCirc);
+			// the width follows the circuit clicked: five contacts in circuit 0, none in circuit 1
+			lad.ClickCell(0, 1, 0.5);
+			Assert.Equal(5, contacts.SelectedIndex);
+			lad.ClickCell(0, 1, 0.5, 1);
+			Assert.Equal(1, contacts.SelectedIndex);
+			// a contact in the last contact column: all columns the combo offers
+			DataRow r = lad.Row(0, 1);
+			r["i61"] = lad.Cell(0, 1);
+			lad.ClickCell(0, 1, 0.5, 1);
+			Assert.Equal(contacts.Items.Count - 1, contacts.SelectedIndex);
+		}
+	}
+
+	[Fact]
+	public void FunctionWithTwoOutputsDrawsTheSecondBelowTheFirst()
+	{
+		using(Lad lad = new Lad())
+		{
+			DataTable fn = Telsadex.dFunctions.Tables["Functions"];
+			DataRow f = fn.NewRow();
+			f["Fn"] = 99;
+			f["Name"] = "ДВА";
+			f["Outparams0"] = "DM";
+			f["Outparams1"] = "RM";
+			fn.Rows.Add(f);
+			try
+			{
+				using(Bitmap b = new Bitmap(400, 300))
+				using(Graphics g = Graphics.FromImage(b))
+				{
+					g.Clear(Color.White);
+					Rectangle r = new Rectangle(100, 100, 188, 96);
+					LadBase.Draw(g, lad.Grid.Font, Brushes.White, Brushes.Black, 3, "%33 C:Ф;N:99;D:Один;R:Два;", r.X, r.Y, r.Width, r.Height, "W", 0);
+					// the second output's value stands in its own place on the right, not at the picture's corner
+					Assert.Equal(0, Lad.Dark(b.Clone(new Rectangle(0, 0, 100, 100), b.PixelFormat)));
+					Assert.True(Lad.Dark(b.Clone(LadBase.parrect(r, "4", 33), b.PixelFormat)) > 10);
+				}
+			}
+			finally
+			{
+				fn.Rows.Remove(f);
+			}
+		}
+	}
+
+	[Fact]
+	public void PrintedCircuitShowsEveryContactOfALongRung()
+	{
+		using(Lad lad = new Lad())
+		{
+			lad.LongSeries(12);
+			ProjectExplorer p = lad.Ide.Main.project;
+			using(LadEditor print = new LadEditor(p.program, p.dProject, "Lad", 0, "~", p, 10))	// as Program prints a block
+			using(Bitmap b = new Bitmap(800, 400))
+			using(Graphics g = Graphics.FromImage(b))
+			{
+				g.Clear(Color.White);
+				print.PrintInit();
+				print.PrintPage(g, new Rectangle(0, 0, 800, 380), 0, 0);
+				// on a line with a rung, the line 5 pixels above crosses each NO contact's two bars
+				Func<int, int, bool> dark = (x, y) => b.GetPixel(x, y).GetBrightness() < 0.3;
+				int bars = 0;
+				for(int y = 5; y < b.Height; y++)
+				{
+					int ink = 0, runs = 0;
+					for(int x = 0; x < b.Width; x++)
+						if(dark(x, y))
+							ink++;
+					for(int x = 1; x < b.Width && ink > 200; x++)
+						if(dark(x, y - 5) && !dark(x - 1, y - 5))
+							runs++;
+					bars = Math.Max(bars, runs);
+				}
+				Assert.True(bars >= 2 * 12, bars + " bars");
+			}
 		}
 	}
 
@@ -304,6 +431,42 @@ public class LadEditorTests
 	}
 
 	[Fact]
+	public void StlBlockWithNoRowsConvertsToAnEmptyLadder()
+	{
+		using(Lad lad = new Lad())
+		{
+			MenuItem[] openAs = lad.OpenAsMenu();
+			openAs[0].PerformClick();		// STL
+			TrayHost.Pump(300);
+			DataSet ds = lad.Ide.Main.project.dProject;
+			foreach(DataRow r in ds.Tables["Stl"].Select("Block = 0"))
+				r.Delete();
+			openAs[1].PerformClick();		// LAD
+			TrayHost.Pump(300);
+			Assert.Equal("Lad", ds.Tables["Program"].Rows[0]["Type"]);
+			Assert.Empty(ds.Tables["Lad"].Select("Block = 0 AND Number > -1000"));
+		}
+	}
+
+	[Fact]
+	public void NestedBranchesConvertToStlWithEachLabelOnce()
+	{
+		using(Lad lad = new Lad())
+		{
+			// (A1 A2 || W) X (B1 B2 || Q) in series, all of it parallel to one contact: X is a jump's target,
+			// and the jump over the second group follows it
+			lad.LongSeries(5);
+			lad.Branch(0, 0, 4, MouseButtons.Left);
+			lad.Branch(0, 6, 10, MouseButtons.Left);
+			lad.Branch(0, 0, 10, MouseButtons.Left);
+			lad.OpenAsMenu()[0].PerformClick();		// STL
+			TrayHost.Pump(300);
+			string[] labels = TrayHost.Column(new DataView(lad.Ide.Main.project.dProject.Tables["Stl"], "Block=0 AND Circuit=0 AND Number>=0 AND Label<>''", "Number", DataViewRowState.CurrentRows), "Label");
+			Assert.Equal(new[] { "lab0202", "lab0102", "lab0002" }, labels);
+		}
+	}
+
+	[Fact]
 	public void UnnamedContactConvertsToStlAndBackToLadInTheEditorLeftOpen()
 	{
 		using(Lad lad = new Lad())
@@ -379,6 +542,22 @@ public class LadEditorTests
 			ClickCell(0, 2, 0.75);
 			Press(NC);
 			Press(Coil);
+		}
+
+		/// <summary>n NO contacts in series and a coil in circuit 0, the long rung of a loaded project, with room for it on the screen.</summary>
+		public void LongSeries(int n)
+		{
+			Ide.Main.Width = 1280;
+			ComboBox contacts = (ComboBox)TrayHost.Field(Editor, "comboBox3");
+			contacts.SelectedIndex = contacts.Items.IndexOf(n + 1);
+			ClickCell(0, 1, 0.5);
+			Press(NO);
+			Press(Coil);
+			for(int k = 1; k < n; k++)
+				Row(0)["i" + (2 * k + 1)] = Cell(0, 1);
+			Press(NewCirc);		// the editor reads circuit 0 anew when it comes back to it
+			ClickCell(0, 1, 0.5);
+			TrayHost.Pump(200);
 		}
 
 		/// <summary>Click on the triangle at the right side of a wire cell, move to another wire cell, click the circle.</summary>
