@@ -666,6 +666,7 @@ namespace calrero
 					lzce.Decode(FileName,ms);
 					ms.Position=0;
 					BinaryFormatter bf=new BinaryFormatter();
+					bf.Binder=new ProjectExplorer.DataSetBinder();
 					try 
 					{
 						dss=(DataSet)bf.Deserialize(ms);

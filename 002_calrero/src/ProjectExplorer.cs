@@ -420,6 +420,7 @@ namespace calrero
 				ms.Position = 0;
 
 				System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+				bf.Binder = new DataSetBinder();
 				prjprop = new ProjectSettings(this);
 				try
 				{
@@ -1291,6 +1292,19 @@ namespace calrero
 			timer1.Stop();
 
 			ImportThread();
+		}
+
+		// Допустимые типы при чтении проекта и блока из файла
+		internal sealed class DataSetBinder : SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				if (typeName == typeof(DataSet).FullName) return typeof(DataSet);
+				if (typeName == typeof(string[]).FullName) return typeof(string[]);
+				if (typeName == typeof(Version).FullName) return typeof(Version);
+				if (typeName == typeof(SerializationFormat).FullName) return typeof(SerializationFormat);
+				throw new SerializationException("Недопустимый тип в файле: " + typeName);
+			}
 		}
 
 	}
