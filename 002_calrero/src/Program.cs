@@ -1216,7 +1216,7 @@ namespace calrero
 				project.symtable.SynchronizeFormatAddress();
 				StoreTimers();
 				project.iFregat.WaitState(false);
-				if (run)
+				if (run && !errbuild)
 				{
 					HardwareMonitor hm=instance.hmonitor;
 					if (!hm.connected)

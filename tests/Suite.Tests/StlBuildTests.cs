@@ -222,6 +222,32 @@ public class StlBuildTests : IDisposable
 	}
 
 	[Fact]
+	public void BuildAndLoadWithErrorsLeavesTheConnectedPlcAsItWas()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			ide.Main.fgtsettings.Autoserve = "Да";
+			HardwareMonitor hm = ide.Main.hmonitor;
+			using(Answers a = new Answers("yes"))
+				hm.ConnectProc("local", "8989", "симулятор", 1, 0);
+			SymbolTable st = StlIde.NewProject(ide, dir);
+			st.CreateName("", "X1", "авто", "I");
+			st.CreateName("", "Y1", "авто", "F");
+			StlIde.StlBlock(ide, new[] { "TNA", "C:X1;" }, new[] { "YON", "C:Y1;" });
+			Answers.To(() => StlIde.Build(ide, false));								// PROGRAM.BIN от прежней сборки
+			StlIde.AddCircuit(ide, 0, 1, new[] { "TNA", "C:X1;" }, new[] { "", "" });
+
+			List<string> boxes = Answers.To(() => StlIde.Build(ide, true), "ok");
+			byte[] plc = new byte[16384];
+			hm.remSim.PlcReadProgram(ref plc, 16384, 0);
+			hm.remSim.Stop(false);
+			Assert.Single(boxes);
+			Assert.Contains("Отсутствует выходная катушка", boxes[0]);
+			Assert.NotEqual(TrayHost.Slice(File.ReadAllBytes(Path.Combine(dir, "PROGRAM.BIN")), 0, 12), TrayHost.Slice(plc, 0, 12));
+		}
+	}
+
+	[Fact]
 	public void BuildOfAProjectWithAnEmptySymbolTableRunsToItsReport()
 	{
 		using(IdeHost ide = new IdeHost())
