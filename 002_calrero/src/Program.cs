@@ -448,6 +448,7 @@ namespace calrero
 
 		public void CreateUndo(string docname,DataTable datatable,ArrayList chcircs)
 		{
+			if (datatable==null) return;	// новый блок: копии до правки нет
 			while (undolist.Count>undocount)
 			{
 				undolist.RemoveAt(undolist.Count-1);
@@ -462,6 +463,7 @@ namespace calrero
 		{
 			if (undocount==0) return;
 			object[] undoitem=(object[])undolist[undocount-1];
+			if ((string)undoitem[0]!=docname) return;
 			undocount--;
 			DataTable dt=((System.Data.DataTable)undoitem[1]).Copy();
 			dataset.Tables.Remove(docname.Substring(0,3));
