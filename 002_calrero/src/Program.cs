@@ -2009,7 +2009,8 @@ namespace calrero
 		private void OpenAs(string doctype)
 		{
 			System.Data.DataRowView drv;
-			int pos=dataGrid1.CurrentRowIndex;
+			int pos=CurrentBlockRow;
+			if (pos<0) return;
 			drv=dataview[pos];
 
 			string curtype=(string)drv["Type"];
