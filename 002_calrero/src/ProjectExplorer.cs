@@ -889,6 +889,7 @@ namespace calrero
 
 			labels.Clear();
 			lcomms.Clear();
+			comments.Clear();
 
 			FileStream fs = new FileStream(path, FileMode.Open);
 			DataTable dt, ds;

@@ -2,6 +2,9 @@ using System;
 using System.Data;
 using System.IO;
 using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using System.Collections.Generic;
 using calrero;
 using Xunit;
 
@@ -110,6 +113,43 @@ public class AplImportTests : IDisposable
 			byte[] original = File.ReadAllBytes(Path.Combine(dir, "PROGRAM.BIN"));
 			Assert.Equal(TrayHost.Slice(original, 0, code.Length + 8), TrayHost.Slice(built, 0, code.Length + 8));
 		}
+	}
+
+	[Fact]
+	public void SecondImportIntoTheSameProjectGivesAnotherBlockWithTheCircuitComments()
+	{
+		List<Exception> thrown = new List<Exception>();
+		ThreadExceptionEventHandler onThrown = delegate(object s, ThreadExceptionEventArgs e) { thrown.Add(e.Exception); };
+		Application.ThreadException += onThrown;
+		try
+		{
+			using(IdeHost ide = new IdeHost())
+			{
+				for(int block = 0; block < 2; block++)
+				{
+					using(Answers a = new Answers(Path.Combine(dir, "PROGRAM.BIN"), Path.Combine(dir, "SYMBOLIC.APL")))
+					{
+						ide.Menu("Файл,Импорт,Программа APL с символами и комментариями...");
+						for(int i = 0; i < 50 && thrown.Count == 0 && Headers(ide, block).Length == 0; i++)
+							TrayHost.Pump(100);
+					}
+				}
+				Assert.Contains("[2], Задержка пуска", Headers(ide, 1));
+				Assert.Equal(Headers(ide, 0), Headers(ide, 1));
+			}
+		}
+		finally
+		{
+			Application.ThreadException -= onThrown;
+		}
+		Assert.Empty(thrown);
+	}
+
+	/// <summary>The circuit headers of an imported block.</summary>
+	static string[] Headers(IdeHost ide, int block)
+	{
+		DataTable t = ide.Main.project.dProject.Tables["Stl"];
+		return t == null ? new string[0] : Array.ConvertAll(t.Select("Block = " + block + " AND Number < 0", "Circuit"), r => (string)r["Label"]);
 	}
 
 	[Fact]
