@@ -370,6 +370,7 @@ namespace calrero
                 ds.RowFilter = "Block = " + blk.ToString() + "AND Circuit = " + ci.ToString() + " AND Number > -1";
                 ds.Sort = "Block,Circuit,Number ASC";
                 int dsc = ds.Count;
+                if (dsc == 0) continue;     // в цепи нет команд
 
                 // комментарий
                 dataTableAddRow(lad, blk, ci, 0);
