@@ -1219,7 +1219,8 @@ namespace calrero
 		public void WinCallback(string text)
 		{
 			int windex = WindowsList.IndexOf(text);
-			WindowsList.RemoveAt(windex);
+			if (windex >= 0)
+				WindowsList.RemoveAt(windex);
 			sbpanel.Text = "Window disposed:"+text;
 		}
 
