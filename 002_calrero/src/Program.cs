@@ -448,6 +448,7 @@ namespace calrero
 
 		public void CreateUndo(string docname,DataTable datatable,ArrayList chcircs)
 		{
+			if (datatable==null) return;	// новый блок: копии до правки нет
 			while (undolist.Count>undocount)
 			{
 				undolist.RemoveAt(undolist.Count-1);
@@ -462,6 +463,7 @@ namespace calrero
 		{
 			if (undocount==0) return;
 			object[] undoitem=(object[])undolist[undocount-1];
+			if ((string)undoitem[0]!=docname) return;
 			undocount--;
 			DataTable dt=((System.Data.DataTable)undoitem[1]).Copy();
 			dataset.Tables.Remove(docname.Substring(0,3));
@@ -666,6 +668,7 @@ namespace calrero
 					lzce.Decode(FileName,ms);
 					ms.Position=0;
 					BinaryFormatter bf=new BinaryFormatter();
+					bf.Binder=new ProjectExplorer.DataSetBinder();
 					try 
 					{
 						dss=(DataSet)bf.Deserialize(ms);
@@ -1215,7 +1218,7 @@ namespace calrero
 				project.symtable.SynchronizeFormatAddress();
 				StoreTimers();
 				project.iFregat.WaitState(false);
-				if (run)
+				if (run && !errbuild)
 				{
 					HardwareMonitor hm=instance.hmonitor;
 					if (!hm.connected)
@@ -2006,7 +2009,8 @@ namespace calrero
 		private void OpenAs(string doctype)
 		{
 			System.Data.DataRowView drv;
-			int pos=dataGrid1.CurrentRowIndex;
+			int pos=CurrentBlockRow;
+			if (pos<0) return;
 			drv=dataview[pos];
 
 			string curtype=(string)drv["Type"];
