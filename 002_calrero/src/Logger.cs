@@ -13,6 +13,7 @@ namespace calrero
 		/* Write to the log file when true, no logging when false */
 		static bool LoggerOn = true;
 		/* To make log threadsafe */
+		static object _lock = new object();
 		static TextWriter _textWriter;
 		static string _logFilename;
 
@@ -22,7 +23,10 @@ namespace calrero
 			{
 				Directory.CreateDirectory(_logPath);
 			}	
-			_textWriter = getTextWriter();
+			lock(_lock)
+			{
+				_textWriter = getTextWriter();
+			}
 		}
 
 		public void Debug(string message)
@@ -47,10 +51,15 @@ namespace calrero
 
 		private void logMessage(string severity, string message, Exception e)
 		{
-			TextWriter textWriter = getTextWriter();
-			lock(textWriter)
+			lock(_lock)
 			{
-				textWriter.WriteLine(String.Format("{0:yyyy-MM-dd HH:mm:ss} {1} ", DateTime.Now, message));
+				TextWriter textWriter = getTextWriter();
+				textWriter.WriteLine(String.Format("{0:yyyy-MM-dd HH:mm:ss} {1} {2}", DateTime.Now, severity, message));
+				if (e != null)
+				{
+					textWriter.WriteLine(e.ToString());
+				}
+				textWriter.Flush();
 			}
 		}
 

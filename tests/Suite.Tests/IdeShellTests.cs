@@ -1,3 +1,6 @@
+using System;
+using System.Data;
+using System.IO;
 using System.Windows.Forms;
 using calrero;
 using WeifenLuo.WinFormsUI;
@@ -30,6 +33,30 @@ public class IdeShellTests
 			ide.Menu("ПЛК,Редактор данных");
 			Assert.Contains(typeof(Netman), Shown(f));
 			Assert.Contains(typeof(HexEditor), Shown(f));
+		}
+	}
+
+	[Fact]
+	public void LoggerWritesEachLineWithItsSeverityAndExceptionAtOnce()
+	{
+		string dir = TrayHost.TempDir("log-");
+		string cwd = Environment.CurrentDirectory;
+		try
+		{
+			Environment.CurrentDirectory = dir;
+			new Logger().Debug(new InvalidOperationException("нет связи"), "опрос ПЛК");
+			string log = Directory.GetFiles(dir, "*.log", SearchOption.AllDirectories)[0];
+			using(StreamReader r = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+			{
+				string text = r.ReadToEnd();
+				Assert.Contains(" DEBUG опрос ПЛК", text);
+				Assert.Contains("InvalidOperationException: нет связи", text);
+			}
+		}
+		finally
+		{
+			Environment.CurrentDirectory = cwd;
+			Directory.Delete(dir, true);
 		}
 	}
 
