@@ -178,10 +178,10 @@ namespace calrero
 
 		private void OpenProject()
 		{
-			// CurrentRowIndex is -1 when no row is selected, which falls back to the owner's
-			// parameterless OpenProject.
+			// CurrentRowIndex is -1 when no row is selected and the row count on the empty new
+			// row at the bottom; both fall back to the owner's parameterless OpenProject.
 			int ind = dataGrid1.CurrentRowIndex;
-			if(ind<0)
+			if(ind<0 || ind>=dataview.Count)
 			 instance.OpenProject();
 			else
 			{

@@ -37,6 +37,20 @@ public class IdeShellTests
 	}
 
 	[Fact]
+	public void DoubleClickOnTheProjectListsEmptyRowAsksForAProjectFile()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			DataGrid g = ide.Main.projectlist.dataGrid1;
+			Assert.Equal(0, ((DataView)g.DataSource).Count);
+			System.Drawing.Rectangle c = g.GetCellBounds(0, 0);				// the new row at the bottom
+			Cursor.Position = g.PointToScreen(new System.Drawing.Point(c.X + 5, c.Y + c.Height / 2));
+			Assert.Single(Answers.To(() => TrayHost.Call(g, "OnDoubleClick", EventArgs.Empty)), s => s.StartsWith("не закрыто"));
+			Assert.Null(ide.Main.project);
+		}
+	}
+
+	[Fact]
 	public void LoggerWritesEachLineWithItsSeverityAndExceptionAtOnce()
 	{
 		string dir = TrayHost.TempDir("log-");
