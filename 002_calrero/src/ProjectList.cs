@@ -262,6 +262,7 @@ namespace calrero
 			System.Drawing.Font font =  dataGrid1.Font;
 			for(int i=0; i<nRows; i++)
 			{   
+			 maxH = 0;
 			 // Assumes the grid's first table style has at least three column styles, which
 			 // SetData provides.
 			 for(int j=0; j<3; j++)
