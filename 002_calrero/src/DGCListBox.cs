@@ -166,6 +166,7 @@ namespace calrero
 			if (!CellIsVisible) return;
 			if (rownum == currow) return;
 			
+			StopEditing();	// Commit leaves the handlers of the row edited before attached
 			currow = rownum;
 
 			listBox.Visible = false;

@@ -51,6 +51,27 @@ public class IdeShellTests
 	}
 
 	[Fact]
+	public void SymbolTypeListOpensFromItsButtonOnTheRowTheArrowKeyMovedTo()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			ide.Menu("Файл,Создать");
+			ide.Menu("Вид,Таблица символов");
+			SymbolTable st = ide.Main.project.symtable;
+			st.CreateName("2000", "A", "1", "F");
+			st.CreateName("2001", "B", "1", "F");
+			TrayHost.Pump(200);
+			DataGrid g = st.dataGrid1;
+			DataGridColumnStyle type = g.TableStyles["SymbolTable"].GridColumnStyles["Type"];
+			g.CurrentCell = new DataGridCell(0, 3);
+			TrayHost.Call(g, "ProcessDialogKey", Keys.Down);
+			Assert.Equal(1, g.CurrentRowIndex);
+			TrayHost.Call(TrayHost.Field(type, "label"), "OnClick", EventArgs.Empty);	// the cell's drop-down button
+			Assert.True(((ListBox)TrayHost.Field(type, "listBox")).Visible);
+		}
+	}
+
+	[Fact]
 	public void LoggerWritesEachLineWithItsSeverityAndExceptionAtOnce()
 	{
 		string dir = TrayHost.TempDir("log-");
