@@ -320,8 +320,11 @@ namespace calrero
 
 		public void WriteLineExt(string txt, string src, int type) 
 		{
-			output.Append(txt);
-			WriteOut(type, src);
+			lock(this)
+			{
+				output.Append(txt);
+				WriteOut(type, src);
+			}
 		}
 
 		/// <summary>
@@ -330,8 +333,11 @@ namespace calrero
 		/// </summary>
 		public void WriteLineExtSrc(string txt, string src, int type, int b, int c) 
 		{
-			output.Append(txt);
-			WriteOutSrc(type, src, b, c);
+			lock(this)
+			{
+				output.Append(txt);
+				WriteOutSrc(type, src, b, c);
+			}
 		}
 
 		private void WriteOut(int type, string src)
