@@ -82,6 +82,7 @@ namespace calrero
 		{
 			this.StopEditing();
 			this.isEditing = false;
+			currow = 99999;
 		}
 
 		protected override bool Commit(CurrencyManager Source, int Rownum)

@@ -78,6 +78,7 @@ namespace calrero
 		{
 			StopEditing();
 			isEditing = false;
+			currow = 99999;
 		}
 
 		protected override bool Commit(CurrencyManager Source,int Rownum)

@@ -69,6 +69,7 @@ public class DataGridUnionTextColumn : DataGridColumnStyle
 		{
 			StopEditing();
 			isEditing = false;
+			currow = 99999;
 		}
 
 		protected override bool Commit(CurrencyManager Source, int Rownum)
