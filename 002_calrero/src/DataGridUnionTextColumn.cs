@@ -273,7 +273,7 @@ public class DataGridUnionTextColumn : DataGridColumnStyle
 		}
         private void pbox_KeyDown(object sender, KeyEventArgs e)
 		{
-			isEditing = true;
+			DataIsChanged();
 			if(e.KeyData == Keys.Escape)
 			{
 				Abort(currow);
