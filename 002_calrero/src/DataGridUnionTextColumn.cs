@@ -69,6 +69,7 @@ public class DataGridUnionTextColumn : DataGridColumnStyle
 		{
 			StopEditing();
 			isEditing = false;
+			currow = 99999;
 		}
 
 		protected override bool Commit(CurrencyManager Source, int Rownum)
@@ -272,7 +273,7 @@ public class DataGridUnionTextColumn : DataGridColumnStyle
 		}
         private void pbox_KeyDown(object sender, KeyEventArgs e)
 		{
-			isEditing = true;
+			DataIsChanged();
 			if(e.KeyData == Keys.Escape)
 			{
 				Abort(currow);

@@ -178,10 +178,10 @@ namespace calrero
 
 		private void OpenProject()
 		{
-			// CurrentRowIndex is -1 when no row is selected, which falls back to the owner's
-			// parameterless OpenProject.
+			// CurrentRowIndex is -1 when no row is selected and the row count on the empty new
+			// row at the bottom; both fall back to the owner's parameterless OpenProject.
 			int ind = dataGrid1.CurrentRowIndex;
-			if(ind<0)
+			if(ind<0 || ind>=dataview.Count)
 			 instance.OpenProject();
 			else
 			{
@@ -262,6 +262,7 @@ namespace calrero
 			System.Drawing.Font font =  dataGrid1.Font;
 			for(int i=0; i<nRows; i++)
 			{   
+			 maxH = 0;
 			 // Assumes the grid's first table style has at least three column styles, which
 			 // SetData provides.
 			 for(int j=0; j<3; j++)

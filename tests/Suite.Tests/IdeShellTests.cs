@@ -1,3 +1,6 @@
+using System;
+using System.Data;
+using System.IO;
 using System.Windows.Forms;
 using calrero;
 using WeifenLuo.WinFormsUI;
@@ -30,6 +33,65 @@ public class IdeShellTests
 			ide.Menu("ПЛК,Редактор данных");
 			Assert.Contains(typeof(Netman), Shown(f));
 			Assert.Contains(typeof(HexEditor), Shown(f));
+		}
+	}
+
+	[Fact]
+	public void DoubleClickOnTheProjectListsEmptyRowAsksForAProjectFile()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			DataGrid g = ide.Main.projectlist.dataGrid1;
+			Assert.Equal(0, ((DataView)g.DataSource).Count);
+			System.Drawing.Rectangle c = g.GetCellBounds(0, 0);				// the new row at the bottom
+			Cursor.Position = g.PointToScreen(new System.Drawing.Point(c.X + 5, c.Y + c.Height / 2));
+			Assert.Single(Answers.To(() => TrayHost.Call(g, "OnDoubleClick", EventArgs.Empty)), s => s.StartsWith("не закрыто"));
+			Assert.Null(ide.Main.project);
+		}
+	}
+
+	[Fact]
+	public void SymbolTypeListOpensFromItsButtonOnTheRowTheArrowKeyMovedTo()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			ide.Menu("Файл,Создать");
+			ide.Menu("Вид,Таблица символов");
+			SymbolTable st = ide.Main.project.symtable;
+			st.CreateName("2000", "A", "1", "F");
+			st.CreateName("2001", "B", "1", "F");
+			TrayHost.Pump(200);
+			DataGrid g = st.dataGrid1;
+			DataGridColumnStyle type = g.TableStyles["SymbolTable"].GridColumnStyles["Type"];
+			g.CurrentCell = new DataGridCell(0, 3);
+			TrayHost.Call(g, "ProcessDialogKey", Keys.Down);
+			Assert.Equal(1, g.CurrentRowIndex);
+			TrayHost.Call(TrayHost.Field(type, "label"), "OnClick", EventArgs.Empty);	// the cell's drop-down button
+			Assert.True(((ListBox)TrayHost.Field(type, "listBox")).Visible);
+		}
+	}
+
+	[Fact]
+	public void LoggerWritesEachLineWithItsSeverityAndExceptionAtOnce()
+	{
+		string dir = TrayHost.TempDir("log-");
+		string cwd = Environment.CurrentDirectory;
+		try
+		{
+			Environment.CurrentDirectory = dir;
+			new Logger().Debug(new InvalidOperationException("нет связи"), "опрос ПЛК");
+			string log = Directory.GetFiles(dir, "*.log", SearchOption.AllDirectories)[0];
+			using(StreamReader r = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+			{
+				string text = r.ReadToEnd();
+				Assert.Contains(" DEBUG опрос ПЛК", text);
+				Assert.Contains("InvalidOperationException: нет связи", text);
+			}
+		}
+		finally
+		{
+			Environment.CurrentDirectory = cwd;
+			Directory.Delete(dir, true);
 		}
 	}
 
