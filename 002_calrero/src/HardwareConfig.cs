@@ -428,7 +428,7 @@ namespace calrero
 
 			specview = new DataView( dataset.Tables["Modulespec"]);
 			specview.RowFilter = "ID = -9";
-			dataGrid1.ReadOnly = true;
+			dataGrid1.ReadOnly = false;		// метку и комментарий модуля вводят в таблице (имя модуля ввода-вывода - нет)
 
 			dataGrid1.AllowNavigation = false;
 

@@ -27,12 +27,20 @@ public class HardwareAndDataTests
 			Assert.Equal(new[] { "DI-8", "DO-8" }, TrayHost.Column((DataView)hw.dataGrid1.DataSource, "Name"));
 
 			TrayHost.ToolButton(hw, 1);												// Добавить модуль
+			Rectangle label = hw.dataGrid1.GetCellBounds(2, 3);						// его метка вводится в таблице
+			TrayHost.Call(hw.dataGrid1, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, label.X + 5, label.Y + 5, 0));
+			TextBox box = ((DataGridTextBoxColumn)hw.dataGrid1.TableStyles["Modules"].GridColumnStyles["Label"]).TextBox;
+			Assert.True(box.Visible);
+			StlIde.Keys(box, "AI");
+			Message enter = Message.Create(box.Handle, 0x100, (IntPtr)(int)Keys.Return, IntPtr.Zero);
+			Assert.True(box.PreProcessMessage(ref enter));
 			List<string> shown = Answers.To(() => TrayHost.ToolButton(hw, 0), "OK");	// Сохранить конфигурацию
 			Assert.Equal(new[] { "Конфигурация сохранена" }, shown);
 
 			DataSet saved = (DataSet)new Impex().ImportData(ExeDir.PathOf("config/Hardware.config"));
 			DataRow added = saved.Tables["Modules"].Select("ID = 5")[0];
 			Assert.Equal(2, (int)added["Type"]);
+			Assert.Equal("AI", added["Label"]);
 			Assert.Equal(5, saved.Tables["Modules"].Rows.Count);
 		}
 	}
