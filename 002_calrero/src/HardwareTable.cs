@@ -702,18 +702,7 @@ namespace calrero
 			hdwspec.RowFilter = "ID = " + id.ToString();
 			hdwspec.Sort = "Contact";
 
-			DataView dv = new DataView(hdataset.Tables["Modules"], 
-				"Name = '" + (type ?? "").Replace("'", "''") + "'", "ID", DataViewRowState.CurrentRows);
-			int ident = (int)dv[0]["ID"];
-			string label = (string)dv[0]["Label"];
-			int ht = (int) dv[0]["Type"];
-
-			if (ht != 2) return ht;
-				
-			dv = new DataView(hdataset.Tables["Modulespec"], 
-				"ID = " + ident.ToString(), "Contact", DataViewRowState.CurrentRows);
-
-			//Strict delete
+			//Strict delete: прежние контакты гнезда уходят при любом новом модуле
 			{
 				int count = hdwspec.Count;
 				for(int i = 0; i < count; i ++)
@@ -722,6 +711,19 @@ namespace calrero
 					hdwspec.Table.AcceptChanges();
 				}
 			}
+
+			DataView dv = new DataView(hdataset.Tables["Modules"], 
+				"Name = '" + (type ?? "").Replace("'", "''") + "'", "ID", DataViewRowState.CurrentRows);
+			if (dv.Count == 0)		// такого модуля в каталоге нет
+				return 0;
+			int ident = (int)dv[0]["ID"];
+			string label = (string)dv[0]["Label"];
+			int ht = (int) dv[0]["Type"];
+
+			if (ht != 2) return ht;
+				
+			dv = new DataView(hdataset.Tables["Modulespec"], 
+				"ID = " + ident.ToString(), "Contact", DataViewRowState.CurrentRows);
 
 			DataTable dataTable = hdwspec.Table;
 			for (int i = 0; i < dv.Count; i ++)
@@ -742,7 +744,6 @@ namespace calrero
 			if (!e.Data.GetDataPresent(typeof(string)))
 			{
 				e.Effect = DragDropEffects.None;
-				MessageBox.Show ("None - no string data.");
 			}
 			else
 				e.Effect = DragDropEffects.Copy;
@@ -765,6 +766,8 @@ namespace calrero
 
 				DataView dv =  (DataView)dataGrid1.DataSource;
 				string columnName = dataGrid1.TableStyles[dv.Table.TableName].GridColumnStyles[column].MappingName;
+				if (columnName != "Type")		// модуль ставят только в столбец "Модуль"
+					return;
 				object val = (object)(string)e.Data.GetData(typeof(System.String));
 				dv[row][columnName] = val;
 

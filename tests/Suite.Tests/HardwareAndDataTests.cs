@@ -103,6 +103,35 @@ public class HardwareAndDataTests
 	}
 
 	[Fact]
+	public void RackSlotTakesOnlyACatalogueModuleDroppedOnItsModuleCell()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			ide.Menu("Файл,Создать");
+			ProjectExplorer p = ide.Main.project;
+			ide.Menu("ПЛК,Каталог аппаратуры");
+			HardwareTable ht = p.hdwtable;
+			DataRow slot = p.dProject.Tables["Hardware"].Select("ID = 0")[0];
+			DataTable spec = p.dProject.Tables["Hdwspec"];
+			DragEventArgs picture = new DragEventArgs(new DataObject(new Bitmap(1, 1)), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy);
+			Assert.Empty(Answers.To(() => TrayHost.Call(ht, "dataGrid1_DragOver", ht.dataGrid1, picture)));
+			Assert.Equal(DragDropEffects.None, picture.Effect);
+
+			Drop(ht, ht.dataGrid1, 0, 0, "DI-8");								// на "Номер" и на "Адрес": не модуль
+			Drop(ht, ht.dataGrid1, 0, 3, "DI-8");
+			Assert.Equal(new object[] { "", "" }, new[] { slot["Type"], slot["Address"] });
+			Drop(ht, ht.dataGrid1, 0, 1, "DI-8");
+			Assert.Equal(8, spec.Select("ID = 0").Length);
+			Drop(ht, ht.dataGrid1, 0, 1, "CPU165");								// другой модуль уносит контакты
+			Assert.Empty(spec.Select("ID = 0"));
+			Drop(ht, ht.dataGrid1, 0, 1, "DI-8");
+			Drop(ht, ht.dataGrid1, 0, 1, "Модуль ввода, 8 входов");				// текст, а не имя модуля из каталога
+			Assert.Equal(0, slot["HType"]);
+			Assert.Empty(spec.Select("ID = 0"));
+		}
+	}
+
+	[Fact]
 	public void DataBankEditedAsBytesAndDwordsGoesToThePlcAndComesBackFromItAndFromAFile()
 	{
 		string tmp = TrayHost.TempDir("hwtest-");
