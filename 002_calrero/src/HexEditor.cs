@@ -450,7 +450,7 @@ namespace calrero
 					for(int i = 0; i < 16; i++)
 					{
 						string sval = (string)row["i"+i.ToString()];
-						int ival = Convert.ToInt32(sval,codebase_old);
+						long ival = Convert.ToInt64(sval,codebase_old);	// двойное слово от 2^31 в Int32 не входит
 						row["i"+i.ToString()] = Convert.ToString(ival,codebase).PadLeft(numnew,'0');
 					}
 				}
@@ -464,7 +464,7 @@ namespace calrero
 					for(int i = 0; i < colnum_old; i++)
 					{
 						string sval = (string)row["i"+i.ToString()];
-						int ival = Convert.ToInt32(sval,codebase_old);
+						long ival = Convert.ToInt64(sval,codebase_old);
 
 						switch(datasize_old)
 						{
@@ -510,7 +510,7 @@ namespace calrero
 							}
 							case 2:
 							{
-								row["i"+i.ToString()] = Convert.ToString(mass[i*4]+(mass[i*4+1] << 8)+ (mass[i*4+2] << 16) + (mass[i*4+3] << 24),codebase).PadLeft(numnew,'0');
+								row["i"+i.ToString()] = Convert.ToString(mass[i*4]+(mass[i*4+1] << 8)+ (mass[i*4+2] << 16) + ((long)mass[i*4+3] << 24),codebase).PadLeft(numnew,'0');
 								break;
 							}
 						}

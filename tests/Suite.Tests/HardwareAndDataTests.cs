@@ -159,12 +159,13 @@ public class HardwareAndDataTests
 				hex.dataGrid1.CurrentCell = new DataGridCell(0, 2);
 				TrayHost.Call(hex, "dataGrid1_Click", hex.dataGrid1, EventArgs.Empty);
 				Type(hex, "12345678");
+				Type(hex, "ffffffff");
 				Assert.Equal("12345678", dv[0]["i1"]);
 
 				TrayHost.ToolButton(hex, 5);											// записать в ПЛК
-				byte[] mem = new byte[8];
-				ide.Main.hmonitor.PLCReadMemory(2048 + 4 * 4096, 8, ref mem);
-				Assert.Equal(new byte[] { 0xff, 0x0a, 0, 0, 0x78, 0x56, 0x34, 0x12 }, mem);
+				byte[] mem = new byte[12];
+				ide.Main.hmonitor.PLCReadMemory(2048 + 4 * 4096, 12, ref mem);
+				Assert.Equal(new byte[] { 0xff, 0x0a, 0, 0, 0x78, 0x56, 0x34, 0x12, 0xff, 0xff, 0xff, 0xff }, mem);
 				TrayHost.ToolButton(hex, 0);
 				TrayHost.ToolButton(hex, 4);											// прочитать из ПЛК
 				dv = (DataView)hex.dataGrid1.DataSource;
@@ -176,6 +177,8 @@ public class HardwareAndDataTests
 				Answers.To(() => TrayHost.ToolButton(hex, 1), file);
 				dv = (DataView)hex.dataGrid1.DataSource;
 				Assert.Equal(new[] { "00000aff", "12345678" }, new[] { dv[0]["i0"], dv[0]["i1"] });
+				((ComboBox)TrayHost.Field(hex, "combobase")).SelectedIndex = 1;	// 10: двойное слово от 2^31 - без знака
+				Assert.Equal("4294967295", dv[0]["i2"]);
 				ide.Main.hmonitor.DisconnectProc();
 			}
 		}
