@@ -539,8 +539,8 @@ namespace calrero
 			}
 			set{
 				if(memaddr==value)return;
+				Started=false;		// освобождает прежний адрес, пока memaddr ещё его
 				memaddr=value;
-				Started=false;
 				if(memaddr>-1){
 					abox.Text=Convert.ToString(memaddr,abase).PadLeft(5,'0');
 					if(bintype){
@@ -779,6 +779,7 @@ namespace calrero
 			}
 			if(adr<minaddr || adr+len-1>maxaddr){
 				abox.ForeColor=Color.Red;
+				Started=false;
 				memaddr=-1;
 				if(adr<0)
 					textBox2.Text="";

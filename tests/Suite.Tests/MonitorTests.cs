@@ -297,6 +297,13 @@ public class MonitorTests
 				Assert.Equal("abcd 0042 ", ((string[])TrayHost.Field(back, "memtext"))[0]);
 				Assert.Equal(0, ((Memslot)w.ioslots[bits.idx]).Address);
 				Assert.True(((Memslot)w.ioslots[bits.idx]).Started);
+
+				// the bit slot moved to 010 stops polling byte 0 and polls byte 1
+				Memslot moved = (Memslot)w.ioslots[bits.idx];
+				Assert.Equal(1, hm.ioexc[0]);
+				((TextBox)TrayHost.Field(moved, "abox")).Text = "10";
+				TrayHost.Call(moved, "abox_KeyDown", null, new KeyEventArgs(Keys.Return));
+				Assert.Equal(new[] { 0, 1 }, new[] { hm.ioexc[0], hm.ioexc[1] });
 			}
 		}
 		finally
