@@ -142,7 +142,7 @@ namespace calrero {
         }
       }
       base.Dispose(disposing);
-	    timer1.Start();
+	    timer1.Stop();
     }
 
     private System.Windows.Forms.Label label4;
@@ -1044,13 +1044,13 @@ namespace calrero {
           int  addr=telsadex.project.symtable.FindVariableAddressByName(var);
           if (vatchtab[var]!=null){
             object[] vinfo=(object[])vatchtab[var];
-            if ((int)vinfo[1]<=2){
+            if ((int)vinfo[1]<=1){
               vatchtab.Remove(var);
             }
             else {
               vinfo[1]=(int)vinfo[1]-1;
+              vatchtab[var]=vinfo;
             }
-            vatchtab[var]=vinfo;
             ReleaseVatchAddress(addr);
           }
         }
