@@ -246,11 +246,16 @@ public class Netman:ServiceGrid
       buffer[k+3]=System.Convert.ToByte((dst>>8)&mask);
 
       int node=(int)dr["node"];
-      // Node and direction are stored unmasked, and Convert.ToByte throws OverflowException for
-      // any value outside 0 to 255.
+      int dir=(int)dr["dir"];
+      // Node and direction are stored unmasked: a row with a value outside 0 to 255 stops the
+      // write before anything is sent.
+      if (node<0 || node>255 || dir<0 || dir>255)
+      {
+        MessageBox.Show(this,"Строка "+(k/8)+": узел и направление - числа от 0 до 255","Запись в контроллер");
+        return;
+      }
       buffer[k+6]=System.Convert.ToByte(node);
 
-      int dir=(int)dr["dir"];
       buffer[k+7]=System.Convert.ToByte(dir);
 
       int count=0;
@@ -412,11 +417,17 @@ public class Netman:ServiceGrid
     if (File.Exists(name))
     {
       FileStream fs=new FileStream(name,FileMode.Open);
-      datatable=new DataTable("LInks");
-      // Reads the schema that SaveSettings wrote along with the rows; the loaded table replaces
-      // the current one.
-      datatable.ReadXml(fs);
-      fs.Close();
+      try
+      {
+        datatable=new DataTable("LInks");
+        // Reads the schema that SaveSettings wrote along with the rows; the loaded table replaces
+        // the current one.
+        datatable.ReadXml(fs);
+      }
+      finally
+      {
+        fs.Close();
+      }
     }
     else
     {
