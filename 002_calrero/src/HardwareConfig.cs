@@ -429,6 +429,7 @@ namespace calrero
 			specview = new DataView( dataset.Tables["Modulespec"]);
 			specview.RowFilter = "ID = -9";
 			dataGrid1.ReadOnly = false;		// метку и комментарий модуля вводят в таблице (имя модуля ввода-вывода - нет)
+			dataview.AllowNew = false;		// строку модуля с ID и типом добавляет только кнопка "Добавить модуль"
 
 			dataGrid1.AllowNavigation = false;
 
@@ -477,7 +478,9 @@ namespace calrero
 			// Because tbNew is disabled on item 0, a Type of -1 cannot come from this button.
 			row["Type"] = comboBox1.SelectedIndex-1;
 			
+			dataGrid1.DataSource = null;	// Mono: первая строка в пустой привязанной сетке ломает ее текущую ячейку
 			table.Rows.Add(row);
+			dataGrid1.DataSource = dataview;
 		}
 
 		private void DeleteModule()
@@ -506,6 +509,10 @@ namespace calrero
 		
 		private void comboBox1_SelectedValueChanged(object sender, EventArgs e)
 		{
+			// The filter changes while the grid is unbound, which also ends an open cell's edit in the
+			// old style: on Mono that edit was ended by its column number in the new style and threw,
+			// and after an empty view the grid kept its old rows and threw on the next cell.
+			dataGrid1.DataSource = null;
 			// Shifts the combo item to a Type code, so item 0 becomes -1, which means no filter.
 			int index= comboBox1.SelectedIndex-1;
 			
@@ -520,6 +527,7 @@ namespace calrero
 				
 			}
 			
+			dataGrid1.DataSource = dataview;
 			// Slot index + 1 equals the combo item, so item 0 picks dgarray[0] and item 3 picks
 			// dgarray[3].
 			AddDataTableStyle((DataGridTableStyle)dgarray[index+1], true);

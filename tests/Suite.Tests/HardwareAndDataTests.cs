@@ -23,24 +23,22 @@ public class HardwareAndDataTests
 		{
 			ide.Menu("ПЛК,Каталог аппаратуры");
 			HardwareConfig hw = ide.Main.hwconfig;
-			((ComboBox)TrayHost.Field(hw, "comboBox1")).SelectedIndex = 3;		// Модули ввода-вывода
+			ComboBox type = (ComboBox)TrayHost.Field(hw, "comboBox1");
+			type.SelectedIndex = 3;													// Модули ввода-вывода
 			Assert.Equal(new[] { "DI-8", "DO-8" }, TrayHost.Column((DataView)hw.dataGrid1.DataSource, "Name"));
 
+			type.SelectedIndex = 4;													// Аксессуары: их нет
 			TrayHost.ToolButton(hw, 1);												// Добавить модуль
-			Rectangle label = hw.dataGrid1.GetCellBounds(2, 3);						// его метка вводится в таблице
-			TrayHost.Call(hw.dataGrid1, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, label.X + 5, label.Y + 5, 0));
-			TextBox box = ((DataGridTextBoxColumn)hw.dataGrid1.TableStyles["Modules"].GridColumnStyles["Label"]).TextBox;
-			Assert.True(box.Visible);
-			StlIde.Keys(box, "AI");
-			Message enter = Message.Create(box.Handle, 0x100, (IntPtr)(int)Keys.Return, IntPtr.Zero);
-			Assert.True(box.PreProcessMessage(ref enter));
+			Edit(hw.dataGrid1, 0, 3, "AX");											// его метка вводится в таблице
+			Click(hw.dataGrid1, 0, 4);
+			type.SelectedIndex = 0;													// Все типы, пока открыт комментарий: в их стиле два столбца
+			Edit(hw.dataGrid1, 4, 0, "AX-1");										// имя модуля вводится здесь
 			List<string> shown = Answers.To(() => TrayHost.ToolButton(hw, 0), "OK");	// Сохранить конфигурацию
 			Assert.Equal(new[] { "Конфигурация сохранена" }, shown);
 
 			DataSet saved = (DataSet)new Impex().ImportData(ExeDir.PathOf("config/Hardware.config"));
 			DataRow added = saved.Tables["Modules"].Select("ID = 5")[0];
-			Assert.Equal(2, (int)added["Type"]);
-			Assert.Equal("AI", added["Label"]);
+			Assert.Equal(new object[] { 3, "AX", "AX-1" }, new[] { added["Type"], added["Label"], added["Name"] });
 			Assert.Equal(5, saved.Tables["Modules"].Rows.Count);
 		}
 	}
@@ -286,6 +284,23 @@ public class HardwareAndDataTests
 		Rectangle c = hw.dataGrid1.GetCellBounds(row, 0);
 		TrayHost.Call(hw, "dragGrid_MouseDown", hw.dataGrid1, new MouseEventArgs(MouseButtons.Left, 1, c.X + 5, c.Y + c.Height / 2, 0));
 		return (string)TrayHost.Field(hw, "dragtext");
+	}
+
+	static void Click(DataGrid grid, int row, int col)
+	{
+		Rectangle c = grid.GetCellBounds(row, col);
+		TrayHost.Call(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, c.X + 5, c.Y + 5, 0));
+	}
+
+	/// <summary>A click on the cell, the text typed into its box and Return.</summary>
+	static void Edit(DataGrid grid, int row, int col, string text)
+	{
+		Click(grid, row, col);
+		TextBox box = ((DataGridTextBoxColumn)grid.TableStyles[0].GridColumnStyles[col]).TextBox;
+		Assert.True(box.Visible);
+		StlIde.Keys(box, text);
+		Message enter = Message.Create(box.Handle, 0x100, (IntPtr)(int)Keys.Return, IntPtr.Zero);
+		Assert.True(box.PreProcessMessage(ref enter));
 	}
 
 	/// <summary>A string dropped on the grid's cell.</summary>
