@@ -23,16 +23,22 @@ public class HardwareAndDataTests
 		{
 			ide.Menu("ПЛК,Каталог аппаратуры");
 			HardwareConfig hw = ide.Main.hwconfig;
-			((ComboBox)TrayHost.Field(hw, "comboBox1")).SelectedIndex = 3;		// Модули ввода-вывода
+			ComboBox type = (ComboBox)TrayHost.Field(hw, "comboBox1");
+			type.SelectedIndex = 3;													// Модули ввода-вывода
 			Assert.Equal(new[] { "DI-8", "DO-8" }, TrayHost.Column((DataView)hw.dataGrid1.DataSource, "Name"));
 
+			type.SelectedIndex = 4;													// Аксессуары: их нет
 			TrayHost.ToolButton(hw, 1);												// Добавить модуль
+			Edit(hw.dataGrid1, 0, 3, "AX");											// его метка вводится в таблице
+			Click(hw.dataGrid1, 0, 4);
+			type.SelectedIndex = 0;													// Все типы, пока открыт комментарий: в их стиле два столбца
+			Edit(hw.dataGrid1, 4, 0, "AX-1");										// имя модуля вводится здесь
 			List<string> shown = Answers.To(() => TrayHost.ToolButton(hw, 0), "OK");	// Сохранить конфигурацию
 			Assert.Equal(new[] { "Конфигурация сохранена" }, shown);
 
 			DataSet saved = (DataSet)new Impex().ImportData(ExeDir.PathOf("config/Hardware.config"));
 			DataRow added = saved.Tables["Modules"].Select("ID = 5")[0];
-			Assert.Equal(2, (int)added["Type"]);
+			Assert.Equal(new object[] { 3, "AX", "AX-1" }, new[] { added["Type"], added["Label"], added["Name"] });
 			Assert.Equal(5, saved.Tables["Modules"].Rows.Count);
 		}
 	}
@@ -95,6 +101,35 @@ public class HardwareAndDataTests
 	}
 
 	[Fact]
+	public void RackSlotTakesOnlyACatalogueModuleDroppedOnItsModuleCell()
+	{
+		using(IdeHost ide = new IdeHost())
+		{
+			ide.Menu("Файл,Создать");
+			ProjectExplorer p = ide.Main.project;
+			ide.Menu("ПЛК,Каталог аппаратуры");
+			HardwareTable ht = p.hdwtable;
+			DataRow slot = p.dProject.Tables["Hardware"].Select("ID = 0")[0];
+			DataTable spec = p.dProject.Tables["Hdwspec"];
+			DragEventArgs picture = new DragEventArgs(new DataObject(new Bitmap(1, 1)), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy);
+			Assert.Empty(Answers.To(() => TrayHost.Call(ht, "dataGrid1_DragOver", ht.dataGrid1, picture)));
+			Assert.Equal(DragDropEffects.None, picture.Effect);
+
+			Drop(ht, ht.dataGrid1, 0, 0, "DI-8");								// на "Номер" и на "Адрес": не модуль
+			Drop(ht, ht.dataGrid1, 0, 3, "DI-8");
+			Assert.Equal(new object[] { "", "" }, new[] { slot["Type"], slot["Address"] });
+			Drop(ht, ht.dataGrid1, 0, 1, "DI-8");
+			Assert.Equal(8, spec.Select("ID = 0").Length);
+			Drop(ht, ht.dataGrid1, 0, 1, "CPU165");								// другой модуль уносит контакты
+			Assert.Empty(spec.Select("ID = 0"));
+			Drop(ht, ht.dataGrid1, 0, 1, "DI-8");
+			Drop(ht, ht.dataGrid1, 0, 1, "Модуль ввода, 8 входов");				// текст, а не имя модуля из каталога
+			Assert.Equal(0, slot["HType"]);
+			Assert.Empty(spec.Select("ID = 0"));
+		}
+	}
+
+	[Fact]
 	public void DataBankEditedAsBytesAndDwordsGoesToThePlcAndComesBackFromItAndFromAFile()
 	{
 		string tmp = TrayHost.TempDir("hwtest-");
@@ -122,12 +157,13 @@ public class HardwareAndDataTests
 				hex.dataGrid1.CurrentCell = new DataGridCell(0, 2);
 				TrayHost.Call(hex, "dataGrid1_Click", hex.dataGrid1, EventArgs.Empty);
 				Type(hex, "12345678");
+				Type(hex, "ffffffff");
 				Assert.Equal("12345678", dv[0]["i1"]);
 
 				TrayHost.ToolButton(hex, 5);											// записать в ПЛК
-				byte[] mem = new byte[8];
-				ide.Main.hmonitor.PLCReadMemory(2048 + 4 * 4096, 8, ref mem);
-				Assert.Equal(new byte[] { 0xff, 0x0a, 0, 0, 0x78, 0x56, 0x34, 0x12 }, mem);
+				byte[] mem = new byte[12];
+				ide.Main.hmonitor.PLCReadMemory(2048 + 4 * 4096, 12, ref mem);
+				Assert.Equal(new byte[] { 0xff, 0x0a, 0, 0, 0x78, 0x56, 0x34, 0x12, 0xff, 0xff, 0xff, 0xff }, mem);
 				TrayHost.ToolButton(hex, 0);
 				TrayHost.ToolButton(hex, 4);											// прочитать из ПЛК
 				dv = (DataView)hex.dataGrid1.DataSource;
@@ -139,6 +175,8 @@ public class HardwareAndDataTests
 				Answers.To(() => TrayHost.ToolButton(hex, 1), file);
 				dv = (DataView)hex.dataGrid1.DataSource;
 				Assert.Equal(new[] { "00000aff", "12345678" }, new[] { dv[0]["i0"], dv[0]["i1"] });
+				((ComboBox)TrayHost.Field(hex, "combobase")).SelectedIndex = 1;	// 10: двойное слово от 2^31 - без знака
+				Assert.Equal("4294967295", dv[0]["i2"]);
 				ide.Main.hmonitor.DisconnectProc();
 			}
 		}
@@ -246,6 +284,23 @@ public class HardwareAndDataTests
 		Rectangle c = hw.dataGrid1.GetCellBounds(row, 0);
 		TrayHost.Call(hw, "dragGrid_MouseDown", hw.dataGrid1, new MouseEventArgs(MouseButtons.Left, 1, c.X + 5, c.Y + c.Height / 2, 0));
 		return (string)TrayHost.Field(hw, "dragtext");
+	}
+
+	static void Click(DataGrid grid, int row, int col)
+	{
+		Rectangle c = grid.GetCellBounds(row, col);
+		TrayHost.Call(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, c.X + 5, c.Y + 5, 0));
+	}
+
+	/// <summary>A click on the cell, the text typed into its box and Return.</summary>
+	static void Edit(DataGrid grid, int row, int col, string text)
+	{
+		Click(grid, row, col);
+		TextBox box = ((DataGridTextBoxColumn)grid.TableStyles[0].GridColumnStyles[col]).TextBox;
+		Assert.True(box.Visible);
+		StlIde.Keys(box, text);
+		Message enter = Message.Create(box.Handle, 0x100, (IntPtr)(int)Keys.Return, IntPtr.Zero);
+		Assert.True(box.PreProcessMessage(ref enter));
 	}
 
 	/// <summary>A string dropped on the grid's cell.</summary>
