@@ -297,14 +297,7 @@ public class StlBuildTests : IDisposable
 	{
 		using(IdeHost ide = new IdeHost())
 		{
-			ide.Main.fgtsettings.Autoserve = "Да";
-			HardwareMonitor hm = ide.Main.hmonitor;
-			using(Answers a = new Answers("yes"))
-				hm.ConnectProc("local", "8989", "симулятор", 1, 0);
-			SymbolTable st = StlIde.NewProject(ide, dir);
-			st.CreateName("", "X1", "авто", "I");
-			st.CreateName("", "Y1", "авто", "F");
-			StlIde.StlBlock(ide, new[] { "TNA", "C:X1;" }, new[] { "YON", "C:Y1;" });
+			HardwareMonitor hm = ConnectedProjectWithOneCircuit(ide);
 			Answers.To(() => StlIde.Build(ide, false));								// PROGRAM.BIN от прежней сборки
 			StlIde.AddCircuit(ide, 0, 1, new[] { "TNA", "C:X1;" }, new[] { "", "" });
 
@@ -336,16 +329,7 @@ public class StlBuildTests : IDisposable
 	{
 		using(IdeHost ide = new IdeHost())
 		{
-			ide.Main.fgtsettings.Autoserve = "Да";
-			HardwareMonitor hm = ide.Main.hmonitor;
-			using(Answers a = new Answers("yes"))
-				hm.ConnectProc("local", "8989", "симулятор", 1, 0);
-			Assert.True(hm.connected);
-			SymbolTable st = StlIde.NewProject(ide, dir);
-			st.CreateName("", "X1", "авто", "I");
-			st.CreateName("", "Y1", "авто", "F");
-			StlIde.StlBlock(ide, new[] { "TNA", "C:X1;" }, new[] { "YON", "C:Y1;" });
-
+			HardwareMonitor hm = ConnectedProjectWithOneCircuit(ide);
 			List<string> boxes;
 			using(Answers a = new Answers())
 			{
@@ -359,6 +343,21 @@ public class StlBuildTests : IDisposable
 			byte[] bin = File.ReadAllBytes(Path.Combine(dir, "PROGRAM.BIN"));
 			Assert.Equal(TrayHost.Slice(bin, 0, 12 + 384), TrayHost.Slice(plc, 0, 12 + 384));
 		}
+	}
+
+	/// <summary>The IDE connected to the local PLC, with a new project whose STL block has the circuit X1 → Y1.</summary>
+	HardwareMonitor ConnectedProjectWithOneCircuit(IdeHost ide)
+	{
+		ide.Main.fgtsettings.Autoserve = "Да";
+		HardwareMonitor hm = ide.Main.hmonitor;
+		using(Answers a = new Answers("yes"))
+			hm.ConnectProc("local", "8989", "симулятор", 1, 0);
+		Assert.True(hm.connected);
+		SymbolTable st = StlIde.NewProject(ide, dir);
+		st.CreateName("", "X1", "авто", "I");
+		st.CreateName("", "Y1", "авто", "F");
+		StlIde.StlBlock(ide, new[] { "TNA", "C:X1;" }, new[] { "YON", "C:Y1;" });
+		return hm;
 	}
 }
 
