@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
-using PMSIO60;
 namespace Channels
 {
 	/// <summary>

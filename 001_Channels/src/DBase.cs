@@ -1,4 +1,3 @@
-using PMSIO60;
 namespace Channels
 {
 	public class DBase:RBase, IBase

@@ -1,6 +1,5 @@
 using System.Drawing;
 using System.Windows.Forms;
-using PMSIO60;
 namespace Channels
 {
 	public class DCBase:DBase, IBase

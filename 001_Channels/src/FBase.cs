@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using System.Drawing;
-using PMSIO60;
 namespace Channels
 {
 	/// <summary>

@@ -3,7 +3,6 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Drawing.Printing;
-using Channels.Themes;
 using System.Collections;
 using System.ComponentModel;
 using System.IO;

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using PMSIO60;
 namespace Channels
 {
 	public class RBase:CBase,IBase

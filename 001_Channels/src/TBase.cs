@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
-using PMSIO60;
 using System.Globalization;
 
 namespace Channels
