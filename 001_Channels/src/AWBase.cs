@@ -8,7 +8,7 @@ namespace Channels
 	{
         #region AWBase: Интерфейс окна вывода значения **********************************************
 
-        #region AWBase: Интерфейс метода Serializeble
+        #region AWBase: Интерфейс метода Serializable
         public new object[] SerializeObject()
         {
             object[] so = base.SerializeObject();

@@ -4,7 +4,7 @@ namespace Channels
 	{
         #region DBase: Интерфейс генератора. ***********
 
-        #region DBase: Интерфейс Serializeble
+        #region DBase: Интерфейс Serializable
         public new object[] SerializeObject()
         {
             uc.ImageIndex = _imageidx_0;

@@ -6,7 +6,7 @@ namespace Channels
 	{
         #region DCBase Интерфейс генератора.**********************************************
 
-        #region DCBase: Интерфейс Serializeble
+        #region DCBase: Интерфейс Serializable
         public new object[] SerializeObject()
         {
             uc.ImageIndex = _imageidx_0;

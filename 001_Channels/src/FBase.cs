@@ -57,7 +57,7 @@ namespace Channels
         }
         #endregion ***************************** Тривиальные свойства
 
-        #region Serializeble
+        #region Serializable
 
         public object[] SerializeObject()
         {
@@ -129,7 +129,7 @@ namespace Channels
             if(s=="") s="HMI";
             form.CaptionText = s;
         }
-        #endregion SerializeObject *************** Serializeble
+        #endregion SerializeObject *************** Serializable
 
         #region FBase: Свойства класса 1.Интерфейс IBase *******************************************
         

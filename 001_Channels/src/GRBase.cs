@@ -9,7 +9,7 @@ namespace Channels
 	{
         #region GRBase:Interface **********************************************
 
-        #region GRBase: Interface-SeriaLizeble
+        #region GRBase: Interface-Serializable
 
         public new object[] SerializeObject()
         {

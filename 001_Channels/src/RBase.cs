@@ -4,7 +4,7 @@ namespace Channels
 {
 	public class RBase:CBase,IBase
 	{
-        #region RBase: Интерфейс метода Serializeble
+        #region RBase: Интерфейс метода Serializable
         public new object[] SerializeObject()
         {
             object[] so = base.SerializeObject();
