@@ -27,7 +27,7 @@ namespace Channels
 		public override void ShowControl()
 		{
 			bool EN = form.Interface.GetBit(_addrc);
-			if(EN == _enabl)
+			if(EN == _enalevel)
 				this.Enabled = true;
 			else 
 				this.Enabled = false;

@@ -16,7 +16,7 @@ namespace Channels
         /// <summary>
         /// Закрытый уровень управляющего сигнала разрешения 
         /// </summary>
-        protected bool _enabl=true;   // уровень разрешения
+        protected bool _enalevel=true;   // уровень разрешения
         /// <summary>
         /// Закрытая переменная, содержащая путь к файлу шаблона
         /// </summary>
@@ -29,14 +29,14 @@ namespace Channels
         ///<inheritdoc/>
         public object[] SerializeObject()
         { object []so =  base.SerializeObject();
-        so[30]=_addrc;so[31]=_enabl; so[32]=_pathr; so[33]=_patho;so[34]=_prtval;
+        so[30]=_addrc;so[31]=_enalevel; so[32]=_pathr; so[33]=_patho;so[34]=_prtval;
         return so; 
         }
         ///<inheritdoc/>
         public void DeserializeObject(object[] so)
         {
             base.DeserializeObject(so);
-            try{ _addrc = (int)so[30];_enabl=(bool)so[31]; }
+            try{ _addrc = (int)so[30];_enalevel=(bool)so[31]; }
             catch  {}
             try{ _pathr = (string)so[32];_patho=(string)so[33]; _prtval = (bool)so[34];}
             catch { }
@@ -45,7 +45,7 @@ namespace Channels
         public override void ShowControl()
         {
             bool enaval=form.Interface.GetBit(_addrc);
-            if(enaval==_enabl)Enabled=true;  // обработка интерфейса
+            if(enaval==_enalevel)Enabled=true;  // обработка интерфейса
             else Enabled=false;              // анализ условия
 
             bool oldval=this.AppValue;
@@ -85,8 +85,8 @@ namespace Channels
          ]
         public  bool EnaLevel
         { 
-            get{return _enabl; }
-            set { _enabl=value; }
+            get{return _enalevel; }
+            set { _enalevel=value; }
         }
         /// <summary>
         ///ReportTemplateFile
