@@ -11,7 +11,7 @@ namespace Channels
     /// </summary>
     public class ABase: RBase, IBase 
     {
-        private const int Apstates = 4;
+        private const int ZoneLimits = 4;
         private HatchBrush brush = new HatchBrush(HatchStyle.DarkHorizontal, Color.Gray, Color.White);
         private HatchBrush hbrush = new HatchBrush(HatchStyle.DarkVertical, Color.Gray, Color.White);
         private Pen labelpen, hlabelpen;
@@ -236,10 +236,10 @@ namespace Channels
             case "Круговая шкала": CircleScale(g,bounds);break;
             case "Горизонтальная шкала": HorizontalScale(g,bounds);break; 
             case "График": ScaledGraphics(g,bounds);break;
-            default: StandartScale(g,bounds);break;
+            default: StandardScale(g,bounds);break;
          }
         }
-        private void StandartScale(Graphics g,Rectangle bounds)
+        private void StandardScale(Graphics g,Rectangle bounds)
         {
         }
         private void ScaledGraphics(Graphics g,Rectangle bounds)
@@ -248,10 +248,10 @@ namespace Channels
           int vmaxheight=Math.Max(height-header,1);
           int vheight=Math.Max(height-header*2,1);
           int width=r.Width;
-          float[] interval=new float[Apstates];
-          float[] lsv=new float[11];
+          float[] interval=new float[ZoneLimits];
+          float[] ticks=new float[11];
          // заливка защит и предупреждений
-          for(int j=0;j<Apstates;j++)
+          for(int j=0;j<ZoneLimits;j++)
               { interval[j]=(float)_device.PercentScale[j]*vheight/100;
               if(j>0)g.FillRectangle(scalestate[j-1],
                   0,vmaxheight-interval[j-1],
@@ -261,16 +261,16 @@ namespace Channels
           StringFormat sf=new StringFormat(StringFormat.GenericDefault);
           for(int j=0;j<11;j++)
           {
-            lsv[j]=j*vheight/10;
+            ticks[j]=j*vheight/10;
             
-            g.DrawLine(hlabelpen,0,vmaxheight-lsv[j],width,vmaxheight-lsv[j]);
+            g.DrawLine(hlabelpen,0,vmaxheight-ticks[j],width,vmaxheight-ticks[j]);
             sf.Alignment=StringAlignment.Near;
 
             string s="";
             double lf=_device.PhyMin+Math.Round(j*(_device.PhyDiap/10),_device.Precision);
             s=lf.ToString();
 
-            g.DrawString(s, panel.Font, Brushes.Black, new Point(0,(vmaxheight-(int)lsv[j])), sf);
+            g.DrawString(s, panel.Font, Brushes.Black, new Point(0,(vmaxheight-(int)ticks[j])), sf);
           }
           // нанесение графика
             Pen ppen = new Pen(uc.ForeColor);
@@ -286,11 +286,11 @@ namespace Channels
         { Rectangle r=bounds;
           int height=Math.Max(r.Height,1);
           int width=r.Width;
-          float[] interval=new float[Apstates];
-          float[] lsv=new float[11];
+          float[] interval=new float[ZoneLimits];
+          float[] ticks=new float[11];
           double pval=_device.NormalizedValue()*100;
          // заливка защит и предупреждений
-          for(int j=0;j<Apstates;j++)
+          for(int j=0;j<ZoneLimits;j++)
               { interval[j]=(float)_device.PercentScale[j]*width/100;
               if(j>0)g.FillRectangle(scalestate[j-1],
                   interval[j-1],0,
@@ -300,15 +300,15 @@ namespace Channels
           StringFormat sf=new StringFormat(StringFormat.GenericDefault);
           for(int j=0;j<11;j++)
           {
-            lsv[j]=j*width/10;
-            g.DrawLine(Pens.Black,lsv[j],0,lsv[j],(height/2));
+            ticks[j]=j*width/10;
+            g.DrawLine(Pens.Black,ticks[j],0,ticks[j],(height/2));
             if(j>5)sf.Alignment=StringAlignment.Near;
             else if(j<5)sf.Alignment=StringAlignment.Far;
             else  sf.Alignment=StringAlignment.Center;
             string s="";
             double lf=_device.PhyMin+Math.Round(j*(_device.PhyDiap/10),_device.Precision);
             s=lf.ToString();
-            g.DrawString(s, panel.Font, Brushes.Black, new Point((int)lsv[j],0), sf);
+            g.DrawString(s, panel.Font, Brushes.Black, new Point((int)ticks[j],0), sf);
           }
          // показание стрелкой
             pval=_device.NormalizedValue()*width;
@@ -324,13 +324,13 @@ namespace Channels
         { Rectangle r=bounds;
           int height=Math.Max(r.Height,1);
           int width=r.Width;
-          float[] interval=new float[Apstates];
-          float[] lsv=new float[11];
+          float[] interval=new float[ZoneLimits];
+          float[] ticks=new float[11];
           double pval=_device.NormalizedValue()*100;
           int q=Math.Min(width/2,height/2)-4;  // радиус шкалы
           int p=q;
          // заливка защит и предупреждений
-          for(int j=0;j<Apstates;j++)
+          for(int j=0;j<ZoneLimits;j++)
               { interval[j]=135+(float)(_device.PercentScale[j]*2.7);
               if(j>0)g.DrawArc(new Pen(scalestate[j-1],5),
                         width/2-q,height/2-p,
@@ -342,11 +342,11 @@ namespace Channels
           StringFormat sf=new StringFormat(StringFormat.GenericDefault);
           for(int j=0;j<11;j++)
           {
-            lsv[j]=(float)((45-j*27)*0.01745329251994329509);
-            g.DrawLine(Pens.Black,width/2+(float)((q-8)*Math.Cos(lsv[j])),
-                        height/2+(float)((p-8)*Math.Sin(lsv[j])),
-                        width/2+(float)((q+2)*Math.Cos(lsv[j])),
-                        height/2+(float)((p+2)*Math.Sin(lsv[j])));
+            ticks[j]=(float)((45-j*27)*0.01745329251994329509);
+            g.DrawLine(Pens.Black,width/2+(float)((q-8)*Math.Cos(ticks[j])),
+                        height/2+(float)((p-8)*Math.Sin(ticks[j])),
+                        width/2+(float)((q+2)*Math.Cos(ticks[j])),
+                        height/2+(float)((p+2)*Math.Sin(ticks[j])));
             if(j>5)sf.Alignment=StringAlignment.Near;
             else if(j<5)sf.Alignment=StringAlignment.Far;
             else  sf.Alignment=StringAlignment.Center;
@@ -355,8 +355,8 @@ namespace Channels
             int csh=5-Math.Abs(5-j);
             s=lf.ToString();
             g.DrawString(s, panel.Font, Brushes.Black,
-                new Point(width/2+(int)((q-10+(2<<csh))*Math.Cos(lsv[j])),
-                         height/2+(int)((p-8)*Math.Sin(lsv[j]))), sf);
+                new Point(width/2+(int)((q-10+(2<<csh))*Math.Cos(ticks[j])),
+                         height/2+(int)((p-8)*Math.Sin(ticks[j]))), sf);
            }
          // показание стрелкой
            double a=(135+pval*2.7)*0.01745329251994329509;
@@ -377,13 +377,13 @@ namespace Channels
         { Rectangle r=bounds;
           int height=Math.Max(r.Height*2-16,1);
           int width=Math.Max(r.Width-4,20);
-          float[] interval=new float[Apstates];
-          float[] lsv=new float[11];
+          float[] interval=new float[ZoneLimits];
+          float[] ticks=new float[11];
           double pval=_device.NormalizedValue()*100;
           int q=Math.Min(width/2,height/2)-4;  // радиус шкалы
           int p=q;
          // заливка защит и предупреждений
-          for(int j=0;j<Apstates;j++)
+          for(int j=0;j<ZoneLimits;j++)
               { interval[j]=180+(float)(_device.PercentScale[j]*1.8);
               if(j>0)g.DrawArc(new Pen(scalestate[j-1],5),
                         width/2-q,height/2-p,
@@ -395,11 +395,11 @@ namespace Channels
           StringFormat sf=new StringFormat(StringFormat.GenericDefault);
           for(int j=0;j<11;j++)
           {
-            lsv[j]=(float)(-(j*18)*0.01745329251994329509);
-            g.DrawLine(Pens.Black,width/2+(float)((q-8)*Math.Cos(lsv[j])),
-                        height/2+(float)((p-8)*Math.Sin(lsv[j])),
-                        width/2+(float)((q+2)*Math.Cos(lsv[j])),
-                        height/2+(float)((p+2)*Math.Sin(lsv[j])));
+            ticks[j]=(float)(-(j*18)*0.01745329251994329509);
+            g.DrawLine(Pens.Black,width/2+(float)((q-8)*Math.Cos(ticks[j])),
+                        height/2+(float)((p-8)*Math.Sin(ticks[j])),
+                        width/2+(float)((q+2)*Math.Cos(ticks[j])),
+                        height/2+(float)((p+2)*Math.Sin(ticks[j])));
             if(j>5)sf.Alignment=StringAlignment.Near;
             else if(j<5)sf.Alignment=StringAlignment.Far;
             else  sf.Alignment=StringAlignment.Center;
@@ -409,8 +409,8 @@ namespace Channels
             int dlt=-Math.Abs(j-5)*2;
             s=lf.ToString();
             g.DrawString(s, panel.Font, Brushes.Black,
-                new Point(width/2+(int)((q-10+(2<<h))*Math.Cos(lsv[j])),
-                         height/2+dlt+(int)((p-8)*Math.Sin(lsv[j]))), sf);
+                new Point(width/2+(int)((q-10+(2<<h))*Math.Cos(ticks[j])),
+                         height/2+dlt+(int)((p-8)*Math.Sin(ticks[j]))), sf);
            }
          // показание стрелкой
            double a=(180+pval*1.8)*0.01745329251994329509;
