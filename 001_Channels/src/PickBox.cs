@@ -12,7 +12,7 @@ namespace Channels
 		private Color BOX_COLOR = Color.White;
 		private Control m_control;
 		private Rectangle[] lbl = new Rectangle[8];
-		private int TabIndex = -1;
+		private int handleIndex = -1;
 		private Rectangle r0 = Rectangle.Empty;
 		private Point pt0 = new Point(0,0);
 		private Rectangle outsideR = Rectangle.Empty;
@@ -125,7 +125,7 @@ namespace Channels
 					break;
 				}
 			}
-			TabIndex = i;
+			handleIndex = i;
 		}
 
 		private void lbl_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
@@ -151,7 +151,7 @@ namespace Channels
 				sx = e.X - pt0.X;
 				sy = e.Y - pt0.Y;
 
-				switch(TabIndex)
+				switch(handleIndex)
 				{
 					case 0:
 						dx = sx; 
