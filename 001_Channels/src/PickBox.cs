@@ -49,7 +49,7 @@ namespace Channels
 				m_control.Parent.Click +=new EventHandler(Parent_Click);
 			}
 			for(int i=0;i<8;i++){
-				lbl[i].Size = new Size(6,6);
+				lbl[i].Size = new Size(BOX_SIZE,BOX_SIZE);
 			}
 		}
 
@@ -110,7 +110,7 @@ namespace Channels
 			
 			for(i=0;i<8; i++){
 				lbl[i].Location = new Point(hx[i],hy[i]);
-				lbl[i].Size     = new Size(6,6);
+				lbl[i].Size     = new Size(BOX_SIZE,BOX_SIZE);
 			}
 		}
 		private void lbl_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
