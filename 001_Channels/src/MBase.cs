@@ -20,7 +20,7 @@ namespace Channels
 
 		private DataGrid dataGrid1;
 		private Rectangle crect = Rectangle.Empty;
-		private Rectangle [] rr = new Rectangle[4];
+		private Rectangle [] rr = new Rectangle[ncol];
 		private const int ncol = 4;
 		private int [] colWidth = new int[] { 70, 100, 250, 250 };
 		private Splitter splitter1;
@@ -485,7 +485,7 @@ namespace Channels
 			Font f = dataGrid1.Font;
 			int colMaxHeight = 0;
 
-			for (int i=0; i < 4; i++)
+			for (int i=0; i < ncol; i++)
 			{
 				sz = g.MeasureString(source[i], f, colWidth[i] - 10, sf);
 				int hgt = Convert.ToInt32(sz.Height + 4);
@@ -583,7 +583,7 @@ namespace Channels
 				if(printpos + cheight < bounds.Height)
 				{
 					dwidth = leftoffset + 16;
-					for (int j=0; j < 4; j++)
+					for (int j=0; j < ncol; j++)
 					{	
 						Rectangle wRec = rr[j];
 						wRec.Height = row_height;
