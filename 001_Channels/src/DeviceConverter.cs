@@ -38,13 +38,13 @@ namespace Channels
                     bool found = true;
                     for (int i = 0; i < m.Count; i++)
                     {
-                        switch (m[i].Groups["type"].Value.ToString())
+                        switch (m[i].Groups["type"].Value)
                         {
                             case "Min":
-                                scale.PhyMin = Convert.ToDouble(m[i].Groups["data"].Value.ToString());
+                                scale.PhyMin = Convert.ToDouble(m[i].Groups["data"].Value);
                                 break;
                             case "Max":
-                                scale.PhyMax = Convert.ToDouble(m[i].Groups["data"].Value.ToString());
+                                scale.PhyMax = Convert.ToDouble(m[i].Groups["data"].Value);
                                 break;
                             default:
                                 found = false;
