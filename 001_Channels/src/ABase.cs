@@ -266,9 +266,8 @@ namespace Channels
             g.DrawLine(hlabelpen,0,vmaxheight-ticks[j],width,vmaxheight-ticks[j]);
             sf.Alignment=StringAlignment.Near;
 
-            string s="";
             double lf=_device.PhyMin+Math.Round(j*(_device.PhyDiap/10),_device.Precision);
-            s=lf.ToString();
+            string s=lf.ToString();
 
             g.DrawString(s, panel.Font, Brushes.Black, new Point(0,(vmaxheight-(int)ticks[j])), sf);
           }
@@ -305,9 +304,8 @@ namespace Channels
             if(j>5)sf.Alignment=StringAlignment.Near;
             else if(j<5)sf.Alignment=StringAlignment.Far;
             else  sf.Alignment=StringAlignment.Center;
-            string s="";
             double lf=_device.PhyMin+Math.Round(j*(_device.PhyDiap/10),_device.Precision);
-            s=lf.ToString();
+            string s=lf.ToString();
             g.DrawString(s, panel.Font, Brushes.Black, new Point((int)ticks[j],0), sf);
           }
          // показание стрелкой
@@ -350,10 +348,9 @@ namespace Channels
             if(j>5)sf.Alignment=StringAlignment.Near;
             else if(j<5)sf.Alignment=StringAlignment.Far;
             else  sf.Alignment=StringAlignment.Center;
-            string s="";
             double lf=_device.PhyMin+Math.Round((10-j)*(_device.PhyDiap/10),_device.Precision);
             int csh=5-Math.Abs(5-j);
-            s=lf.ToString();
+            string s=lf.ToString();
             g.DrawString(s, panel.Font, Brushes.Black,
                 new Point(width/2+(int)((q-10+(2<<csh))*Math.Cos(ticks[j])),
                          height/2+(int)((p-8)*Math.Sin(ticks[j]))), sf);
@@ -403,11 +400,10 @@ namespace Channels
             if(j>5)sf.Alignment=StringAlignment.Near;
             else if(j<5)sf.Alignment=StringAlignment.Far;
             else  sf.Alignment=StringAlignment.Center;
-            string s="";
             double lf=_device.PhyMin+Math.Round((10-j)*(_device.PhyDiap/10),_device.Precision);
             int h=5-Math.Abs(5-j);
             int dlt=-Math.Abs(j-5)*2;
-            s=lf.ToString();
+            string s=lf.ToString();
             g.DrawString(s, panel.Font, Brushes.Black,
                 new Point(width/2+(int)((q-10+(2<<h))*Math.Cos(ticks[j])),
                          height/2+dlt+(int)((p-8)*Math.Sin(ticks[j]))), sf);

@@ -14,8 +14,7 @@ namespace Channels
 		public object[] SerializeObject()
 		{
 			uc.ImageIndex = _imageidx_0;
-			object [] o = base.SerializeObject();
-			return o;
+			return base.SerializeObject();
 		}
 
 		public void DeserializeObject(object[] so)

@@ -112,12 +112,9 @@ namespace Channels
             try {form.ImageList.ImageSize = 
             (System.Drawing.Size) so[30]; }catch{}
 
-            ImageListStreamer ils;
-
             try
             {
-             ils = (ImageListStreamer)so[28];
-             form.ImageList.ImageStream = ils;
+             form.ImageList.ImageStream = (ImageListStreamer)so[28];
              }catch{}
             try
             {

@@ -61,7 +61,6 @@ namespace Channels
             if (sync == 1)
             {
                 dt1 = dt2 = DateTime.Now;
-                dts1 = "";
                 dts1 = dt1.ToString("T", datetimeformat);
             }
             if (sync == 2)
