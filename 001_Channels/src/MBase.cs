@@ -175,13 +175,13 @@ namespace Channels
 			ts1.MappingName = "DATAEVENTS";
 			ts1.ReadOnly = true;
 			ts1.AllowSorting = false;
-			DataGridColumnStyle boolCol = new UneditableBox();
-			boolCol.MappingName = "DATA";
-			boolCol.HeaderText = "Сообщение";
-			boolCol.Width = 350;
-			boolCol.ReadOnly = true;
+			DataGridColumnStyle messageCol = new UneditableBox();
+			messageCol.MappingName = "DATA";
+			messageCol.HeaderText = "Сообщение";
+			messageCol.Width = 350;
+			messageCol.ReadOnly = true;
 			this.dataGrid1.TableStyles.Add(ts1);
-			ts1.GridColumnStyles.Add(boolCol);
+			ts1.GridColumnStyles.Add(messageCol);
 
 			uc.Controls.Add(this.dataGrid1);
 			uc.Resize +=new EventHandler(uc_Resize);
