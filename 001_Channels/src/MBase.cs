@@ -471,7 +471,7 @@ namespace Channels
 			pgHeight = e.MarginBounds.Height;
 			pgWidth = e.MarginBounds.Width;
             PaintEventArgs pea = new PaintEventArgs(e.Graphics, new Rectangle(new Point(0,0),new Size(psd.PageSettings.PaperSize.Width,psd.PageSettings.PaperSize.Height)));
-			bool result = PrintSymbols(
+			bool result = PrintMessageRows(
 				e.Graphics, 
 				new Rectangle(new Point((int)leftMargin, (int)topMargin), new Size((int)pgWidth, (int)pgHeight - 10)),
 				printpos);
@@ -500,7 +500,7 @@ namespace Channels
 			prow = 0;
 		}
 
-		public bool PrintSymbols(Graphics g, Rectangle bounds, int printpos)
+		public bool PrintMessageRows(Graphics g, Rectangle bounds, int printpos)
 		{
 			DataView dv = this.dataview;
 			topoffset = bounds.Top;
