@@ -34,7 +34,7 @@ namespace Channels
 		static Pen specpen = new Pen(PickBox.specbr,6);
 		private bool dragging;
 		private Cursor oldCursor;
-		private bool wired;
+		private bool selected;
 		private int dx;
 
 		public PickBox(Control c)
@@ -53,25 +53,25 @@ namespace Channels
 			}
 		}
 
-		public bool isWired{
+		public bool isSelected{
 			get{
-				return wired;
+				return selected;
 			}
 		}
 		public void WireControl(Control ctl)
 		{
 			ctl.Click +=new EventHandler(SelectControl);
 		}
-		public void ForceWire(object sender)
+		public void ForceSelect(object sender)
 		{
-			wired = true;
+			selected = true;
 			MoveHandles();
 			oldCursor = m_control.Cursor;
 			m_control.Cursor = Cursors.SizeAll;
 		}
 		private void SelectControl(object sender, EventArgs e)
 		{
-			ForceWire(sender);
+			ForceSelect(sender);
 		}
 		private void Parent_Click(object sender, EventArgs e)
 		{
@@ -83,7 +83,7 @@ namespace Channels
 				HideHandles();
 				m_control.Cursor = oldCursor;
 			}
-			wired = false;
+			selected = false;
 			m_control.Refresh();
 		}
 		private void ShowHandles()
@@ -137,7 +137,7 @@ namespace Channels
 			}
 			int dx = 0,dw=0;
 			int dy = 0,dh=0;
-			if(!wired){
+			if(!selected){
 				return;
 			}
 			int i=0;
@@ -219,13 +219,13 @@ namespace Channels
 			dragging = false;
 			SnapToGrid();
 			MoveHandles();
-			wired = true;
+			selected = true;
 			m_control.Refresh();
 		}
 
 		private void m_control_Paint(object sender, PaintEventArgs e)
 		{
-			if(wired){
+			if(selected){
 				e.Graphics.FillRectangle(specbr,e.ClipRectangle);
 				for(int i=0;i<8; i++){
 					e.Graphics.DrawRectangle(System.Drawing.Pens.Black,lbl[i]);
