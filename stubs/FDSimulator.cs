@@ -169,7 +169,7 @@ namespace calrero
 			return Write(program, buffer, size, plcaddr);
 		}
 
-		public bool PlcWritePrоject(byte[] buffer, int size, int plcaddr)
+		public bool PlcWriteProject(byte[] buffer, int size, int plcaddr)
 		{
 			return Write(program, buffer, size, plcaddr);
 		}

@@ -177,9 +177,9 @@ namespace FSim
             return fds.PlcWriteProgram(buffer, size, plcaddr);
         }
 
-        public bool PlcWritePrоject(byte[] buffer, int size, int plcaddr) {
+        public bool PlcWriteProject(byte[] buffer, int size, int plcaddr) {
             
-            return fds.PlcWritePrоject(buffer, size, plcaddr);
+            return fds.PlcWriteProject(buffer, size, plcaddr);
         }
 
         public bool Upload()
