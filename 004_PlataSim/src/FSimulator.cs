@@ -3,7 +3,6 @@ using System.Data;
 using System.Windows.Forms;
 using calrero;
 using Channels;
-using Trayserv;
 
 namespace FSim
 {
