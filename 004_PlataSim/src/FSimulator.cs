@@ -50,7 +50,7 @@ namespace FSim
 
        
 
-        #region Metods
+        #region Methods
 
         public string GetControllerType()
         {
