@@ -192,9 +192,7 @@ namespace FSim
 
         public bool GetBit(int addr)
         {
-            bool result = true;
-            result =  NetPlc.GetBit(addr);
-            return result;
+            return NetPlc.GetBit(addr);
         }
 
         public void SetBit(int addr,bool bit)
@@ -204,9 +202,7 @@ namespace FSim
 
         public int GetWord(int addr)
         {
-            int result = 0;
-            result = NetPlc.GetWord(addr);
-            return result;
+            return NetPlc.GetWord(addr);
         }
 
         public void SetWord(int addr,int w)
@@ -216,9 +212,7 @@ namespace FSim
 
         public int GetByte(int addr)
         {
-            int result = 0;
-            result =  NetPlc.GetByte(addr);
-            return result;
+            return NetPlc.GetByte(addr);
         }
 
         public void SetByte(int addr,int w)
@@ -228,9 +222,7 @@ namespace FSim
 
         public int GetScanTime()
         {
-            int result = 0;
-            result = NetPlc.GetScans();
-            return result;
+            return NetPlc.GetScans();
         }
 
         public DataTable GetCurrentMessages(string dt)
