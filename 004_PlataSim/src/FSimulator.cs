@@ -36,7 +36,7 @@ namespace FSim
         public short SetNode
         {
             get { return (short)fds.SetNode; }
-            set { fds.SetNode = (int)value; }
+            set { fds.SetNode = value; }
         }
 
         public int SetInterface(int itype) {
