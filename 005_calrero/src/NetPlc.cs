@@ -865,13 +865,13 @@ namespace calrero
 
 		public static int COP(byte opcode)
 		{
-			int copua=opcode>>3;
-			if (copua<=0xF||copua==29||copua==30)
+			int cop=opcode>>3;
+			if (cop<=0xF||cop==29||cop==30)
 			{
-				return copua;
+				return cop;
 			}
-			copua&=28;
-			switch (copua)
+			cop&=28;
+			switch (cop)
 			{
 				case 0x10:
 				case 0x14:
@@ -880,7 +880,7 @@ namespace calrero
 				default:
 					return -1; 
 			}
-			return copua;
+			return cop;
 		}
 
 	}
