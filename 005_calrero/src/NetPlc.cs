@@ -47,7 +47,7 @@ namespace calrero
 		private static int IP=0;
 		private static bool cresult=true;
 		private static int oplen;
-		private static int ored;
+		private static int orresult;
 
 		private static int currnode=0;
 
@@ -317,7 +317,7 @@ namespace calrero
 			{
 				Seconds=sec;
 				IP=0;
-				ored=-1;
+				orresult=-1;
 				cresult=true;
 				int rescop;
 				byte cop;
@@ -342,7 +342,7 @@ namespace calrero
 
 		private static void EndOfCircuit()
 		{
-			ored=-1;
+			orresult=-1;
 			cresult=true;
 		}
 
@@ -362,20 +362,20 @@ namespace calrero
 					cresult&=!GetContact(GetIO(IP));
 					break;
 				case 0x03:    //lORNO
-					if (ored==-1) ored=0;
-					if (GetContact(GetIO(IP))) ored|=1;
+					if (orresult==-1) orresult=0;
+					if (GetContact(GetIO(IP))) orresult|=1;
 					break;
 				case 0x04:    //lORNC
-					if (ored==-1) ored=0;
-					if (!GetContact(GetIO(IP))) ored|=1;
+					if (orresult==-1) orresult=0;
+					if (!GetContact(GetIO(IP))) orresult|=1;
 					break;
 				case 0x05:    //lORENDNO
-					if (GetContact(GetIO(IP))) ored|=1;
-					cresult&=(ored==1);
+					if (GetContact(GetIO(IP))) orresult|=1;
+					cresult&=(orresult==1);
 					break;
 				case 0x06:    //lORENDNC
-					if (!GetContact(GetIO(IP))) ored|=1;
-					cresult&=(ored==1);
+					if (!GetContact(GetIO(IP))) orresult|=1;
+					cresult&=(orresult==1);
 					break;
 
 				case 0x07:    //lLDBIT
