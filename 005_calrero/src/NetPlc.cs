@@ -330,7 +330,7 @@ namespace calrero
 						oplen=OpLength[rescop];
 					else
 						oplen=2;
-					bool res=Docop(rescop);
+					bool res=DoCop(rescop);
 					if (!res) break;
 					IP+=oplen;
 				}		
@@ -346,7 +346,7 @@ namespace calrero
 			cresult=true;
 		}
 
-		private static bool Docop(int cop)
+		private static bool DoCop(int cop)
 		{
 
 			int param;
