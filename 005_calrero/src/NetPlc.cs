@@ -189,9 +189,7 @@ namespace calrero
 		{
 			DataRowView rw=dataview.AddNew();
 			rw.BeginEdit();
-			UInt64 wearray=0;
-			wearray=((UInt64)group<<48)+((UInt64)mes<<32)+((UInt64)GetPackedDT()<<16);
-			rw["DATA"]=wearray;
+			rw["DATA"]=((UInt64)group<<48)+((UInt64)mes<<32)+((UInt64)GetPackedDT()<<16);
 			rw.EndEdit();
 
 		}
@@ -503,8 +501,7 @@ namespace calrero
 			int bank=(memaddr>>1)& 0xF800;
 			
 			int addr=memaddr&0x7FF;
-			int res=bank+addr;
-			return res;
+			return bank+addr;
 		}
 
 		private static int AddrPlc2Sim(int memaddr,ref int reg)
@@ -519,8 +516,7 @@ namespace calrero
 			int bank=(memaddr>>1)& 0xF800;
 			
 			int addr=memaddr&0x7FF;
-			int res=bank+addr;
-			return res;
+			return bank+addr;
 		}
 		
 		public static bool NREAD(int n,int s,int d,int r)
@@ -837,8 +833,7 @@ namespace calrero
 
 		private static int GetByteDirect(int ip)
 		{
-			int val=_Memory[2][ip];
-			return val;
+			return _Memory[2][ip];
 		}
 
 		private static void SetByteDirect(int ip,int val)
