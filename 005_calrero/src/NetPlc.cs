@@ -796,7 +796,7 @@ namespace calrero
 		{
 			int i=AddrBanked(adr);
 			_Memory[1][i]=(byte)(v&0xFF);
-			_Memory[1][i+1]=(byte)(((int)v>>8)&0xFF);
+			_Memory[1][i+1]=(byte)((v>>8)&0xFF);
 		}
 
 		public static int GetWord(int adr)
