@@ -18,7 +18,7 @@ namespace calrero
 		private int			_nsynct;			
 		private bool		_ndebug;			
 		private string		_hmiload;
-		private string		_hmiris;
+		private string		_hmiremote;
 		private int			_hmislide;
 		private string		_interface;
 		private DataTable	_plclist;
@@ -206,10 +206,10 @@ namespace calrero
 		[Category("5.HMI")]
 		public string HmiRemoteServer
 		{
-			get { return _hmiris; }
+			get { return _hmiremote; }
 			set 
 			{
-				_hmiris = value;
+				_hmiremote = value;
 				changed = true;
 			}
 		}
@@ -230,7 +230,7 @@ namespace calrero
 			_ndebug		= false;			
 			_savestate	= false;			
 			_hmiload	= "";			
-			_hmiris		= "";
+			_hmiremote	= "";
 			_hmislide	= 0;
 			_interface	= "RS232";
 			CreatePlcList();
@@ -285,7 +285,7 @@ namespace calrero
 			res[8] = _ndebug;
 			res[9] = _netload;
 			res[10] = _interface;
-			res[11] = _hmiris;
+			res[11] = _hmiremote;
 
 			return res;
 		}
@@ -313,8 +313,8 @@ namespace calrero
 			} 
 			catch {}
 
-			_hmiris = "";
-			try {_hmiris = (string)so[11];} catch { _hmiris = ""; }
+			_hmiremote = "";
+			try {_hmiremote = (string)so[11];} catch { _hmiremote = ""; }
 		}
 	}
 }
