@@ -395,12 +395,12 @@ namespace calrero
 							fds.SetNode=Convert.ToInt16(i);
 							fds.Start(false);
 							log+=string.Format(" ctr {0}",i.ToString());
-							buf=(byte[])ctr.Read(i,0);
+							buf=ctr.Read(i,0);
 							fds.PlcWriteIO(buf,256,0);
-							buf=(byte[])ctr.Read(i,1);
+							buf=ctr.Read(i,1);
 							fds.PlcWriteMem(buf,16384,0);
 							log+=Convert.ToString(buf[0],16)+" "+Convert.ToString(buf[1],16);
-							buf=(byte[])ctr.Read(i,2);
+							buf=ctr.Read(i,2);
 							fds.PlcWriteProgram(buf,16384,0);
 						}
 					}
