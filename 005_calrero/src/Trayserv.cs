@@ -47,7 +47,6 @@ namespace calrero
 			InitializeComponent();
 			timer1.Stop();
 			timer2.Stop();
-			DateTime value=DateTime.Now;
 			nas = new NetAccessServ();
 			FDSimulator.trs = this;
 			fds.SetMode = false;
@@ -67,15 +66,12 @@ namespace calrero
 		private void ReadDeviceTypes()
 		{
 			MeasuringDevices.CreateData();
-			DataTable dt=null;
-			dt=this.ReadDataTableFromFile("devices.datatable");
+			DataTable dt=this.ReadDataTableFromFile("devices.datatable");
 			if(dt!=null)
 				MeasuringDevices.DeviceTypes=dt;
-			dt=null;
 			dt=this.ReadDataTableFromFile("messages.datatable");
 			if(dt!=null)
 				MeasuringDevices.Messages=dt;
-			dt=null;
 			dt=this.ReadDataTableFromFile("groups.datatable");
 			if(dt!=null)
 				MeasuringDevices.Groups=dt;
@@ -288,7 +284,6 @@ namespace calrero
 				{
 					FileStream fs=new FileStream(path,FileMode.Open);
 					BinaryReader br=new BinaryReader(fs);
-					buffer=new byte[16384];
 					buffer=br.ReadBytes(16384);
 					fs.Close();
 					NetPlc.PLCWriteBytes(1,buffer,buffer.Length,0);
@@ -341,7 +336,7 @@ namespace calrero
 			string path;
 			path=Path.Combine(Path.GetDirectoryName(Application.ExecutablePath),settingsfile);
 			Impex imp=new Impex();
-			string str=imp.ExportData(srvsettings.SerializeObject(),path);
+			imp.ExportData(srvsettings.SerializeObject(),path);
 			imp=null;
 		}
 
@@ -371,7 +366,7 @@ namespace calrero
 			string path;
 			path=Path.Combine(Path.GetDirectoryName(Application.ExecutablePath),statefile);
 			Impex imp=new Impex();
-			string str=imp.ExportData(ctr,path);
+			imp.ExportData(ctr,path);
 			imp=null;
 		}
 	
