@@ -607,7 +607,7 @@ namespace calrero
 					if (Scans%s==d) result=true; else result=false;
 					SetContact(coil+1,result);
 					break;
-				case 50:		//если - Бaльше
+				case 50:		//если - Больше
 					result=false;
 					try
 					{
