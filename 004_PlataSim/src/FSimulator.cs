@@ -3,7 +3,6 @@ using System.Data;
 using System.Windows.Forms;
 using calrero;
 using Channels;
-using Trayserv;
 
 namespace FSim
 {
@@ -37,7 +36,7 @@ namespace FSim
         public short SetNode
         {
             get { return (short)fds.SetNode; }
-            set { fds.SetNode = (int)value; }
+            set { fds.SetNode = value; }
         }
 
         public int SetInterface(int itype) {
@@ -51,7 +50,7 @@ namespace FSim
 
        
 
-        #region Metods
+        #region Methods
 
         public string GetControllerType()
         {
@@ -177,9 +176,9 @@ namespace FSim
             return fds.PlcWriteProgram(buffer, size, plcaddr);
         }
 
-        public bool PlcWritePrоject(byte[] buffer, int size, int plcaddr) {
+        public bool PlcWriteProject(byte[] buffer, int size, int plcaddr) {
             
-            return fds.PlcWritePrоject(buffer, size, plcaddr);
+            return fds.PlcWriteProject(buffer, size, plcaddr);
         }
 
         public bool Upload()
@@ -193,9 +192,7 @@ namespace FSim
 
         public bool GetBit(int addr)
         {
-            bool result = true;
-            result =  NetPlc.GetBit(addr);
-            return result;
+            return NetPlc.GetBit(addr);
         }
 
         public void SetBit(int addr,bool bit)
@@ -205,9 +202,7 @@ namespace FSim
 
         public int GetWord(int addr)
         {
-            int result = 0;
-            result = NetPlc.GetWord(addr);
-            return result;
+            return NetPlc.GetWord(addr);
         }
 
         public void SetWord(int addr,int w)
@@ -217,9 +212,7 @@ namespace FSim
 
         public int GetByte(int addr)
         {
-            int result = 0;
-            result =  NetPlc.GetByte(addr);
-            return result;
+            return NetPlc.GetByte(addr);
         }
 
         public void SetByte(int addr,int w)
@@ -229,9 +222,7 @@ namespace FSim
 
         public int GetScanTime()
         {
-            int result = 0;
-            result = NetPlc.GetScans();
-            return result;
+            return NetPlc.GetScans();
         }
 
         public DataTable GetCurrentMessages(string dt)

@@ -47,7 +47,7 @@ namespace calrero
 		private static int IP=0;
 		private static bool cresult=true;
 		private static int oplen;
-		private static int ored;
+		private static int orresult;
 
 		private static int currnode=0;
 
@@ -189,9 +189,7 @@ namespace calrero
 		{
 			DataRowView rw=dataview.AddNew();
 			rw.BeginEdit();
-			UInt64 wearray=0;
-			wearray=((UInt64)group<<48)+((UInt64)mes<<32)+((UInt64)GetPackedDT()<<16);
-			rw["DATA"]=wearray;
+			rw["DATA"]=((UInt64)group<<48)+((UInt64)mes<<32)+((UInt64)GetPackedDT()<<16);
 			rw.EndEdit();
 
 		}
@@ -317,7 +315,7 @@ namespace calrero
 			{
 				Seconds=sec;
 				IP=0;
-				ored=-1;
+				orresult=-1;
 				cresult=true;
 				int rescop;
 				byte cop;
@@ -330,7 +328,7 @@ namespace calrero
 						oplen=OpLength[rescop];
 					else
 						oplen=2;
-					bool res=Docop(rescop);
+					bool res=DoCop(rescop);
 					if (!res) break;
 					IP+=oplen;
 				}		
@@ -342,11 +340,11 @@ namespace calrero
 
 		private static void EndOfCircuit()
 		{
-			ored=-1;
+			orresult=-1;
 			cresult=true;
 		}
 
-		private static bool Docop(int cop)
+		private static bool DoCop(int cop)
 		{
 
 			int param;
@@ -362,20 +360,20 @@ namespace calrero
 					cresult&=!GetContact(GetIO(IP));
 					break;
 				case 0x03:    //lORNO
-					if (ored==-1) ored=0;
-					if (GetContact(GetIO(IP))) ored|=1;
+					if (orresult==-1) orresult=0;
+					if (GetContact(GetIO(IP))) orresult|=1;
 					break;
 				case 0x04:    //lORNC
-					if (ored==-1) ored=0;
-					if (!GetContact(GetIO(IP))) ored|=1;
+					if (orresult==-1) orresult=0;
+					if (!GetContact(GetIO(IP))) orresult|=1;
 					break;
 				case 0x05:    //lORENDNO
-					if (GetContact(GetIO(IP))) ored|=1;
-					cresult&=(ored==1);
+					if (GetContact(GetIO(IP))) orresult|=1;
+					cresult&=(orresult==1);
 					break;
 				case 0x06:    //lORENDNC
-					if (!GetContact(GetIO(IP))) ored|=1;
-					cresult&=(ored==1);
+					if (!GetContact(GetIO(IP))) orresult|=1;
+					cresult&=(orresult==1);
 					break;
 
 				case 0x07:    //lLDBIT
@@ -503,8 +501,7 @@ namespace calrero
 			int bank=(memaddr>>1)& 0xF800;
 			
 			int addr=memaddr&0x7FF;
-			int res=bank+addr;
-			return res;
+			return bank+addr;
 		}
 
 		private static int AddrPlc2Sim(int memaddr,ref int reg)
@@ -519,8 +516,7 @@ namespace calrero
 			int bank=(memaddr>>1)& 0xF800;
 			
 			int addr=memaddr&0x7FF;
-			int res=bank+addr;
-			return res;
+			return bank+addr;
 		}
 		
 		public static bool NREAD(int n,int s,int d,int r)
@@ -611,7 +607,7 @@ namespace calrero
 					if (Scans%s==d) result=true; else result=false;
 					SetContact(coil+1,result);
 					break;
-				case 50:		//если - Бaльше
+				case 50:		//если - Больше
 					result=false;
 					try
 					{
@@ -800,7 +796,7 @@ namespace calrero
 		{
 			int i=AddrBanked(adr);
 			_Memory[1][i]=(byte)(v&0xFF);
-			_Memory[1][i+1]=(byte)(((int)v>>8)&0xFF);
+			_Memory[1][i+1]=(byte)((v>>8)&0xFF);
 		}
 
 		public static int GetWord(int adr)
@@ -837,8 +833,7 @@ namespace calrero
 
 		private static int GetByteDirect(int ip)
 		{
-			int val=_Memory[2][ip];
-			return val;
+			return _Memory[2][ip];
 		}
 
 		private static void SetByteDirect(int ip,int val)
@@ -865,13 +860,13 @@ namespace calrero
 
 		public static int COP(byte opcode)
 		{
-			int copua=opcode>>3;
-			if (copua<=0xF||copua==29||copua==30)
+			int cop=opcode>>3;
+			if (cop<=0xF||cop==29||cop==30)
 			{
-				return copua;
+				return cop;
 			}
-			copua&=28;
-			switch (copua)
+			cop&=28;
+			switch (cop)
 			{
 				case 0x10:
 				case 0x14:
@@ -880,7 +875,7 @@ namespace calrero
 				default:
 					return -1; 
 			}
-			return copua;
+			return cop;
 		}
 
 	}
