@@ -351,13 +351,13 @@ namespace calrero
 			// startcol and startrow are the pos post preceding combo that jumps will build from
 			// steal startrow to get current row for or operator
 		{
-			bool isYobol = (mnemonic == "JMN");
-			bool isNoYobol = isYobol || (mnemonic == "JMY");
+			bool isJmn = (mnemonic == "JMN");
+			bool isJump = isJmn || (mnemonic == "JMY");
 			string mylab = "";
 			string to = "";
 			Dpoint fm = new Dpoint();
 
-			if (isNoYobol) {
+			if (isJump) {
 				to = GetDestination((string)stlview[pos]["Contact"]);
 				AddReference(to);
 				fm.Jmpto = to;
@@ -370,7 +370,7 @@ namespace calrero
 				// Set up to resolve if possible
 				mylab = (string)stlview[pos+1]["Label"];
 				if (!Referred(mylab)) { // no one needs me
-					if (isYobol) { // vertical from here to where we were
+					if (isJmn) { // vertical from here to where we were
 						LineVert(startrow, row, startcol, ladview);
 						// continue from here
 						startcol = col;
@@ -439,8 +439,8 @@ namespace calrero
 			for (int i=0;i<temps.Count;i++) {
 				a.Remove(temps[i]);
 			}
-			if (isNoYobol) {
-				if (isYobol) { // get from the previous pos to here, but reset to model
+			if (isJump) {
+				if (isJmn) { // get from the previous pos to here, but reset to model
 					startcol = col;
 					row = startrow = tempRow;
 				}
