@@ -298,15 +298,15 @@ namespace calrero
 
             for (int x = c0; x <= cx; x++)
             {
-                string haz = (string)d[row]["i" + (x - 1).ToString()];
-                int val = Convert.ToInt32(haz.Substring(1, 2), 10);
+                string cval = (string)d[row]["i" + (x - 1).ToString()];
+                int val = Convert.ToInt32(cval.Substring(1, 2), 10);
                 if (val < 20)
                 {
                     val |= 1;
                     if (x < cx)
                         val |= 4;
 
-                    d[row]["i" + (x - 1).ToString()] = "%" + val.ToString().PadLeft(2, '0') + haz.Substring(3);
+                    d[row]["i" + (x - 1).ToString()] = "%" + val.ToString().PadLeft(2, '0') + cval.Substring(3);
                 }
             }
 
