@@ -360,7 +360,7 @@ namespace calrero
 		private void SetParamDescription(string f, string iotype)
 		{
 			string vartype = iotype + " параметр.";
-			string vancode = "";
+			string valuedescr = "";
 			string bits = "";
 			
 			if (f.Length==2)
@@ -369,19 +369,19 @@ namespace calrero
 				switch(bits)
 				{
 					case "M":
-						vancode = "Символическое имя области памяти (типы I,F,M - в зависимости от типа команды).";
+						valuedescr = "Символическое имя области памяти (типы I,F,M - в зависимости от типа команды).";
 						break;
 					case "O":
-						vancode = "Число в восьмеричной системе.";
+						valuedescr = "Число в восьмеричной системе.";
 						break;
 					case "D":
-						vancode = "Число в десятичной системе 5 знаков.";
+						valuedescr = "Число в десятичной системе 5 знаков.";
 						break;
 					case "B":
-						vancode="Число в десятичной системе 4 знака.";
+						valuedescr="Число в десятичной системе 4 знака.";
 						break;
 				}
-				vartype = vartype + "\n\r" + vancode;
+				vartype = vartype + "\n\r" + valuedescr;
 			}
 			
 			if (f.Length>0)
@@ -433,21 +433,21 @@ namespace calrero
 			DataView dv = new DataView(dataset.Tables["SymbolTable"]);
 			dv.Sort = "Name";
 			string srcname = var.Substring(1);
-			string vancode = "";
+			string symtype = "";
 			int IO;
 			switch (vtype)
 			{
 				case "!":
-					vancode = "I";
+					symtype = "I";
 					break;
 				case "?":
-					vancode = "F";
+					symtype = "F";
 					break;
 				case "@":
-					vancode = "M";
+					symtype = "M";
 					break;
 				case ":":
-					vancode = "L";
+					symtype = "L";
 					break;
 				default:
 					srcname = var;
@@ -460,19 +460,19 @@ namespace calrero
 			if (ind==-1)
 			{
 				if (opcode == 30) IO = 2;
-				AddToSymbolTable(srcname, vancode, IO);
+				AddToSymbolTable(srcname, symtype, IO);
 				//create n-texts for FON
 				if (opcode>30 && par == 0)
 				{
 					for(int i=0; i<funcbits.Length;i++)
 					{
-						AddToSymbolTable(srcname+"["+(i+1).ToString()+"]", vancode, IO);
+						AddToSymbolTable(srcname+"["+(i+1).ToString()+"]", symtype, IO);
 					}
 				}
 			}
 			else
 			{
-				if (opcode>29 && vancode == "I")
+				if (opcode>29 && symtype == "I")
 				{
 					dv[ind]["IO"] = 2;
 				}
