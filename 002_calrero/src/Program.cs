@@ -212,7 +212,7 @@ namespace calrero
 			editors.Clear();
 		}
 
-		public void ShowEditors()
+		public void ShowLog()
 		{
 			MessageBox.Show(logstr);
 		}
