@@ -161,7 +161,7 @@ namespace calrero
 			this.Layout+=new LayoutEventHandler(Program_Layout);
 
 			tbox.Visible=false;
-			tbox.KeyUp+=new KeyEventHandler(tbox_KeyDown); // Mono: нажатие Enter забирает сетка (DataGrid.ProcessKeyPreview)
+			tbox.KeyUp+=new KeyEventHandler(tbox_KeyUp); // Mono: нажатие Enter забирает сетка (DataGrid.ProcessKeyPreview)
 			tbox.Leave+=new EventHandler(tbox_Leave);
 			tbox.BorderStyle=BorderStyle.None;
 			tbox.Multiline=true;
@@ -2091,7 +2091,7 @@ namespace calrero
 			AutoSizeGrid();
 		}
 
-		private void tbox_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
+		private void tbox_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
 			if (e.KeyCode==Keys.Escape)
 			{
