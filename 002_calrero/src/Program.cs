@@ -562,24 +562,24 @@ namespace calrero
 		{
 			System.Data.DataRowView drv;
 			string blklabel="";
-			string bkltype="";
+			string blktype="";
 			int blknum=0;
 			int pos=CurrentBlockRow;
 			if (pos<0) return;
 			drv=dataview[pos];
 
-			bkltype=(string)drv["Type"];
+			blktype=(string)drv["Type"];
 			blklabel=(string)drv["Label"];
 			blknum=(int)drv["Block"];
 			ChangeBlockType();
 
-			Editor ed=FindDocument(bkltype + ":" + blklabel);
+			Editor ed=FindDocument(blktype + ":" + blklabel);
 			if (ed!=null)
 			{
 				ed.Show(instance.dockPanel);
 				return;
 			}
-			switch (bkltype)
+			switch (blktype)
 			{
 				case "Stl":
 					StlEditor sled=new StlEditor(this,dataset,"Stl",blknum,blklabel,project);
@@ -1942,11 +1942,11 @@ namespace calrero
 		private void ConvertTo(string dsttype)
 		{
 			System.Data.DataRowView drv;
-			string btype;
+			string bname;
 			int pos=CurrentBlockRow;
 			if (pos<0) return;
 			drv=dataview[pos];
-			btype=(string)drv["Label"];
+			bname=(string)drv["Label"];
 			int block=(int)drv["Block"];
 			if (!dataset.Tables.Contains("lad"))
 			{
@@ -1960,7 +1960,7 @@ namespace calrero
 			}
 			int elements=0;
 			// Mono: сетка открытого редактора блока зависает, когда под ней удаляют и добавляют все строки блока; на время преобразования отвязываем
-			Editor ed=FindDocument(dsttype + ":" + btype);
+			Editor ed=FindDocument(dsttype + ":" + bname);
 			object src=(ed==null) ? null : ed.dataGrid1.DataSource;
 			if (ed!=null) ed.dataGrid1.DataSource=null;
 			if (dsttype=="Lad")
@@ -2201,7 +2201,7 @@ namespace calrero
 
 		public void PrintProgram()
 		{
-			bool onscreen=(Control.ModifierKeys & Keys.Shift)==Keys.Shift;
+			bool toprinter=(Control.ModifierKeys & Keys.Shift)==Keys.Shift;
 			if (this.printblocks==null || this.printblocks.Length!=dataview.Count)
 			{
 				this.printblocks=new bool[dataview.Count];
@@ -2237,7 +2237,7 @@ namespace calrero
 			if (dr!=DialogResult.OK) return;
 		
 			pd.PrintPage+=new PrintPageEventHandler(this.pd_PrintPage);
-			if (onscreen)
+			if (toprinter)
 			{
 				printchapter=0;
 				pagenumber=0;
@@ -2592,12 +2592,12 @@ namespace calrero
 		{
 			srcresult=false;
 
-			int znach=findprog.Find(block);
-			if (znach==-1) return false;
+			int pos=findprog.Find(block);
+			if (pos==-1) return false;
 			int col=0;
-			string bname=(string)findprog[znach]["Label"];
-			int bels=(int)findprog[znach]["Elements"];
-			string btype=(string)findprog[znach]["Type"];
+			string bname=(string)findprog[pos]["Label"];
+			int bels=(int)findprog[pos]["Elements"];
+			string btype=(string)findprog[pos]["Type"];
 			if (columnpos==-1)
 			{
 				findview=new System.Data.DataView(dataset.Tables[btype]);
