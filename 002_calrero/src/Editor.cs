@@ -712,7 +712,7 @@ namespace calrero
 			SelectCircuit(circ);
 			DataView dv = (DataView)dataGrid1.DataSource;
 
-			int rn = dv.Find(new object[] { (int)CurrBlock, (int)CurrCircuit, 0 });
+			int rn = dv.Find(new object[] { CurrBlock, CurrCircuit, 0 });
 			if (rn < 0) return;
 			try
 			{
@@ -741,7 +741,7 @@ namespace calrero
 		{
 			bool changed = false;
 			// запоминаем изменения ТГ
-			if ((object)program != null)
+			if (program != null)
 			{
 				if (chcircs == null)
 				{

@@ -1752,13 +1752,13 @@ namespace calrero
 						errbuild=true;
 					}
 					bblock[orgaddr+2]=(byte)pfun;
-					bblock[orgaddr+3]=(byte)(0);
+					bblock[orgaddr+3]=0;
 					if (!timers.Contains(contname)) timers.Add(contname,orgaddr+3);
 				}
 				// FON
 				if (oplength==10)
 				{
-					bblock[orgaddr+2]=(byte)(0);
+					bblock[orgaddr+2]=0;
 					bblock[orgaddr+3]=(byte)pfun;
 					bblock[orgaddr+4]=(byte)(valpS >> 8);
 					bblock[orgaddr+5]=(byte)(valpS & 255);
@@ -2084,7 +2084,7 @@ namespace calrero
 			if (save)
 			{
 				System.Data.DataView src=(System.Data.DataView)dataGrid1.DataSource;
-				src[erow][ecol]=(string)tbox.Text;
+				src[erow][ecol]=tbox.Text;
 				project.IsModified=true;
 			}
 			editing=false;

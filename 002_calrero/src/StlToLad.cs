@@ -57,7 +57,7 @@ namespace calrero
 			cCount = -1;	// a block with no source rows has no circuit: the ladder stays empty
 			if (stlview.Count > 0)
 			{
-				DataRowView drv = (DataRowView)stlview[stlview.Count - 1];
+				DataRowView drv = stlview[stlview.Count - 1];
 				cCount = (int) drv["Circuit"];
 			}
 			ladview = new DataView(l);
