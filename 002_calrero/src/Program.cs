@@ -1649,28 +1649,28 @@ namespace calrero
 					MatchCollection matches=regex.Matches(symdat);
 					for (int i=0;i<matches.Count;i++)
 					{
-						if (matches[i].Groups["type"].Value.ToString()=="C") contname=matches[i].Groups["data"].Value.ToString();
-						if (matches[i].Groups["type"].Value.ToString()=="N") 
+						if (matches[i].Groups["type"].Value=="C") contname=matches[i].Groups["data"].Value;
+						if (matches[i].Groups["type"].Value=="N") 
 						{
 							try
 							{
-								pfun=System.Convert.ToInt32(matches[i].Groups["data"].Value.ToString());
+								pfun=System.Convert.ToInt32(matches[i].Groups["data"].Value);
 							}
 							catch
 							{
 								System.Windows.Forms.MessageBox.Show("Неверный номер функции. Блок:" + block.ToString() + " Цепь:" + circuit.ToString(),"Ошибка");
-								ow.DbgWriteLine("Неверный номер функции. Блок:" + block.ToString() + " Цепь:" + circuit.ToString()+"Параметр N:" + matches[i].Groups["data"].Value.ToString());
+								ow.DbgWriteLine("Неверный номер функции. Блок:" + block.ToString() + " Цепь:" + circuit.ToString()+"Параметр N:" + matches[i].Groups["data"].Value);
 							}
 							ow.DbgWriteLine("Параметр N:"+pfun.ToString());
 						}
-						if (matches[i].Groups["type"].Value.ToString()=="F") 
+						if (matches[i].Groups["type"].Value=="F") 
 						{
 							ow.WriteLine("!!! Недопустимый параметр F:");
-							pfun=System.Convert.ToInt32(matches[i].Groups["data"].Value.ToString());
+							pfun=System.Convert.ToInt32(matches[i].Groups["data"].Value);
 						}
-						if (matches[i].Groups["type"].Value.ToString()=="S") pS=matches[i].Groups["data"].Value.ToString();
-						if (matches[i].Groups["type"].Value.ToString()=="D") pD=matches[i].Groups["data"].Value.ToString();
-						if (matches[i].Groups["type"].Value.ToString()=="R") pR=matches[i].Groups["data"].Value.ToString();
+						if (matches[i].Groups["type"].Value=="S") pS=matches[i].Groups["data"].Value;
+						if (matches[i].Groups["type"].Value=="D") pD=matches[i].Groups["data"].Value;
+						if (matches[i].Groups["type"].Value=="R") pR=matches[i].Groups["data"].Value;
 					}	
 					if (opparams.Substring(0,1)=="L")
 					{
@@ -2431,22 +2431,22 @@ namespace calrero
 			MatchCollection matches=regex.Matches(source.Substring(3));
 			for (int i=0;i<matches.Count;i++)
 			{
-				switch(matches[i].Groups["type"].Value.ToString())
+				switch(matches[i].Groups["type"].Value)
 				{
 					case "C":
-						ladso[0]=lads[0]=matches[i].Groups["data"].Value.ToString();
+						ladso[0]=lads[0]=matches[i].Groups["data"].Value;
 						break;
 					case "N":
-						ladso[1]=lads[1]=matches[i].Groups["data"].Value.ToString();
+						ladso[1]=lads[1]=matches[i].Groups["data"].Value;
 						break;
 					case "S":
-						ladso[2]=lads[2]=matches[i].Groups["data"].Value.ToString();
+						ladso[2]=lads[2]=matches[i].Groups["data"].Value;
 						break;
 					case "D":
-						ladso[3]=lads[3]=matches[i].Groups["data"].Value.ToString();
+						ladso[3]=lads[3]=matches[i].Groups["data"].Value;
 						break;
 					case "R":
-						ladso[4]=lads[4]=matches[i].Groups["data"].Value.ToString();
+						ladso[4]=lads[4]=matches[i].Groups["data"].Value;
 						break;
 				}
 			}

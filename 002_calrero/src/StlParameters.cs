@@ -285,14 +285,14 @@ namespace calrero
 
 				for(int i=0;i<mc.Count;i++)
 				{
-					switch(mc[i].Groups["type"].Value.ToString())
+					switch(mc[i].Groups["type"].Value)
 						{
-						case "C": pc = mc[i].Groups["data"].Value.ToString(); break;
-						case "N": pn = mc[i].Groups["data"].Value.ToString(); break;
-						case "F": pn = mc[i].Groups["data"].Value.ToString(); break;
-						case "S": ps = mc[i].Groups["data"].Value.ToString(); break;
-						case "D": pd = mc[i].Groups["data"].Value.ToString(); break;
-						case "R": pr = mc[i].Groups["data"].Value.ToString(); break;
+						case "C": pc = mc[i].Groups["data"].Value; break;
+						case "N": pn = mc[i].Groups["data"].Value; break;
+						case "F": pn = mc[i].Groups["data"].Value; break;
+						case "S": ps = mc[i].Groups["data"].Value; break;
+						case "D": pd = mc[i].Groups["data"].Value; break;
+						case "R": pr = mc[i].Groups["data"].Value; break;
 						default: break;
 					}
 				}
