@@ -1054,7 +1054,7 @@ namespace calrero
 
 			for (int i=0;i<dvHdwt.Count;i++)
 			{
-				int aaddr=-1;aaddr=(int)dvHdwt[i]["Address"];
+				int aaddr=(int)dvHdwt[i]["Address"];
 
 				int inppos=dvSymtabinp.Find(aaddr);
 				if (inppos>-1)
@@ -1355,7 +1355,6 @@ namespace calrero
 					string.Format(" [{0:d} {0:t}]\n\r",DateTime.Now).PadRight(384,' ');
 				byte[] ph=unicode.GetBytes(progh);
 
-				int l=Math.Min(ph.Length,384);
 				for (int i=0;i<384;i++)
 				{
 					bblock[orgaddr+i]=ph[i];
@@ -1839,9 +1838,7 @@ namespace calrero
 				dv.Sort="Fn";
 				int pos=dv.Find(nfun);
 				
-				string descr="";
-
-				descr=(string)dv[pos]["Inparams0"];
+				string descr=(string)dv[pos]["Inparams0"];
 				if (descr.Length>1 && descr.Substring(0,1)==par)
 				{
 					return descr.Substring(1);

@@ -424,8 +424,7 @@ public class StlEditor : Editor
     protected override System.Drawing.Size GetPreferredSize(
       System.Drawing.Graphics g, object Value)
     {
-      Size sz = new Size(CellH, CellW);
-      return sz;
+      return new Size(CellH, CellW);
     }
     // Paint function does not paint the control
     protected override void Paint(Graphics g , Rectangle Bounds,

@@ -276,8 +276,7 @@ namespace calrero
 			}
 
 			//read dgrid parameter data
-			string r = "";
-			r = (string)dataGrid1[row,4];
+			string r = (string)dataGrid1[row,4];
 			if(r.Length > 0)
 			{
 				Regex reg1 = new Regex("(?<type>\\w+):(?<data>[^;]+);");

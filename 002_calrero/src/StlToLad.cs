@@ -38,7 +38,6 @@ namespace calrero
 			ladview = new DataView(dt);
 			ladview.RowFilter = "Block=" + blk.ToString();
 			ladview.Sort = "Block,Circuit,Number";
-			int n = ladview.Count;
 			while (ladview.Count > 0) { 
 				ladview.Delete(0);
 			}
@@ -104,7 +103,6 @@ namespace calrero
 					" AND Number > -1";
 				ladview.Sort = "Block,Circuit ASC";
                 
-				int n = ladview.Count;
 				ladview[0]["Comment"] = "";
 				ladview[0]["i0"] = "%05 ";
 				for (int j=1;j<=maxlads;j++) {

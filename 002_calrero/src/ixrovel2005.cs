@@ -341,7 +341,6 @@ namespace calrero
         {
             dt.Clear();
             DataTable lad = this.dt.Clone();
-            DataTable st = this.st;
             DataView ds = new DataView(st);
             DataView dv = new DataView(lad);
             ArrayList jLines = new ArrayList();
@@ -377,7 +376,6 @@ namespace calrero
 
                 dv.RowFilter = "Block = " + blk.ToString() + "AND Circuit = " + ci.ToString();
                 dv.Sort = "Block,Circuit ASC";
-                int dvc = dv.Count;
                 dv[0]["Comment"] = header;
                 dv[0]["i0"] = "%05 A:" + ds[0]["Addr"];
                 for (int i = 1; i < maxlads; i++)
