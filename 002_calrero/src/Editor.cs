@@ -672,8 +672,8 @@ namespace calrero
 					if ((int)dv[i]["Number"] == 0 && docname.StartsWith("Lad"))
 					{
 						// conditional LADDER header row
-						int newHeight = 48;
-						string pron = dataGrid1[i, 64].ToString();
+						int newHeight = ladheight;
+						string pron = dataGrid1[i, maxlads].ToString();
 
 						switch (pron.Substring(1, 2))
 						{

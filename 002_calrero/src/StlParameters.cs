@@ -772,7 +772,7 @@ namespace calrero
 				listBoxC.Location = t.Location;
 				listBoxC.Text = t.Text;
 				int i = listBoxC.Items.Count+1;
-				if(i >7) i = 7;
+				if(i >listsize) i = listsize;
 				int j = i*listBoxC.ItemHeight;
 				listBoxC.Height = j;
 				if (t.Top > dataGrid1.Height-j-t.Height-20)
