@@ -290,7 +290,7 @@ namespace calrero
 			Label3.TextAlign = ContentAlignment.MiddleRight;
 			Label3.Visible = false;
 
-			// place number specifierr combobox
+			// place number specifier combobox
 			comboBox3.Size = new System.Drawing.Size(50, toolBar1.Height);
 			comboBox3.Dock = DockStyle.Right;
 			comboBox3.Visible = false;

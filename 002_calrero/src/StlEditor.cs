@@ -440,7 +440,7 @@ public class StlEditor : Editor
       CurrencyManager Source, int RowNum, bool AlignToRight)
     {
     }
-    // This is the virtual paint function that is called to drawthe cell
+    // This is the virtual paint function that is called to draw the cell
     protected override void Paint(Graphics g , 
       Rectangle Bounds,
       CurrencyManager Source, int RowNum, 

@@ -116,7 +116,7 @@ namespace calrero
 				int row = 1; // 1 based current cell
 				bool lastcommand = false;	// cross checking for command nest correctness  
 				string error = "";		// error message
-				bool erTest = false;	// condition triggered erorr
+				bool erTest = false;	// condition triggered error
 				labels = new string[200]; // holds jump destinations
 				szlabels = 0;
 				for (int j=0;j<stlview.Count;j++) {
@@ -345,7 +345,7 @@ namespace calrero
 			ref int startcol, ref int startrow, 
 			ref int orow, ref int endrow) 
 			// a holds the pending jumps, pos is the stl code pos
-			// col and row are the current posotion in the ladder w and h
+			// col and row are the current position in the ladder w and h
 			// startcol and startrow are the pos post preceding combo that jumps will build from
 			// steal startrow to get current row for or operator
 		{
