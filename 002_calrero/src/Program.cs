@@ -841,7 +841,9 @@ namespace calrero
 					{
 						findblocks.Add((int)findprog[i]["Block"]);
 					}
-					break;case 3:
+					break;
+
+				case 3:
 					break;
 			}
 			string s="";

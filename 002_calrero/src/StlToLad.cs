@@ -419,7 +419,7 @@ namespace calrero
 				Dpoint dp = (Dpoint)temps[i];
 				if (dp.Opcode == "JMY") {
 					if (i==temps.Count-1) {
-						tempRow = dp. Row;
+						tempRow = dp.Row;
 					}
 					LineHoriz(dp.Row,dp.Col,maxcol,ladview);
 					startrow = dp.sRow;
