@@ -290,7 +290,7 @@ namespace calrero
 			Label3.TextAlign = ContentAlignment.MiddleRight;
 			Label3.Visible = false;
 
-			// place number specifierr combobox
+			// place number specifier combobox
 			comboBox3.Size = new System.Drawing.Size(50, toolBar1.Height);
 			comboBox3.Dock = DockStyle.Right;
 			comboBox3.Visible = false;
@@ -672,8 +672,8 @@ namespace calrero
 					if ((int)dv[i]["Number"] == 0 && docname.StartsWith("Lad"))
 					{
 						// conditional LADDER header row
-						int newHeight = 48;
-						string pron = dataGrid1[i, 64].ToString();
+						int newHeight = ladheight;
+						string pron = dataGrid1[i, maxlads].ToString();
 
 						switch (pron.Substring(1, 2))
 						{
@@ -712,7 +712,7 @@ namespace calrero
 			SelectCircuit(circ);
 			DataView dv = (DataView)dataGrid1.DataSource;
 
-			int rn = dv.Find(new object[] { (int)CurrBlock, (int)CurrCircuit, 0 });
+			int rn = dv.Find(new object[] { CurrBlock, CurrCircuit, 0 });
 			if (rn < 0) return;
 			try
 			{
@@ -741,7 +741,7 @@ namespace calrero
 		{
 			bool changed = false;
 			// запоминаем изменения ТГ
-			if ((object)program != null)
+			if (program != null)
 			{
 				if (chcircs == null)
 				{

@@ -161,7 +161,7 @@ namespace calrero
 			this.Layout+=new LayoutEventHandler(Program_Layout);
 
 			tbox.Visible=false;
-			tbox.KeyUp+=new KeyEventHandler(tbox_KeyDown); // Mono: нажатие Enter забирает сетка (DataGrid.ProcessKeyPreview)
+			tbox.KeyUp+=new KeyEventHandler(tbox_KeyUp); // Mono: нажатие Enter забирает сетка (DataGrid.ProcessKeyPreview)
 			tbox.Leave+=new EventHandler(tbox_Leave);
 			tbox.BorderStyle=BorderStyle.None;
 			tbox.Multiline=true;
@@ -212,7 +212,7 @@ namespace calrero
 			editors.Clear();
 		}
 
-		public void ShowEditors()
+		public void ShowLog()
 		{
 			MessageBox.Show(logstr);
 		}
@@ -562,24 +562,24 @@ namespace calrero
 		{
 			System.Data.DataRowView drv;
 			string blklabel="";
-			string bkltype="";
+			string blktype="";
 			int blknum=0;
 			int pos=CurrentBlockRow;
 			if (pos<0) return;
 			drv=dataview[pos];
 
-			bkltype=(string)drv["Type"];
+			blktype=(string)drv["Type"];
 			blklabel=(string)drv["Label"];
 			blknum=(int)drv["Block"];
 			ChangeBlockType();
 
-			Editor ed=FindDocument(bkltype + ":" + blklabel);
+			Editor ed=FindDocument(blktype + ":" + blklabel);
 			if (ed!=null)
 			{
 				ed.Show(instance.dockPanel);
 				return;
 			}
-			switch (bkltype)
+			switch (blktype)
 			{
 				case "Stl":
 					StlEditor sled=new StlEditor(this,dataset,"Stl",blknum,blklabel,project);
@@ -841,7 +841,9 @@ namespace calrero
 					{
 						findblocks.Add((int)findprog[i]["Block"]);
 					}
-					break;case 3:
+					break;
+
+				case 3:
 					break;
 			}
 			string s="";
@@ -1054,7 +1056,7 @@ namespace calrero
 
 			for (int i=0;i<dvHdwt.Count;i++)
 			{
-				int aaddr=-1;aaddr=(int)dvHdwt[i]["Address"];
+				int aaddr=(int)dvHdwt[i]["Address"];
 
 				int inppos=dvSymtabinp.Find(aaddr);
 				if (inppos>-1)
@@ -1355,7 +1357,6 @@ namespace calrero
 					string.Format(" [{0:d} {0:t}]\n\r",DateTime.Now).PadRight(384,' ');
 				byte[] ph=unicode.GetBytes(progh);
 
-				int l=Math.Min(ph.Length,384);
 				for (int i=0;i<384;i++)
 				{
 					bblock[orgaddr+i]=ph[i];
@@ -1649,28 +1650,28 @@ namespace calrero
 					MatchCollection matches=regex.Matches(symdat);
 					for (int i=0;i<matches.Count;i++)
 					{
-						if (matches[i].Groups["type"].Value.ToString()=="C") contname=matches[i].Groups["data"].Value.ToString();
-						if (matches[i].Groups["type"].Value.ToString()=="N") 
+						if (matches[i].Groups["type"].Value=="C") contname=matches[i].Groups["data"].Value;
+						if (matches[i].Groups["type"].Value=="N") 
 						{
 							try
 							{
-								pfun=System.Convert.ToInt32(matches[i].Groups["data"].Value.ToString());
+								pfun=System.Convert.ToInt32(matches[i].Groups["data"].Value);
 							}
 							catch
 							{
 								System.Windows.Forms.MessageBox.Show("Неверный номер функции. Блок:" + block.ToString() + " Цепь:" + circuit.ToString(),"Ошибка");
-								ow.DbgWriteLine("Неверный номер функции. Блок:" + block.ToString() + " Цепь:" + circuit.ToString()+"Параметр N:" + matches[i].Groups["data"].Value.ToString());
+								ow.DbgWriteLine("Неверный номер функции. Блок:" + block.ToString() + " Цепь:" + circuit.ToString()+"Параметр N:" + matches[i].Groups["data"].Value);
 							}
 							ow.DbgWriteLine("Параметр N:"+pfun.ToString());
 						}
-						if (matches[i].Groups["type"].Value.ToString()=="F") 
+						if (matches[i].Groups["type"].Value=="F") 
 						{
 							ow.WriteLine("!!! Недопустимый параметр F:");
-							pfun=System.Convert.ToInt32(matches[i].Groups["data"].Value.ToString());
+							pfun=System.Convert.ToInt32(matches[i].Groups["data"].Value);
 						}
-						if (matches[i].Groups["type"].Value.ToString()=="S") pS=matches[i].Groups["data"].Value.ToString();
-						if (matches[i].Groups["type"].Value.ToString()=="D") pD=matches[i].Groups["data"].Value.ToString();
-						if (matches[i].Groups["type"].Value.ToString()=="R") pR=matches[i].Groups["data"].Value.ToString();
+						if (matches[i].Groups["type"].Value=="S") pS=matches[i].Groups["data"].Value;
+						if (matches[i].Groups["type"].Value=="D") pD=matches[i].Groups["data"].Value;
+						if (matches[i].Groups["type"].Value=="R") pR=matches[i].Groups["data"].Value;
 					}	
 					if (opparams.Substring(0,1)=="L")
 					{
@@ -1752,13 +1753,13 @@ namespace calrero
 						errbuild=true;
 					}
 					bblock[orgaddr+2]=(byte)pfun;
-					bblock[orgaddr+3]=(byte)(0);
+					bblock[orgaddr+3]=0;
 					if (!timers.Contains(contname)) timers.Add(contname,orgaddr+3);
 				}
 				// FON
 				if (oplength==10)
 				{
-					bblock[orgaddr+2]=(byte)(0);
+					bblock[orgaddr+2]=0;
 					bblock[orgaddr+3]=(byte)pfun;
 					bblock[orgaddr+4]=(byte)(valpS >> 8);
 					bblock[orgaddr+5]=(byte)(valpS & 255);
@@ -1839,9 +1840,7 @@ namespace calrero
 				dv.Sort="Fn";
 				int pos=dv.Find(nfun);
 				
-				string descr="";
-
-				descr=(string)dv[pos]["Inparams0"];
+				string descr=(string)dv[pos]["Inparams0"];
 				if (descr.Length>1 && descr.Substring(0,1)==par)
 				{
 					return descr.Substring(1);
@@ -1942,11 +1941,11 @@ namespace calrero
 		private void ConvertTo(string dsttype)
 		{
 			System.Data.DataRowView drv;
-			string btype;
+			string bname;
 			int pos=CurrentBlockRow;
 			if (pos<0) return;
 			drv=dataview[pos];
-			btype=(string)drv["Label"];
+			bname=(string)drv["Label"];
 			int block=(int)drv["Block"];
 			if (!dataset.Tables.Contains("lad"))
 			{
@@ -1960,7 +1959,7 @@ namespace calrero
 			}
 			int elements=0;
 			// Mono: сетка открытого редактора блока зависает, когда под ней удаляют и добавляют все строки блока; на время преобразования отвязываем
-			Editor ed=FindDocument(dsttype + ":" + btype);
+			Editor ed=FindDocument(dsttype + ":" + bname);
 			object src=(ed==null) ? null : ed.dataGrid1.DataSource;
 			if (ed!=null) ed.dataGrid1.DataSource=null;
 			if (dsttype=="Lad")
@@ -2084,14 +2083,14 @@ namespace calrero
 			if (save)
 			{
 				System.Data.DataView src=(System.Data.DataView)dataGrid1.DataSource;
-				src[erow][ecol]=(string)tbox.Text;
+				src[erow][ecol]=tbox.Text;
 				project.IsModified=true;
 			}
 			editing=false;
 			AutoSizeGrid();
 		}
 
-		private void tbox_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
+		private void tbox_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
 			if (e.KeyCode==Keys.Escape)
 			{
@@ -2201,7 +2200,7 @@ namespace calrero
 
 		public void PrintProgram()
 		{
-			bool onscreen=(Control.ModifierKeys & Keys.Shift)==Keys.Shift;
+			bool toprinter=(Control.ModifierKeys & Keys.Shift)==Keys.Shift;
 			if (this.printblocks==null || this.printblocks.Length!=dataview.Count)
 			{
 				this.printblocks=new bool[dataview.Count];
@@ -2237,7 +2236,7 @@ namespace calrero
 			if (dr!=DialogResult.OK) return;
 		
 			pd.PrintPage+=new PrintPageEventHandler(this.pd_PrintPage);
-			if (onscreen)
+			if (toprinter)
 			{
 				printchapter=0;
 				pagenumber=0;
@@ -2431,22 +2430,22 @@ namespace calrero
 			MatchCollection matches=regex.Matches(source.Substring(3));
 			for (int i=0;i<matches.Count;i++)
 			{
-				switch(matches[i].Groups["type"].Value.ToString())
+				switch(matches[i].Groups["type"].Value)
 				{
 					case "C":
-						ladso[0]=lads[0]=matches[i].Groups["data"].Value.ToString();
+						ladso[0]=lads[0]=matches[i].Groups["data"].Value;
 						break;
 					case "N":
-						ladso[1]=lads[1]=matches[i].Groups["data"].Value.ToString();
+						ladso[1]=lads[1]=matches[i].Groups["data"].Value;
 						break;
 					case "S":
-						ladso[2]=lads[2]=matches[i].Groups["data"].Value.ToString();
+						ladso[2]=lads[2]=matches[i].Groups["data"].Value;
 						break;
 					case "D":
-						ladso[3]=lads[3]=matches[i].Groups["data"].Value.ToString();
+						ladso[3]=lads[3]=matches[i].Groups["data"].Value;
 						break;
 					case "R":
-						ladso[4]=lads[4]=matches[i].Groups["data"].Value.ToString();
+						ladso[4]=lads[4]=matches[i].Groups["data"].Value;
 						break;
 				}
 			}
@@ -2592,12 +2591,12 @@ namespace calrero
 		{
 			srcresult=false;
 
-			int znach=findprog.Find(block);
-			if (znach==-1) return false;
+			int pos=findprog.Find(block);
+			if (pos==-1) return false;
 			int col=0;
-			string bname=(string)findprog[znach]["Label"];
-			int bels=(int)findprog[znach]["Elements"];
-			string btype=(string)findprog[znach]["Type"];
+			string bname=(string)findprog[pos]["Label"];
+			int bels=(int)findprog[pos]["Elements"];
+			string btype=(string)findprog[pos]["Type"];
 			if (columnpos==-1)
 			{
 				findview=new System.Data.DataView(dataset.Tables[btype]);

@@ -276,8 +276,7 @@ namespace calrero
 			}
 
 			//read dgrid parameter data
-			string r = "";
-			r = (string)dataGrid1[row,4];
+			string r = (string)dataGrid1[row,4];
 			if(r.Length > 0)
 			{
 				Regex reg1 = new Regex("(?<type>\\w+):(?<data>[^;]+);");
@@ -285,14 +284,14 @@ namespace calrero
 
 				for(int i=0;i<mc.Count;i++)
 				{
-					switch(mc[i].Groups["type"].Value.ToString())
+					switch(mc[i].Groups["type"].Value)
 						{
-						case "C": pc = mc[i].Groups["data"].Value.ToString(); break;
-						case "N": pn = mc[i].Groups["data"].Value.ToString(); break;
-						case "F": pn = mc[i].Groups["data"].Value.ToString(); break;
-						case "S": ps = mc[i].Groups["data"].Value.ToString(); break;
-						case "D": pd = mc[i].Groups["data"].Value.ToString(); break;
-						case "R": pr = mc[i].Groups["data"].Value.ToString(); break;
+						case "C": pc = mc[i].Groups["data"].Value; break;
+						case "N": pn = mc[i].Groups["data"].Value; break;
+						case "F": pn = mc[i].Groups["data"].Value; break;
+						case "S": ps = mc[i].Groups["data"].Value; break;
+						case "D": pd = mc[i].Groups["data"].Value; break;
+						case "R": pr = mc[i].Groups["data"].Value; break;
 						default: break;
 					}
 				}
@@ -360,7 +359,7 @@ namespace calrero
 		private void SetParamDescription(string f, string iotype)
 		{
 			string vartype = iotype + " параметр.";
-			string vancode = "";
+			string valuedescr = "";
 			string bits = "";
 			
 			if (f.Length==2)
@@ -369,19 +368,19 @@ namespace calrero
 				switch(bits)
 				{
 					case "M":
-						vancode = "Символическое имя области памяти (типы I,F,M - в зависимости от типа команды).";
+						valuedescr = "Символическое имя области памяти (типы I,F,M - в зависимости от типа команды).";
 						break;
 					case "O":
-						vancode = "Число в восьмеричной системе.";
+						valuedescr = "Число в восьмеричной системе.";
 						break;
 					case "D":
-						vancode = "Число в десятичной системе 5 знаков.";
+						valuedescr = "Число в десятичной системе 5 знаков.";
 						break;
 					case "B":
-						vancode="Число в десятичной системе 4 знака.";
+						valuedescr="Число в десятичной системе 4 знака.";
 						break;
 				}
-				vartype = vartype + "\n\r" + vancode;
+				vartype = vartype + "\n\r" + valuedescr;
 			}
 			
 			if (f.Length>0)
@@ -433,21 +432,21 @@ namespace calrero
 			DataView dv = new DataView(dataset.Tables["SymbolTable"]);
 			dv.Sort = "Name";
 			string srcname = var.Substring(1);
-			string vancode = "";
+			string symtype = "";
 			int IO;
 			switch (vtype)
 			{
 				case "!":
-					vancode = "I";
+					symtype = "I";
 					break;
 				case "?":
-					vancode = "F";
+					symtype = "F";
 					break;
 				case "@":
-					vancode = "M";
+					symtype = "M";
 					break;
 				case ":":
-					vancode = "L";
+					symtype = "L";
 					break;
 				default:
 					srcname = var;
@@ -460,19 +459,19 @@ namespace calrero
 			if (ind==-1)
 			{
 				if (opcode == 30) IO = 2;
-				AddToSymbolTable(srcname, vancode, IO);
+				AddToSymbolTable(srcname, symtype, IO);
 				//create n-texts for FON
 				if (opcode>30 && par == 0)
 				{
 					for(int i=0; i<funcbits.Length;i++)
 					{
-						AddToSymbolTable(srcname+"["+(i+1).ToString()+"]", vancode, IO);
+						AddToSymbolTable(srcname+"["+(i+1).ToString()+"]", symtype, IO);
 					}
 				}
 			}
 			else
 			{
-				if (opcode>29 && vancode == "I")
+				if (opcode>29 && symtype == "I")
 				{
 					dv[ind]["IO"] = 2;
 				}
@@ -773,7 +772,7 @@ namespace calrero
 				listBoxC.Location = t.Location;
 				listBoxC.Text = t.Text;
 				int i = listBoxC.Items.Count+1;
-				if(i >7) i = 7;
+				if(i >listsize) i = listsize;
 				int j = i*listBoxC.ItemHeight;
 				listBoxC.Height = j;
 				if (t.Top > dataGrid1.Height-j-t.Height-20)

@@ -38,7 +38,6 @@ namespace calrero
 			ladview = new DataView(dt);
 			ladview.RowFilter = "Block=" + blk.ToString();
 			ladview.Sort = "Block,Circuit,Number";
-			int n = ladview.Count;
 			while (ladview.Count > 0) { 
 				ladview.Delete(0);
 			}
@@ -57,7 +56,7 @@ namespace calrero
 			cCount = -1;	// a block with no source rows has no circuit: the ladder stays empty
 			if (stlview.Count > 0)
 			{
-				DataRowView drv = (DataRowView)stlview[stlview.Count - 1];
+				DataRowView drv = stlview[stlview.Count - 1];
 				cCount = (int) drv["Circuit"];
 			}
 			ladview = new DataView(l);
@@ -104,7 +103,6 @@ namespace calrero
 					" AND Number > -1";
 				ladview.Sort = "Block,Circuit ASC";
                 
-				int n = ladview.Count;
 				ladview[0]["Comment"] = "";
 				ladview[0]["i0"] = "%05 ";
 				for (int j=1;j<=maxlads;j++) {
@@ -118,7 +116,7 @@ namespace calrero
 				int row = 1; // 1 based current cell
 				bool lastcommand = false;	// cross checking for command nest correctness  
 				string error = "";		// error message
-				bool erTest = false;	// condition triggered erorr
+				bool erTest = false;	// condition triggered error
 				labels = new string[200]; // holds jump destinations
 				szlabels = 0;
 				for (int j=0;j<stlview.Count;j++) {
@@ -347,17 +345,17 @@ namespace calrero
 			ref int startcol, ref int startrow, 
 			ref int orow, ref int endrow) 
 			// a holds the pending jumps, pos is the stl code pos
-			// col and row are the current posotion in the ladder w and h
+			// col and row are the current position in the ladder w and h
 			// startcol and startrow are the pos post preceding combo that jumps will build from
 			// steal startrow to get current row for or operator
 		{
-			bool isYobol = (mnemonic == "JMN");
-			bool isNoYobol = isYobol || (mnemonic == "JMY");
+			bool isJmn = (mnemonic == "JMN");
+			bool isJump = isJmn || (mnemonic == "JMY");
 			string mylab = "";
 			string to = "";
 			Dpoint fm = new Dpoint();
 
-			if (isNoYobol) {
+			if (isJump) {
 				to = GetDestination((string)stlview[pos]["Contact"]);
 				AddReference(to);
 				fm.Jmpto = to;
@@ -370,7 +368,7 @@ namespace calrero
 				// Set up to resolve if possible
 				mylab = (string)stlview[pos+1]["Label"];
 				if (!Referred(mylab)) { // no one needs me
-					if (isYobol) { // vertical from here to where we were
+					if (isJmn) { // vertical from here to where we were
 						LineVert(startrow, row, startcol, ladview);
 						// continue from here
 						startcol = col;
@@ -421,7 +419,7 @@ namespace calrero
 				Dpoint dp = (Dpoint)temps[i];
 				if (dp.Opcode == "JMY") {
 					if (i==temps.Count-1) {
-						tempRow = dp. Row;
+						tempRow = dp.Row;
 					}
 					LineHoriz(dp.Row,dp.Col,maxcol,ladview);
 					startrow = dp.sRow;
@@ -439,8 +437,8 @@ namespace calrero
 			for (int i=0;i<temps.Count;i++) {
 				a.Remove(temps[i]);
 			}
-			if (isNoYobol) {
-				if (isYobol) { // get from the previous pos to here, but reset to model
+			if (isJump) {
+				if (isJmn) { // get from the previous pos to here, but reset to model
 					startcol = col;
 					row = startrow = tempRow;
 				}

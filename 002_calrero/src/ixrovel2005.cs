@@ -298,15 +298,15 @@ namespace calrero
 
             for (int x = c0; x <= cx; x++)
             {
-                string haz = (string)d[row]["i" + (x - 1).ToString()];
-                int val = Convert.ToInt32(haz.Substring(1, 2), 10);
+                string cval = (string)d[row]["i" + (x - 1).ToString()];
+                int val = Convert.ToInt32(cval.Substring(1, 2), 10);
                 if (val < 20)
                 {
                     val |= 1;
                     if (x < cx)
                         val |= 4;
 
-                    d[row]["i" + (x - 1).ToString()] = "%" + val.ToString().PadLeft(2, '0') + haz.Substring(3);
+                    d[row]["i" + (x - 1).ToString()] = "%" + val.ToString().PadLeft(2, '0') + cval.Substring(3);
                 }
             }
 
@@ -341,7 +341,6 @@ namespace calrero
         {
             dt.Clear();
             DataTable lad = this.dt.Clone();
-            DataTable st = this.st;
             DataView ds = new DataView(st);
             DataView dv = new DataView(lad);
             ArrayList jLines = new ArrayList();
@@ -377,7 +376,6 @@ namespace calrero
 
                 dv.RowFilter = "Block = " + blk.ToString() + "AND Circuit = " + ci.ToString();
                 dv.Sort = "Block,Circuit ASC";
-                int dvc = dv.Count;
                 dv[0]["Comment"] = header;
                 dv[0]["i0"] = "%05 A:" + ds[0]["Addr"];
                 for (int i = 1; i < maxlads; i++)
