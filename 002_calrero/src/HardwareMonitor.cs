@@ -53,8 +53,8 @@ namespace calrero {
 
     const int maxvd=256;                  //Максимальное количество "наблюдаемых" переменных при новом подходе
     int maxv=256;                         //Максимальное количество "наблюдаемых" переменных
-    int[] vatchslots=new int[256];        //Слоты содержат номера адресов в буфере ввода-вывода
-    Hashtable vatchtab = new Hashtable(); //Таблица номеров наблюдаемых переменных
+    int[] watchslots=new int[256];        //Слоты содержат номера адресов в буфере ввода-вывода
+    Hashtable watchtab = new Hashtable(); //Таблица номеров наблюдаемых переменных
     
     //Информация о значениях таймеров системы
     public Hashtable TimerValues=new Hashtable();
@@ -989,14 +989,14 @@ namespace calrero {
 
     //-------------------------------------
     //ОПЕРАТИВНОЕ ОТОБРАЖЕНИЕ ЗНАЧЕНИЙ ЭЛЕМЕНТОВ ПАМЯТИ
-    public void ResetVatch(int count) {
+    public void ResetWatch(int count) {
       maxv=count;
-      vatchslots=new int[100];      //Элементы, содержащие адреса переменных
+      watchslots=new int[100];      //Элементы, содержащие адреса переменных
     }
-    public int ReadVatch(string var) {
+    public int ReadWatch(string var) {
       int addr=-1;
       try {
-        addr=(int)((object[])vatchtab[var])[0];
+        addr=(int)((object[])watchtab[var])[0];
       }
       catch {
         //Ошибка обращения к таблице виртуальных переменных - выдать 0;
@@ -1008,9 +1008,9 @@ namespace calrero {
       int pos=1<<(addr-chclump);
       if ((pos&b)!=0) return 1; else return 0;
     }
-    public int ReadVatchAddr(string var) {
+    public int ReadWatchAddr(string var) {
       //Возвращает адрес переменной (для скриптового языка ЛД 
-      return (int)((object[])vatchtab[var])[0];
+      return (int)((object[])watchtab[var])[0];
     }
     public int ReadTimerValue(string var){
       //Запрос на значение таймера
@@ -1020,12 +1020,12 @@ namespace calrero {
       return -1;
     }
 
-    public void SetVatches(string[] vars,bool set){
+    public void SetWatches(string[] vars,bool set){
       if (vars==null) return;
       if (set){
         for (int i=0;i<vars.Length;i++){
           if (vars[i]==null) break;
-          SetVatch(vars[i]);
+          SetWatch(vars[i]);
         }
         try{
           if (telsadex.project.prjprop.Автозаполнение=="Да"){
@@ -1042,30 +1042,30 @@ namespace calrero {
           //Номер каждого слота - адрес
           string var=vars[i];
           int  addr=telsadex.project.symtable.FindVariableAddressByName(var);
-          if (vatchtab[var]!=null){
-            object[] vinfo=(object[])vatchtab[var];
+          if (watchtab[var]!=null){
+            object[] vinfo=(object[])watchtab[var];
             if ((int)vinfo[1]<=1){
-              vatchtab.Remove(var);
+              watchtab.Remove(var);
             }
             else {
               vinfo[1]=(int)vinfo[1]-1;
-              vatchtab[var]=vinfo;
+              watchtab[var]=vinfo;
             }
-            ReleaseVatchAddress(addr);
+            ReleaseWatchAddress(addr);
           }
         }
       }
     }
 
     public void CreateSlots() {
-      //Добавляет в виртуальные слоты переменные из SetVatches
+      //Добавляет в виртуальные слоты переменные из SetWatches
       int j=64;  //Следим за просмотром списка наблюдаемых переменных
       for (int i=0;i<ioexc.Length;i++){
         if (ioexc[i]==0) {
         }
         else {
           ms=(Memslot)watch.ioslots[j];
-          AddVatchNames(ms);
+          AddWatchNames(ms);
           watch.ActivateSlot(j,i<<3);
           j++;
         }
@@ -1074,7 +1074,7 @@ namespace calrero {
         watch.DeactivateSlot(i);
       }
     }
-    public void AddVatchNames(Memslot ms) {
+    public void AddWatchNames(Memslot ms) {
       //Отображает в слотах списка наблюдаемых переменных имена соответствующих адресов
       int addr=ms.Address;
       if (telsadex.project==null) return;
@@ -1083,7 +1083,7 @@ namespace calrero {
         ms.signames[j]=name;
       }
     }
-    public void DbgDumpVatch() {
+    public void DbgDumpWatch() {
       if (devicemode) return;
       //Получение данных с новой вирутальной таблицы
       byte[] block=new byte[maxvd];
@@ -1093,27 +1093,27 @@ namespace calrero {
       remSim.PlcWriteMem(block,maxvd,512);//Запись со сдвигом
     }
 
-    public void AddVatchAddress(int addr) {
+    public void AddWatchAddress(int addr) {
       if (addr>-1) ioexc[addr>>3]+=1;
     }
-    public void ReleaseVatchAddress(int addr) {
+    public void ReleaseWatchAddress(int addr) {
       if (addr>-1) ioexc[addr>>3]=Math.Max(0,ioexc[addr>>3]-1);
     }
-    public void SetVatch(string var) {
-      //Добавляет в виртуальные слоты переменные из SetVatches
+    public void SetWatch(string var) {
+      //Добавляет в виртуальные слоты переменные из SetWatches
       //Проверка правильности имени переменной
       int addr=telsadex.project.symtable.FindVariableAddressByName(var);
       if (addr<0 || addr>2047) return;
       //Увеличение счетчика элемента памяти
-      if (vatchtab[var]==null) {
-        vatchtab.Add(var,new object[]{addr,1});
+      if (watchtab[var]==null) {
+        watchtab.Add(var,new object[]{addr,1});
       }
       else {
-        object[] vinfo=(object[])vatchtab[var];
+        object[] vinfo=(object[])watchtab[var];
         vinfo[1]=(int)vinfo[1]+1;
-        vatchtab[var]=vinfo;
+        watchtab[var]=vinfo;
       }
-      AddVatchAddress(addr);
+      AddWatchAddress(addr);
     }
     
     int errcount=0;

@@ -2311,9 +2311,9 @@ namespace calrero
 				{
 					oldr0 = rowfrom;
 					oldr1 = rowto;
-					hrd.SetVatches(LadNames, false);
+					hrd.SetWatches(LadNames, false);
 					this.CreateLads();
-					hrd.SetVatches(LadNames, true);
+					hrd.SetWatches(LadNames, true);
 					curc = circ;
 				}
 
@@ -2321,7 +2321,7 @@ namespace calrero
 
 				for (int i=0; i < laditems; i++)
 				{
-					val = hrd.ReadVatch(LadNames[i]);
+					val = hrd.ReadWatch(LadNames[i]);
 
 					if (i > 0)
 					{
@@ -2361,7 +2361,7 @@ namespace calrero
 		{
 			DataView dv = curcircview;
 			HardwareMonitor hrd = this.program.instance.hmonitor;
-			hrd.SetVatches(LadNames, false);
+			hrd.SetWatches(LadNames, false);
 			for (int i = 0; i < laditems; i++)
 			{
 				int row = LadRow[i];

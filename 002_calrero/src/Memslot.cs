@@ -548,7 +548,7 @@ namespace calrero
 							label2.ImageIndex=1;
 						else
 							label2.ImageIndex=0;
-						hm.AddVatchNames(this);
+						hm.AddWatchNames(this);
 					}
 					Started=true;
 				}else
@@ -572,8 +572,8 @@ namespace calrero
 			}
 		}
 		/// <summary>
-		/// In bit mode, every real change is reported to hm through AddVatchAddress or
-		/// ReleaseVatchAddress. Nothing is reported for an unchanged value or a negative address.
+		/// In bit mode, every real change is reported to hm through AddWatchAddress or
+		/// ReleaseWatchAddress. Nothing is reported for an unchanged value or a negative address.
 		/// </summary>
 		public bool Started{
 			get{
@@ -584,8 +584,8 @@ namespace calrero
 				_started=value;
 				if(memaddr<0)return;
 				if(bintype){
-					if(Started)hm.AddVatchAddress(memaddr);
-					else hm.ReleaseVatchAddress(memaddr);
+					if(Started)hm.AddWatchAddress(memaddr);
+					else hm.ReleaseWatchAddress(memaddr);
 				}
 			}
 		}
