@@ -9,20 +9,3 @@ namespace calrero
 	/// <summary>Сообщение о ходе длительной операции</summary>
 	public delegate void ProjectCallback(string message);
 }
-
-// Namespaces that the IDE's files import and that hold nothing of their own.
-namespace FTypes
-{
-}
-
-namespace Lzss
-{
-}
-
-namespace TcpExchange
-{
-}
-
-namespace Trayserv
-{
-}

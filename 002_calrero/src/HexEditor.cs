@@ -8,9 +8,7 @@ using System.ComponentModel;
 using System.Data;
 using WeifenLuo.WinFormsUI;
 using Compress.Lzss;
-using Trayserv;
 using FSim;
-using TcpExchange;
 using System.Runtime.Remoting.Channels;
 
 namespace calrero

@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Data;
 using WeifenLuo.WinFormsUI;
-using Trayserv;
 
 namespace calrero
 {

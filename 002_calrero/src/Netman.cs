@@ -14,7 +14,6 @@ using System.Data;
 using System.IO;
 using WeifenLuo.WinFormsUI;
 using Channels;
-using Lzss;
 #endregion
 
 namespace calrero

@@ -10,7 +10,6 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Data;
-using FTypes;
 namespace calrero
 {
 	public class OutputWindow : ServiceGrid
