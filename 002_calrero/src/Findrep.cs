@@ -90,7 +90,7 @@ namespace calrero
 			return checkBox2.Checked;
 		}
 
-		public void EndbleNext()
+		public void EnableNext()
 		{
 			button2.Enabled=true;
 			button3.Enabled=true;

@@ -871,7 +871,7 @@ namespace calrero
 
 			if (srcresult)
 			{
-				findrep.EndbleNext();
+				findrep.EnableNext();
 				return true;
 			}
 			else 
