@@ -41,7 +41,7 @@ namespace calrero
 			// SetData builds the toolbar, column styles and view, and has to run before
 			// AddToProjectList or OpenLast, which both use dataview.
 			SetData(ds);
-			this.Layout += new LayoutEventHandler(FregatSettings_Layout);
+			this.Layout += new LayoutEventHandler(ProjectList_Layout);
 		}
 
 		private void SetData(System.Data.DataSet ds)
@@ -204,7 +204,7 @@ namespace calrero
 
 		}
 
-		private void FregatSettings_Layout(object sender, LayoutEventArgs e)
+		private void ProjectList_Layout(object sender, LayoutEventArgs e)
 		{
 			// Each layout pass makes the panel one pixel taller.
 			Size = new System.Drawing.Size(Size.Width,Size.Height+1);
