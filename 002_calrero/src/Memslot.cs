@@ -217,7 +217,7 @@ namespace calrero
 			label1.MouseUp+=new MouseEventHandler(label1_MouseUp);
 
 			label2.Paint +=new PaintEventHandler(label2_Paint);
-			label2.DoubleClick +=new EventHandler(label2_Click);
+			label2.DoubleClick +=new EventHandler(label2_DoubleClick);
 			label2.MouseDown   +=new MouseEventHandler(hlabel_MouseDown);
 			label2.MouseMove   +=new MouseEventHandler(hlabel_MouseMove);
 			label2.MouseUp     +=new MouseEventHandler(hlabel_MouseUp);
@@ -1151,7 +1151,7 @@ namespace calrero
 		/// <summary>
 		/// Wired to double-click; it shows the address box and focuses it.
 		/// </summary>
-		private void label2_Click(object sender, EventArgs e)
+		private void label2_DoubleClick(object sender, EventArgs e)
 		{
 			abox.Visible=true;
 			abox.SelectAll();
