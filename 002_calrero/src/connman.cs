@@ -16,7 +16,6 @@ namespace calrero
 		Fregat fregat;
 
 		string connfile = "Connections.datatable";
-		ImageList ac { get { return imageList1; } }	// так список картинок назван в InitializeComponent
 
 		public Connman(Fregat f)
 		{
@@ -272,54 +271,54 @@ namespace calrero
 			// 
 			this.dataGrid1.Size = new System.Drawing.Size(738, 410);
 			// 
-			// ac
+			// imageList1
 			// 
 			
-			this.ac.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList1.ImageStream")));
-			for(int i = this.ac.Images.Count; i < 43; i++) this.ac.Images.Add(new System.Drawing.Bitmap(16, 16)); // blank placeholders
-			this.ac.Images.SetKeyName(0, "");
-			this.ac.Images.SetKeyName(1, "");
-			this.ac.Images.SetKeyName(2, "");
-			this.ac.Images.SetKeyName(3, "");
-			this.ac.Images.SetKeyName(4, "");
-			this.ac.Images.SetKeyName(5, "");
-			this.ac.Images.SetKeyName(6, "");
-			this.ac.Images.SetKeyName(7, "");
-			this.ac.Images.SetKeyName(8, "");
-			this.ac.Images.SetKeyName(9, "");
-			this.ac.Images.SetKeyName(10, "");
-			this.ac.Images.SetKeyName(11, "");
-			this.ac.Images.SetKeyName(12, "");
-			this.ac.Images.SetKeyName(13, "");
-			this.ac.Images.SetKeyName(14, "");
-			this.ac.Images.SetKeyName(15, "");
-			this.ac.Images.SetKeyName(16, "");
-			this.ac.Images.SetKeyName(17, "");
-			this.ac.Images.SetKeyName(18, "");
-			this.ac.Images.SetKeyName(19, "");
-			this.ac.Images.SetKeyName(20, "");
-			this.ac.Images.SetKeyName(21, "");
-			this.ac.Images.SetKeyName(22, "");
-			this.ac.Images.SetKeyName(23, "");
-			this.ac.Images.SetKeyName(24, "");
-			this.ac.Images.SetKeyName(25, "");
-			this.ac.Images.SetKeyName(26, "");
-			this.ac.Images.SetKeyName(27, "");
-			this.ac.Images.SetKeyName(28, "");
-			this.ac.Images.SetKeyName(29, "");
-			this.ac.Images.SetKeyName(30, "");
-			this.ac.Images.SetKeyName(31, "");
-			this.ac.Images.SetKeyName(32, "");
-			this.ac.Images.SetKeyName(33, "");
-			this.ac.Images.SetKeyName(34, "");
-			this.ac.Images.SetKeyName(35, "");
-			this.ac.Images.SetKeyName(36, "");
-			this.ac.Images.SetKeyName(37, "");
-			this.ac.Images.SetKeyName(38, "");
-			this.ac.Images.SetKeyName(39, "");
-			this.ac.Images.SetKeyName(40, "");
-			this.ac.Images.SetKeyName(41, "");
-			this.ac.Images.SetKeyName(42, "");
+			this.imageList1.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList1.ImageStream")));
+			for(int i = this.imageList1.Images.Count; i < 43; i++) this.imageList1.Images.Add(new System.Drawing.Bitmap(16, 16)); // blank placeholders
+			this.imageList1.Images.SetKeyName(0, "");
+			this.imageList1.Images.SetKeyName(1, "");
+			this.imageList1.Images.SetKeyName(2, "");
+			this.imageList1.Images.SetKeyName(3, "");
+			this.imageList1.Images.SetKeyName(4, "");
+			this.imageList1.Images.SetKeyName(5, "");
+			this.imageList1.Images.SetKeyName(6, "");
+			this.imageList1.Images.SetKeyName(7, "");
+			this.imageList1.Images.SetKeyName(8, "");
+			this.imageList1.Images.SetKeyName(9, "");
+			this.imageList1.Images.SetKeyName(10, "");
+			this.imageList1.Images.SetKeyName(11, "");
+			this.imageList1.Images.SetKeyName(12, "");
+			this.imageList1.Images.SetKeyName(13, "");
+			this.imageList1.Images.SetKeyName(14, "");
+			this.imageList1.Images.SetKeyName(15, "");
+			this.imageList1.Images.SetKeyName(16, "");
+			this.imageList1.Images.SetKeyName(17, "");
+			this.imageList1.Images.SetKeyName(18, "");
+			this.imageList1.Images.SetKeyName(19, "");
+			this.imageList1.Images.SetKeyName(20, "");
+			this.imageList1.Images.SetKeyName(21, "");
+			this.imageList1.Images.SetKeyName(22, "");
+			this.imageList1.Images.SetKeyName(23, "");
+			this.imageList1.Images.SetKeyName(24, "");
+			this.imageList1.Images.SetKeyName(25, "");
+			this.imageList1.Images.SetKeyName(26, "");
+			this.imageList1.Images.SetKeyName(27, "");
+			this.imageList1.Images.SetKeyName(28, "");
+			this.imageList1.Images.SetKeyName(29, "");
+			this.imageList1.Images.SetKeyName(30, "");
+			this.imageList1.Images.SetKeyName(31, "");
+			this.imageList1.Images.SetKeyName(32, "");
+			this.imageList1.Images.SetKeyName(33, "");
+			this.imageList1.Images.SetKeyName(34, "");
+			this.imageList1.Images.SetKeyName(35, "");
+			this.imageList1.Images.SetKeyName(36, "");
+			this.imageList1.Images.SetKeyName(37, "");
+			this.imageList1.Images.SetKeyName(38, "");
+			this.imageList1.Images.SetKeyName(39, "");
+			this.imageList1.Images.SetKeyName(40, "");
+			this.imageList1.Images.SetKeyName(41, "");
+			this.imageList1.Images.SetKeyName(42, "");
 			// 
 			// dataGrid2
 			// 
