@@ -43,7 +43,7 @@ namespace calrero
 
 		public OutputWindow()
 		{
-			// The table is created first because AddSymbolTableStyle, called below, builds sview
+			// The table is created first because AddMessageTableStyle, called below, builds sview
 			// over it.
 			CreateDataTable();
 			InitializeComponent();
@@ -82,8 +82,8 @@ namespace calrero
 			dataGrid1.Click+=new EventHandler(dataGrid1_Click);
 
 			dataGrid1.Font = new System.Drawing.Font("Lucida console", 8);
-			AddSymbolTableStyle();
-			// This replaces the sview set by AddSymbolTableStyle with the table's default view, so
+			AddMessageTableStyle();
+			// This replaces the sview set by AddMessageTableStyle with the table's default view, so
 			// the type filter shows in the grid only after a toolbar click sets sview back.
 			dataGrid1.DataSource = datatable.DefaultView;
 			Layout += new LayoutEventHandler(OutputWindow_Layout);
@@ -222,7 +222,7 @@ namespace calrero
 			datatable.Columns.Add(dc);
 		}
 
-		public void AddSymbolTableStyle()
+		public void AddMessageTableStyle()
 		{
 
 			// Create a DataGrid table style.
@@ -275,25 +275,25 @@ namespace calrero
 		}
 
 		/// <summary>
-		/// Builds an OR expression over the enabled types; e.g. io and mem on with fi off gives
+		/// Builds an OR expression over the enabled types; e.g. errors and info on with warnings off gives
 		/// "Type='0' OR Type='2'". With all three off the filter is empty, which a DataView treats
 		/// as no filter, so every row shows.
 		/// </summary>
-		private void SetDataFilter(bool io, bool fi, bool mem)
+		private void SetDataFilter(bool errors, bool warnings, bool info)
 		{
 			bool started = false;
 			string filter = "";
-			if(io)
+			if(errors)
 			{
 				filter = "Type='0'";
 				started = true;
 			}
-			if(fi)
+			if(warnings)
 			{
 				filter += started ? " OR Type='1'" : "Type='1'";
 				started = true;
 			}
-			if(mem)
+			if(info)
 			{
 				filter += started ? " OR Type='2'" : "Type='2'";
 			}
