@@ -976,13 +976,13 @@ namespace calrero {
       int sx=10,sy=10;  //Размер сетки
       int pos=1;
       uint w=0;
-      Brush redbrush=Brushes.Green;
+      Brush offbrush=Brushes.Green;
       Brush greenbrush=Brushes.Lime;
       for (int i=0;i<32;i++){
         on=((w&pos)==0)?false:true;
         x=i/8*sy+2; y=i%8*sx;
         if (on) gr.FillRectangle(greenbrush,x,y,sx-2,sy-2);
-        else gr.FillRectangle(redbrush,x,y,sx-2,sy-2);
+        else gr.FillRectangle(offbrush,x,y,sx-2,sy-2);
         pos*=2;
       }
     }
