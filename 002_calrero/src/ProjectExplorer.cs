@@ -615,7 +615,7 @@ namespace calrero
 			if (!needcomm2)
 				return;
 			
-			Encoding WinUTF16 = Encoding.GetEncoding(866);
+			Encoding Cp866 = Encoding.GetEncoding(866);
 			Encoding Utf16 = Encoding.Unicode; 
 			for (int i = 0; i<8192;i++)
 			{
@@ -630,7 +630,7 @@ namespace calrero
 				}
 				if (l>0)
 				{
-					byte[] utff = Encoding.Convert(WinUTF16, Utf16, bbb, 0, l);
+					byte[] utff = Encoding.Convert(Cp866, Utf16, bbb, 0, l);
 					string s = Utf16.GetString(utff);
 					comments.Add(i, s);
 				}
@@ -688,7 +688,7 @@ namespace calrero
 				return;
 			byte[] chlen;
 
-			Encoding WinUTF16 = Encoding.GetEncoding(866);
+			Encoding Cp866 = Encoding.GetEncoding(866);
 			Encoding Utf16 = Encoding.Unicode;
 			string label="", comment="";
 			char[] wechar2 = " ".ToCharArray();
@@ -707,7 +707,7 @@ namespace calrero
 					}
 					if (l > 0)
 					{
-						byte[] utff = Encoding.Convert(WinUTF16, Utf16, bbb, 0, l);
+						byte[] utff = Encoding.Convert(Cp866, Utf16, bbb, 0, l);
 						string s = Utf16.GetString(utff).TrimEnd(wechar2);
 						if (s.Length == 0) s = "Unk";
 						s = s.Replace('.', '_');
@@ -763,7 +763,7 @@ namespace calrero
 					if (j > 0)
 					{
 
-						byte[] utff = Encoding.Convert(WinUTF16, Utf16, bbb, 0, j);
+						byte[] utff = Encoding.Convert(Cp866, Utf16, bbb, 0, j);
 						string s = Utf16.GetString(utff);
 						lcomms[i] = s;
 						comment = s;
@@ -809,7 +809,7 @@ namespace calrero
 						string s="";
 						try
 						{
-							byte[] utf = Encoding.Convert(WinUTF16, Utf16, chlen, 0, llen);
+							byte[] utf = Encoding.Convert(Cp866, Utf16, chlen, 0, llen);
 							s = Utf16.GetString(utf).TrimEnd(wechar2);
 						}
 						catch
@@ -863,7 +863,7 @@ namespace calrero
 					if (llenc>0)
 					{
 
-						byte[] utf = Encoding.Convert(WinUTF16, Utf16, chlen, 0, llenc);
+						byte[] utf = Encoding.Convert(Cp866, Utf16, chlen, 0, llenc);
 						string s = "";
 						try
 						{
@@ -897,8 +897,8 @@ namespace calrero
 			DataRow dr;
 
 			// Определяем кодировку. Этот шаг необходим при переносе данных в БД,
-			// которая не поддерживает WinUTF16, а также при подстановке текстов контактов из БД
-			Encoding WinUTF16 = Encoding.GetEncoding(866);
+			// которая не поддерживает Cp866, а также при подстановке текстов контактов из БД
+			Encoding Cp866 = Encoding.GetEncoding(866);
 			Encoding Utf16 = Encoding.Unicode;
 
 			dt = dProject.Tables["SymbolTable"];
