@@ -178,11 +178,11 @@ public class Netman:ServiceGrid
         {
           DataRow dr=datatable.Rows[k/8];
           int count=0;
-          int src=(int)(buffer[k]+256*buffer[k+1]);
-          int lim=(int)(buffer[k+4]+buffer[k+5]*256);
-          int dst=(int)(buffer[k+2]+256*buffer[k+3]);
-          int node=(int)buffer[k+6];
-          int dir=(int)buffer[k+7];
+          int src=buffer[k]+256*buffer[k+1];
+          int lim=buffer[k+4]+buffer[k+5]*256;
+          int dst=buffer[k+2]+256*buffer[k+3];
+          int node=buffer[k+6];
+          int dir=buffer[k+7];
 
           dr["src"]=src;
 

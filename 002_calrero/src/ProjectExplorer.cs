@@ -1120,11 +1120,11 @@ namespace calrero
 					{
 					if (comments.ContainsKey(circ))
 					{
-							comments[circ] = labels[(int)operand];
+							comments[circ] = labels[operand];
 					}
 					else
 					{
-						comments.Add(circ, "["+(string)labels[(int)operand]+"] "+(string)lcomms[(int)operand]);
+						comments.Add(circ, "["+(string)labels[operand]+"] "+(string)lcomms[operand]);
 					}
 					}
 				}
