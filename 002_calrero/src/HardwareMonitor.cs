@@ -775,8 +775,7 @@ namespace calrero {
         }
         catch(Exception){
         }
-        int com=comnumber;
-        int res2=remSim.SetCOM((byte)com);
+        int res2=remSim.SetCOM((byte)comnumber);
         if (res2!=0){
           MessageBox.Show("Не выполняется команда SetCOM");
           toolBar1.Buttons[2].Enabled=true;
@@ -849,8 +848,7 @@ namespace calrero {
       if (telsadex.trayserv!=null){
         telsadex.trayserv.ServerStop();
       }
-      bool hr=remSim.Upload();
-      return hr;
+      return remSim.Upload();
     }
 
     public void DisconnectProc(string mes) {
@@ -1138,8 +1136,7 @@ namespace calrero {
           errcount++;
           if (errcount>10){
             errcount=0;
-            string errmes=x.Message;
-            DisconnectProc("Ошибка чтения состояния счетчиков.. "+errmes);
+            DisconnectProc("Ошибка чтения состояния счетчиков.. "+x.Message);
             return;
           }
         }
@@ -1273,8 +1270,7 @@ namespace calrero {
           }
         }
         catch(Exception e){
-          string errmes=e.Message;
-          DisconnectProc("Ошибка чтения данных"+errmes);
+          DisconnectProc("Ошибка чтения данных"+e.Message);
           return;
         }
       }
@@ -1724,8 +1720,7 @@ namespace calrero {
     }
 
     private void bStep_Click(object sender, System.EventArgs e) {
-      int i=Steps();
-      remSim.Step(i);
+      remSim.Step(Steps());
       ShowRunState();
     }
 

@@ -1067,9 +1067,8 @@ namespace calrero
 		{
 			if(!CanEdit)return;
 			if(resize){
-				int newx=e.X;
 				// Width follows the mouse but never drops below 64.
-				Width=Math.Max(64,Width+(newx-startx));
+				Width=Math.Max(64,Width+(e.X-startx));
 			}
 		}
 

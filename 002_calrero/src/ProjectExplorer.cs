@@ -483,7 +483,7 @@ namespace calrero
 			string dir = System.IO.Path.GetDirectoryName(file);
 			if (!Directory.Exists(dir))
 			{
-				DirectoryInfo di = Directory.CreateDirectory(dir);
+				Directory.CreateDirectory(dir);
 			}
 			// ---
 
@@ -967,7 +967,7 @@ namespace calrero
 			Opcodes iCop = new Opcodes();
 			if (!dProject.Tables.Contains("Stl"))
 			{
-				StlEditor stl = new StlEditor(program, dProject, "Stl", cBlocks-1, "", this);
+				new StlEditor(program, dProject, "Stl", cBlocks-1, "", this);
 			}
 			dt = dProject.Tables["Stl"];
 			int cb = cBlocks-1, circ=-1;
