@@ -931,7 +931,7 @@ namespace calrero {
     }
 
     private void ShowConnectState() {
-      label4.ImageIndex=devicetype;;
+      label4.ImageIndex=devicetype;
       if (connected) {
         connectpicture.ImageIndex=1;
         connectpicture.Text=connectname;

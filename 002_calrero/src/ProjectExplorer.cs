@@ -1102,7 +1102,7 @@ namespace calrero
 						param3 = bblock[k + 8]*256 + bblock[k+9];
 						d += "N:"+Convert.ToString(fonnum, 10).PadLeft(3, '0')+";";
 						d += GetParamString("S", param1, program.ParamDescription("S", fonnum));
-						d += GetParamString("D", param2, program.ParamDescription("D", fonnum)); ;
+						d += GetParamString("D", param2, program.ParamDescription("D", fonnum));
 						d += GetParamString("R",  param3, program.ParamDescription("R", fonnum));
 						dr["Data"] = Convert.ToString(fonnum, 10).PadLeft(3, '0')+","
 							+Convert.ToString(param1, 8).PadLeft(6, '0')+","
