@@ -924,7 +924,7 @@ namespace calrero {
           interfacetype=7;
           break;
       }
-      devicemode=((i2==0)?false:true);
+      devicemode=i2!=0;
       devicename=devices[i2];
       devicetype=i2;
       toolBar1.Refresh();
@@ -977,7 +977,7 @@ namespace calrero {
       Brush offbrush=Brushes.Green;
       Brush greenbrush=Brushes.Lime;
       for (int i=0;i<32;i++){
-        on=((w&pos)==0)?false:true;
+        on=(w&pos)!=0;
         x=i/8*sy+2; y=i%8*sx;
         if (on) gr.FillRectangle(greenbrush,x,y,sx-2,sy-2);
         else gr.FillRectangle(offbrush,x,y,sx-2,sy-2);

@@ -22,7 +22,7 @@ public class NetAccess:IPlc
   {
     // Ignores addr and returns true while iapp's low bit is clear, also storing the result in
     // bapp.
-    return bapp=((iapp&1)==0?true:false);
+    return bapp=(iapp&1)==0;
   }
   
   public void SetBit(int addr,bool bit)
