@@ -217,7 +217,7 @@ namespace calrero
 			label1.MouseUp+=new MouseEventHandler(label1_MouseUp);
 
 			label2.Paint +=new PaintEventHandler(label2_Paint);
-			label2.DoubleClick +=new EventHandler(label2_Click);
+			label2.DoubleClick +=new EventHandler(label2_DoubleClick);
 			label2.MouseDown   +=new MouseEventHandler(hlabel_MouseDown);
 			label2.MouseMove   +=new MouseEventHandler(hlabel_MouseMove);
 			label2.MouseUp     +=new MouseEventHandler(hlabel_MouseUp);
@@ -548,7 +548,7 @@ namespace calrero
 							label2.ImageIndex=1;
 						else
 							label2.ImageIndex=0;
-						hm.AddVatchNames(this);
+						hm.AddWatchNames(this);
 					}
 					Started=true;
 				}else
@@ -572,8 +572,8 @@ namespace calrero
 			}
 		}
 		/// <summary>
-		/// In bit mode, every real change is reported to hm through AddVatchAddress or
-		/// ReleaseVatchAddress. Nothing is reported for an unchanged value or a negative address.
+		/// In bit mode, every real change is reported to hm through AddWatchAddress or
+		/// ReleaseWatchAddress. Nothing is reported for an unchanged value or a negative address.
 		/// </summary>
 		public bool Started{
 			get{
@@ -584,8 +584,8 @@ namespace calrero
 				_started=value;
 				if(memaddr<0)return;
 				if(bintype){
-					if(Started)hm.AddVatchAddress(memaddr);
-					else hm.ReleaseVatchAddress(memaddr);
+					if(Started)hm.AddWatchAddress(memaddr);
+					else hm.ReleaseWatchAddress(memaddr);
 				}
 			}
 		}
@@ -1067,9 +1067,8 @@ namespace calrero
 		{
 			if(!CanEdit)return;
 			if(resize){
-				int newx=e.X;
 				// Width follows the mouse but never drops below 64.
-				Width=Math.Max(64,Width+(newx-startx));
+				Width=Math.Max(64,Width+(e.X-startx));
 			}
 		}
 
@@ -1151,7 +1150,7 @@ namespace calrero
 		/// <summary>
 		/// Wired to double-click; it shows the address box and focuses it.
 		/// </summary>
-		private void label2_Click(object sender, EventArgs e)
+		private void label2_DoubleClick(object sender, EventArgs e)
 		{
 			abox.Visible=true;
 			abox.SelectAll();

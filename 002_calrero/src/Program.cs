@@ -873,7 +873,7 @@ namespace calrero
 
 			if (srcresult)
 			{
-				findrep.EndbleNext();
+				findrep.EnableNext();
 				return true;
 			}
 			else 

@@ -483,7 +483,7 @@ namespace calrero
 			string dir = System.IO.Path.GetDirectoryName(file);
 			if (!Directory.Exists(dir))
 			{
-				DirectoryInfo di = Directory.CreateDirectory(dir);
+				Directory.CreateDirectory(dir);
 			}
 			// ---
 
@@ -615,7 +615,7 @@ namespace calrero
 			if (!needcomm2)
 				return;
 			
-			Encoding WinUTF16 = Encoding.GetEncoding(866);
+			Encoding Cp866 = Encoding.GetEncoding(866);
 			Encoding Utf16 = Encoding.Unicode; 
 			for (int i = 0; i<8192;i++)
 			{
@@ -630,7 +630,7 @@ namespace calrero
 				}
 				if (l>0)
 				{
-					byte[] utff = Encoding.Convert(WinUTF16, Utf16, bbb, 0, l);
+					byte[] utff = Encoding.Convert(Cp866, Utf16, bbb, 0, l);
 					string s = Utf16.GetString(utff);
 					comments.Add(i, s);
 				}
@@ -688,7 +688,7 @@ namespace calrero
 				return;
 			byte[] chlen;
 
-			Encoding WinUTF16 = Encoding.GetEncoding(866);
+			Encoding Cp866 = Encoding.GetEncoding(866);
 			Encoding Utf16 = Encoding.Unicode;
 			string label="", comment="";
 			char[] wechar2 = " ".ToCharArray();
@@ -707,7 +707,7 @@ namespace calrero
 					}
 					if (l > 0)
 					{
-						byte[] utff = Encoding.Convert(WinUTF16, Utf16, bbb, 0, l);
+						byte[] utff = Encoding.Convert(Cp866, Utf16, bbb, 0, l);
 						string s = Utf16.GetString(utff).TrimEnd(wechar2);
 						if (s.Length == 0) s = "Unk";
 						s = s.Replace('.', '_');
@@ -763,7 +763,7 @@ namespace calrero
 					if (j > 0)
 					{
 
-						byte[] utff = Encoding.Convert(WinUTF16, Utf16, bbb, 0, j);
+						byte[] utff = Encoding.Convert(Cp866, Utf16, bbb, 0, j);
 						string s = Utf16.GetString(utff);
 						lcomms[i] = s;
 						comment = s;
@@ -809,7 +809,7 @@ namespace calrero
 						string s="";
 						try
 						{
-							byte[] utf = Encoding.Convert(WinUTF16, Utf16, chlen, 0, llen);
+							byte[] utf = Encoding.Convert(Cp866, Utf16, chlen, 0, llen);
 							s = Utf16.GetString(utf).TrimEnd(wechar2);
 						}
 						catch
@@ -863,7 +863,7 @@ namespace calrero
 					if (llenc>0)
 					{
 
-						byte[] utf = Encoding.Convert(WinUTF16, Utf16, chlen, 0, llenc);
+						byte[] utf = Encoding.Convert(Cp866, Utf16, chlen, 0, llenc);
 						string s = "";
 						try
 						{
@@ -897,8 +897,8 @@ namespace calrero
 			DataRow dr;
 
 			// Определяем кодировку. Этот шаг необходим при переносе данных в БД,
-			// которая не поддерживает WinUTF16, а также при подстановке текстов контактов из БД
-			Encoding WinUTF16 = Encoding.GetEncoding(866);
+			// которая не поддерживает Cp866, а также при подстановке текстов контактов из БД
+			Encoding Cp866 = Encoding.GetEncoding(866);
 			Encoding Utf16 = Encoding.Unicode;
 
 			dt = dProject.Tables["SymbolTable"];
@@ -967,7 +967,7 @@ namespace calrero
 			Opcodes iCop = new Opcodes();
 			if (!dProject.Tables.Contains("Stl"))
 			{
-				StlEditor stl = new StlEditor(program, dProject, "Stl", cBlocks-1, "", this);
+				new StlEditor(program, dProject, "Stl", cBlocks-1, "", this);
 			}
 			dt = dProject.Tables["Stl"];
 			int cb = cBlocks-1, circ=-1;
@@ -1102,7 +1102,7 @@ namespace calrero
 						param3 = bblock[k + 8]*256 + bblock[k+9];
 						d += "N:"+Convert.ToString(fonnum, 10).PadLeft(3, '0')+";";
 						d += GetParamString("S", param1, program.ParamDescription("S", fonnum));
-						d += GetParamString("D", param2, program.ParamDescription("D", fonnum)); ;
+						d += GetParamString("D", param2, program.ParamDescription("D", fonnum));
 						d += GetParamString("R",  param3, program.ParamDescription("R", fonnum));
 						dr["Data"] = Convert.ToString(fonnum, 10).PadLeft(3, '0')+","
 							+Convert.ToString(param1, 8).PadLeft(6, '0')+","
@@ -1120,11 +1120,11 @@ namespace calrero
 					{
 					if (comments.ContainsKey(circ))
 					{
-							comments[circ] = labels[(int)operand];
+							comments[circ] = labels[operand];
 					}
 					else
 					{
-						comments.Add(circ, "["+(string)labels[(int)operand]+"] "+(string)lcomms[(int)operand]);
+						comments.Add(circ, "["+(string)labels[operand]+"] "+(string)lcomms[operand]);
 					}
 					}
 				}
