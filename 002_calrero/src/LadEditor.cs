@@ -35,7 +35,7 @@ namespace calrero
 		protected ToolBarButton tbCut = new ToolBarButton();
 		protected ToolBarButton tbCopy = new ToolBarButton();
 		protected ToolBarButton tbPaste = new ToolBarButton();
-        protected ToolBarButton tbVatch = new ToolBarButton();
+        protected ToolBarButton tbWatch = new ToolBarButton();
 		protected ToolBarButton tbSymtab = new ToolBarButton();
 		protected ToolBarButton tbSnap = new ToolBarButton();
 
@@ -253,12 +253,12 @@ namespace calrero
 			tbRun.ImageIndex = 20;
 			tbRun.ToolTipText = "Сборка и загрузка проекта в ПЛК";
 			toolBar1.Buttons.Add(tbRun);
-            tbVatch.Enabled = true;
-            tbVatch.ImageIndex = 26;
-            tbVatch.Style = ToolBarButtonStyle.ToggleButton;
-            tbVatch.ToolTipText = "Слежение";
-            tbVatch.Pushed = false;
-            toolBar1.Buttons.Add(tbVatch);
+            tbWatch.Enabled = true;
+            tbWatch.ImageIndex = 26;
+            tbWatch.Style = ToolBarButtonStyle.ToggleButton;
+            tbWatch.ToolTipText = "Слежение";
+            tbWatch.Pushed = false;
+            toolBar1.Buttons.Add(tbWatch);
            
 			tb = new ToolBarButton();
 			tb.Style = ToolBarButtonStyle.Separator;
@@ -2112,14 +2112,14 @@ namespace calrero
         {
             vtimer.Stop();
             curc = -1;
-            ClearVatch(curc);
+            ClearWatch(curc);
             dataGrid1.CaptionText = "Завершение отладки...";
             dataGrid1.Tag = "W";
             oldr0 = -1;
             oldr1 = -1;
             dataGrid1.Refresh();
             dataGrid1.CaptionText = "";
-            tbVatch.Pushed = false;
+            tbWatch.Pushed = false;
             debug = false;
         }
 
@@ -2133,7 +2133,7 @@ namespace calrero
             this.GetVisibleRows();
             debug = true;
             vtimer.Start();
-            tbVatch.Pushed = true;
+            tbWatch.Pushed = true;
         }
 		private void comboBox2_SelectedValueChanged(object sender, EventArgs e)
 		{
@@ -2330,7 +2330,7 @@ namespace calrero
 							val ^= 1;
 						}
 					}
-					DrawVatch(LadRow[i],LadCol[i], val);
+					DrawWatch(LadRow[i],LadCol[i], val);
 				}
 				dataGrid1.Invalidate();	// Mono: DataGrid не перерисовывает ячейки, измененные через DataView
 			}
@@ -2357,7 +2357,7 @@ namespace calrero
 			}
 		}
 
-		void ClearVatch(int circuit)
+		void ClearWatch(int circuit)
 		{
 			DataView dv = curcircview;
 			HardwareMonitor hrd = this.program.instance.hmonitor;
@@ -2375,7 +2375,7 @@ namespace calrero
 			}
 		}
 
-		private void DrawVatch(int row, int col, int data)
+		private void DrawWatch(int row, int col, int data)
 		{
 			DataView dv = (DataView)dataGrid1.DataSource;
 			int crc = (int)dv[row]["Circuit"];
