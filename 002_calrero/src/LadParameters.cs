@@ -1028,26 +1028,26 @@ namespace calrero
 			DataGrid.HitTestInfo hi=dataGrid1.HitTest(pt.X,pt.Y);
 			if(hi.Type!=DataGrid.HitTestType.Cell)  return;
 
-			int clcol=dataGrid1.HitTest(pt.X,pt.Y).Row;
-			int clline=dataGrid1.HitTest(pt.X,pt.Y).Column;
+			int clrow=dataGrid1.HitTest(pt.X,pt.Y).Row;
+			int clcol=dataGrid1.HitTest(pt.X,pt.Y).Column;
 
-			LadColumn dgc=(LadColumn)dataGrid1.TableStyles["Lad"].GridColumnStyles[clline];
+			LadColumn dgc=(LadColumn)dataGrid1.TableStyles["Lad"].GridColumnStyles[clcol];
 
 			DataView drview=(DataView)dataGrid1.DataSource;
 			DataTable dt=drview.Table;
-			if(clcol>drview.Count-1) return;
+			if(clrow>drview.Count-1) return;
 			string txt;
 			try {
-				txt=(string)drview[clcol]["i"+clline];
+				txt=(string)drview[clrow]["i"+clcol];
 				if(txt.StartsWith("%00")) return;
 			}
 			catch {
 				return;
 			}
-			Rectangle rct=dataGrid1.GetCellBounds(clcol,clline);
+			Rectangle rct=dataGrid1.GetCellBounds(clrow,clcol);
 			par=rct;
 			reg=rct;
-			this.SetSelData(clcol,clline,dgc.LType(),par);
+			this.SetSelData(clrow,clcol,dgc.LType(),par);
 			Point ptt=ladvw.Location;
 			ptt.X=pt.X;
 			ptt.Y=pt.Y;
