@@ -751,16 +751,16 @@ namespace calrero
 			if (!AutoresizeLad) return;
 
 			int j=0;
-			int curc = selcell.ColumnNumber;
+			int curcol = selcell.ColumnNumber;
 			
 			for (int i=0; i < maxlads-1; i++)
 			{
 				string t = ((string)curcircview[0][i]).Substring(1,2);
 				if (t != "05" && t != "00") j=i;
 			}
-			if (curc < 63)
+			if (curcol < 63)
 			{
-				j = Math.Max(j, curc+1);
+				j = Math.Max(j, curcol+1);
 			}
 			j = Math.Min(j, 63);
 			comboBox3.SelectedIndex = Math.Min(Math.Max((j+1)/2,1), comboBox3.Items.Count-1);
