@@ -10,7 +10,7 @@ namespace calrero
 		private int maxlads;
 		private int dim;
 
-		private ArrayList Names;
+		private ArrayList HashLads;
 
 		int linenumber = -999;
 		int blk;
@@ -157,22 +157,22 @@ namespace calrero
 
 		private void AddHash(int i, int j)
 		{
-			Names.Add ((i*65536) + j);
+			HashLads.Add ((i*65536) + j);
 		}
 
 		private int GetHashIndex(int i, int j)
 		{
-			return Names.IndexOf ((i*65536) + j);
+			return HashLads.IndexOf ((i*65536) + j);
 		}
 
 		private int GetHashI(int idx)
 		{
-			return (((int) Names[idx]) & 0x7FFF0000)/65536;
+			return (((int) HashLads[idx]) & 0x7FFF0000)/65536;
 		}
 
 		private int GetHashJ(int idx)
 		{
-			return ((int) Names[idx]) & 0x0000FFFF;
+			return ((int) HashLads[idx]) & 0x0000FFFF;
 		}
 
 		private int GetLadType(int Row0, int Col)
@@ -412,7 +412,7 @@ namespace calrero
 
 			ArrayList structures = new ArrayList();
 
-			Names = new ArrayList();
+			HashLads = new ArrayList();
 	
 			// Stromlaufplananalyse
 			for (int j = 0; j < cRows; j++)
@@ -477,7 +477,7 @@ namespace calrero
 							if (ASerial(r0, rx, s0, c) == 1)
 							{
 								int nContacts = 0;
-								int nonContact = 0;
+								int oneContact = 0;
 
 								for (int row = r0; row <= rx; row++)
 								{
@@ -490,7 +490,7 @@ namespace calrero
 											if (ladType == 21) sign = -1;
 											nContacts++;
 											int idx = GetHashIndex (row, col);
-											nonContact = sign * (idx+1);
+											oneContact = sign * (idx+1);
 										}
 									}
 								}
@@ -507,7 +507,7 @@ namespace calrero
 								}
 								if (nContacts == 1)
 								{
-									Circuit[v][cCirc++] = nonContact;
+									Circuit[v][cCirc++] = oneContact;
 								}
 
 								s0 = c;
@@ -540,7 +540,7 @@ namespace calrero
 						if (AParall(s0, c, c0, cx) == 1)
 						{
 							int nContacts = 0;
-							int nonContact = 0;
+							int oneContact = 0;
 
 							for (int row = s0; row <= c; row++)
 							{
@@ -553,7 +553,7 @@ namespace calrero
 										if (ladType == 21) sign = -1;
 										nContacts++;
 										int idx = GetHashIndex (row, col);
-										nonContact = sign * (idx+1);
+										oneContact = sign * (idx+1);
 									}
 								}
 							}
@@ -570,7 +570,7 @@ namespace calrero
 							}
 							if (nContacts == 1)
 							{
-								Circuit[v][cCirc++] = nonContact;
+								Circuit[v][cCirc++] = oneContact;
 							}
 							s0 = c+1;
 							c = s0;
@@ -628,7 +628,7 @@ namespace calrero
 				}
 			}
 			resultbuild.Append("------------------------------\r\n");
-			for (int i = 0; i < Names.Count; i++)
+			for (int i = 0; i < HashLads.Count; i++)
 			{
 				string name = ((string) d[startl+GetHashI(i)][GetHashJ(i)]).Substring(3);
 				resultbuild.Append((i+1).ToString().PadLeft(3) + " " + name + "\r\n");
@@ -659,12 +659,12 @@ namespace calrero
 
 				sb = new StringBuilder();
 				lineData = new ArrayList();
-				string parity = "";
-				int c4 = 0;
+				string contactMnemonic = "";
+				int lastInGroup = 0;
 				for (int j = 1; j < 64; j++)
 				{
 					if (Circuit[i][j] == 0) break;
-					c4 = j;
+					lastInGroup = j;
 				}
 
 				for (int j = 1; j < 64; j++)
@@ -830,25 +830,25 @@ namespace calrero
 						int ltcref = GetLadType (rref, cref);
 						if (val >= 1000 && val < 2000)
 						{
-							if (j < c4)
+							if (j < lastInGroup)
 							{
 								if (nextval != 0 && nextval < 1000)
 								{
-									if (ltcref == 20) parity = "TNO ";
-									if (ltcref == 21) parity = "TFO ";
+									if (ltcref == 20) contactMnemonic = "TNO ";
+									if (ltcref == 21) contactMnemonic = "TFO ";
 									lastInGroupIsZero = true;
 								}
 								else 
 								{
 									if (lastInGroupIsZero)
 									{
-										if (ltcref == 20) parity = "TNE ";
-										if (ltcref == 21) parity = "TFE ";
+										if (ltcref == 20) contactMnemonic = "TNE ";
+										if (ltcref == 21) contactMnemonic = "TFE ";
 									}
 									else
 									{
-										if (ltcref == 20) parity = "TNA ";
-										if (ltcref == 21) parity = "TFA ";
+										if (ltcref == 20) contactMnemonic = "TNA ";
+										if (ltcref == 21) contactMnemonic = "TFA ";
 									}
 								}
 							}
@@ -856,22 +856,22 @@ namespace calrero
 							{
 								if (lastInGroupIsZero)
 								{
-									if (ltcref == 20) parity = "TNE ";
-									if (ltcref == 21) parity = "TFE ";
+									if (ltcref == 20) contactMnemonic = "TNE ";
+									if (ltcref == 21) contactMnemonic = "TFE ";
 								}
 								else
 								{
-									if (ltcref == 20) parity = "TNA ";
-									if (ltcref == 21) parity = "TFA ";
+									if (ltcref == 20) contactMnemonic = "TNA ";
+									if (ltcref == 21) contactMnemonic = "TFA ";
 								}
 							}
 						}
 						else
 						{
-							if (ltcref == 20) parity = "TNA ";
-							if (ltcref == 21) parity = "TFA ";
+							if (ltcref == 20) contactMnemonic = "TNA ";
+							if (ltcref == 21) contactMnemonic = "TFA ";
 						}
-						mnemonic = parity;
+						mnemonic = contactMnemonic;
 						symb = GetContact(rref, cref) + ";";
 						data = "";
 
