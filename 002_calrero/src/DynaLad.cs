@@ -1538,10 +1538,10 @@ namespace calrero
 			if(row0 == row1) return 1;
 			int a = ptsize;
 			int lastrow = row0;
-			for(int ttt = row0; ttt<=row1; ttt++)
+			for(int aRow = row0; aRow<=row1; aRow++)
 			{
-				int	tttt = GetLadType(ttt, col0) & 4; // Last line is enough for vertical
-				if(tttt > 0) lastrow=ttt;
+				int	tst = GetLadType(aRow, col0) & 4; // Last line is enough for vertical
+				if(tst > 0) lastrow=aRow;
 			}
 			if(row0 == lastrow) return 1;
 			for(int aRow = row0; aRow <= lastrow; aRow++ )
@@ -1554,10 +1554,10 @@ namespace calrero
 
 			a			= ptsize;
 			lastrow = row0;
-			for(int ttt = row0; ttt<=row1; ttt++)
+			for(int aRow = row0; aRow<=row1; aRow++)
 			{
-				int	tttt = GetLadType(ttt, col1) & 1; // Last line is enough for vertical
-				if(tttt > 0) lastrow=ttt;
+				int	tst = GetLadType(aRow, col1) & 1; // Last line is enough for vertical
+				if(tst > 0) lastrow=aRow;
 			}
 			if(row0 == lastrow) return 1;
 			for(int aRow = row0; aRow <= lastrow; aRow++ )
