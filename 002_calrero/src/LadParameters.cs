@@ -8,7 +8,7 @@ using WeifenLuo.WinFormsUI;
 namespace calrero
 {
 	/// <summary>
-	/// Dtat interface for ladder parameters
+	/// Data interface for ladder parameters
 	/// </summary>
 	public class LadParameters
 	{
@@ -61,15 +61,15 @@ namespace calrero
 		protected string funcinp="";
 		protected string funcout="";
 		protected string funcname="";
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		ToolTip sdrtooltip=new ToolTip();
 
-	//인인인인인인인인인인인인인인인인인인인인인인인인인
+	//-------------------------
 
 		bool editmod=false;
 
-		//인인인인인 Constructor 인인인인인인인인인인인
+		//----- Constructor -----------
 		Font mfont=new Font("Lucida Console",8f);
 
 		public LadParameters(DataGrid dg,DataSet ds,ProjectExplorer pr,LadEditor ed)
@@ -124,7 +124,7 @@ namespace calrero
 			listBoxC.DrawMode=DrawMode.OwnerDrawFixed;
 			listBoxC.DrawItem+=new DrawItemEventHandler(listBoxC_DrawItem);
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		void ClearInputs()
 		{
@@ -140,7 +140,7 @@ namespace calrero
 			pr="";
 			po="";
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인인
+		//--------------------------
 
 		public void SetSelData(int row,int col,
 			int ltype,Rectangle rct)
@@ -187,7 +187,7 @@ namespace calrero
 				return;
 			}
 
-	//íííííííííííííííííígetting parameters from string
+	//------------------getting parameters from string
 			int id=nLad=0;
 			try {
 				id=Convert.ToInt32(txt.Substring(1,2));
@@ -234,7 +234,7 @@ namespace calrero
 			}
 			if(pn=="") pn="0";
 
-			//인인인인인인인인 Set input placement 인인인인인인인인인인
+			//-------- Set input placement ----------
 
 			switch (h) {
 				case 20:
@@ -287,7 +287,7 @@ namespace calrero
 			}
 			SetVisibility(id,rct);
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		public void ReadParametersFromString(string source)
 		{
@@ -317,7 +317,7 @@ namespace calrero
 				}
 			}
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 		public string GetLadToolTip(string source,string commtype)
 		{
 			string ret="";
@@ -385,7 +385,7 @@ namespace calrero
 			}
 			return ret;
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private string StringFormatToWidth(string insource,int width)
 		{
@@ -421,7 +421,7 @@ namespace calrero
 			retString+=testString;
 			return retString;
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인	
+		//-------------------------	
 
 		private string VariableToolTipText(string name,bool full)
 		{
@@ -439,7 +439,7 @@ namespace calrero
 			
 			return comment;
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private string FunctionToolTipText(string[] param)
 		{
@@ -480,7 +480,7 @@ namespace calrero
 			}
 			return rs;
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void SetParamDescription(string f,string n,string iotype,Rectangle rct)
 		{
@@ -568,7 +568,7 @@ namespace calrero
 			listBoxC.BringToFront();
 			ladvw.Refresh();
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void ApplyChanges()
 		{
@@ -615,7 +615,7 @@ namespace calrero
 			}
 			editor.RefreshNames();
 		}
-//인인인인인인인인인인인인인인인인인인인인인인인인인
+//-------------------------
 		string ladtext(string sel)
 		{
 			string res="%"+nLad.ToString().PadLeft(2,'0')+sel;
@@ -626,7 +626,7 @@ namespace calrero
 			if(!rrect.IsEmpty)	res+="R:"+pr+";";
 			return res;
 		}	
-//인인인인인인인인인인인인인인인인인인인인인인인인인
+//-------------------------
 		private void ladvw_Paint(object sender, PaintEventArgs e)
 		{
 			SolidBrush B=new SolidBrush(Color.White);
@@ -635,7 +635,7 @@ namespace calrero
 			LadBase.Draw(e.Graphics,this.dataGrid1.Font,B,Br,lType,this.ladtext("*"),0,0,
 				this.ladvw.Bounds.Width,this.ladvw.Bounds.Height,"W",3);
 		}
-	//인인인인인인인인인인인인인인인인인인인인인인인인인
+	//-------------------------
 
 		private void readparameters()
 		{
@@ -706,7 +706,7 @@ namespace calrero
 			}
 			ApplyChanges();
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void SetTextBoxSize(Rectangle bounds)
 		{
@@ -723,7 +723,7 @@ namespace calrero
 			textBoxC.SelectAll();
 			textBoxC.Focus();
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void EditClick(Point pt)
 		{
@@ -814,7 +814,7 @@ namespace calrero
 				return;
 			}
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void ladvw_MouseDown(object sender, MouseEventArgs e)
 		{
@@ -823,7 +823,7 @@ namespace calrero
 			pt.Y+=e.Y;
 			EditClick(pt);
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		public void StopEditing()
 		{
@@ -843,7 +843,7 @@ namespace calrero
 			rrect=Rectangle.Empty;
 			reg=par;
 			
-			//인인인 Auto generate auto variable for the name of the element just edited
+			//--- Auto generate auto variable for the name of the element just edited
 			if(rp=="" || editmod) return;
 			string tmp=pc;
 			
@@ -856,7 +856,7 @@ namespace calrero
 			}
 			symtable.CreateName(Convert.ToString(vad,8),tmp,"авто","");	// CreateName reads the address as octal
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void CloseList()
 		{
@@ -864,7 +864,7 @@ namespace calrero
 			listBoxC.Visible=false;
 			listBoxC.SelectedIndexChanged-=new EventHandler(listBoxC_SelectedIndexChanged);
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void ActivateList(TextBox t)
 		{
@@ -910,7 +910,7 @@ namespace calrero
 				CloseList();
 			}
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void listBoxC_SelectedIndexChanged(object sender, EventArgs e)
 		{
@@ -931,7 +931,7 @@ namespace calrero
 			modified=true;
 			return;
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		bool liston=false;
 		private void textBoxC_MouseDown(object sender, MouseEventArgs e)
@@ -990,7 +990,7 @@ namespace calrero
 			else
 				CloseList();
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void textBoxC_KeyUp(object sender, KeyEventArgs e)
 		{
@@ -1002,7 +1002,7 @@ namespace calrero
 				listBoxC.SelectedIndexChanged+=new EventHandler(listBoxC_SelectedIndexChanged);
 			}
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void textBoxC_KeyDown(object sender, KeyEventArgs e)
 		{
@@ -1018,7 +1018,7 @@ namespace calrero
 			modified=true;
 			editor.DocumentChanged();
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 			
 		private void dataGrid1_Click(object sender, EventArgs ea)
 		{
@@ -1053,7 +1053,7 @@ namespace calrero
 			ptt.Y=pt.Y;
 			EditClick(ptt);
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 		public void EditLadParameters(Point e,MouseButtons button)
 		{
 			if(editor.multisel>1) return;
@@ -1085,7 +1085,7 @@ namespace calrero
 			ptt.Y=e.Y;
 			EditClick(ptt);
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void menuItem1_Click(object sender, EventArgs e)
 		{
@@ -1107,7 +1107,7 @@ namespace calrero
 			symtable.dataGrid1.Select(n);
 			symtable.dataGrid1_Click(sender,e);
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 
 		private void dataGrid1_Scroll(object sender, EventArgs e)
@@ -1115,14 +1115,14 @@ namespace calrero
 			StopEditing();
 			return;
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void dataGrid1_Resize(object sender, EventArgs e)
 		{
 			this.StopEditing();
 			return;
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void dataGrid1_MouseMove(object sender, MouseEventArgs e)
 		{
@@ -1135,14 +1135,14 @@ namespace calrero
 				StopEditing();
 			}
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void dataGrid1_MouseLeave(object sender, EventArgs e)
 		{
 			Point pt=dataGrid1.PointToClient(Cursor.Position);
 			if(pt.X> dataGrid1.Width || pt.Y>dataGrid1.Height) StopEditing();
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void listBoxC_DrawItem(object sender, DrawItemEventArgs e)
 		{
