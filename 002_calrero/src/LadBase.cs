@@ -239,32 +239,32 @@ namespace calrero
                 int i;
                 for (i=0; i<mtch.Count; i++)
                 {
-                    switch (mtch[i].Groups["type"].Value.ToString())
+                    switch (mtch[i].Groups["type"].Value)
                     {
                         case "C" :
-                            s2 = mtch[i].Groups["data"].Value.ToString();
+                            s2 = mtch[i].Groups["data"].Value;
                             break;
                         case "F" :
                         case "N" :
-                            s3 = mtch[i].Groups["data"].Value.ToString();
+                            s3 = mtch[i].Groups["data"].Value;
                             break;
                         case "S" :
-                            s4 = mtch[i].Groups["data"].Value.ToString();
+                            s4 = mtch[i].Groups["data"].Value;
                             break;
                         case "D" :
-                            s5 = mtch[i].Groups["data"].Value.ToString();
+                            s5 = mtch[i].Groups["data"].Value;
                             break;
                         case "R" :
-                            s6 = mtch[i].Groups["data"].Value.ToString();
+                            s6 = mtch[i].Groups["data"].Value;
                             break;
                         case "O" :
-                            s1 = mtch[i].Groups["data"].Value.ToString();
+                            s1 = mtch[i].Groups["data"].Value;
                             break;
                         case "A" :
-                         s7 = mtch[i].Groups["data"].Value.ToString();
+                         s7 = mtch[i].Groups["data"].Value;
                             break;
                         default :
-                            s1 = s1+mtch[i].Value.ToString()+"\n\r";
+                            s1 = s1+mtch[i].Value+"\n\r";
                             break;
                     }
                 }

@@ -1696,25 +1696,25 @@ namespace calrero
 			MatchCollection ms = rx.Matches(source.Substring(3));
 			for (int i=0; i < ms.Count; i++)
 			{
-				switch(ms[i].Groups["type"].Value.ToString())
+				switch(ms[i].Groups["type"].Value)
 				{
 					case "C":
-						param[0] = ms[i].Groups["data"].Value.ToString();
+						param[0] = ms[i].Groups["data"].Value;
 						break;
 					case "N":
-						param[1] = ms[i].Groups["data"].Value.ToString();
+						param[1] = ms[i].Groups["data"].Value;
 						break;
 					case "S":
-						param[2] = ms[i].Groups["data"].Value.ToString();
+						param[2] = ms[i].Groups["data"].Value;
 						break;
 					case "D":
-						param[3] = ms[i].Groups["data"].Value.ToString();
+						param[3] = ms[i].Groups["data"].Value;
 						break;
 					case "R":
-						param[4] = ms[i].Groups["data"].Value.ToString();
+						param[4] = ms[i].Groups["data"].Value;
 						break;
 					default:
-						param[5] += ms[i].Value.ToString() + "\n\r";
+						param[5] += ms[i].Value + "\n\r";
 						break;
 				}
 			}

@@ -209,26 +209,26 @@ namespace calrero
 			Regex re=new Regex(@"(?<type>\w+):(?<data>[^;]+);");
 			MatchCollection mc=re.Matches(txt.Substring(3));
 			for (i=0;i<mc.Count;i++) {
-				switch(mc[i].Groups["type"].Value.ToString()) {
+				switch(mc[i].Groups["type"].Value) {
 					case "C":
-						pc=mc[i].Groups["data"].Value.ToString();
+						pc=mc[i].Groups["data"].Value;
 						ad=symtable.FindVariableAddressByName(pc );
 						pa=Convert.ToString(ad,8).PadLeft(5,'0');
 						break;
 					case "N":
-						pn=mc[i].Groups["data"].Value.ToString();
+						pn=mc[i].Groups["data"].Value;
 						break;
 					case "S":
-						ps=mc[i].Groups["data"].Value.ToString();
+						ps=mc[i].Groups["data"].Value;
 						break;
 					case "D":
-						pd=mc[i].Groups["data"].Value.ToString();
+						pd=mc[i].Groups["data"].Value;
 						break;
 					case "R":
-						pr=mc[i].Groups["data"].Value.ToString();
+						pr=mc[i].Groups["data"].Value;
 						break;
 					default:
-						po+=mc[i].Value.ToString()+"\n\r";
+						po+=mc[i].Value+"\n\r";
 						break;
 				}
 			}
@@ -295,24 +295,24 @@ namespace calrero
 			MatchCollection mc=re.Matches(source.Substring(3));
 
 			for(int i=0;i<mc.Count;i++) {
-				switch(mc[i].Groups["type"].Value.ToString()) {
+				switch(mc[i].Groups["type"].Value) {
 					case "C":
-						param[0]=mc[i].Groups["data"].Value.ToString();
+						param[0]=mc[i].Groups["data"].Value;
 						break;
 					case "N":
-						param[1]=mc[i].Groups["data"].Value.ToString();
+						param[1]=mc[i].Groups["data"].Value;
 						break;
 					case "S":
-						param[2]=mc[i].Groups["data"].Value.ToString();
+						param[2]=mc[i].Groups["data"].Value;
 						break;
 					case "D":
-						param[3]=mc[i].Groups["data"].Value.ToString();
+						param[3]=mc[i].Groups["data"].Value;
 						break;
 					case "R":
-						param[4]=mc[i].Groups["data"].Value.ToString();
+						param[4]=mc[i].Groups["data"].Value;
 						break;
 					default:
-						param[5]+=mc[i].Value.ToString()+"\n\r";
+						param[5]+=mc[i].Value+"\n\r";
 						break;
 				}
 			}
