@@ -263,7 +263,7 @@ namespace calrero
 						ifn=Convert.ToInt32(pn);
 					}
 					catch {}
-					int dr=dw.Find((object)ifn);
+					int dr=dw.Find(ifn);
 					if (dr>-1) {
 						funcbits=(string)dw[dr]["Outbits"];
 
@@ -452,7 +452,7 @@ namespace calrero
 			catch {}
 			if(nfi<0) return "Номер функции не задан.";
 
-			int d=dw.Find(Convert.ToInt32(nfi));
+			int d=dw.Find(nfi);
 			if (d>-1) {
 				rs+=" "+(string)dw[d]["Name"]+" ("+nfi+")\n\r";
 			
@@ -848,11 +848,10 @@ namespace calrero
 			string tmp=pc;
 			
 			int vad=0;
-			string hv="???";
-			hv=symtable.FindVariableNameByAddress(Convert.ToInt32(vad));
+			string hv=symtable.FindVariableNameByAddress(vad);
 			while(hv!="???") {
 				vad+=10;
-				hv=symtable.FindVariableNameByAddress(Convert.ToInt32(vad));
+				hv=symtable.FindVariableNameByAddress(vad);
 			}
 			symtable.CreateName(Convert.ToString(vad,8),tmp,"авто","");	// CreateName reads the address as octal
 		}
