@@ -243,8 +243,7 @@ namespace calrero
 		/// <returns>SelectedCount</returns>
 		public int GetSelCount()
 		{
-			int ret = SelectedCount;
-			return ret;
+			return SelectedCount;
 		}
 		/// <summary>
 		/// Selects and marks an area on the ladder diagram
@@ -289,12 +288,9 @@ namespace calrero
 		/// <returns> Number of points on which an element could be connected</returns>
 		public int AvailablePoints(int r0, int c0, int r1, int c1)
 		{
-			int ret;
-
 			if(GetLadType(r0,c0)==0)return 0;
 			if(GetLadType(r1,c1)==0)return 0;
-			ret = AvailablePointsSub(r0,c0,r1,c1,0);
-			return ret;
+			return AvailablePointsSub(r0,c0,r1,c1,0);
 		} // AvailablePoints(r0,c0,r1,c1)
 		/// <summary>
 		/// Looks for the very first point of the Parallel Connection

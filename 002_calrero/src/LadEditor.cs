@@ -1784,7 +1784,7 @@ namespace calrero
 			string ldr = (string)dv[row][64];
 			if (ldr.IndexOf(";O:") == -1)
 			{
-				ldr = ldr.Substring(0, ldr.Length)+ "O:???;;";
+				ldr = ldr + "O:???;;";
 				dv[row][64] = ldr;
 			}
 		}

@@ -201,7 +201,6 @@ namespace calrero
 				StopEditing();
 				return;
 			}
-			int h=id;
 			lType=ltype;
 			nLad=id;
 			int ad=-1;
@@ -236,7 +235,7 @@ namespace calrero
 
 			//-------- Set input placement ----------
 
-			switch (h) {
+			switch (id) {
 				case 20:
 				case 21:
 				case 30:
