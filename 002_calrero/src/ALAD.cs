@@ -408,10 +408,6 @@ namespace calrero
 
 		public void Analyze()
 		{
-			DataTable stable = stlTable;
-
-			ArrayList structures = new ArrayList();
-
 			HashLads = new ArrayList();
 	
 			// Stromlaufplananalyse
@@ -635,7 +631,6 @@ namespace calrero
 			}
 			resultbuild.Append("\r\n");
 
-			int nBlock = 0;
 			Code = new string[cr];
 			BCode = new byte[1024];
 			TCode = new ArrayList[cr];

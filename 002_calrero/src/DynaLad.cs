@@ -77,13 +77,11 @@ namespace calrero
 		private void IsMyTurn(int circuit)
 		{
 			Queue	edq = Queue.Synchronized(edqueue);
-			int		threadId = Thread.CurrentContext.ContextID;
 			string	id;
 			string	nowis;
 
 			id		= String.Format("{0}-{1}",circuit,random.Next());
 			edq.Enqueue(id);
-			nowis = "";
 			while(true)
 			{
 				nowis = (string)edq.Peek();
@@ -148,7 +146,6 @@ namespace calrero
 			int	j = 0;
 			int	i = 0;
 			int k = 0;
-			int eid = id;
 			int e = 0;
 
 			for(i=0;i<=64;i++)
@@ -350,7 +347,6 @@ namespace calrero
 		/// <returns> Number of available points</returns>
 		public int AvailablePointsSub(int r0, int c0, int r1, int c1, int lev)
 		{
-			int ret;
 			// Current circuits to look in
 			// i0 - index of 1st, i1 - index of 2nd
 			int i0 = -1, i1 = -1;
@@ -585,7 +581,7 @@ namespace calrero
 			int cj=cj0;
 			int selEl=Math.Abs(Circuit[ci][cj]);
 			int clength = CircLength(selEl);
-			int i,j;
+			int j;
 
 			string[] x = new string[8];
 			x[0] = "clen=";
@@ -1098,7 +1094,6 @@ namespace calrero
 			int k;
 			int j;
 			int el;
-			int e;
 
 			if(Circuit[ci][0]<2000) //Main - creating sub circuit
 			{

@@ -557,10 +557,6 @@ namespace calrero
 			textBoxC.Visible=false;
 			listBoxC.Visible=false;
 
-			int hM=textBoxC.Height+1;
-			int cropy=textBoxC.Top;
-			int cropx=rct.Left+ rct.Width/2;
-
 			ladvw.BringToFront();
 
 			textBoxC.BringToFront();
@@ -630,7 +626,6 @@ namespace calrero
 		{
 			SolidBrush B=new SolidBrush(Color.White);
 			Brush Br=new SolidBrush(Color.Black);
-			Pen SP1=new Pen(Br,1f);
 			LadBase.Draw(e.Graphics,this.dataGrid1.Font,B,Br,lType,this.ladtext("*"),0,0,
 				this.ladvw.Bounds.Width,this.ladvw.Bounds.Height,"W",3);
 		}
@@ -1032,7 +1027,6 @@ namespace calrero
 			LadColumn dgc=(LadColumn)dataGrid1.TableStyles["Lad"].GridColumnStyles[clcol];
 
 			DataView drview=(DataView)dataGrid1.DataSource;
-			DataTable dt=drview.Table;
 			if(clrow>drview.Count-1) return;
 			string txt;
 			try {
@@ -1065,7 +1059,6 @@ namespace calrero
 
 			DGC=(LadColumn)dataGrid1.TableStyles["Lad"].GridColumnStyles[clcol];
 			DataView drview=(DataView)dataGrid1.DataSource;
-			DataTable dt=drview.Table;
 			if(clrow>drview.Count-1) return;
 
 			if (button==MouseButtons.Right ) {
