@@ -1267,7 +1267,7 @@ namespace calrero
 				for(int j = 1; j <= maxlads; j += 2)
 				{
 					int t = GetLadType(i, j);
-					if(t == 020 || t == 021) AddHash(i, j, "");
+					if(t == 20 || t == 21) AddHash(i, j, "");
 				}
 			}
 		} // CreateHashLads()
@@ -1296,7 +1296,7 @@ namespace calrero
 			for(int i = 1; i < maxlads; i += 2) 
 			{
 				int t		= GetLadType(0, i); /* Сравниваем с началом подцепи */
-				if(t==020 || t==021) maxX = i + 1;
+				if(t==20 || t==21) maxX = i + 1;
 				t			= GetLadType(0, i + 1) & 8; /* Сравниваем с началом подцепи */
 				if(t>0)	maxX = i + 1;
 			}
@@ -1337,10 +1337,10 @@ namespace calrero
 								for(int cc = ctst0 + 1; cc < c1; cc += 2)
 								{
 									int t = GetLadType(rr, cc);
-									if(t == 020 || t == 021)
+									if(t == 20 || t == 21)
 									{
 										int mmul=1;
-										if(t == 021) mmul=-1;
+										if(t == 21) mmul=-1;
 										pprows++;
 										selel=GetHashIndex(rr, cc);
 										selel=mmul*selel;
@@ -1402,10 +1402,10 @@ namespace calrero
 								for(int cc = ctst0 + 1; cc < c1; cc += 2)
 								{
 									int t = GetLadType(rr, cc);
-									if(t == 020 || t == 021)
+									if(t == 20 || t == 21)
 									{
 										int mmul=1;
-										if(t == 021) mmul=-1;
+										if(t == 21) mmul=-1;
 										pprows++;
 										selel=GetHashIndex(rr, cc);
 										selel=mmul*selel;
