@@ -2039,11 +2039,11 @@ namespace calrero
 			dataTableAddRow(x.Table, blkx, circ, 0);
 			try
 			{
-				x[0]["i" + 64.ToString()] = (string)LadNames[GetHashIndex(0, 64)];
+				x[0]["i64"] = (string)LadNames[GetHashIndex(0, 64)];
 			}
 			catch(Exception )
 			{
-				x[0]["i" + 64.ToString()] = "%05 ;;";
+				x[0]["i64"] = "%05 ;;";
 			}
 			LineHoriz(0,1,64,x);
 			int a=0;
@@ -2069,7 +2069,7 @@ namespace calrero
 					d[r]["Number"]		= r;
 					for(int c = 0; c<=maxlads; c++)
 					{
-						d[r]["i" + (c).ToString()]	= "%00  ";
+						d[r]["i" + c.ToString()]	= "%00  ";
 					}
 				}
 			} // Destroyed old circuit
@@ -2085,7 +2085,7 @@ namespace calrero
 					nRow["Number"]		= (int)x[r]["Number"];
 					for(int c = 0; c<=maxlads; c++)
 					{
-						nRow["i" + (c).ToString()]	= (string)x[r]["i" + (c).ToString()];
+						nRow["i" + c.ToString()]	= (string)x[r]["i" + c.ToString()];
 					}
 					nRow.EndEdit();
 				}
@@ -2096,7 +2096,7 @@ namespace calrero
 					d[r]["Number"]		= (int)x[r]["Number"];
 					for(int c = 0; c<=maxlads; c++)
 					{
-						d[r]["i" + (c).ToString()]	= (string)x[r]["i" + (c).ToString()];
+						d[r]["i" + c.ToString()]	= (string)x[r]["i" + c.ToString()];
 					}
 				}
 			} // for(r=0; r<x.Count; r++)
