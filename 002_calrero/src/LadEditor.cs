@@ -351,7 +351,7 @@ namespace calrero
             for (int row=0; row<circcount; row++)
             {
                 // катушки и функции не рассматриваются
-                for (int col=1; col<64; col += 2)
+                for (int col=1; col<maxlads; col += 2)
                 {
                     string typ = ((string)dv[row][col]).Substring(1, 2);
                     if (typ == "20" || typ == "21")
@@ -448,14 +448,14 @@ namespace calrero
 							{
 								if (pcol == circson)
 								{
-									pcol = 64;
+									pcol = maxlads;
 								}
 								LadColumn ct = (LadColumn)dataGrid1.TableStyles["Lad"].GridColumnStyles[pcol];
 								ltype = ct.LType();
 
 								sval  = (string)dv[prow][pcol];
 								crect = dataGrid1.GetCellBounds(prow,pcol);
-								if (pcol < 64)
+								if (pcol < maxlads)
 								{
 									if (pcol%2 == 1)
 									{
@@ -617,14 +617,14 @@ namespace calrero
 						{
 							if (col == circson)
 							{
-								col = 64;
+								col = maxlads;
 							}
 							LadColumn ct = (LadColumn)dataGrid1.TableStyles["Lad"].GridColumnStyles[col];
 							ltype = ct.LType();
 
 							sval  = (string)dv[row][col];
 							crect = dataGrid1.GetCellBounds(row,col);
-							if (col < 64)
+							if (col < maxlads)
 							{
 								if (col%2 == 1)
 								{
@@ -1114,7 +1114,7 @@ namespace calrero
 				this.scol = this.ecol = col;
 				this.srow = this.erow = crow;
 				
-				if (col %2 == 0 && col < 64)
+				if (col %2 == 0 && col < maxlads)
 				{
 					if (this.seltype == 0) seltype = 1;
 					SetDrawLabel(crow,col,this.seltype);
@@ -1781,11 +1781,11 @@ namespace calrero
 
 		private void AddTimerM(int row, DataView dv)
 		{
-			string ldr = (string)dv[row][64];
+			string ldr = (string)dv[row][maxlads];
 			if (ldr.IndexOf(";O:") == -1)
 			{
 				ldr = ldr + "O:???;;";
-				dv[row][64] = ldr;
+				dv[row][maxlads] = ldr;
 			}
 		}
 		private void CreateLads()
@@ -1807,14 +1807,14 @@ namespace calrero
 				if (row >= dv.Count) return;
 				if ((int)dv[row]["Number"] == 0)
 				{
-					string lad = GetLadName(row,64,dv);
+					string lad = GetLadName(row,maxlads,dv);
 					LadNames[this.laditems] = lad;
 					LadRow[this.laditems] = row;
-					LadCol[this.laditems] = 64;
+					LadCol[this.laditems] = maxlads;
 					LadVal[this.laditems] = 0;
 					this.laditems++;
 
-					string styp  = (string)dv[row][64];
+					string styp  = (string)dv[row][maxlads];
 					if (styp.Substring(1,2) == "31" || styp.Substring(1,2) == "32")
 					{
 						AddTimerM(row, dv);
@@ -2384,7 +2384,7 @@ namespace calrero
 			this.DrawState(dv, row, col, data, GetLadType(lad));
 
 			int ncol = col+1;
-			if (ncol >= 64) return;
+			if (ncol >= maxlads) return;
 			lad  = (string)dv[row][ncol];
 			int nochk = GetLadType(lad);
 			if (ncol%2 == 0)
@@ -2414,7 +2414,7 @@ namespace calrero
 
 			newst = sb.ToString();
 			if (str != newst) dv[row][col] = newst;
-			if (col < 64) return;
+			if (col < maxlads) return;
 
 			if (ladtype == 31 || ladtype == 32)
 			{
