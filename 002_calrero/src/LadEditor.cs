@@ -432,7 +432,7 @@ namespace calrero
 					else
 					{
                         // минимальная цепь - вертикальные и функции
-						int ch  = 48;
+						int ch  = ladheight;
 						string styp = (string)dv[prow]["i64"];
 						switch(styp.Substring(1,2))
 						{
@@ -459,12 +459,12 @@ namespace calrero
 								{
 									if (pcol%2 == 1)
 									{
-										crect.X = (pcol-1)/2*48 + 3;
-										crect.Width = 48 * 20 / circson;
+										crect.X = (pcol-1)/2*ladwidth + 3;
+										crect.Width = ladwidth * 20 / circson;
 									}
 									else
 									{
-										crect.X = (pcol)/2*48;
+										crect.X = (pcol)/2*ladwidth;
 										crect.Width = 3;
 									}
 								}
@@ -599,7 +599,7 @@ namespace calrero
 				else
 				{
                     // минимальная цепь - вертикальные и функции
-					int ch  = 48;
+					int ch  = ladheight;
 
                     // латч, таймер, счетчик - двойная цепь
 					string styp = (string)dv[row]["i64"];
@@ -628,12 +628,12 @@ namespace calrero
 							{
 								if (col%2 == 1)
 								{
-									crect.X = (col-1)/2*48 + 3;
-									crect.Width = 48;
+									crect.X = (col-1)/2*ladwidth + 3;
+									crect.Width = ladwidth;
 								}
 								else
 								{
-									crect.X = (col)/2*48;
+									crect.X = (col)/2*ladwidth;
 									crect.Width = 3;
 								}
 							}
@@ -1171,7 +1171,7 @@ namespace calrero
 			}
 			else 
 			{
-				int cnt  = 48;
+				int cnt  = ladheight;
 				string typ  = (string)dv[row]["i64"];
 				switch(typ.Substring(1,2))
 				{
