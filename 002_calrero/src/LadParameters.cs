@@ -388,7 +388,7 @@ namespace calrero
 
 		private string StringFormatToWidth(string insource,int width)
 		{
-			Graphics qq=Graphics.FromHwnd(dataGrid1.Handle);
+			Graphics g=Graphics.FromHwnd(dataGrid1.Handle);
 			StringFormat formatE1=new StringFormat(StringFormat.GenericDefault);
 			Font fnt=new Font("Arial",8f);
 
@@ -409,7 +409,7 @@ namespace calrero
 					continue;
 				}
 				testString=testString+" "+source.Substring(j,i-j);
-				SizeF ms=qq.MeasureString(testString,fnt,10000,formatE1);
+				SizeF ms=g.MeasureString(testString,fnt,10000,formatE1);
 				int fw=Convert.ToInt32(ms.Width);
 				if(fw>width) {
 					retString=retString+testString+"\n\r";
