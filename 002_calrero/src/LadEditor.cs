@@ -2349,9 +2349,9 @@ namespace calrero
 				for (int c = 0; c < 65; c++)
 				{
 					string lad = (string)dv[r][c];
-					string xxx = "";
-					if (lad.Length > 3) xxx = lad.Substring(4);
-					string newlad = lad.Substring(0,3)+" "+xxx;
+					string rest = "";
+					if (lad.Length > 3) rest = lad.Substring(4);
+					string newlad = lad.Substring(0,3)+" "+rest;
 					dv[r][c] = newlad;
 				}
 			}
@@ -2368,9 +2368,9 @@ namespace calrero
 				int col = LadCol[i];
 				if (row >= dv.Count) continue;
 				string lad = (string)dv[row][col];
-				string xxx = "";
-				if (lad.Length > 3) xxx = lad.Substring(4);
-				string newlad = lad.Substring(0,3)+" "+xxx;
+				string rest = "";
+				if (lad.Length > 3) rest = lad.Substring(4);
+				string newlad = lad.Substring(0,3)+" "+rest;
 				dv[row][col] = newlad;
 			}
 		}
