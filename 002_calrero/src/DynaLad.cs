@@ -64,14 +64,14 @@ namespace calrero
 			random	= new Random();
 		}
 		/// <summary>
-		/// Property for assesing current circit
+		/// Property for accessing current circuit
 		/// </summary>
 		public int CurrentCircuit
 		{
 			get { return circ; }
 		}
 		/// <summary>
-		/// Blocks thread untile it gets access to edit queue
+		/// Blocks thread until it gets access to edit queue
 		/// </summary>
 		/// <param name="circuit"> Current circuit?</param>
 		private void IsMyTurn(int circuit)
@@ -140,7 +140,7 @@ namespace calrero
 		/// Finds a circuit that contains given element
 		/// </summary>
 		/// <param name="id"> Element ID to look for</param>
-		/// <param name="sub"> Most be 0 if looking for an element Most be id if looking for a subcircuit</param>
+		/// <param name="sub"> Must be 0 if looking for an element Must be id if looking for a subcircuit</param>
 		private void FindCircuit(int id, int sub)
 		{
 			int	j = 0;
@@ -249,7 +249,7 @@ namespace calrero
 		/// <param name="col0"> 1st col of the area</param>
 		/// <param name="row1"> last row of the area</param>
 		/// <param name="col1"> last col of the area</param>
-		/// <param name="sel_type"> If 0 starts from left else starts from rigth</param>
+		/// <param name="sel_type"> If 0 starts from left else starts from right</param>
 		public void SetSelection(int row0, int col0, int row1, int col1, int sel_type)
 		{
 			int x,y,idx;
@@ -313,7 +313,7 @@ namespace calrero
 			}
 		}
 		/// <summary>
-		/// Looks for the very last point off the Parallel Connection
+		/// Looks for the very last point of the Parallel Connection
 		/// </summary>
 		/// <param name="s1"></param>
 		/// <param name="ci1"></param>
@@ -372,7 +372,7 @@ namespace calrero
 				r = r1; r1a = r0; c = c1; c1a = c0;
 			}
 			ptels = new int[64];	// as many as a row of Circuit holds
-			ptcount = 0; // No points found aet
+			ptcount = 0; // No points found yet
 			s0 = FindAtPoint(r, c, selType0); // Gets the value at the point
 			int ssign0 = Math.Sign(s0);
 			s0 = Math.Abs(s0);
@@ -466,7 +466,7 @@ namespace calrero
 		} // LastCircuit();
 
 		/// <summary>
-		/// Deletes subcircuits that do not shown up in any other cirquit
+		/// Deletes subcircuits that do not shown up in any other circuit
 		/// </summary>
 		/// <param name="Circuit">Pointer to the data array for editing</param>
 		private void DelUnusedCircuits(ref int[][] Circuit)
@@ -568,7 +568,7 @@ namespace calrero
 			for(int j=cj;j<=k;j++) Circuit[ci][j]=Circuit[ci][j+1];
 		}
 		/// <summary>
-		/// Adds parallel connecton and creates subcircuits where needed
+		/// Adds parallel connection and creates subcircuits where needed
 		/// </summary>
 		/// <param name="ci0"> i position of the start element</param>
 		/// <param name="cj0"> j position of the start element</param>
@@ -654,7 +654,7 @@ namespace calrero
 			Circuit[ci][cj]=el;
 		}
 		/// <summary>
-		/// Calculates the length of Absolutely ANY circuit (main subcircuit or a subcircuti)
+		/// Calculates the length of Absolutely ANY circuit (main subcircuit or a subcircuit)
 		/// </summary>
 		/// <param name="el"></param>
 		/// <returns></returns>
@@ -703,7 +703,7 @@ namespace calrero
 			SelectedCount = 0;
 		} // ResetSelection()
 		/// <summary>
-		/// Copies selected lad eleemnts to circuit clip
+		/// Copies selected lad elements to circuit clip
 		/// </summary>
 		private void ClipCopy()
 		{
@@ -722,7 +722,7 @@ namespace calrero
 			}
 		}
 		/// <summary>
-		/// swaping Clipped and Circuit
+		/// swapping Clipped and Circuit
 		/// </summary>
 		private void ClipSwap()
 		{
@@ -877,7 +877,7 @@ namespace calrero
 			Analyze();
 			Dresult();
 			ResetSelection();
-		} // ReplaceSelection(lad)
+		} // ReplaceSelectedSub(lad)
 		/// <summary>
 		/// Finally finds out type of the item at current marked position
 		/// </summary>
@@ -961,7 +961,7 @@ namespace calrero
 			// Looking for selection position
 			k = 1;
 			selel = -1;
-			for (; k<ptsize; k++) // Looking for a position through each of the indeces
+			for (; k<ptsize; k++) // Looking for a position through each of the indices
 			{ 
 				int kcol = selcol + k * j;
 				if(kcol < 1 || (kcol) > 64) 
@@ -975,7 +975,7 @@ namespace calrero
 				j *= -1;
 				k = 1;
 				for(; k < ptsize; k++)
-				{ 	// Looking for a position trough each of the indices
+				{ 	// Looking for a position through each of the indices
 					int kcol = selcol + k * j;
 					if(kcol < 1 || (kcol) > 64) 
 						break;
@@ -996,7 +996,7 @@ namespace calrero
 					}
 					else
 					{
-						AddHash(0, 0, lad); // add selected lad eleemnt to hash
+						AddHash(0, 0, lad); // add selected lad element to hash
 						Circuit[0][1] = GetHashIndex(0, 0);
 					}
 					Synthesis();
@@ -1011,7 +1011,7 @@ namespace calrero
 				return;
 			}
 			cj		= Math.Max(cj,1);
-			if(lad != "") AddHash(0, 0, lad); // add selected lad eleemnt to hash
+			if(lad != "") AddHash(0, 0, lad); // add selected lad element to hash
 
 			int cir = Circuit[ci][0];
 
@@ -1081,7 +1081,7 @@ namespace calrero
 			Synthesis();
 			Analyze();
 			Dresult();
-		} // AddELement(lad)
+		} // AddElementSub(lad)
 		/// <summary>
 		/// 
 		/// </summary>
@@ -1231,7 +1231,7 @@ namespace calrero
 			}
 		}
 		/// <summary>
-		/// Delets element at selected position
+		/// Deletes element at selected position
 		/// </summary>
 		public void DelElement()
 		{
@@ -1444,7 +1444,7 @@ namespace calrero
 		/// <summary>
 		/// Prints current selected table only if debugging is on 
 		/// </summary>
-		/// <param name="usertxt"> Debg text</param>
+		/// <param name="usertxt"> Debug text</param>
 		private void PrintResult(string usertxt, ArrayList Names) 
 		{
 			if(!ed.dbg) return;
@@ -1562,7 +1562,7 @@ namespace calrero
 			return 1;
 		} // private int ASerial() 
 		/// <summary>
-		/// Lookes if type of selected
+		/// Looks if type of selected
 		/// </summary>
 		/// <param name="row0"></param>
 		/// <param name="row1"></param>
@@ -1667,7 +1667,7 @@ namespace calrero
 			else						return (int) HashLads[idx] & 0xFFFF;
 		}
 		/// <summary>
-		/// Gets type of an element at given position in arrayes Hashlads and LadNames
+		/// Gets type of an element at given position in arrays HashLads and LadNames
 		/// </summary>
 		/// <param name="Row"></param>
 		/// <param name="Col"></param>
@@ -1916,7 +1916,7 @@ namespace calrero
 						LineHoriz(row, col + 1, col + xx * 2 + 1, x);
 						row = row + 1;
 					}
-					else // Cub circuit is being treated
+					else // Sub circuit is being treated
 					{
 						LineHoriz(row, col + 1, col + 3, x);
 						col = col + 2;
