@@ -268,16 +268,16 @@ namespace calrero
                             break;
                     }
                 }
-                Brush parbrush = Brushes.Red;
+                Brush adrbrush = Brushes.Red;
                 int adr = symtable.FindVariableAddressByName(s2);
                 if (adr ==-1) 
                     s7 = "???";
                 else
                 {
                     s7 = Convert.ToString(adr,8).PadLeft(5,'0');
-                    if (adr<1024) parbrush = Brushes.DarkGreen;
+                    if (adr<1024) adrbrush = Brushes.DarkGreen;
                     else
-                        if (adr<2048) parbrush = Brushes.MidnightBlue;
+                        if (adr<2048) adrbrush = Brushes.MidnightBlue;
                 }
                 if (s2!="")
                 {
@@ -289,7 +289,7 @@ namespace calrero
                         g.DrawString(s2, font, forebrush, AddRct, drawFormat);
                         if (ncom>29) AddRct.Offset(0,12);
                         else AddRct.Offset(0,32);
-                        g.DrawString(s7, font, parbrush, AddRct, drawFormat);
+                        g.DrawString(s7, font, adrbrush, AddRct, drawFormat);
                         if (symtable.IsAddressTwoIO(adr))
                         {
                             if (ncom==30) AddRct.Offset(0,24);
