@@ -64,26 +64,24 @@ namespace calrero
 			random	= new Random();
 		}
 		/// <summary>
-		/// Property for assesing current circit
+		/// Property for accessing current circuit
 		/// </summary>
 		public int CurrentCircuit
 		{
 			get { return circ; }
 		}
 		/// <summary>
-		/// Blocks thread untile it gets access to edit queue
+		/// Blocks thread until it gets access to edit queue
 		/// </summary>
 		/// <param name="circuit"> Current circuit?</param>
 		private void IsMyTurn(int circuit)
 		{
 			Queue	edq = Queue.Synchronized(edqueue);
-			int		threadId = Thread.CurrentContext.ContextID;
 			string	id;
 			string	nowis;
 
 			id		= String.Format("{0}-{1}",circuit,random.Next());
 			edq.Enqueue(id);
-			nowis = "";
 			while(true)
 			{
 				nowis = (string)edq.Peek();
@@ -142,13 +140,12 @@ namespace calrero
 		/// Finds a circuit that contains given element
 		/// </summary>
 		/// <param name="id"> Element ID to look for</param>
-		/// <param name="sub"> Most be 0 if looking for an element Most be id if looking for a subcircuit</param>
+		/// <param name="sub"> Must be 0 if looking for an element Must be id if looking for a subcircuit</param>
 		private void FindCircuit(int id, int sub)
 		{
 			int	j = 0;
 			int	i = 0;
 			int k = 0;
-			int eid = id;
 			int e = 0;
 
 			for(i=0;i<=64;i++)
@@ -243,8 +240,7 @@ namespace calrero
 		/// <returns>SelectedCount</returns>
 		public int GetSelCount()
 		{
-			int ret = SelectedCount;
-			return ret;
+			return SelectedCount;
 		}
 		/// <summary>
 		/// Selects and marks an area on the ladder diagram
@@ -253,7 +249,7 @@ namespace calrero
 		/// <param name="col0"> 1st col of the area</param>
 		/// <param name="row1"> last row of the area</param>
 		/// <param name="col1"> last col of the area</param>
-		/// <param name="sel_type"> If 0 starts from left else starts from rigth</param>
+		/// <param name="sel_type"> If 0 starts from left else starts from right</param>
 		public void SetSelection(int row0, int col0, int row1, int col1, int sel_type)
 		{
 			int x,y,idx;
@@ -289,12 +285,9 @@ namespace calrero
 		/// <returns> Number of points on which an element could be connected</returns>
 		public int AvailablePoints(int r0, int c0, int r1, int c1)
 		{
-			int ret;
-
 			if(GetLadType(r0,c0)==0)return 0;
 			if(GetLadType(r1,c1)==0)return 0;
-			ret = AvailablePointsSub(r0,c0,r1,c1,0);
-			return ret;
+			return AvailablePointsSub(r0,c0,r1,c1,0);
 		} // AvailablePoints(r0,c0,r1,c1)
 		/// <summary>
 		/// Looks for the very first point of the Parallel Connection
@@ -320,7 +313,7 @@ namespace calrero
 			}
 		}
 		/// <summary>
-		/// Looks for the very last point off the Parallel Connection
+		/// Looks for the very last point of the Parallel Connection
 		/// </summary>
 		/// <param name="s1"></param>
 		/// <param name="ci1"></param>
@@ -354,7 +347,6 @@ namespace calrero
 		/// <returns> Number of available points</returns>
 		public int AvailablePointsSub(int r0, int c0, int r1, int c1, int lev)
 		{
-			int ret;
 			// Current circuits to look in
 			// i0 - index of 1st, i1 - index of 2nd
 			int i0 = -1, i1 = -1;
@@ -380,7 +372,7 @@ namespace calrero
 				r = r1; r1a = r0; c = c1; c1a = c0;
 			}
 			ptels = new int[64];	// as many as a row of Circuit holds
-			ptcount = 0; // No points found aet
+			ptcount = 0; // No points found yet
 			s0 = FindAtPoint(r, c, selType0); // Gets the value at the point
 			int ssign0 = Math.Sign(s0);
 			s0 = Math.Abs(s0);
@@ -474,7 +466,7 @@ namespace calrero
 		} // LastCircuit();
 
 		/// <summary>
-		/// Deletes subcircuits that do not shown up in any other cirquit
+		/// Deletes subcircuits that do not shown up in any other circuit
 		/// </summary>
 		/// <param name="Circuit">Pointer to the data array for editing</param>
 		private void DelUnusedCircuits(ref int[][] Circuit)
@@ -576,7 +568,7 @@ namespace calrero
 			for(int j=cj;j<=k;j++) Circuit[ci][j]=Circuit[ci][j+1];
 		}
 		/// <summary>
-		/// Adds parallel connecton and creates subcircuits where needed
+		/// Adds parallel connection and creates subcircuits where needed
 		/// </summary>
 		/// <param name="ci0"> i position of the start element</param>
 		/// <param name="cj0"> j position of the start element</param>
@@ -589,7 +581,7 @@ namespace calrero
 			int cj=cj0;
 			int selEl=Math.Abs(Circuit[ci][cj]);
 			int clength = CircLength(selEl);
-			int i,j;
+			int j;
 
 			string[] x = new string[8];
 			x[0] = "clen=";
@@ -662,7 +654,7 @@ namespace calrero
 			Circuit[ci][cj]=el;
 		}
 		/// <summary>
-		/// Calculates the length of Absolutely ANY circuit (main subcircuit or a subcircuti)
+		/// Calculates the length of Absolutely ANY circuit (main subcircuit or a subcircuit)
 		/// </summary>
 		/// <param name="el"></param>
 		/// <returns></returns>
@@ -711,7 +703,7 @@ namespace calrero
 			SelectedCount = 0;
 		} // ResetSelection()
 		/// <summary>
-		/// Copies selected lad eleemnts to circuit clip
+		/// Copies selected lad elements to circuit clip
 		/// </summary>
 		private void ClipCopy()
 		{
@@ -730,7 +722,7 @@ namespace calrero
 			}
 		}
 		/// <summary>
-		/// swaping Clipped and Circuit
+		/// swapping Clipped and Circuit
 		/// </summary>
 		private void ClipSwap()
 		{
@@ -885,7 +877,7 @@ namespace calrero
 			Analyze();
 			Dresult();
 			ResetSelection();
-		} // ReplaceSelection(lad)
+		} // ReplaceSelectedSub(lad)
 		/// <summary>
 		/// Finally finds out type of the item at current marked position
 		/// </summary>
@@ -969,7 +961,7 @@ namespace calrero
 			// Looking for selection position
 			k = 1;
 			selel = -1;
-			for (; k<ptsize; k++) // Looking for a position through each of the indeces
+			for (; k<ptsize; k++) // Looking for a position through each of the indices
 			{ 
 				int kcol = selcol + k * j;
 				if(kcol < 1 || (kcol) > 64) 
@@ -983,7 +975,7 @@ namespace calrero
 				j *= -1;
 				k = 1;
 				for(; k < ptsize; k++)
-				{ 	// Looking for a position trough each of the indices
+				{ 	// Looking for a position through each of the indices
 					int kcol = selcol + k * j;
 					if(kcol < 1 || (kcol) > 64) 
 						break;
@@ -1004,7 +996,7 @@ namespace calrero
 					}
 					else
 					{
-						AddHash(0, 0, lad); // add selected lad eleemnt to hash
+						AddHash(0, 0, lad); // add selected lad element to hash
 						Circuit[0][1] = GetHashIndex(0, 0);
 					}
 					Synthesis();
@@ -1019,7 +1011,7 @@ namespace calrero
 				return;
 			}
 			cj		= Math.Max(cj,1);
-			if(lad != "") AddHash(0, 0, lad); // add selected lad eleemnt to hash
+			if(lad != "") AddHash(0, 0, lad); // add selected lad element to hash
 
 			int cir = Circuit[ci][0];
 
@@ -1089,7 +1081,7 @@ namespace calrero
 			Synthesis();
 			Analyze();
 			Dresult();
-		} // AddELement(lad)
+		} // AddElementSub(lad)
 		/// <summary>
 		/// 
 		/// </summary>
@@ -1102,7 +1094,6 @@ namespace calrero
 			int k;
 			int j;
 			int el;
-			int e;
 
 			if(Circuit[ci][0]<2000) //Main - creating sub circuit
 			{
@@ -1240,7 +1231,7 @@ namespace calrero
 			}
 		}
 		/// <summary>
-		/// Delets element at selected position
+		/// Deletes element at selected position
 		/// </summary>
 		public void DelElement()
 		{
@@ -1276,7 +1267,7 @@ namespace calrero
 				for(int j = 1; j <= maxlads; j += 2)
 				{
 					int t = GetLadType(i, j);
-					if(t == 020 || t == 021) AddHash(i, j, "");
+					if(t == 20 || t == 21) AddHash(i, j, "");
 				}
 			}
 		} // CreateHashLads()
@@ -1305,7 +1296,7 @@ namespace calrero
 			for(int i = 1; i < maxlads; i += 2) 
 			{
 				int t		= GetLadType(0, i); /* Сравниваем с началом подцепи */
-				if(t==020 || t==021) maxX = i + 1;
+				if(t==20 || t==21) maxX = i + 1;
 				t			= GetLadType(0, i + 1) & 8; /* Сравниваем с началом подцепи */
 				if(t>0)	maxX = i + 1;
 			}
@@ -1346,10 +1337,10 @@ namespace calrero
 								for(int cc = ctst0 + 1; cc < c1; cc += 2)
 								{
 									int t = GetLadType(rr, cc);
-									if(t == 020 || t == 021)
+									if(t == 20 || t == 21)
 									{
 										int mmul=1;
-										if(t == 021) mmul=-1;
+										if(t == 21) mmul=-1;
 										pprows++;
 										selel=GetHashIndex(rr, cc);
 										selel=mmul*selel;
@@ -1411,10 +1402,10 @@ namespace calrero
 								for(int cc = ctst0 + 1; cc < c1; cc += 2)
 								{
 									int t = GetLadType(rr, cc);
-									if(t == 020 || t == 021)
+									if(t == 20 || t == 21)
 									{
 										int mmul=1;
-										if(t == 021) mmul=-1;
+										if(t == 21) mmul=-1;
 										pprows++;
 										selel=GetHashIndex(rr, cc);
 										selel=mmul*selel;
@@ -1453,7 +1444,7 @@ namespace calrero
 		/// <summary>
 		/// Prints current selected table only if debugging is on 
 		/// </summary>
-		/// <param name="usertxt"> Debg text</param>
+		/// <param name="usertxt"> Debug text</param>
 		private void PrintResult(string usertxt, ArrayList Names) 
 		{
 			if(!ed.dbg) return;
@@ -1538,10 +1529,10 @@ namespace calrero
 			if(row0 == row1) return 1;
 			int a = ptsize;
 			int lastrow = row0;
-			for(int ttt = row0; ttt<=row1; ttt++)
+			for(int aRow = row0; aRow<=row1; aRow++)
 			{
-				int	tttt = GetLadType(ttt, col0) & 4; // Last line is enough for vertical
-				if(tttt > 0) lastrow=ttt;
+				int	tst = GetLadType(aRow, col0) & 4; // Last line is enough for vertical
+				if(tst > 0) lastrow=aRow;
 			}
 			if(row0 == lastrow) return 1;
 			for(int aRow = row0; aRow <= lastrow; aRow++ )
@@ -1554,10 +1545,10 @@ namespace calrero
 
 			a			= ptsize;
 			lastrow = row0;
-			for(int ttt = row0; ttt<=row1; ttt++)
+			for(int aRow = row0; aRow<=row1; aRow++)
 			{
-				int	tttt = GetLadType(ttt, col1) & 1; // Last line is enough for vertical
-				if(tttt > 0) lastrow=ttt;
+				int	tst = GetLadType(aRow, col1) & 1; // Last line is enough for vertical
+				if(tst > 0) lastrow=aRow;
 			}
 			if(row0 == lastrow) return 1;
 			for(int aRow = row0; aRow <= lastrow; aRow++ )
@@ -1571,7 +1562,7 @@ namespace calrero
 			return 1;
 		} // private int ASerial() 
 		/// <summary>
-		/// Lookes if type of selected
+		/// Looks if type of selected
 		/// </summary>
 		/// <param name="row0"></param>
 		/// <param name="row1"></param>
@@ -1676,7 +1667,7 @@ namespace calrero
 			else						return (int) HashLads[idx] & 0xFFFF;
 		}
 		/// <summary>
-		/// Gets type of an element at given position in arrayes Hashlads and LadNames
+		/// Gets type of an element at given position in arrays HashLads and LadNames
 		/// </summary>
 		/// <param name="Row"></param>
 		/// <param name="Col"></param>
@@ -1925,7 +1916,7 @@ namespace calrero
 						LineHoriz(row, col + 1, col + xx * 2 + 1, x);
 						row = row + 1;
 					}
-					else // Cub circuit is being treated
+					else // Sub circuit is being treated
 					{
 						LineHoriz(row, col + 1, col + 3, x);
 						col = col + 2;
@@ -2048,11 +2039,11 @@ namespace calrero
 			dataTableAddRow(x.Table, blkx, circ, 0);
 			try
 			{
-				x[0]["i" + 64.ToString()] = (string)LadNames[GetHashIndex(0, 64)];
+				x[0]["i64"] = (string)LadNames[GetHashIndex(0, 64)];
 			}
 			catch(Exception )
 			{
-				x[0]["i" + 64.ToString()] = "%05 ;;";
+				x[0]["i64"] = "%05 ;;";
 			}
 			LineHoriz(0,1,64,x);
 			int a=0;
@@ -2078,7 +2069,7 @@ namespace calrero
 					d[r]["Number"]		= r;
 					for(int c = 0; c<=maxlads; c++)
 					{
-						d[r]["i" + (c).ToString()]	= "%00  ";
+						d[r]["i" + c.ToString()]	= "%00  ";
 					}
 				}
 			} // Destroyed old circuit
@@ -2094,7 +2085,7 @@ namespace calrero
 					nRow["Number"]		= (int)x[r]["Number"];
 					for(int c = 0; c<=maxlads; c++)
 					{
-						nRow["i" + (c).ToString()]	= (string)x[r]["i" + (c).ToString()];
+						nRow["i" + c.ToString()]	= (string)x[r]["i" + c.ToString()];
 					}
 					nRow.EndEdit();
 				}
@@ -2105,7 +2096,7 @@ namespace calrero
 					d[r]["Number"]		= (int)x[r]["Number"];
 					for(int c = 0; c<=maxlads; c++)
 					{
-						d[r]["i" + (c).ToString()]	= (string)x[r]["i" + (c).ToString()];
+						d[r]["i" + c.ToString()]	= (string)x[r]["i" + c.ToString()];
 					}
 				}
 			} // for(r=0; r<x.Count; r++)

@@ -239,45 +239,45 @@ namespace calrero
                 int i;
                 for (i=0; i<mtch.Count; i++)
                 {
-                    switch (mtch[i].Groups["type"].Value.ToString())
+                    switch (mtch[i].Groups["type"].Value)
                     {
                         case "C" :
-                            s2 = mtch[i].Groups["data"].Value.ToString();
+                            s2 = mtch[i].Groups["data"].Value;
                             break;
                         case "F" :
                         case "N" :
-                            s3 = mtch[i].Groups["data"].Value.ToString();
+                            s3 = mtch[i].Groups["data"].Value;
                             break;
                         case "S" :
-                            s4 = mtch[i].Groups["data"].Value.ToString();
+                            s4 = mtch[i].Groups["data"].Value;
                             break;
                         case "D" :
-                            s5 = mtch[i].Groups["data"].Value.ToString();
+                            s5 = mtch[i].Groups["data"].Value;
                             break;
                         case "R" :
-                            s6 = mtch[i].Groups["data"].Value.ToString();
+                            s6 = mtch[i].Groups["data"].Value;
                             break;
                         case "O" :
-                            s1 = mtch[i].Groups["data"].Value.ToString();
+                            s1 = mtch[i].Groups["data"].Value;
                             break;
                         case "A" :
-                         s7 = mtch[i].Groups["data"].Value.ToString();
+                         s7 = mtch[i].Groups["data"].Value;
                             break;
                         default :
-                            s1 = s1+mtch[i].Value.ToString()+"\n\r";
+                            s1 = s1+mtch[i].Value+"\n\r";
                             break;
                     }
                 }
-                Brush parbrush = Brushes.Red;
+                Brush adrbrush = Brushes.Red;
                 int adr = symtable.FindVariableAddressByName(s2);
                 if (adr ==-1) 
                     s7 = "???";
                 else
                 {
                     s7 = Convert.ToString(adr,8).PadLeft(5,'0');
-                    if (adr<1024) parbrush = Brushes.DarkGreen;
+                    if (adr<1024) adrbrush = Brushes.DarkGreen;
                     else
-                        if (adr<2048) parbrush = Brushes.MidnightBlue;
+                        if (adr<2048) adrbrush = Brushes.MidnightBlue;
                 }
                 if (s2!="")
                 {
@@ -289,7 +289,7 @@ namespace calrero
                         g.DrawString(s2, font, forebrush, AddRct, drawFormat);
                         if (ncom>29) AddRct.Offset(0,12);
                         else AddRct.Offset(0,32);
-                        g.DrawString(s7, font, parbrush, AddRct, drawFormat);
+                        g.DrawString(s7, font, adrbrush, AddRct, drawFormat);
                         if (symtable.IsAddressTwoIO(adr))
                         {
                             if (ncom==30) AddRct.Offset(0,24);

@@ -34,7 +34,7 @@ namespace calrero
 		protected ToolBarButton tbCut = new ToolBarButton();
 		protected ToolBarButton tbCopy = new ToolBarButton();
 		protected ToolBarButton tbPaste = new ToolBarButton();
-        protected ToolBarButton tbVatch = new ToolBarButton();
+        protected ToolBarButton tbWatch = new ToolBarButton();
 		protected ToolBarButton tbSymtab = new ToolBarButton();
 		protected ToolBarButton tbSnap = new ToolBarButton();
 
@@ -252,12 +252,12 @@ namespace calrero
 			tbRun.ImageIndex = 20;
 			tbRun.ToolTipText = "Сборка и загрузка проекта в ПЛК";
 			toolBar1.Buttons.Add(tbRun);
-            tbVatch.Enabled = true;
-            tbVatch.ImageIndex = 26;
-            tbVatch.Style = ToolBarButtonStyle.ToggleButton;
-            tbVatch.ToolTipText = "Слежение";
-            tbVatch.Pushed = false;
-            toolBar1.Buttons.Add(tbVatch);
+            tbWatch.Enabled = true;
+            tbWatch.ImageIndex = 26;
+            tbWatch.Style = ToolBarButtonStyle.ToggleButton;
+            tbWatch.ToolTipText = "Слежение";
+            tbWatch.Pushed = false;
+            toolBar1.Buttons.Add(tbWatch);
            
 			tb = new ToolBarButton();
 			tb.Style = ToolBarButtonStyle.Separator;
@@ -350,7 +350,7 @@ namespace calrero
             for (int row=0; row<circcount; row++)
             {
                 // катушки и функции не рассматриваются
-                for (int col=1; col<64; col += 2)
+                for (int col=1; col<maxlads; col += 2)
                 {
                     string typ = ((string)dv[row][col]).Substring(1, 2);
                     if (typ == "20" || typ == "21")
@@ -431,7 +431,7 @@ namespace calrero
 					else
 					{
                         // минимальная цепь - вертикальные и функции
-						int ch  = 48;
+						int ch  = ladheight;
 						string styp = (string)dv[prow]["i64"];
 						switch(styp.Substring(1,2))
 						{
@@ -447,23 +447,23 @@ namespace calrero
 							{
 								if (pcol == circson)
 								{
-									pcol = 64;
+									pcol = maxlads;
 								}
 								LadColumn ct = (LadColumn)dataGrid1.TableStyles["Lad"].GridColumnStyles[pcol];
 								ltype = ct.LType();
 
 								sval  = (string)dv[prow][pcol];
 								crect = dataGrid1.GetCellBounds(prow,pcol);
-								if (pcol < 64)
+								if (pcol < maxlads)
 								{
 									if (pcol%2 == 1)
 									{
-										crect.X = (pcol-1)/2*48 + 3;
-										crect.Width = 48 * 20 / circson;
+										crect.X = (pcol-1)/2*ladwidth + 3;
+										crect.Width = ladwidth * 20 / circson;
 									}
 									else
 									{
-										crect.X = (pcol)/2*48;
+										crect.X = (pcol)/2*ladwidth;
 										crect.Width = 3;
 									}
 								}
@@ -598,7 +598,7 @@ namespace calrero
 				else
 				{
                     // минимальная цепь - вертикальные и функции
-					int ch  = 48;
+					int ch  = ladheight;
 
                     // латч, таймер, счетчик - двойная цепь
 					string styp = (string)dv[row]["i64"];
@@ -616,23 +616,23 @@ namespace calrero
 						{
 							if (col == circson)
 							{
-								col = 64;
+								col = maxlads;
 							}
 							LadColumn ct = (LadColumn)dataGrid1.TableStyles["Lad"].GridColumnStyles[col];
 							ltype = ct.LType();
 
 							sval  = (string)dv[row][col];
 							crect = dataGrid1.GetCellBounds(row,col);
-							if (col < 64)
+							if (col < maxlads)
 							{
 								if (col%2 == 1)
 								{
-									crect.X = (col-1)/2*48 + 3;
-									crect.Width = 48;
+									crect.X = (col-1)/2*ladwidth + 3;
+									crect.Width = ladwidth;
 								}
 								else
 								{
-									crect.X = (col)/2*48;
+									crect.X = (col)/2*ladwidth;
 									crect.Width = 3;
 								}
 							}
@@ -750,16 +750,16 @@ namespace calrero
 			if (!AutoresizeLad) return;
 
 			int j=0;
-			int curc = selcell.ColumnNumber;
+			int curcol = selcell.ColumnNumber;
 			
 			for (int i=0; i < maxlads-1; i++)
 			{
 				string t = ((string)curcircview[0][i]).Substring(1,2);
 				if (t != "05" && t != "00") j=i;
 			}
-			if (curc < 63)
+			if (curcol < 63)
 			{
-				j = Math.Max(j, curc+1);
+				j = Math.Max(j, curcol+1);
 			}
 			j = Math.Min(j, 63);
 			comboBox3.SelectedIndex = Math.Min(Math.Max((j+1)/2,1), comboBox3.Items.Count-1);
@@ -1113,7 +1113,7 @@ namespace calrero
 				this.scol = this.ecol = col;
 				this.srow = this.erow = crow;
 				
-				if (col %2 == 0 && col < 64)
+				if (col %2 == 0 && col < maxlads)
 				{
 					if (this.seltype == 0) seltype = 1;
 					SetDrawLabel(crow,col,this.seltype);
@@ -1170,7 +1170,7 @@ namespace calrero
 			}
 			else 
 			{
-				int cnt  = 48;
+				int cnt  = ladheight;
 				string typ  = (string)dv[row]["i64"];
 				switch(typ.Substring(1,2))
 				{
@@ -1695,25 +1695,25 @@ namespace calrero
 			MatchCollection ms = rx.Matches(source.Substring(3));
 			for (int i=0; i < ms.Count; i++)
 			{
-				switch(ms[i].Groups["type"].Value.ToString())
+				switch(ms[i].Groups["type"].Value)
 				{
 					case "C":
-						param[0] = ms[i].Groups["data"].Value.ToString();
+						param[0] = ms[i].Groups["data"].Value;
 						break;
 					case "N":
-						param[1] = ms[i].Groups["data"].Value.ToString();
+						param[1] = ms[i].Groups["data"].Value;
 						break;
 					case "S":
-						param[2] = ms[i].Groups["data"].Value.ToString();
+						param[2] = ms[i].Groups["data"].Value;
 						break;
 					case "D":
-						param[3] = ms[i].Groups["data"].Value.ToString();
+						param[3] = ms[i].Groups["data"].Value;
 						break;
 					case "R":
-						param[4] = ms[i].Groups["data"].Value.ToString();
+						param[4] = ms[i].Groups["data"].Value;
 						break;
 					default:
-						param[5] += ms[i].Value.ToString() + "\n\r";
+						param[5] += ms[i].Value + "\n\r";
 						break;
 				}
 			}
@@ -1780,11 +1780,11 @@ namespace calrero
 
 		private void AddTimerM(int row, DataView dv)
 		{
-			string ldr = (string)dv[row][64];
+			string ldr = (string)dv[row][maxlads];
 			if (ldr.IndexOf(";O:") == -1)
 			{
-				ldr = ldr.Substring(0, ldr.Length)+ "O:???;;";
-				dv[row][64] = ldr;
+				ldr = ldr + "O:???;;";
+				dv[row][maxlads] = ldr;
 			}
 		}
 		private void CreateLads()
@@ -1806,14 +1806,14 @@ namespace calrero
 				if (row >= dv.Count) return;
 				if ((int)dv[row]["Number"] == 0)
 				{
-					string lad = GetLadName(row,64,dv);
+					string lad = GetLadName(row,maxlads,dv);
 					LadNames[this.laditems] = lad;
 					LadRow[this.laditems] = row;
-					LadCol[this.laditems] = 64;
+					LadCol[this.laditems] = maxlads;
 					LadVal[this.laditems] = 0;
 					this.laditems++;
 
-					string styp  = (string)dv[row][64];
+					string styp  = (string)dv[row][maxlads];
 					if (styp.Substring(1,2) == "31" || styp.Substring(1,2) == "32")
 					{
 						AddTimerM(row, dv);
@@ -2111,14 +2111,14 @@ namespace calrero
         {
             vtimer.Stop();
             curc = -1;
-            ClearVatch(curc);
+            ClearWatch(curc);
             dataGrid1.CaptionText = "Завершение отладки...";
             dataGrid1.Tag = "W";
             oldr0 = -1;
             oldr1 = -1;
             dataGrid1.Refresh();
             dataGrid1.CaptionText = "";
-            tbVatch.Pushed = false;
+            tbWatch.Pushed = false;
             debug = false;
         }
 
@@ -2132,7 +2132,7 @@ namespace calrero
             this.GetVisibleRows();
             debug = true;
             vtimer.Start();
-            tbVatch.Pushed = true;
+            tbWatch.Pushed = true;
         }
 		private void comboBox2_SelectedValueChanged(object sender, EventArgs e)
 		{
@@ -2329,7 +2329,7 @@ namespace calrero
 							val ^= 1;
 						}
 					}
-					DrawVatch(LadRow[i],LadCol[i], val);
+					DrawWatch(LadRow[i],LadCol[i], val);
 				}
 				dataGrid1.Invalidate();	// Mono: DataGrid не перерисовывает ячейки, измененные через DataView
 			}
@@ -2348,15 +2348,15 @@ namespace calrero
 				for (int c = 0; c < 65; c++)
 				{
 					string lad = (string)dv[r][c];
-					string xxx = "";
-					if (lad.Length > 3) xxx = lad.Substring(4);
-					string newlad = lad.Substring(0,3)+" "+xxx;
+					string rest = "";
+					if (lad.Length > 3) rest = lad.Substring(4);
+					string newlad = lad.Substring(0,3)+" "+rest;
 					dv[r][c] = newlad;
 				}
 			}
 		}
 
-		void ClearVatch(int circuit)
+		void ClearWatch(int circuit)
 		{
 			DataView dv = curcircview;
 			HardwareMonitor hrd = this.program.instance.hmonitor;
@@ -2367,14 +2367,14 @@ namespace calrero
 				int col = LadCol[i];
 				if (row >= dv.Count) continue;
 				string lad = (string)dv[row][col];
-				string xxx = "";
-				if (lad.Length > 3) xxx = lad.Substring(4);
-				string newlad = lad.Substring(0,3)+" "+xxx;
+				string rest = "";
+				if (lad.Length > 3) rest = lad.Substring(4);
+				string newlad = lad.Substring(0,3)+" "+rest;
 				dv[row][col] = newlad;
 			}
 		}
 
-		private void DrawVatch(int row, int col, int data)
+		private void DrawWatch(int row, int col, int data)
 		{
 			DataView dv = (DataView)dataGrid1.DataSource;
 			int crc = (int)dv[row]["Circuit"];
@@ -2383,7 +2383,7 @@ namespace calrero
 			this.DrawState(dv, row, col, data, GetLadType(lad));
 
 			int ncol = col+1;
-			if (ncol >= 64) return;
+			if (ncol >= maxlads) return;
 			lad  = (string)dv[row][ncol];
 			int nochk = GetLadType(lad);
 			if (ncol%2 == 0)
@@ -2413,7 +2413,7 @@ namespace calrero
 
 			newst = sb.ToString();
 			if (str != newst) dv[row][col] = newst;
-			if (col < 64) return;
+			if (col < maxlads) return;
 
 			if (ladtype == 31 || ladtype == 32)
 			{

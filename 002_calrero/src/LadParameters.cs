@@ -8,7 +8,7 @@ using WeifenLuo.WinFormsUI;
 namespace calrero
 {
 	/// <summary>
-	/// Dtat interface for ladder parameters
+	/// Data interface for ladder parameters
 	/// </summary>
 	public class LadParameters
 	{
@@ -61,15 +61,15 @@ namespace calrero
 		protected string funcinp="";
 		protected string funcout="";
 		protected string funcname="";
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		ToolTip sdrtooltip=new ToolTip();
 
-	//인인인인인인인인인인인인인인인인인인인인인인인인인
+	//-------------------------
 
 		bool editmod=false;
 
-		//인인인인인 Constructor 인인인인인인인인인인인
+		//----- Constructor -----------
 		Font mfont=new Font("Lucida Console",8f);
 
 		public LadParameters(DataGrid dg,DataSet ds,ProjectExplorer pr,LadEditor ed)
@@ -124,7 +124,7 @@ namespace calrero
 			listBoxC.DrawMode=DrawMode.OwnerDrawFixed;
 			listBoxC.DrawItem+=new DrawItemEventHandler(listBoxC_DrawItem);
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		void ClearInputs()
 		{
@@ -140,7 +140,7 @@ namespace calrero
 			pr="";
 			po="";
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인인
+		//--------------------------
 
 		public void SetSelData(int row,int col,
 			int ltype,Rectangle rct)
@@ -187,7 +187,7 @@ namespace calrero
 				return;
 			}
 
-	//íííííííííííííííííígetting parameters from string
+	//------------------getting parameters from string
 			int id=nLad=0;
 			try {
 				id=Convert.ToInt32(txt.Substring(1,2));
@@ -201,7 +201,6 @@ namespace calrero
 				StopEditing();
 				return;
 			}
-			int h=id;
 			lType=ltype;
 			nLad=id;
 			int ad=-1;
@@ -209,34 +208,34 @@ namespace calrero
 			Regex re=new Regex(@"(?<type>\w+):(?<data>[^;]+);");
 			MatchCollection mc=re.Matches(txt.Substring(3));
 			for (i=0;i<mc.Count;i++) {
-				switch(mc[i].Groups["type"].Value.ToString()) {
+				switch(mc[i].Groups["type"].Value) {
 					case "C":
-						pc=mc[i].Groups["data"].Value.ToString();
+						pc=mc[i].Groups["data"].Value;
 						ad=symtable.FindVariableAddressByName(pc );
 						pa=Convert.ToString(ad,8).PadLeft(5,'0');
 						break;
 					case "N":
-						pn=mc[i].Groups["data"].Value.ToString();
+						pn=mc[i].Groups["data"].Value;
 						break;
 					case "S":
-						ps=mc[i].Groups["data"].Value.ToString();
+						ps=mc[i].Groups["data"].Value;
 						break;
 					case "D":
-						pd=mc[i].Groups["data"].Value.ToString();
+						pd=mc[i].Groups["data"].Value;
 						break;
 					case "R":
-						pr=mc[i].Groups["data"].Value.ToString();
+						pr=mc[i].Groups["data"].Value;
 						break;
 					default:
-						po+=mc[i].Value.ToString()+"\n\r";
+						po+=mc[i].Value+"\n\r";
 						break;
 				}
 			}
 			if(pn=="") pn="0";
 
-			//인인인인인인인인 Set input placement 인인인인인인인인인인
+			//-------- Set input placement ----------
 
-			switch (h) {
+			switch (id) {
 				case 20:
 				case 21:
 				case 30:
@@ -263,7 +262,7 @@ namespace calrero
 						ifn=Convert.ToInt32(pn);
 					}
 					catch {}
-					int dr=dw.Find((object)ifn);
+					int dr=dw.Find(ifn);
 					if (dr>-1) {
 						funcbits=(string)dw[dr]["Outbits"];
 
@@ -287,7 +286,7 @@ namespace calrero
 			}
 			SetVisibility(id,rct);
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		public void ReadParametersFromString(string source)
 		{
@@ -295,29 +294,29 @@ namespace calrero
 			MatchCollection mc=re.Matches(source.Substring(3));
 
 			for(int i=0;i<mc.Count;i++) {
-				switch(mc[i].Groups["type"].Value.ToString()) {
+				switch(mc[i].Groups["type"].Value) {
 					case "C":
-						param[0]=mc[i].Groups["data"].Value.ToString();
+						param[0]=mc[i].Groups["data"].Value;
 						break;
 					case "N":
-						param[1]=mc[i].Groups["data"].Value.ToString();
+						param[1]=mc[i].Groups["data"].Value;
 						break;
 					case "S":
-						param[2]=mc[i].Groups["data"].Value.ToString();
+						param[2]=mc[i].Groups["data"].Value;
 						break;
 					case "D":
-						param[3]=mc[i].Groups["data"].Value.ToString();
+						param[3]=mc[i].Groups["data"].Value;
 						break;
 					case "R":
-						param[4]=mc[i].Groups["data"].Value.ToString();
+						param[4]=mc[i].Groups["data"].Value;
 						break;
 					default:
-						param[5]+=mc[i].Value.ToString()+"\n\r";
+						param[5]+=mc[i].Value+"\n\r";
 						break;
 				}
 			}
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 		public string GetLadToolTip(string source,string commtype)
 		{
 			string ret="";
@@ -385,11 +384,11 @@ namespace calrero
 			}
 			return ret;
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private string StringFormatToWidth(string insource,int width)
 		{
-			Graphics qq=Graphics.FromHwnd(dataGrid1.Handle);
+			Graphics g=Graphics.FromHwnd(dataGrid1.Handle);
 			StringFormat formatE1=new StringFormat(StringFormat.GenericDefault);
 			Font fnt=new Font("Arial",8f);
 
@@ -410,7 +409,7 @@ namespace calrero
 					continue;
 				}
 				testString=testString+" "+source.Substring(j,i-j);
-				SizeF ms=qq.MeasureString(testString,fnt,10000,formatE1);
+				SizeF ms=g.MeasureString(testString,fnt,10000,formatE1);
 				int fw=Convert.ToInt32(ms.Width);
 				if(fw>width) {
 					retString=retString+testString+"\n\r";
@@ -421,7 +420,7 @@ namespace calrero
 			retString+=testString;
 			return retString;
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인	
+		//-------------------------	
 
 		private string VariableToolTipText(string name,bool full)
 		{
@@ -439,7 +438,7 @@ namespace calrero
 			
 			return comment;
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private string FunctionToolTipText(string[] param)
 		{
@@ -452,7 +451,7 @@ namespace calrero
 			catch {}
 			if(nfi<0) return "Номер функции не задан.";
 
-			int d=dw.Find(Convert.ToInt32(nfi));
+			int d=dw.Find(nfi);
 			if (d>-1) {
 				rs+=" "+(string)dw[d]["Name"]+" ("+nfi+")\n\r";
 			
@@ -480,7 +479,7 @@ namespace calrero
 			}
 			return rs;
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void SetParamDescription(string f,string n,string iotype,Rectangle rct)
 		{
@@ -558,17 +557,13 @@ namespace calrero
 			textBoxC.Visible=false;
 			listBoxC.Visible=false;
 
-			int hM=textBoxC.Height+1;
-			int cropy=textBoxC.Top;
-			int cropx=rct.Left+ rct.Width/2;
-
 			ladvw.BringToFront();
 
 			textBoxC.BringToFront();
 			listBoxC.BringToFront();
 			ladvw.Refresh();
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void ApplyChanges()
 		{
@@ -615,7 +610,7 @@ namespace calrero
 			}
 			editor.RefreshNames();
 		}
-//인인인인인인인인인인인인인인인인인인인인인인인인인
+//-------------------------
 		string ladtext(string sel)
 		{
 			string res="%"+nLad.ToString().PadLeft(2,'0')+sel;
@@ -626,16 +621,15 @@ namespace calrero
 			if(!rrect.IsEmpty)	res+="R:"+pr+";";
 			return res;
 		}	
-//인인인인인인인인인인인인인인인인인인인인인인인인인
+//-------------------------
 		private void ladvw_Paint(object sender, PaintEventArgs e)
 		{
 			SolidBrush B=new SolidBrush(Color.White);
 			Brush Br=new SolidBrush(Color.Black);
-			Pen SP1=new Pen(Br,1f);
 			LadBase.Draw(e.Graphics,this.dataGrid1.Font,B,Br,lType,this.ladtext("*"),0,0,
 				this.ladvw.Bounds.Width,this.ladvw.Bounds.Height,"W",3);
 		}
-	//인인인인인인인인인인인인인인인인인인인인인인인인인
+	//-------------------------
 
 		private void readparameters()
 		{
@@ -706,7 +700,7 @@ namespace calrero
 			}
 			ApplyChanges();
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void SetTextBoxSize(Rectangle bounds)
 		{
@@ -723,7 +717,7 @@ namespace calrero
 			textBoxC.SelectAll();
 			textBoxC.Focus();
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void EditClick(Point pt)
 		{
@@ -814,7 +808,7 @@ namespace calrero
 				return;
 			}
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void ladvw_MouseDown(object sender, MouseEventArgs e)
 		{
@@ -823,7 +817,7 @@ namespace calrero
 			pt.Y+=e.Y;
 			EditClick(pt);
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		public void StopEditing()
 		{
@@ -843,20 +837,19 @@ namespace calrero
 			rrect=Rectangle.Empty;
 			reg=par;
 			
-			//인인인 Auto generate auto variable for the name of the element just edited
+			//--- Auto generate auto variable for the name of the element just edited
 			if(rp=="" || editmod) return;
 			string tmp=pc;
 			
 			int vad=0;
-			string hv="???";
-			hv=symtable.FindVariableNameByAddress(Convert.ToInt32(vad));
+			string hv=symtable.FindVariableNameByAddress(vad);
 			while(hv!="???") {
 				vad+=10;
-				hv=symtable.FindVariableNameByAddress(Convert.ToInt32(vad));
+				hv=symtable.FindVariableNameByAddress(vad);
 			}
 			symtable.CreateName(Convert.ToString(vad,8),tmp,"авто","");	// CreateName reads the address as octal
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void CloseList()
 		{
@@ -864,7 +857,7 @@ namespace calrero
 			listBoxC.Visible=false;
 			listBoxC.SelectedIndexChanged-=new EventHandler(listBoxC_SelectedIndexChanged);
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void ActivateList(TextBox t)
 		{
@@ -910,7 +903,7 @@ namespace calrero
 				CloseList();
 			}
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void listBoxC_SelectedIndexChanged(object sender, EventArgs e)
 		{
@@ -931,7 +924,7 @@ namespace calrero
 			modified=true;
 			return;
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		bool liston=false;
 		private void textBoxC_MouseDown(object sender, MouseEventArgs e)
@@ -990,7 +983,7 @@ namespace calrero
 			else
 				CloseList();
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void textBoxC_KeyUp(object sender, KeyEventArgs e)
 		{
@@ -1002,7 +995,7 @@ namespace calrero
 				listBoxC.SelectedIndexChanged+=new EventHandler(listBoxC_SelectedIndexChanged);
 			}
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void textBoxC_KeyDown(object sender, KeyEventArgs e)
 		{
@@ -1018,7 +1011,7 @@ namespace calrero
 			modified=true;
 			editor.DocumentChanged();
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 			
 		private void dataGrid1_Click(object sender, EventArgs ea)
 		{
@@ -1028,32 +1021,31 @@ namespace calrero
 			DataGrid.HitTestInfo hi=dataGrid1.HitTest(pt.X,pt.Y);
 			if(hi.Type!=DataGrid.HitTestType.Cell)  return;
 
-			int clcol=dataGrid1.HitTest(pt.X,pt.Y).Row;
-			int clline=dataGrid1.HitTest(pt.X,pt.Y).Column;
+			int clrow=dataGrid1.HitTest(pt.X,pt.Y).Row;
+			int clcol=dataGrid1.HitTest(pt.X,pt.Y).Column;
 
-			LadColumn dgc=(LadColumn)dataGrid1.TableStyles["Lad"].GridColumnStyles[clline];
+			LadColumn dgc=(LadColumn)dataGrid1.TableStyles["Lad"].GridColumnStyles[clcol];
 
 			DataView drview=(DataView)dataGrid1.DataSource;
-			DataTable dt=drview.Table;
-			if(clcol>drview.Count-1) return;
+			if(clrow>drview.Count-1) return;
 			string txt;
 			try {
-				txt=(string)drview[clcol]["i"+clline];
+				txt=(string)drview[clrow]["i"+clcol];
 				if(txt.StartsWith("%00")) return;
 			}
 			catch {
 				return;
 			}
-			Rectangle rct=dataGrid1.GetCellBounds(clcol,clline);
+			Rectangle rct=dataGrid1.GetCellBounds(clrow,clcol);
 			par=rct;
 			reg=rct;
-			this.SetSelData(clcol,clline,dgc.LType(),par);
+			this.SetSelData(clrow,clcol,dgc.LType(),par);
 			Point ptt=ladvw.Location;
 			ptt.X=pt.X;
 			ptt.Y=pt.Y;
 			EditClick(ptt);
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 		public void EditLadParameters(Point e,MouseButtons button)
 		{
 			if(editor.multisel>1) return;
@@ -1067,7 +1059,6 @@ namespace calrero
 
 			DGC=(LadColumn)dataGrid1.TableStyles["Lad"].GridColumnStyles[clcol];
 			DataView drview=(DataView)dataGrid1.DataSource;
-			DataTable dt=drview.Table;
 			if(clrow>drview.Count-1) return;
 
 			if (button==MouseButtons.Right ) {
@@ -1085,7 +1076,7 @@ namespace calrero
 			ptt.Y=e.Y;
 			EditClick(ptt);
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void menuItem1_Click(object sender, EventArgs e)
 		{
@@ -1107,7 +1098,7 @@ namespace calrero
 			symtable.dataGrid1.Select(n);
 			symtable.dataGrid1_Click(sender,e);
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 
 		private void dataGrid1_Scroll(object sender, EventArgs e)
@@ -1115,14 +1106,14 @@ namespace calrero
 			StopEditing();
 			return;
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void dataGrid1_Resize(object sender, EventArgs e)
 		{
 			this.StopEditing();
 			return;
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void dataGrid1_MouseMove(object sender, MouseEventArgs e)
 		{
@@ -1135,14 +1126,14 @@ namespace calrero
 				StopEditing();
 			}
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void dataGrid1_MouseLeave(object sender, EventArgs e)
 		{
 			Point pt=dataGrid1.PointToClient(Cursor.Position);
 			if(pt.X> dataGrid1.Width || pt.Y>dataGrid1.Height) StopEditing();
 		}
-		//인인인인인인인인인인인인인인인인인인인인인인인인인
+		//-------------------------
 
 		private void listBoxC_DrawItem(object sender, DrawItemEventArgs e)
 		{
