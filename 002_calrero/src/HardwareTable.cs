@@ -916,7 +916,7 @@ namespace calrero
 			this.toolBar1.Name = "toolBar1";
 			this.toolBar1.Size = new System.Drawing.Size(480, 20);
 			// 
-			// ac
+			// imageList1
 			// 
 			this.imageList1.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList1.ImageStream")));
 			// 
