@@ -285,7 +285,7 @@ namespace calrero
 		private DataView childview;
 		///<summary> View of a dataset's options</summary>
 		private DataView dvsettings;
-		private DataView d;
+		private DataView slotview;
 
 		private bool useconf = false;
 
@@ -379,9 +379,9 @@ namespace calrero
 
 		public int SlotsNumber()
 		{
-			d = new DataView(dataset.Tables["Hardware"], "HType = 2", 
+			slotview = new DataView(dataset.Tables["Hardware"], "HType = 2", 
 				"ID", DataViewRowState.CurrentRows);
-			return d.Count;
+			return slotview.Count;
 		}
 
 		public int SlotBaseAddress(int slot)
@@ -389,7 +389,7 @@ namespace calrero
 			int r = -1;
 			try
 			{
-				r = Convert.ToInt32((string)d[slot]["Address"], 8);
+				r = Convert.ToInt32((string)slotview[slot]["Address"], 8);
 			}
 			catch {}
 			return r;
@@ -400,7 +400,7 @@ namespace calrero
 			int r = -1;
 			try
 			{
-				r = Convert.ToInt32((string)d[slot]["Type"], 8);
+				r = Convert.ToInt32((string)slotview[slot]["Type"], 8);
 			}
 			catch {}
 			return r;
@@ -408,7 +408,7 @@ namespace calrero
 
 		public int SlotBaseSize(int slot)
 		{
-			int id = (int) d[slot]["ID"];
+			int id = (int) slotview[slot]["ID"];
 			DataView dv = new DataView(dataset.Tables["Hdwspec"], 
 				"ID = " + (id).ToString(), "Contact", DataViewRowState.CurrentRows);
 			int n = -1;
@@ -587,10 +587,10 @@ namespace calrero
 			}
 			tbUse.Pushed = useconf;
 			
-			int grsize = (int)dvsettings[0]["Rackid"];
-			comboBox1.SelectedIndex = grsize;
+			int rackid = (int)dvsettings[0]["Rackid"];
+			comboBox1.SelectedIndex = rackid;
 
-			racksize = (int)dataview[grsize]["Size"];
+			racksize = (int)dataview[rackid]["Size"];
 			SetRackSize(racksize);
 
 			//Contacts page
