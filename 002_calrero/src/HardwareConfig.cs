@@ -443,13 +443,12 @@ namespace calrero
 		private void SaveHardwareSettings()
 		{
 			string path = System.IO.Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "config/Hardware.config");
-			string file;
 			Impex imp;
 			
 			// Impex receives a copy of the DataSet, not the live one that the grid is editing.
 			DataSet copy = dataset.Copy();
 			imp = new Impex();
-			file = imp.ExportData( copy, path);
+			imp.ExportData( copy, path);
 
 			imp = null;
 

@@ -597,8 +597,7 @@ namespace calrero
 			DataTable dataTable =  dataset.Tables["Hdwspec"];
 			if (!dataTable.Columns.Contains("FormatAddress"))
 			{
-				DataColumn dc = new DataColumn();
-				dc = new DataColumn("FormatAddress", Type.GetType("System.String"));
+				DataColumn dc = new DataColumn("FormatAddress", Type.GetType("System.String"));
 				dataTable.Columns.Add(dc);
 			}
 			myDataGridStyle =new DataGridTableStyle();
@@ -768,7 +767,7 @@ namespace calrero
 				string columnName = dataGrid1.TableStyles[dv.Table.TableName].GridColumnStyles[column].MappingName;
 				if (columnName != "Type")		// модуль ставят только в столбец "Модуль"
 					return;
-				object val = (object)(string)e.Data.GetData(typeof(System.String));
+				object val = (string)e.Data.GetData(typeof(System.String));
 				dv[row][columnName] = val;
 
 				dataGrid1.Refresh();
@@ -857,7 +856,7 @@ namespace calrero
 			//Compress
 			
 			Impex rt = new Impex();
-			string form = rt.ExportData(ht, filename);
+			rt.ExportData(ht, filename);
 			rt = null;
 		}
 
