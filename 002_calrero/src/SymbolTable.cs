@@ -324,7 +324,6 @@ namespace calrero
 			column = new DataColumn("Type", typeof (String));
 			column.DefaultValue = "I";
 			stable.Columns.Add(column);
-			column = new DataColumn();
 			column = new DataColumn("DataSize", typeof (int));
 			column.DefaultValue = 1;
 			stable.Columns.Add(column);
@@ -476,8 +475,7 @@ namespace calrero
 			// maps to it.
 			if (!d.Columns.Contains("DataSize"))
 			{
-				DataColumn column = new DataColumn();
-				column = new DataColumn("DataSize", typeof (int));
+				DataColumn column = new DataColumn("DataSize", typeof (int));
 				column.DefaultValue = 1;
 				d.Columns.Add(column);
 			}
@@ -714,26 +712,22 @@ namespace calrero
 			// then address parsing and range.
 			int size = 1;
 
-			string errtxt = "";
 			if (varatab.Count == 0)
 				CreateVarHash();
 			string vname = nn.Trim();
 			if (vname == "")
 			{
-				errtxt = String.Format("Имя не задано",vname);
-				return errtxt;
+				return String.Format("Имя не задано",vname);
 			}
 			if (varatab.ContainsKey(vname))
 			{
-				errtxt = String.Format("Имя {0} уже существует!!!", vname);
-				return errtxt;
+				return String.Format("Имя {0} уже существует!!!", vname);
 			}
 
 			int ind = vname.IndexOfAny(new char[] {':',';','\\'});
 			if (ind != -1)
 			{
-				errtxt = String.Format("Недопустимые символы ':',';','\\' в имени {0} ",vname);
-				return errtxt;
+				return String.Format("Недопустимые символы ':',';','\\' в имени {0} ",vname);
 			}
 
 			int address = -1;
@@ -741,8 +735,7 @@ namespace calrero
 			{
 				if (varatab.ContainsKey(vname))
 				{
-					errtxt = String.Format("Имя {0} уже используется", vname);
-					return errtxt;
+					return String.Format("Имя {0} уже используется", vname);
 				}
 			}
 			else
@@ -755,21 +748,18 @@ namespace calrero
 				}
 				catch
 				{
-					errtxt = String.Format("Недопустимые символы в адресе {0} ",addrstr);
-					return errtxt;
+					return String.Format("Недопустимые символы в адресе {0} ",addrstr);
 				}
 
 				// 32767 is 077777, the top of the M range in Memtypes.
 				if ((address < 0) || (address > 32767))
 				{
-					errtxt = String.Format("Адрес {0} превышает размер памяти.",addrstr);
-					return errtxt;
+					return String.Format("Адрес {0} превышает размер памяти.",addrstr);
 
 				}
 				if (adrvtab.ContainsKey(address))
 				{
-					errtxt = String.Format("Адрес {0} уже используется", addrstr);
-					return errtxt;
+					return String.Format("Адрес {0} уже используется", addrstr);
 				}
 			}
 			// type assigned by address if not assigned explicitly
@@ -1060,7 +1050,7 @@ namespace calrero
 			}
 			outds.Tables.Add(impotab);
 			Compress.Impex impex = new Compress.Impex();
-			string err = (string)impex.ExportData(outds, filename);
+			impex.ExportData(outds, filename);
 			impex = null;
 			MessageBox.Show("Скопировано имен "+k.ToString(), "Завершено");
 		}
@@ -1471,7 +1461,7 @@ namespace calrero
 						{
 							// dw is static, so this Sort stays set for later calls.
 							dw.Sort = "Fn";
-							int row = dw.Find(Convert.ToInt32(nfun));
+							int row = dw.Find(nfun);
 							if (row > -1)
 							{
 								ado = ((string)dw[row]["Outbits"]).Length;
@@ -1853,8 +1843,7 @@ namespace calrero
 			}
 			else
 			{
-				int addr = (int)varatab[varname] + index;
-				return addr;
+				return (int)varatab[varname] + index;
 			}
 		}
 		// looks in hash table for variable name by address 
