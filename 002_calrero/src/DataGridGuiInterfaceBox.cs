@@ -106,8 +106,7 @@ namespace calrero
 		
 		private void pbox_MouseDown(object sender, MouseEventArgs e)
 		{
-			MouseButtons btn = e.Button;
-			if(btn!=MouseButtons.Left)
+			if(e.Button!=MouseButtons.Left)
 				return;
 			RowVal++;
 			// Cycles through the four states: 3 plus one wraps to 0.
@@ -157,8 +156,7 @@ namespace calrero
 
 		protected override System.Drawing.Size GetPreferredSize(System.Drawing.Graphics g, object Value)
 		{
-			System.Drawing.Size size = new System.Drawing.Size(CellH, CellW);
-			return size;
+			return new System.Drawing.Size(CellH, CellW);
 		}
 		
 		protected override void Paint(System.Drawing.Graphics g, System.Drawing.Rectangle Bounds, CurrencyManager Source, int RowNum)

@@ -161,9 +161,7 @@ namespace calrero
 
 		protected override Size GetPreferredSize(Graphics g, object Value)
 		{
-			Size	msize = new Size( CellW, CellH ); 
-
-			return msize;
+			return new Size( CellW, CellH ); 
 			
 		}
 

@@ -218,8 +218,7 @@ public class DataGridUnionTextColumn : DataGridColumnStyle
 		}
         protected override Size GetPreferredSize(Graphics g, Object Value)
 		{
-			Size pSize = new Size(CellW,CellH);
-			return pSize;
+			return new Size(CellW,CellH);
 		}
         protected override void Paint(Graphics g, Rectangle Bounds, CurrencyManager Source, int RowNum)
 		{
@@ -265,8 +264,6 @@ public class DataGridUnionTextColumn : DataGridColumnStyle
 			int x, int y, int width,int height)
 		{
              
-			Pen SelPen = new Pen(forebrush,1);
-	        
 			g.FillRectangle(backbrush,x,y,width,height);
 			g.DrawString(text,font,forebrush,x,y);
 			

@@ -593,8 +593,7 @@ namespace calrero
 			// Получить имя файла
 			if(openFileDialog1.ShowDialog() == DialogResult.OK)
 			{
-				string filename;
-				filename = openFileDialog1.FileName;
+				string filename = openFileDialog1.FileName;
 
 				MemoryStream compStream = new MemoryStream();
 				lzss lzw = new lzss();
