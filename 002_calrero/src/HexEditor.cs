@@ -277,13 +277,13 @@ namespace calrero
 			AddDataTableStyle(ts, true);
 
 			// Создаем вьюшку для датасета
-			DataView datatable = new DataView(dataset.Tables["HexData"]);
-			datatable.AllowNew = false;
-			datatable.AllowDelete = false;
-			datatable.Sort = "Circuit, Number";
+			DataView view = new DataView(dataset.Tables["HexData"]);
+			view.AllowNew = false;
+			view.AllowDelete = false;
+			view.Sort = "Circuit, Number";
 
-			dataGrid1.DataSource = datatable; 
-			dataview = datatable;
+			dataGrid1.DataSource = view; 
+			dataview = view;
 
 			dataGrid1.AllowNavigation = false;
 
@@ -572,17 +572,17 @@ namespace calrero
 				datatable.Rows.Add(row);
 			}
 
-			DataView datview = new DataView(datatable);
-			datview.Sort = "Circuit, Number";
+			DataView view = new DataView(datatable);
+			view.Sort = "Circuit, Number";
 
-			dataGrid1.DataSource = datview; 
-			dataview = datview;
+			dataGrid1.DataSource = view; 
+			dataview = view;
 			dataset.Tables.Remove("HexData");
 			dataset.Tables.Add(datatable);
 			datasize_old = 0;
 			codebase_old = 16;
 
-			ChangeView(datview, true);
+			ChangeView(view, true);
 
 
 		}
@@ -596,12 +596,12 @@ namespace calrero
 				string filename = openFileDialog1.FileName;
 
 				MemoryStream compStream = new MemoryStream();
-				lzss lzw = new lzss();
+				lzss coder = new lzss();
 
 				// Читаем сжатый архив
 				try
 				{
-					lzw.Decode(filename,compStream);
+					coder.Decode(filename,compStream);
 
 					// Начало потока в нулевую позицию
 					compStream.Position = 0;
@@ -627,10 +627,10 @@ namespace calrero
 				}
 
 				// Асимиляция данных
-				DataView dvable = new DataView(dataset.Tables["HexData"]);
-				dvable.Sort = "Circuit, Number";
-				dataGrid1.DataSource = dvable;
-				dataview = dvable;
+				DataView view = new DataView(dataset.Tables["HexData"]);
+				view.Sort = "Circuit, Number";
+				dataGrid1.DataSource = view;
+				dataview = view;
 				datasize_old = 0;
 				codebase_old = 16;
 
@@ -681,8 +681,8 @@ namespace calrero
 				compStream.Position = 0;
 
 				// И сразу засунем в файл
-				lzss lzw = new lzss();
-				lzw.Encode(compStream, filename);	
+				lzss coder = new lzss();
+				coder.Encode(compStream, filename);	
 
 				compStream.Close();
 
