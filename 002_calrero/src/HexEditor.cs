@@ -947,7 +947,7 @@ namespace calrero
 		}
 
 		// Подтверждение закрытия при изменениях
-		private bool SaveData()
+		private bool ConfirmClose()
 		{
 			if(!changed) return true;
 
@@ -972,7 +972,7 @@ namespace calrero
 
 		private void HexEditor_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			e.Cancel = !SaveData();
+			e.Cancel = !ConfirmClose();
 
 		}
 
