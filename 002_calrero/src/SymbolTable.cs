@@ -352,25 +352,25 @@ namespace calrero
 
 			// cross-reference table
 			// =========================
-			DataTable xable = new DataTable("XrefTable");
+			DataTable xtable = new DataTable("XrefTable");
 
 			// One row per reference: ID holds SymbolTable.ID, Type is the reference kind passed to
 			// FindVariable (such as 'W'), and Block and Circuit locate it; dataGrid2_Click parses
 			// the last two as decimal text.
 			column = new DataColumn("ID", typeof (System.Int32));
-			xable.Columns.Add(column);
+			xtable.Columns.Add(column);
 			column = new DataColumn("Type", typeof (String));
 			column.DefaultValue = "";
-			xable.Columns.Add(column);
+			xtable.Columns.Add(column);
 			column = new DataColumn("Block", typeof (String));
 			column.DefaultValue = "";
-			xable.Columns.Add(column);
+			xtable.Columns.Add(column);
 			column = new DataColumn("Circuit", typeof (String));
-			xable.Columns.Add(column);
+			xtable.Columns.Add(column);
 			column = new DataColumn("Count", typeof (int));
 			column.DefaultValue = 0;
-			xable.Columns.Add(column);
-			dataset.Tables.Add(xable);
+			xtable.Columns.Add(column);
+			dataset.Tables.Add(xtable);
 
 			// memory types table
 			// =========================
@@ -575,14 +575,14 @@ namespace calrero
 		private Rectangle crect = Rectangle.Empty;
 
 		/// <summary>
-		/// Column count for printing; it must match the lengths of rr, colWidth and every text
+		/// Column count for printing; it must match the lengths of cellrects, colWidth and every text
 		/// array passed to MeasureRow.
 		/// </summary>
 		private int ncol = 10;
 		/// <summary>
 		/// One cell rectangle per printed column, refilled by MeasureRow for every row.
 		/// </summary>
-		private Rectangle[] rr = new Rectangle[10];
+		private Rectangle[] cellrects = new Rectangle[10];
 // column widths for symbol table print
 		private int[] colWidth = new int[]{70,100,0,0,50,50,0,50,350,0};
 
@@ -705,7 +705,7 @@ namespace calrero
 			// Every value of the Value column is accepted; it has no range check.
 			return true;
 		}
-		public string CreateName(string addrstr, string nn, string sz, string memtype)
+		public string CreateName(string addrstr, string name, string sz, string memtype)
 		{
 			// Creates one symbol from typed text and returns a status or error message instead of
 			// throwing. Checks run in order: empty name, duplicate name, forbidden characters,
@@ -714,7 +714,7 @@ namespace calrero
 
 			if (varatab.Count == 0)
 				CreateVarHash();
-			string vname = nn.Trim();
+			string vname = name.Trim();
 			if (vname == "")
 			{
 				return String.Format("Имя не задано",vname);
@@ -834,7 +834,7 @@ namespace calrero
 		private int MeasureRow(string[] source, Graphics g)
 		{
 			// Measures each column's text wrapped to its width minus 10 pixels and stores a
-			// rectangle of full column width and that height in rr. The return is the tallest
+			// rectangle of full column width and that height in cellrects. The return is the tallest
 			// height, so a long comment makes the whole row taller; +4 adds padding.
 			StringFormat drawformat = new StringFormat(StringFormat.GenericDefault); 
 			SizeF sz;
@@ -845,7 +845,7 @@ namespace calrero
 				sz = g.MeasureString(source[i],font,colWidth[i]-10,drawformat);
 				int h = Convert.ToInt32(sz.Height+4);
 				maxh = Math.Max(maxh, h);
-				this.rr[i] = new Rectangle(0,0,colWidth[i],h);
+				this.cellrects[i] = new Rectangle(0,0,colWidth[i],h);
 			}
 			return maxh;
 		}
@@ -907,7 +907,7 @@ namespace calrero
 					dwidth = leftoffset+16;
 					for (int i=0;i<ncol;i++)
 					{
-						rt = this.rr[i];
+						rt = this.cellrects[i];
 						rt.Height = newrowheight;
 						// Columns with width 0 in colWidth (IO, Size, Hvar and the last one) are
 						// skipped, so only Address, Name, Def, Type, Value and Comment are
@@ -933,7 +933,7 @@ namespace calrero
 		}
 		// ============================================================ =============
 		/// <summary>
-		/// Set symbolt table from external dataset
+		/// Set symbol table from external dataset
 		/// </summary>
 		public void SetData(DataSet ds)
 		{
@@ -1459,12 +1459,12 @@ namespace calrero
 						}
 						else
 						{
-							// dw is static, so this Sort stays set for later calls.
-							dw.Sort = "Fn";
-							int row = dw.Find(nfun);
+							// functionview is static, so this Sort stays set for later calls.
+							functionview.Sort = "Fn";
+							int row = functionview.Find(nfun);
 							if (row > -1)
 							{
-								ado = ((string)dw[row]["Outbits"]).Length;
+								ado = ((string)functionview[row]["Outbits"]).Length;
 							}
 						}
 					}
@@ -1834,7 +1834,7 @@ namespace calrero
 			{
 				return (int)varatab[fullname];
 			}
-			int index = GetVariableIndex(ref varname); // by conventions GetVarIndex strips 
+			int index = GetVariableIndex(ref varname); // by conventions GetVariableIndex strips 
 													// array and gets index from name with []
 			// variable not found or has index
 			if (!varatab.ContainsKey(varname)) // variable not found
@@ -2014,10 +2014,10 @@ namespace calrero
 		public bool SynchronizeAddress(ref string errtxt)
 		{
 			// discard all editing changes
-			DataTable syntable = dataset.Tables["SymbolTable"];
+			DataTable symtable = dataset.Tables["SymbolTable"];
 			// Commits every pending edit in SymbolTable, recreates dvs sorted by Name, and clears
 			// the write counts before a new pass; it always returns true.
-			syntable.AcceptChanges();
+			symtable.AcceptChanges();
 			dvs = new DataView(dataset.Tables["SymbolTable"]);
 			dvs.Sort = "Name";
 			Reset2IO(); // reset io variables for order phase
@@ -2034,12 +2034,12 @@ namespace calrero
 			// decimal; a bad index or bad text is ignored.
 			int index = dataGrid2.CurrentRowIndex;
 			int blk=0;
-			int crc=0;
+			int circ=0;
 			try
 			{
 				blk=Convert.ToInt32((string)xview[index]["Block"],10);
-				crc=Convert.ToInt32((string)xview[index]["Circuit"],10);
-				project.program.ShowEditor(blk,crc);
+				circ=Convert.ToInt32((string)xview[index]["Circuit"],10);
+				project.program.ShowEditor(blk,circ);
 			}
 			catch
 			{
@@ -2250,7 +2250,7 @@ namespace calrero
 		/// Static view over the Functions table, created when the class is first used;
 		/// FastVarCreate sorts it by Fn to read a function's Outbits.
 		/// </summary>
-		private static System.Data.DataView dw = Fregat.dFunctions.Tables["Functions"].DefaultView;
+		private static System.Data.DataView functionview = Fregat.dFunctions.Tables["Functions"].DefaultView;
 		protected System.Windows.Forms.ComboBox comboBox1 = new System.Windows.Forms.ComboBox();
 		protected System.Windows.Forms.Label Label1 = new System.Windows.Forms.Label();
 	}
