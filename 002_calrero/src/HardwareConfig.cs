@@ -464,15 +464,15 @@ namespace calrero
 
 			// Next ID is one above the highest live ID; for IDs 0, 1 and 4 it is 5, and for an
 			// empty table it is 0.
-			int count = 0;
+			int nextid = 0;
 			foreach (DataRow existing in table.Rows)
 			{
-				if (existing.RowState != DataRowState.Deleted && (int)existing["ID"] >= count)
-					count = (int)existing["ID"] + 1;
+				if (existing.RowState != DataRowState.Deleted && (int)existing["ID"] >= nextid)
+					nextid = (int)existing["ID"] + 1;
 			}
 
 			DataRow row = table.NewRow();
-			row["ID"]= count;
+			row["ID"]= nextid;
 			// The combo offset turns the selected item into a Type, for example item 2 into 1.
 			// Because tbNew is disabled on item 0, a Type of -1 cannot come from this button.
 			row["Type"] = comboBox1.SelectedIndex-1;
