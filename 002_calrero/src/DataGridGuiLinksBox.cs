@@ -196,7 +196,7 @@ namespace calrero
 			int fx, fy, w, h;
 			Pen pen = Pens.Blue;
 			
-			Brush frbrash = forebrush;
+			Brush textbrush = forebrush;
 
 			h = height / 2;
 
@@ -209,11 +209,11 @@ namespace calrero
 			switch(val)
 			{
 				case 1:
-					frbrash = Brushes.Green;
+					textbrush = Brushes.Green;
 					stlab = "READ";
 					break;
 				case 2:
-					frbrash = Brushes.Orange;
+					textbrush = Brushes.Orange;
 					stlab = "WRITE";
 					break;
 
@@ -223,7 +223,7 @@ namespace calrero
 
 			}
 
-			g.DrawString( stlab, font, frbrash, x,y);		}
+			g.DrawString( stlab, font, textbrush, x,y);		}
 
 		/// <summary>
 		/// Hides the overlay on scroll, otherwise it would stay where it is while the cell moves
