@@ -1038,17 +1038,17 @@ namespace calrero
 				return;
 			string filename = saveFileDialog1.FileName;
 			DataSet outds = new DataSet();
-			DataTable impotab = dataset.Tables["SymbolTable"].Clone();
+			DataTable outtable = dataset.Tables["SymbolTable"].Clone();
 			int k=0;
 			for (int j=0;j<sview.Count;j++)
 			{
 				if (dataGrid1.IsSelected(j))
 				{
-					impotab.ImportRow(sview[j].Row);
+					outtable.ImportRow(sview[j].Row);
 					k++;
 				}
 			}
-			outds.Tables.Add(impotab);
+			outds.Tables.Add(outtable);
 			Compress.Impex impex = new Compress.Impex();
 			impex.ExportData(outds, filename);
 			impex = null;
