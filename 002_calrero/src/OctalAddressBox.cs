@@ -94,19 +94,19 @@ namespace calrero
 
 			if (MappingName == "Address")
 			{
-				string acval = GetColumnValueAtRow(Source,RowNum).ToString();
-				acval = acval.TrimStart(new char[]{' '});
-				int wcval = -1;
+				string addrtext = GetColumnValueAtRow(Source,RowNum).ToString();
+				addrtext = addrtext.TrimStart(new char[]{' '});
+				int addr = -1;
 				try
 				{
-					wcval = Convert.ToInt32(acval, 8);
-					if (wcval < 1024)
+					addr = Convert.ToInt32(addrtext, 8);
+					if (addr < 1024)
 					{
 						b = Brushes.DarkGreen;
 					}
 					else
 					{
-						if (wcval < 2048)
+						if (addr < 2048)
 						{
 							b = Brushes.MidnightBlue;
 						}
