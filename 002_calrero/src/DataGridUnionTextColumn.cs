@@ -82,7 +82,7 @@ public class DataGridUnionTextColumn : DataGridColumnStyle
 				datagrid[Rownum,ActiveColumn] = pbox.Text;
 
 				if(pbox.Text.Length > 0 && pbox.Text.Substring(0,1) == ";")
-				{// iterate through all ugly text columns of the same row
+				{// iterate through all union text columns of the same row
 					for(int i = ActiveColumn + 1; i < FirstColumn + ColCount; i++)
 					{
 						string s = (string)datagrid[Rownum,i];

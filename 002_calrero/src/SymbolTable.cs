@@ -772,7 +772,7 @@ namespace calrero
 			{
 				// The limits match Memtypes: 0–1023 gives I, 1024–2047 gives F, both size 1, and
 				// above 2047 gives M with size 2; e.g. '02000' (1024) gives F.
-				if (address > 2047) // more than input and fimicious range
+				if (address > 2047) // more than input and fictitious range
 				{
 					defined = "M";
 					size = 2;
