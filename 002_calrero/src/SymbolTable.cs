@@ -2142,7 +2142,6 @@ namespace calrero
 
 		private void SymbolTable_Enter(object sender, EventArgs e)
 		{
-			Fregat mmw = project.GetParent();
 		}
 
 		private void SymbolTable_Leave(object sender, EventArgs e)
