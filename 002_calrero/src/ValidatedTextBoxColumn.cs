@@ -34,13 +34,13 @@ namespace calrero
 			{
 			}
 
-			if(row != rownum) {  //another cell was clicked, ignore the new text revert to saved test
+			if(row != rownum) {  //another cell was clicked, ignore the new text revert to saved text
 				TextBox.Text = currentText;
 				return true;
 			}
 			
 			string result = TextBox.Text;
-			if(validateTextDelegate(result, currentText) ) {   // test is valid, commit
+			if(validateTextDelegate(result, currentText) ) {   // text is valid, commit
                     ((DataGridTextBox)TextBox).IsInEditOrNavigateMode = false;	// Mono: a row header click has already left the edit, and base.Commit would then write nothing
                     base.Commit(source, row);
 			}
