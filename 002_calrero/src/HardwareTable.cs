@@ -285,7 +285,7 @@ namespace calrero
 		private DataView childview;
 		///<summary> View of a dataset's options</summary>
 		private DataView dvsettings;
-		private DataView d;
+		private DataView slotview;
 
 		private bool useconf = false;
 
@@ -379,9 +379,9 @@ namespace calrero
 
 		public int SlotsNumber()
 		{
-			d = new DataView(dataset.Tables["Hardware"], "HType = 2", 
+			slotview = new DataView(dataset.Tables["Hardware"], "HType = 2", 
 				"ID", DataViewRowState.CurrentRows);
-			return d.Count;
+			return slotview.Count;
 		}
 
 		public int SlotBaseAddress(int slot)
@@ -389,7 +389,7 @@ namespace calrero
 			int r = -1;
 			try
 			{
-				r = Convert.ToInt32((string)d[slot]["Address"], 8);
+				r = Convert.ToInt32((string)slotview[slot]["Address"], 8);
 			}
 			catch {}
 			return r;
@@ -400,7 +400,7 @@ namespace calrero
 			int r = -1;
 			try
 			{
-				r = Convert.ToInt32((string)d[slot]["Type"], 8);
+				r = Convert.ToInt32((string)slotview[slot]["Type"], 8);
 			}
 			catch {}
 			return r;
@@ -408,7 +408,7 @@ namespace calrero
 
 		public int SlotBaseSize(int slot)
 		{
-			int id = (int) d[slot]["ID"];
+			int id = (int) slotview[slot]["ID"];
 			DataView dv = new DataView(dataset.Tables["Hdwspec"], 
 				"ID = " + (id).ToString(), "Contact", DataViewRowState.CurrentRows);
 			int n = -1;
@@ -587,18 +587,17 @@ namespace calrero
 			}
 			tbUse.Pushed = useconf;
 			
-			int grsize = (int)dvsettings[0]["Rackid"];
-			comboBox1.SelectedIndex = grsize;
+			int rackid = (int)dvsettings[0]["Rackid"];
+			comboBox1.SelectedIndex = rackid;
 
-			racksize = (int)dataview[grsize]["Size"];
+			racksize = (int)dataview[rackid]["Size"];
 			SetRackSize(racksize);
 
 			//Contacts page
 			DataTable dataTable =  dataset.Tables["Hdwspec"];
 			if (!dataTable.Columns.Contains("FormatAddress"))
 			{
-				DataColumn dc = new DataColumn();
-				dc = new DataColumn("FormatAddress", Type.GetType("System.String"));
+				DataColumn dc = new DataColumn("FormatAddress", Type.GetType("System.String"));
 				dataTable.Columns.Add(dc);
 			}
 			myDataGridStyle =new DataGridTableStyle();
@@ -768,7 +767,7 @@ namespace calrero
 				string columnName = dataGrid1.TableStyles[dv.Table.TableName].GridColumnStyles[column].MappingName;
 				if (columnName != "Type")		// модуль ставят только в столбец "Модуль"
 					return;
-				object val = (object)(string)e.Data.GetData(typeof(System.String));
+				object val = (string)e.Data.GetData(typeof(System.String));
 				dv[row][columnName] = val;
 
 				dataGrid1.Refresh();
@@ -857,7 +856,7 @@ namespace calrero
 			//Compress
 			
 			Impex rt = new Impex();
-			string form = rt.ExportData(ht, filename);
+			rt.ExportData(ht, filename);
 			rt = null;
 		}
 
@@ -916,7 +915,7 @@ namespace calrero
 			this.toolBar1.Name = "toolBar1";
 			this.toolBar1.Size = new System.Drawing.Size(480, 20);
 			// 
-			// ac
+			// imageList1
 			// 
 			this.imageList1.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList1.ImageStream")));
 			// 
