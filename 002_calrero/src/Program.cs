@@ -664,8 +664,8 @@ namespace calrero
 				DataSet dss;
 				using(MemoryStream ms=new MemoryStream()) 
 				{
-					Compress.Lzss.lzss lzce=new Compress.Lzss.lzss();
-					lzce.Decode(FileName,ms);
+					Compress.Lzss.lzss coder=new Compress.Lzss.lzss();
+					coder.Decode(FileName,ms);
 					ms.Position=0;
 					BinaryFormatter bf=new BinaryFormatter();
 					bf.Binder=new ProjectExplorer.DataSetBinder();
@@ -759,10 +759,10 @@ namespace calrero
 			string fname=Path.Combine(project.prjprop.ProjectPath,btype + "." + bnum.ToString() + ".dataset");
 			BinaryFormatter bf=new BinaryFormatter();
 			MemoryStream ms=new MemoryStream();
-			Compress.Lzss.lzss lzce=new Compress.Lzss.lzss();
+			Compress.Lzss.lzss coder=new Compress.Lzss.lzss();
 			bf.Serialize(ms,dss);
 			ms.Position=0;
-			lzce.Encode(ms,fname);
+			coder.Encode(ms,fname);
 			ms.Close();
 		}
 
